@@ -1,0 +1,209 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+using System.Collections;
+
+namespace Zenmevio.Client.Mobile.Utility
+{
+    /// <summary>
+    /// 添加表情列表控件
+    /// </summary>
+    public class EmotionContainer : Control
+    {
+        private int iImageWidth;
+        private int iRectWidth;// 行列数，以及边距，滚动条宽度
+        private int iImageSpace;
+        public int StatusBarHeight = 0;
+        /// <summary>
+        /// Grid coordinates, not pixels: X is the column, Y is the row.
+        /// </summary>
+        public Point SelectXY = new Point(0, 0);//选择框位置
+
+
+        /// <summary>
+        /// As used by the key handling, Y is the last row's index and X is the number of cells on
+        /// that row, which is the wrap bound there.
+        /// </summary>
+        public Point MaxXY = new Point(0, 0);//最后一个单元格的位置
+
+        private int iRowsCount;
+        private int iColsCount;//文字列数
+        private int iCount;//表情总数
+
+        private bool bSize;
+
+        private SelectExpressionFrm OwnerForm;
+
+        private string[,] sExpression;
+
+        private VScrollBar vscroll; // 垂直滚动条
+
+        /// <summary>
+        /// Vertical scroll offset in pixels. The key handling keeps it at or below zero.
+        /// </summary>
+        private int iStartY;
+        /// <summary>
+        /// Pixel top of the selected row within the visible area.
+        /// </summary>
+        private int iCurrentY;
+
+        private ArrayList imagekeys;//当前控件中显示的所有表情的key值
+        private ArrayList imagerect;
+        public string SelectedEmotion;
+
+        #region 滚动条事件
+
+        private void vscroll_ValueChanged(object sender, EventArgs e)
+        {
+        }
+        #endregion
+        public void Dispose()
+        {
+            this.Dispose(true);
+
+        }
+        protected override void Dispose(bool disposing)
+        {
+            base.Dispose(disposing);
+        }
+        /// <summary>
+        /// Left empty so the background is not erased before painting.
+        /// </summary>
+        protected override void OnPaintBackground(PaintEventArgs e)
+        {
+        }
+        #region 键盘，鼠标事件
+
+        protected override void OnKeyDown(KeyEventArgs e)
+        {
+            base.OnKeyDown(e);
+            switch (e.KeyCode)
+            {
+                // Left and Right wrap within the current row. On the last row they wrap over only
+                // its MaxXY.X cells.
+                case Keys.Left://向左键
+                    SelectXY.X -= 1;
+                    if (SelectXY.Y < MaxXY.Y)//不是最后一行
+                    {
+                        if (SelectXY.X < 0)
+                            SelectXY.X = iColsCount - 1;
+                    }
+                    else//是最后一行
+                    {
+                        if (SelectXY.X < 0)
+                            SelectXY.X = MaxXY.X - 1;
+                    }
+                    break;
+                case Keys.Right://向右键
+                    SelectXY.X += 1;
+                    if (SelectXY.Y < MaxXY.Y)//不是最后一行
+                    {
+                        if (SelectXY.X >= iColsCount)
+                            SelectXY.X = 0;
+                    }
+                    else//是最后一行
+                    {
+                        if (SelectXY.X >= MaxXY.X)
+                            SelectXY.X = 0;
+                    }
+                    break;
+                // Moving above row 0 wraps to the bottom and scrolls so that row sits at the foot
+                // of the view. A column beyond the last row's cells lands on the row before it.
+                // Example: height 200, 5 rows of 48 gives iStartY = 200 - 240 = -40.
+                case Keys.Up://向上键
+                    SelectXY.Y -= 1;
+                    iCurrentY -= iRectWidth;
+                    if (SelectXY.Y < 0)
+                    {
+
+                        if (SelectXY.X < MaxXY.X)//不是最后一列
+                        {
+                            SelectXY.Y = iRowsCount - 1;
+                            iCurrentY = this.ClientRectangle.Height - iRectWidth;
+                            iStartY = this.ClientRectangle.Height - iRowsCount * iRectWidth;
+                        }
+                        else
+                        {
+                            SelectXY.Y = iRowsCount - 2;
+                            iCurrentY = this.ClientRectangle.Height - iRectWidth;
+                            iStartY = this.ClientRectangle.Height - (iRowsCount - 1) * iRectWidth;
+                        }
+                        vscroll.Value = vscroll.Maximum;
+                    }
+                    else
+                        vscroll.Value = vscroll.Minimum;
+                    // Content shorter than the view must not scroll down past the top.
+                    if (iStartY > 0)
+                        iStartY = 0;
+                    if (iCurrentY < 0)
+                        iStartY = 0;
+                    break;
+                case Keys.Down://向下键
+                    SelectXY.Y += 1;
+                    iCurrentY += iRectWidth;
+                    // Columns that have a cell on the last row wrap after that row. Other columns
+                    // wrap after the row before it, because the last row has no cell there.
+                    if (SelectXY.X < MaxXY.X)
+                    {
+                        if (SelectXY.Y > iRowsCount - 1)
+                        {
+                            SelectXY.Y = 0;
+                            iStartY = 0;
+                            iCurrentY = 0;
+                            vscroll.Value = vscroll.Minimum;
+                        }
+                        // When the selected row's bottom passes the view, scroll by one cell.
+                        if (iCurrentY + iRectWidth > this.ClientRectangle.Height)
+                        {
+                            iStartY -= iRectWidth;
+                            vscroll.Value = vscroll.Maximum;
+                        }
+                    }
+                    else
+                    {
+                        if (SelectXY.Y >= iRowsCount - 1)
+                        {
+                            SelectXY.Y = 0;
+                            iStartY = 0;
+                            iCurrentY = 0;
+                            vscroll.Value = vscroll.Minimum;
+                        }
+                        if (iCurrentY + iRectWidth > this.ClientRectangle.Height)
+                        {
+                            iStartY -= iRectWidth;
+                            vscroll.Value = vscroll.Maximum;
+                        }
+                    }
+
+                    if (iStartY > 0)
+                        iStartY = 0;
+                    break;
+                case Keys.Enter://回车键
+                    // Closing with OK leaves SelectXY as the chosen cell.
+                    this.OwnerForm.DialogResult = DialogResult.OK;
+                    break;
+            }
+            // Repaint after every key, including keys that change nothing.
+            this.Invalidate();
+        }
+        //事件
+        protected override void OnMouseDown(MouseEventArgs e)
+        {
+            // Only a click inside an emoticon rectangle selects. Clicks elsewhere are ignored.
+            foreach (Rectangle r in imagerect)
+            {
+                if (r.Contains(e.X, e.Y))
+                {
+                    // Integer division maps pixels to a cell. For example, X 100 with a cell width
+                    // of 48 gives column 2.
+                    SelectXY.X = e.X / iRectWidth;
+                    SelectXY.Y = e.Y / iRectWidth;
+                    this.Refresh();
+                    this.OwnerForm.DialogResult = DialogResult.OK;
+                    break;
+                }
+            }
+        }
+        #endregion
+    }
+}

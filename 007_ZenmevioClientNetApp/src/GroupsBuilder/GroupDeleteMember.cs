@@ -1,0 +1,49 @@
+using System.CodeDom.Compiler;
+using System.Collections.Specialized;
+using System.Xml;
+
+using Zenmevio.Client.Net.Mcp;
+using Zenmevio.Client.Mobile.Utility;
+
+namespace Zenmevio.Client.Net.App.GroupsBuilder
+{
+	//deleteMemberNTF
+	public class GroupDeleteMember : GroupBuilderBase
+	{
+		public GroupDeleteMember()
+		{
+		}
+		
+		public override McpBody ToGetRequestMcpBody()
+		{
+			throw new System.Exception("The method or operation is not implemented.");
+		}
+		
+		/// <summary>
+		/// Stops at the first matching element, so the result holds at most one group. It is keyed
+		/// by the name attribute's value and carries the removed member's uri.
+		/// </summary>
+		public static HybridDictionary ParseNTFRequest(McpBody p_objMcpBody)
+		{
+			if(null == p_objMcpBody)
+				return null;
+
+			p_objMcpBody.RefreshReader();
+			HybridDictionary		tmpDictionaryList	= new HybridDictionary();
+
+			while (p_objMcpBody.Read())
+			{
+				if(p_objMcpBody.CurrentFragment.NodeType == XmlNodeType.Element
+					&& (int)p_objMcpBody.CurrentFragment.Element == 225734)
+				{
+					PGGroup tmpPGGroup = new PGGroup(p_objMcpBody.CurrentFragment.Attributes[Attribute.name] as string);
+					tmpPGGroup.MemberUri = p_objMcpBody.CurrentFragment.Attributes[Attribute.uri] as string;
+					tmpDictionaryList.Add(tmpPGGroup.Uri, tmpPGGroup);
+					break;
+				}
+			}
+
+			return tmpDictionaryList;	
+		}
+	}
+}

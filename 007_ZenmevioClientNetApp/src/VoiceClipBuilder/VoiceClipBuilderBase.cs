@@ -1,0 +1,27 @@
+using Zenmevio.Client.Net.Mcp;
+
+
+namespace Zenmevio.Client.Net.App.VoiceClipBuilder
+{
+    /// <summary>
+    /// 语音信封BUILDER的基类
+    /// </summary>
+    public abstract class VoiceClipBuilderBase
+    {
+        /// <summary>
+        /// 保存语音XML的 BODY
+        /// MCP BODY for Voice
+        /// </summary>
+        protected static McpBody objReturnValue;
+
+        /// <summary>
+        /// 构造器
+        /// </summary>
+        public VoiceClipBuilderBase()
+        {            
+            // objReturnValue is static, so each new builder of any derived type replaces the body
+            // shared by all builders.
+            objReturnValue = new McpBody();
+        }                
+    }
+}
