@@ -785,20 +785,20 @@ namespace Zenmevio.Client.Mobile.Controls.OutputPanel
         {
             MyRect mrect0 = new MyRect(ClientRectangle);
 
-            MyRect mrect1, mrect2;
+            MyRect mrect1 = default(MyRect), mrect2 = default(MyRect);
             MyRect mrect3, mrect4;
             if (Width > Height)
             {
                 // Landscape: the logo takes the left two fifths and the text the rest, the same
                 // three-fifths split used for the bar.
-                mrect0.SplitH(mrect0.Width * 2 / 5, out mrect1, out mrect2);
+                mrect0.SplitH(mrect0.Width * 2 / 5, ref mrect1, ref mrect2);
 
                 mrect3 = mrect2.TopRect(helper.Scale(20)).MoveDown(helper.Scale(20));
                 mrect4 = new MyRect(m_ProgressBar.Bounds).MoveUp(helper.Scale(30));
             }
             else
             {
-                mrect0.SplitV(out mrect1, out mrect2);
+                mrect0.SplitV(ref mrect1, ref mrect2);
 
                 mrect1 = mrect1.MoveDown(helper.Scale(10));
 

@@ -28,6 +28,8 @@ namespace Zenmevio.Client.Mobile.Utility
             set { _IsEngineerMode = value; }
         }
         public string SmartphoneAdapter = string.Empty;
+        public int connguidsleeptime = 1000;
+        public int connguidwaittime = 30;
 		private bool _mode	= true;
         private bool _IsEngineerMode = false;
 

@@ -51,6 +51,67 @@ namespace Zenmevio.Client.Mobile.Utility
         private ArrayList imagerect;
         public string SelectedEmotion;
 
+        /// <summary>
+        /// 按窗体大小排列 ToolsUtility.alEmotion 中的全部表情
+        /// </summary>
+        public void Init(int iStatusBarHeight, SelectExpressionFrm ownerForm)
+        {
+            StatusBarHeight = iStatusBarHeight;
+            OwnerForm = ownerForm;
+            iImageWidth = fg.helper.Scale(18);
+            iImageSpace = fg.helper.Scale(3);
+            iRectWidth = iImageWidth + 2 * iImageSpace;
+            this.Location = new Point(0, 0);
+            this.Size = new Size(ownerForm.ClientRectangle.Width, ownerForm.ClientRectangle.Height - StatusBarHeight);
+
+            vscroll = new VScrollBar();
+            vscroll.Parent = this;
+            vscroll.Bounds = new Rectangle(this.Width - vscroll.Width, 0, vscroll.Width, this.Height);
+            vscroll.ValueChanged += new EventHandler(vscroll_ValueChanged);
+
+            iCount = ToolsUtility.alEmotion == null ? 0 : ToolsUtility.alEmotion.Count;
+            iColsCount = Math.Max(1, (this.Width - vscroll.Width) / iRectWidth);
+            iRowsCount = (iCount + iColsCount - 1) / iColsCount;
+            MaxXY = new Point(iCount - (iRowsCount - 1) * iColsCount, iRowsCount - 1);
+            vscroll.Minimum = 0;
+            vscroll.Maximum = Math.Max(0, iRowsCount * iRectWidth - this.Height);
+
+            sExpression = new string[iRowsCount, iColsCount];
+            imagekeys = new ArrayList(iCount);
+            imagerect = new ArrayList(iCount);
+            for (int i = 0; i < iCount; i++)
+            {
+                // 每个表情取第一种写法; 图片键为其在 alEmotion 中从 1 开始的两位序号
+                sExpression[i / iColsCount, i % iColsCount] = ToolsUtility.alEmotion[i].ToString().Split('\0')[0];
+                imagekeys.Add((i + 1).ToString("00"));
+            }
+            iStartY = 0;
+            iCurrentY = 0;
+            SelectXY = new Point(0, 0);
+        }
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            Graphics g = e.Graphics;
+            g.Clear(Color.White);
+            imagerect.Clear();
+            for (int i = 0; i < iCount; i++)
+            {
+                Rectangle r = new Rectangle((i % iColsCount) * iRectWidth, iStartY + (i / iColsCount) * iRectWidth, iRectWidth, iRectWidth);
+                imagerect.Add(r);
+                Image img = ToolsUtility.GetResourceImage(imagekeys[i].ToString());
+                if (img != null)
+                    g.DrawImage(img, new Rectangle(r.X + iImageSpace, r.Y + iImageSpace, iImageWidth, iImageWidth), new Rectangle(0, 0, img.Width, img.Height), GraphicsUnit.Pixel);
+            }
+            if (SelectXY.Y < iRowsCount && SelectXY.X < iColsCount && sExpression[SelectXY.Y, SelectXY.X] != null)
+            {
+                using (Pen pen = new Pen(Color.Blue))
+                    g.DrawRectangle(pen, SelectXY.X * iRectWidth, iStartY + SelectXY.Y * iRectWidth, iRectWidth - 1, iRectWidth - 1);
+                SelectedEmotion = sExpression[SelectXY.Y, SelectXY.X];
+                OwnerForm.lblStatus.Text = SelectedEmotion;
+            }
+        }
+
         #region 滚动条事件
 
         private void vscroll_ValueChanged(object sender, EventArgs e)

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using FetionApiCSharpWrap;
 using System.Windows.Forms;
 using Zenmevio.Client.Mobile.Utility.ZenmevioUtil;
 

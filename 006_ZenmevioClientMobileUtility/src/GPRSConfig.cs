@@ -4,7 +4,6 @@ using System.Xml;
 using System.IO;
 using System.Collections;
 using Microsoft.Win32;
-using Microsoft.WindowsMobile.Configuration;
 
 namespace Zenmevio.Client.Mobile.Utility
 {

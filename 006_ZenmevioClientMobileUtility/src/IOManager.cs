@@ -5,7 +5,6 @@ using System.Text;
 using System.Collections;
 using System.Threading;
 using System.Drawing;
-using FetionApiCSharpWrap;
 
 namespace Zenmevio.Client.Mobile.Utility
 {

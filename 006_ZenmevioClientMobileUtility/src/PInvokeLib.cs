@@ -24,6 +24,10 @@ namespace Zenmevio.Client.Mobile.Utility
 		private const int LPTR = (LMEM_ZEROINIT | 0);	// Combines LMEM_FIXED and LMEM_ZEROINIT
 		private const int MaxPath = 260;
 		private const int SH_CURPROC = 2; //Current process
+		public class CSIDL
+		{
+			public const int CSIDL_PERSONAL = 0x0005;
+		}
 
 		private const int SYS_HANDLE_BASE = 64;        /* first fixed handle value */
 		private const int INVALID_HANDLE_VALUE = -1;

@@ -8,15 +8,10 @@ using System.Text.RegularExpressions;
 using System.Collections;
 using System.Resources;
 using System.Text;
-using fx.Xml;
 using Microsoft.Win32;
-using PIMDataTranslation;
 
 using Zenmevio.Client.Mobile.Api.Other;
-using Zenmevio.Client.Mobile.Api.Sms;
-using Zenmevio.Client.Mobile.Utility.Resources;
 using Zenmevio.Client.Mobile.Utility.StringTable;
-using fetion.libs.util.prjConfig;
 #endregion
 
 namespace Zenmevio.Client.Mobile.Utility
@@ -26,6 +21,7 @@ namespace Zenmevio.Client.Mobile.Utility
     /// </summary>
     public class ToolsUtility
     {
+        static ToolsUtility() { SetRM(); }
         #region Variable Declaration
 
         public static Microsoft.WindowsCE.Forms.InputPanel ipanel;
@@ -117,6 +113,10 @@ namespace Zenmevio.Client.Mobile.Utility
         public static ArrayList alEmotion;
         public static ArrayList _HoldonMessage = new ArrayList(10);
         public static Zenmevio.Client.Mobile.Utility.FolderBrowser.FolderBrowser FolderBrowser;
+        /// <summary>
+        /// 程序集所在的安装路径
+        /// </summary>
+        public static string ApplicationPath2 = System.IO.Path.GetDirectoryName(new System.Uri(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath) + "\\";
         public static IOManager ioManager = new IOManager();
         /// <summary>
         /// 省份列表
@@ -351,10 +351,6 @@ namespace Zenmevio.Client.Mobile.Utility
         #endregion
 
         #region 客户端DataDir路径管理
-        /// <summary>
-        /// 程序集所在的安装路径
-        /// </summary>
-        public static string ApplicationPath2 = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetCallingAssembly().GetName().CodeBase) + "\\";
 
         private static string sCabFilePath;
         public static string m_sCabFilePath
@@ -1504,7 +1500,7 @@ namespace Zenmevio.Client.Mobile.Utility
                          , 53689, 54481};
             // Depends on the device default code page. A code page that does not encode the
             // character as two bytes changes the result.
-            byte[] zw = System.Text.Encoding.Default.GetBytes(cn);
+            byte[] zw = System.Text.Encoding.GetEncoding(936).GetBytes(cn);
             if (zw.Length > 1)
             {
                 int i = zw[0];

@@ -65,7 +65,9 @@ namespace Zenmevio.Client.Mobile.Utility
         Accept,
 
         //明确拒绝
-        Decline
+        Decline,
+        UnDefine = Unknown,
+        UNKNOWN = Unknown
     }
 
     /// <summary>
@@ -260,7 +262,8 @@ namespace Zenmevio.Client.Mobile.Utility
     public enum GprsLogChannel
     {
         tcp = 0,
-        http = 1
+        http = 1,
+        EventManager = 2
     }
 
     //在线状态
@@ -274,7 +277,10 @@ namespace Zenmevio.Client.Mobile.Utility
         Busy = 600,
         Away = 100,
         OffLine = 0,
-        UnKnown = -1
+        UnKnown = -1,
+        OnLine = Online,
+        Offline = OffLine,
+        UnDefine = UnKnown
     }
 
     //列表模式
@@ -510,6 +516,11 @@ namespace Zenmevio.Client.Mobile.Utility
         Test = 0,
         Process = 1,
         MetaData = 2
+    }
+
+    public enum ErrorResult
+    {
+        ERROR_SUCCESS = 0
     }
 
     /// <summary>

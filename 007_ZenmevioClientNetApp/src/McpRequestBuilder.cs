@@ -9,7 +9,6 @@ using Zenmevio.Client.Mobile.Utility.StringTable;
 using System.IO;
 using System.Xml;
 using System.Xml.XPath;
-using Zenmevio.Client.Mobile.Utility.Log;
 using Microsoft.VisualBasic;
 
 namespace Zenmevio.Client.Net.App 

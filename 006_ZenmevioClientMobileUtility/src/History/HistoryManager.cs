@@ -80,7 +80,7 @@ namespace Zenmevio.Client.Mobile.Utility.History
                         // Assigning inside CheckUpHistoryData changes only its local copy, so
                         // historyData here is still whatever line 0 created.
                         CheckUpHistoryData(historyData);
-                        GetDate(line, historyData);
+                        GetTime(line, historyData);
                     }
                     else if (index == 2)
                         historyData._MessageType = GetMessageType(line);
@@ -128,6 +128,17 @@ namespace Zenmevio.Client.Mobile.Utility.History
             else
                 return HistoryMessageType.Sysmtem;
         }
+        static void GetDate(string input, HistoryData hd)
+        {
+            try
+            {
+                hd._SentTime = DateTime.Parse(input).Date;
+            }
+            catch
+            {
+
+            }
+        }
         static void GetTime(string input, HistoryData hd)
         {
             string Tstr = input;
@@ -136,9 +147,9 @@ namespace Zenmevio.Client.Mobile.Utility.History
             {
                 if (t.Length >= 3)
                 {
-                    hd._SentTime.AddHours(int.Parse(t[0]));
-                    hd._SentTime.AddMinutes(int.Parse(t[1]));
-                    hd._SentTime.AddSeconds(int.Parse(t[2]));
+                    hd._SentTime = hd._SentTime.AddHours(int.Parse(t[0]));
+                    hd._SentTime = hd._SentTime.AddMinutes(int.Parse(t[1]));
+                    hd._SentTime = hd._SentTime.AddSeconds(int.Parse(t[2]));
                 }
                 else
                 {
@@ -161,12 +172,9 @@ namespace Zenmevio.Client.Mobile.Utility.History
         {
             if (recordHistoryData == null || recordHistoryData.Count == 0 || Sid == null || Sid == "")
                 return;
-            bool fileExists = false;
-            if (File.Exists(GetFileName(Sid)))
-                fileExists = true;
-            // Whether the file exists decides if a leading line break is needed to close the
-            // previous record before the new one.
-            string getString = GetHistoryString(recordHistoryData, indexCount, fileExists);
+            // Every append already ends with the empty line that closes its last record, so the
+            // first new record needs no leading line break.
+            string getString = GetHistoryString(recordHistoryData, indexCount, false);
             // The append is queued on the thread pool and returns at once; a read right after may
             // not see it.
             ToolsUtility.ioManager.AppendInfoToFile(GetFileName(Sid), Encoding.UTF8.GetBytes(getString));

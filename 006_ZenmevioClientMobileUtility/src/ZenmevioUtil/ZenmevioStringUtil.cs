@@ -1,5 +1,4 @@
 using System;
-using FetionApiCSharpWrap;
 
 namespace Zenmevio.Client.Mobile.Utility.ZenmevioUtil{
     /// <summary>

@@ -6,6 +6,7 @@ namespace Zenmevio.Client.Mobile.Poom
     using Zenmevio.Client.Mobile.Api.Poom;
     using Zenmevio.Client.Mobile.Utility.ZenmevioUtil;
     using Zenmevio.Client.Mobile.Utility;
+    using StringTable = Zenmevio.Client.Mobile.Utility.StringTable;
 
     /// <summary>
     /// Lazy singleton that opens POOM on first use. Not thread-safe, and the result of Open is
