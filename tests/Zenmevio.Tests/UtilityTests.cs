@@ -44,10 +44,13 @@ namespace Zenmevio.Tests
             saved.Extend_Status = "meeting";
             saved._StatuType = StatusType.Busy;
             saved._groupType = GroupType.Statu;
+            string file = Path.Combine(ToolsUtility.ApplicationPath, "CacheFile\\Configure.xml");
+            File.Delete(file);
             ToolsUtility.ioManager.SaveConfigure(saved);
+            Assert.True(TestEnv.Until(() => File.Exists(file) && new FileInfo(file).Length > 0));
 
-            Configure loaded = null;
-            Assert.True(TestEnv.Until(() => (loaded = ToolsUtility.ioManager.LoadConfigure()).Extend_Status == "meeting"));
+            Configure loaded = ToolsUtility.ioManager.LoadConfigure();
+            Assert.Equal("meeting", loaded.Extend_Status);
             Assert.True(loaded.MsgShake);
             Assert.Equal(StatusType.Busy, loaded._StatuType);
             Assert.Equal(GroupType.Statu, loaded._groupType);
