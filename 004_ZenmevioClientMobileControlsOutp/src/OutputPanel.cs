@@ -6,6 +6,7 @@ using System.Drawing.Imaging;
 using System.Windows.Forms;
 using System.Text.RegularExpressions;
 using Zenmevio.Client.Mobile.Utility;
+using StringTable = Zenmevio.Client.Mobile.Utility.StringTable;
 using fg;
 
 using System.IO ;

@@ -379,7 +379,8 @@ namespace Zenmevio.Client.Mobile.Controls.OutputPanel
 		CellPhone,
 		Emotion,
         ShareContentUrl,
-        LinkButton//自定义的可以连接进行操作的
+        LinkButton,//自定义的可以连接进行操作的
+        Text = Normal
 
 	}
 

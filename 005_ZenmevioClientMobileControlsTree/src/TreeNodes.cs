@@ -77,7 +77,7 @@ namespace Zenmevio.Client.Mobile.Controls.TreeViewEx
             if (contact.IsRing)
             {
                 rcRing = rcText.RightRect(m_nDeviceImageWidth);
-                rcText.ShrinkRight(m_nDeviceImageWidth);
+                rcText = rcText.ShrinkRight(m_nDeviceImageWidth);
             }
 
             mg.DrawImageAlign(contact.GetDeviceImage,
@@ -154,7 +154,7 @@ namespace Zenmevio.Client.Mobile.Controls.TreeViewEx
             if (contact.IsRing)
             {
                 rcRing = rcImpraseOrStatus.RightRect(m_nDeviceImageWidth);
-                rcImpraseOrStatus.ShrinkRight(m_nDeviceImageWidth);
+                rcImpraseOrStatus = rcImpraseOrStatus.ShrinkRight(m_nDeviceImageWidth);
             }
 
             // The portrait is a 32x32 square centred in the 40-wide column.

@@ -94,7 +94,12 @@ namespace Zenmevio.Client.Mobile.Utility
         /// </summary>
         UnAvailable = 9,
         //另存为
-        Save = 10
+        Save = 10,
+        Pending = Precessing,
+        Received = Completed,
+        BeforeSending = Precessing,
+        //拒绝接收
+        Rejected = 11
         
 
     }

@@ -24,7 +24,7 @@ namespace Zenmevio.Client.Mobile.Utility
         static ToolsUtility() { SetRM(); }
         #region Variable Declaration
 
-        public static Microsoft.WindowsCE.Forms.InputPanel ipanel;
+        public static Microsoft.WindowsCE.Forms.InputPanel ipanel = new Microsoft.WindowsCE.Forms.InputPanel();
         /// <summary>
         /// 用户信息修改最大文件尺寸(50k)
         /// </summary>

@@ -67,7 +67,13 @@ namespace Zenmevio.Client.Mobile.Utility
         //明确拒绝
         Decline,
         UnDefine = Unknown,
-        UNKNOWN = Unknown
+        UNKNOWN = Unknown,
+        WaitAccept = Unknown,
+        Unkown = Unknown,
+        Reject = Decline,
+        NotAccept = Decline,
+        //曾经隐身
+        UsedToHidden = 3
     }
 
     /// <summary>
@@ -280,7 +286,8 @@ namespace Zenmevio.Client.Mobile.Utility
         UnKnown = -1,
         OnLine = Online,
         Offline = OffLine,
-        UnDefine = UnKnown
+        UnDefine = UnKnown,
+        UnAvaiable = -2
     }
 
     //列表模式
@@ -291,7 +298,8 @@ namespace Zenmevio.Client.Mobile.Utility
         /// </summary>
         Statu = 1,
         Contacts = 2,
-        Device = 3
+        Device = 3,
+        Fetion = Contacts
     }
 
     //好友类型
@@ -310,7 +318,11 @@ namespace Zenmevio.Client.Mobile.Utility
         AddressListGroup = 8,
         AddressListUser = 9,
         UnGrouping = 10,
-        NormalGroup_DeleMember = 11
+        NormalGroup_DeleMember = 11,
+        group = ChatGroup,
+        blacklist = Block,
+        AlreadyBeDeleted = 12,
+        Separator = 13
     }
 
     //消息类型
@@ -321,7 +333,12 @@ namespace Zenmevio.Client.Mobile.Utility
         Transfer = 2,
         Download = 3,
         VoiceClip = 4,
-        DownloadVoiceClip = 5
+        DownloadVoiceClip = 5,
+        SendFile = Transfer,
+        ReceiveFile = Download,
+        SendVoiceClip = VoiceClip,
+        ReceiveVoiceClip = DownloadVoiceClip,
+        MessageBroadcast = System
     }
 
     //头像尺寸

@@ -125,8 +125,9 @@ namespace Zenmevio.Client.Mobile.Utility.FolderBrowser
 			string currentPath = "\\";
 			// Children always come from SelectPath, not from the node passed in, so SelectPath
 			// must match that node before the call.
+			// The root is the platform's own: "\" on the device, "/" under Mono on Linux.
 			if (this.SelectPath == "")
-				currentPath = @"\";
+				currentPath = Path.DirectorySeparatorChar.ToString();
 			else
 				currentPath = this.SelectPath;
 
@@ -140,9 +141,9 @@ namespace Zenmevio.Client.Mobile.Utility.FolderBrowser
 			foreach(string s in dirs)
 			{
 				TreeNode aNode = new TreeNode();
-				// Keeps only the part after the last backslash, so "\Windows\Start Menu" becomes
-				// "Start Menu".
-				aNode.Text = s.Substring(s.LastIndexOf(@"\")+1,s.Length-s.LastIndexOf(@"\")-1);
+				// Keeps only the last part of the path (the platform's separator), so
+				// "\Windows\Start Menu" becomes "Start Menu".
+				aNode.Text = Path.GetFileName(s);
 				aNode.ImageIndex=1;
 				aNode.SelectedImageIndex = 2;
 				aNode.Tag="0";
@@ -154,7 +155,7 @@ namespace Zenmevio.Client.Mobile.Utility.FolderBrowser
 			{
 				//判断是否符合要求
 				TreeNode aNode = new TreeNode();
-				aNode.Text = s.Substring(s.LastIndexOf(@"\")+1,s.Length-s.LastIndexOf(@"\")-1);
+				aNode.Text = Path.GetFileName(s);
 				aNode.Tag = "1";
 				aNode.ImageIndex=4;
 				aNode.SelectedImageIndex = 3;

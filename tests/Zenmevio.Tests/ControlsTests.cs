@@ -1,0 +1,271 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+using Zenmevio.Client.Mobile.Controls.ListBoxEx;
+using Zenmevio.Client.Mobile.Controls.OutputPanel;
+using Zenmevio.Client.Mobile.Controls.TreeViewEx;
+using Zenmevio.Client.Mobile.Utility;
+using FolderBrowserForm = Zenmevio.Client.Mobile.Utility.FolderBrowser.FolderBrowser;
+
+namespace Zenmevio.Tests
+{
+    /// <summary>The controls on a shown form under Xvfb, driven through the calls the client makes.</summary>
+    public class ControlsTests
+    {
+        public ControlsTests()
+        {
+            // The client loads the user's settings at start; the tree's rows read them.
+            if (ToolsUtility._Configure == null)
+                ToolsUtility._Configure = ToolsUtility.ioManager.DefaultConfigure();
+        }
+
+        class KeyCheckListBox : CheckListBox
+        {
+            public void Key(Keys key) { OnKeyDown(new KeyEventArgs(key)); }
+        }
+
+        class KeyVoiceInviter : VoiceInviter
+        {
+            public void Key(Keys key) { OnKeyDown(new KeyEventArgs(key)); }
+        }
+
+        static Form Show(Control control, int width, int height)
+        {
+            var form = new Form { ClientSize = new Size(width, height) };
+            control.Size = form.ClientSize;
+            form.Controls.Add(control);
+            form.Show();
+            control.Refresh();
+            return form;
+        }
+
+        static TreeNodeEx Group(TreeViewEx tree, string name, params string[] buddies)
+        {
+            var group = new BuddyGroupTreeNodeEx(tree) { Contact = new BuddyGroupContact { _nickName = name } };
+            foreach (string buddy in buddies)
+                group.TreeNodes.Add(new BuddyContactTreeNodeEx { Owner = tree, Contact = new BuddyContact { _nickName = buddy, _relation_status = RelationStatus.Accept } });
+            group.IsExpand = true;
+            tree.TreeNodes.Add(group);
+            return group;
+        }
+
+        [Fact]
+        public void TreeViewEx_EnterCollapsesGroupAndSelectsBuddy()
+        {
+            var tree = new TreeViewEx();
+            TreeNodeEx friends = Group(tree, "Friends", "Li Lei", "Han Meimei");
+            Group(tree, "Family", "Mum");
+            using (Show(tree, 200, 300))
+            {
+                Assert.Equal(5, tree.FullVisibleTreeNodes.Count);
+
+                tree.SelectedIndex = tree.FullVisibleTreeNodes.IndexOf(friends);
+                tree.TreeViewKeyDown(new KeyEventArgs(Keys.Enter));
+                tree.Refresh();
+                Assert.False(friends.IsExpand);
+                Assert.Equal(3, tree.FullVisibleTreeNodes.Count);
+                Assert.DoesNotContain(friends.TreeNodes[0], tree.FullVisibleTreeNodes.Cast<TreeNodeEx>());
+
+                object selected = null;
+                tree.AfterSelect += (s, e) => selected = s;
+                TreeNodeEx mum = tree.FullVisibleTreeNodes.Cast<TreeNodeEx>().Single(n => n.Contact._nickName == "Mum");
+                tree.SelectedIndex = tree.FullVisibleTreeNodes.IndexOf(mum);
+                tree.TreeViewKeyDown(new KeyEventArgs(Keys.Enter));
+                Assert.Same(mum, selected);
+                Assert.Equal(1, mum.TreeLevel);
+            }
+        }
+
+        [Fact]
+        public void TreeViewEx_FilterLeavesMatchingBuddies()
+        {
+            var tree = new TreeViewEx();
+            Group(tree, "Friends", "Li Lei", "Han Meimei");
+            Group(tree, "Family", "Mum");
+            using (Show(tree, 200, 300))
+            {
+                tree.Controls.OfType<TextBox>().Single().Text = "li";
+
+                TreeNodeEx match = Assert.Single(tree.FullVisibleTreeNodes.Cast<TreeNodeEx>());
+                Assert.Equal("Li Lei", match.Contact._nickName);
+                Assert.True(tree.IsSearching);
+            }
+        }
+
+        [Fact]
+        public void OutputPanel_AddMessageSplitsPiecesAndEnterClicksItem()
+        {
+            var output = new OutputPanel();
+            using (Show(output, 300, 200))
+            {
+                output.AddMessage("Li", "Hi :) call 13812345678 or see http://www.example.com/a", "10:30", MessageType.User);
+
+                MessageItems message = output.SelectItems;
+                MessageItem[] pieces = message.msgitems.Cast<MessageItem>().ToArray();
+                Assert.Equal(new[] { MessageItemType.Text, MessageItemType.Emotion, MessageItemType.Text, MessageItemType.CellPhone, MessageItemType.Text, MessageItemType.Url },
+                    pieces.Select(p => p.Type).ToArray());
+                Assert.Equal("01", pieces[1].Text);
+                Assert.Equal("13812345678", pieces[3].Text);
+                Assert.Equal("http://www.example.com/a", pieces[5].Text);
+                // The text starts on the user tip's row and goes on from left to right.
+                Assert.Equal(0, pieces[0].Bounds[0].Y);
+                Assert.True(pieces[1].Location.X > pieces[0].Bounds[0].X);
+
+                object clicked = null;
+                output.ItemClick += (s, e) => clicked = s;
+                output.tbInput_KeyDown(null, new KeyEventArgs(Keys.Enter));
+                Assert.Same(message, clicked);
+            }
+        }
+
+        [Fact]
+        public void CheckListBox_EnterTogglesSelectedItem()
+        {
+            var list = new KeyCheckListBox();
+            list.CheckListItems.Add(new CheckListItem("Li Lei"));
+            list.CheckListItems.Add(new CheckListItem("Mum"));
+            using (Show(list, 150, 60))
+            {
+                object changed = null;
+                list.CheckedChanged += (s, e) => changed = s;
+                list.Key(Keys.Down);
+                list.Key(Keys.Enter);
+
+                Assert.Equal(1, list.SelectedIndex);
+                Assert.False(list.CheckListItems[1].Checked);
+                Assert.True(list.CheckListItems[0].Checked);
+                Assert.Equal(false, changed);
+            }
+        }
+
+        [Fact]
+        public void VoiceInviter_DigitsPickOptionsWithOptionOneHeldOnce()
+        {
+            var inviter = new KeyVoiceInviter();
+            inviter.ListItems.Add(new ListItem("Li Lei"));
+            inviter.ListItems.Add(new ListItem("Mum"));
+            using (Show(inviter, 150, 200))
+            {
+                inviter.Key(Keys.D1);
+                inviter.SelectedIndex = 1;
+                inviter.Key(Keys.D1);
+                Assert.Equal(0, inviter.ListItems[0].SelectedOptionIndex);
+                Assert.Equal(1, inviter.ListItems[1].SelectedOptionIndex);
+
+                inviter.Key(Keys.D3);
+                inviter.SelectedIndex = 0;
+                inviter.Key(Keys.D2);
+                Assert.Equal(2, inviter.ListItems[0].SelectedOptionIndex);
+                Assert.Equal(3, inviter.ListItems[1].SelectedOptionIndex);
+            }
+        }
+
+        [Fact]
+        public void SelectExpressionFrm_ReturnsPickedEmoticon()
+        {
+            new OutputPanel().Dispose();   // fills ToolsUtility.alEmotion, as the chat window does
+            using (var frm = new SelectExpressionFrm())
+            {
+                frm.Show();
+                EmotionContainer grid = frm.Controls.OfType<EmotionContainer>().Single();
+                MethodInfo onKeyDown = typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance);
+                foreach (Keys key in new[] { Keys.Right, Keys.Right, Keys.Enter })
+                    onKeyDown.Invoke(grid, new object[] { new KeyEventArgs(key) });
+                grid.Refresh();
+
+                Assert.Equal(";)", frm.SelectedEmotion);
+                Assert.Equal(DialogResult.OK, frm.DialogResult);
+            }
+        }
+
+        [Fact]
+        public void FolderBrowser_ListsSubfolders()
+        {
+            if (ToolsUtility._systemConfig == null)
+                ToolsUtility._systemConfig = new SystemConfig { Parameters = new parameters { forbidden_share_content_type = "exe" } };
+            string dir = Path.Combine(Path.GetTempPath(), "fb" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(dir, "b"));
+            Directory.CreateDirectory(Path.Combine(dir, "a"));
+            try
+            {
+                using (var browser = new FolderBrowserForm())
+                {
+                    browser.SelectPath = dir;
+                    browser.InitTreeView();
+                    TreeNode root = browser.Controls.OfType<TreeView>().Single().Nodes[0];
+                    Assert.Equal(new[] { "a", "b" }, root.Nodes.Cast<TreeNode>().Select(n => n.Text));
+                }
+            }
+            finally { Directory.Delete(dir, true); }
+        }
+
+        [Fact]
+        public void LineEx_DrawsBottomLine()
+        {
+            var line = new LineEx { LocationX = 5, LocationY = 10, BackColor = Color.White };
+            using (var form = Show(line, 100, 60))
+            using (var bmp = new Bitmap(line.Width, line.Height))
+            {
+                line.DrawToBitmap(bmp, new Rectangle(0, 0, bmp.Width, bmp.Height));
+                Assert.Equal(new Point(5, 10), line.Location);
+                Assert.Equal(SystemColors.Control.ToArgb(), bmp.GetPixel(20, 40).ToArgb());
+                Assert.Equal(Color.White.ToArgb(), bmp.GetPixel(20, 20).ToArgb());
+            }
+        }
+
+        // Layout rules the key handling rests on.
+
+        [Fact]
+        public void Scrolling_KeepsSelectedRowInView()
+        {
+            var tree = new TreeViewEx();
+            Group(tree, "Friends", Enumerable.Range(1, 10).Select(i => "Buddy " + i).ToArray());
+            using (Show(tree, 200, 100))
+            {
+                for (int i = 0; i < 8; i++)
+                {
+                    tree.TreeViewKeyDown(new KeyEventArgs(Keys.Down));
+                    tree.Refresh();
+                    Rectangle row = tree.SelectedNode.Bounds;
+                    Assert.True(row.Top >= tree.iTextHeight && row.Bottom <= tree.ClientSize.Height, "row " + row);
+                }
+            }
+
+            var list = new KeyCheckListBox();
+            for (int i = 0; i < 10; i++)
+                list.CheckListItems.Add(new CheckListItem("Buddy " + i));
+            using (Show(list, 150, 40))
+            {
+                for (int i = 0; i < 8; i++)
+                {
+                    list.Key(Keys.Down);
+                    Rectangle row = list.CheckListItems[list.SelectedIndex].Bounds;
+                    Assert.True(row.Top >= 0 && row.Bottom <= list.ClientSize.Height, "row " + row);
+                }
+            }
+        }
+
+        [Fact]
+        public void OutputPanel_NewestMessageShownWholeOthersOneRow()
+        {
+            var output = new OutputPanel();
+            using (Show(output, 200, 150))
+            {
+                string longText = string.Join(" ", Enumerable.Repeat("words", 20));
+                for (int i = 0; i < 5; i++)
+                    output.AddMessage("Li", longText, "10:3" + i, MessageType.User);
+                output.Refresh();
+
+                MessageItems newest = output.SelectItems, first = output.GetByID(-1);
+                Assert.Equal(newest.Height, newest.Bounds.Height);
+                Assert.True(newest.Bounds.Bottom <= output.ClientSize.Height - output.ButtonHeight, "newest " + newest.Bounds);
+                Assert.True(first.Bounds.Height < first.Height);
+                Assert.Equal(4 * first.Bounds.Height, newest.Bounds.Top - first.Bounds.Top);
+            }
+        }
+    }
+}
