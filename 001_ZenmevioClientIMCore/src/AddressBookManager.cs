@@ -75,7 +75,7 @@ namespace Zenmevio.Client.IMCore
 			if(_addressBookConfig == null)
 			{
 				//没有获取到Config,先获取Config再执行其他操作
-				_OnceEventType = HttpEventType.SetAddressBook;
+				_OnceEventType = HttpEventType.SetAddressBookInfo;
 				this.GetAddressBookConfig();
 			}
 			else
@@ -104,7 +104,7 @@ namespace Zenmevio.Client.IMCore
 			if(_addressBookConfig == null)
 			{
 				//没有获取到Config,先获取Config再执行其他操作
-				_OnceEventType = HttpEventType.GetAddressBook;
+				_OnceEventType = HttpEventType.GetAddressBookInfo;
 				this.GetAddressBookConfig();
 			}
 			else
@@ -130,12 +130,12 @@ namespace Zenmevio.Client.IMCore
 				if(this._bIsStop)
 				{
 					//user terminated upload progress
-					if(_OnceEventType == HttpEventType.GetAddressBook)
+					if(_OnceEventType == HttpEventType.GetAddressBookInfo)
 					{
 						AddressBookArgs stopAddressBookArgs = new AddressBookArgs(AddressBookStatus.Terminate, "用户取消操作");
 						h(null,stopAddressBookArgs);
 					}
-					else if(_OnceEventType == HttpEventType.SetAddressBook)
+					else if(_OnceEventType == HttpEventType.SetAddressBookInfo)
 					{
 						AddressBookArgs stopAddressBookArgs = new AddressBookArgs(AddressBookStatus.Terminate, "用户取消操作");
 						f(null,stopAddressBookArgs);
@@ -144,13 +144,13 @@ namespace Zenmevio.Client.IMCore
 				else
 				{
 					//execute next operation since Address Book Config has been retrieved
-					if(_OnceEventType == HttpEventType.GetAddressBook)
+					if(_OnceEventType == HttpEventType.GetAddressBookInfo)
 					{
 						//get Addresss Book
 						_objHttpManager.GetAddressBookRequest(1, _nContactsCount, sOSVersion);
 	
 					}
-					else if(_OnceEventType == HttpEventType.SetAddressBook)
+					else if(_OnceEventType == HttpEventType.SetAddressBookInfo)
 					{
 						//set Addresss Book
 						this.UploadAddressBook(0,_nContactsCount);
@@ -160,13 +160,13 @@ namespace Zenmevio.Client.IMCore
 			}
 			else
 			{
-				if(_OnceEventType == HttpEventType.GetAddressBook)
+				if(_OnceEventType == HttpEventType.GetAddressBookInfo)
 				{
 					//Get Config Failed.Isn't 200
 					AddressBookArgs getAddressBookArgs = new AddressBookArgs(AddressBookStatus.Error, "获取Config失败");
 					h(null,getAddressBookArgs);
 				}
-				else if(_OnceEventType == HttpEventType.SetAddressBook)
+				else if(_OnceEventType == HttpEventType.SetAddressBookInfo)
 				{
 					AddressBookArgs setAddressBookArgs = new AddressBookArgs(AddressBookStatus.Error, "获取Config失败");
 					f(null,setAddressBookArgs);
@@ -189,10 +189,10 @@ namespace Zenmevio.Client.IMCore
 			{
 				switch(senditem.type)
 				{
-					case HttpEventType.GetAddressBook:	//下载并恢复手机通讯录
+					case HttpEventType.GetAddressBookInfo:	//下载并恢复手机通讯录
 						this.OnDownLoadAddressBookResp(senditem,e);
 						break;
-					case HttpEventType.SetAddressBook:	//备份手机通讯录
+					case HttpEventType.SetAddressBookInfo:	//备份手机通讯录
 						this.OnUploadAddressBookResp(senditem,e);
 						break;
 					case HttpEventType.GetAddressBookConfig:	//响应备份或恢复的Get Config操作 

@@ -119,10 +119,10 @@ namespace Zenmevio.Client.IMCore
                     this.OnSubscribe(senditem, objResult);
                     break;
 
-                case HttpEventType.GetUpdateInfo:
-                case HttpEventType.GetHelpInfo:
-                case HttpEventType.GetFeedback:
-                case HttpEventType.GetNews:
+                case HttpEventType.GetInfoImageList:
+                case HttpEventType.GetInfoChannelList:
+                case HttpEventType.GetInfoCatalog:
+                case HttpEventType.GetInfoBody:
                     this.OnNewsInfoEvent(senditem, objResult);
                     break;
 
@@ -996,9 +996,8 @@ namespace Zenmevio.Client.IMCore
                     senditem.CallID = 1L;
                     senditem.SentCount = 0;
                     senditem.status = SendItemStatus.InQueue;
-                    // The fallback address is written to uri, while GetConfig put its address in
-                    // RequestUrl. Which one HttpApp sends to is decided by HttpApp.
-                    senditem.uri = Zenmevio.Client.Mobile.Utility.StringTable.ApplicationConst.NAV_SERVER_BAK;
+                    // The fallback address replaces RequestUrl, the address HttpApp sends to.
+                    senditem.RequestUrl = Zenmevio.Client.Mobile.Utility.StringTable.ApplicationConst.NAV_SERVER_BAK;
                     // This EnQueue omits the second argument that the first-stage retry passes, so
                     // fallback stages are queued with the default form.
                     this._httper.EnQueue(senditem);
@@ -1008,7 +1007,7 @@ namespace Zenmevio.Client.IMCore
                     senditem.SentCount = 0;
                     senditem.CallID = 2L;
                     senditem.status = SendItemStatus.InQueue;
-                    senditem.uri = Zenmevio.Client.Mobile.Utility.StringTable.ApplicationConst.NAV_SERVER_IP;
+                    senditem.RequestUrl = Zenmevio.Client.Mobile.Utility.StringTable.ApplicationConst.NAV_SERVER_IP;
                     this._httper.EnQueue(senditem);
                 }
                 else
@@ -1203,10 +1202,11 @@ namespace Zenmevio.Client.IMCore
         }
 
         /// <summary>
-        /// Requeues an existing item as it is. Its SentCount and status are not reset here.
+        /// Requeues an existing item in the status HttpApp sends. Its SentCount is not reset here.
         /// </summary>
         public void ResendEnQueue(SendItemClass objSendItem)
         {
+            objSendItem.status = SendItemStatus.InQueue;
             this._httper.EnQueue(objSendItem);
         }
 

@@ -97,7 +97,7 @@ namespace Zenmevio.Client.IMCore
                 switch (senditem.type)
                 {
                     case HttpEventType.GetInfoImageList:
-                        if (e.status == 200)
+                        if (e.status == System.Net.HttpStatusCode.OK)
                         {
                             newsinfoEventArgs = ChangeImage(e);
                             if (newsinfoEventArgs != null)
@@ -206,7 +206,7 @@ namespace Zenmevio.Client.IMCore
             {
                 // A 200 response that fails to parse carried no data, so the same request is
                 // queued again. Failed statuses are not retried.
-                if (e.status == 200)//Parse判断返回的值无数据为空
+                if (e.status == System.Net.HttpStatusCode.OK)//Parse判断返回的值无数据为空
                     _objHttpManager.ResendEnQueue(senditem);
             }
 

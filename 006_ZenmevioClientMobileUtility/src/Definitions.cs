@@ -14,7 +14,12 @@ namespace Zenmevio.Client.Mobile.Utility
         err,
         write,
         over,
-        notfound
+        notfound,
+        Terminate = cancel,
+        Error = err,
+        Progress = write,
+        Completed = over,
+        NoAddressBook = notfound
     }
 
     #endregion
@@ -32,7 +37,8 @@ namespace Zenmevio.Client.Mobile.Utility
         /// 语音剪辑通知
         /// </summary>
         voiceClip = 1,
-
+        Normal = shareContent,
+        VoiceClip = voiceClip,
     }
 
     #endregion
@@ -112,7 +118,8 @@ namespace Zenmevio.Client.Mobile.Utility
 
     #region HTTP请求部分
     /// <summary>
-    /// Identifies which HTTP request a result belongs to; numbers run from 0 to 35 with no gaps.
+    /// Identifies which HTTP request a result belongs to; numbers run from 0 to 47 with no gaps,
+    /// and a later name for a request that already has a number is an alias of it.
     /// </summary>
     public enum HttpEventType
     {
@@ -152,6 +159,35 @@ namespace Zenmevio.Client.Mobile.Utility
         DownLoadAddressBook = 33,
         DownLoadAddressBookConfig = 34,
         AppUpdate = 35,
+        DownLoadFile = DownloadFile,
+        UploadVoiceClipFile = UploadVoiceClip,
+        DownLoadVoiceClipFile = DownloadVoiceClip,
+        GetGroupPortrait = GetGroupPhoto,
+        GetPortrait = GetUserPhoto,
+        SetPortrait = SetUserPhoto,
+        DeletePortrait = DeleteUserPhoto,
+        SetPersonalInfo = SetUserInfo,
+        GetSsiCode = GetSsis,
+        GetInfoChannelList = NewsInfoCatalog,
+        GetInfoCatalog = NewsInfoTitleList,
+        GetInfoBody = NewsInfoContent,
+        GetInfoImageList = NewsInfoIcon,
+        GetAddressBookInfo = DownLoadAddressBook,
+        SetAddressBookInfo = UploadAddressBook,
+        GetAddressBookConfig = DownLoadAddressBookConfig,
+        GetAppUpdate = AppUpdate,
+        GetWGList = 36,
+        MakeCallRequest = 37,
+        ActivateEvent = 38,
+        OperateEvent = 39,
+        GetAddressBookCountEvent = 40,
+        SubscribeEvent = 41,
+        SendSmsEvent = 42,
+        SetPresenceEvent = 43,
+        SendSMSEvent = 44,
+        GetDynamicStatusEvent = 45,
+        GetUserPresenceEvent = 46,
+        GetPortraitInHomePage = 47,
     }
 
     /// <summary>
@@ -165,7 +201,15 @@ namespace Zenmevio.Client.Mobile.Utility
         UploadShareContent = 3,
         DownloadShareContent = 4,
         UploadVoiceClip = 5,
-        DownloadVoiceClip = 6
+        DownloadVoiceClip = 6,
+        ShareContentMessage = UploadShareContent,
+        File = UploadShareContent,
+        ShareContentFile = DownloadShareContent,
+        VoiceClip = UploadVoiceClip,
+        DownLoadVoiceClipFile = DownloadVoiceClip,
+        Portrait = SetPortrait,
+        Photo = GetPortrait,
+        PortraitDelete = DelPortrait
     };
     /// <summary>
     /// Lifecycle of a queued item; Forbidden means the user's current state does not allow sending.
@@ -178,6 +222,13 @@ namespace Zenmevio.Client.Mobile.Utility
         Sent = 3,
         Failed = 4,
         Forbidden = 5, //当前 用户状态不允许发送
+        Pending = Ready,
+        InQueue = Ready,
+        onhold = OnHold,
+        Waiting = OnHold,
+        Canceled = Cancel,
+        Error = Failed,
+        FileSizeTooLarge = 6,
     };
 
     #endregion

@@ -121,7 +121,11 @@ namespace Zenmevio.Client.Mobile.Utility
         jpeg = 0,
         gif = 1,
         bmp = 2,
-        png = 3
+        png = 3,
+        Jpeg = jpeg,
+        Gif = gif,
+        Bmp = bmp,
+        Png = png
     }
     //客户端大小尺寸
     public enum Size_value_type
@@ -256,14 +260,17 @@ namespace Zenmevio.Client.Mobile.Utility
     public enum GprsLogType
     {
         sent = 0,
-        receive = 1
+        receive = 1,
+        Send = sent,
+        Recv = receive
     }
 
     public enum GprsLogChannel
     {
         tcp = 0,
         http = 1,
-        EventManager = 2
+        EventManager = 2,
+        PCSCF = http
     }
 
     //在线状态
@@ -330,7 +337,11 @@ namespace Zenmevio.Client.Mobile.Utility
         small_24 = 24,
         middle_32 = 32,
         middle_64 = 64,
-        big_96 = 96
+        big_96 = 96,
+        Small = small_24,
+        SMALL = small_24,
+        big = big_96,
+        longest = big_96
     }
 
     //查找会话窗口方式

@@ -28,7 +28,7 @@ namespace Zenmevio.Client.Net.Http
         private const int _intOnHoldTimeOut = 30; //OnHold命令等待超时(秒)
         /// <summary>
         /// Timeouts in milliseconds: 20 s for normal requests, 180 s for file transfers, 40 s for
-        /// the address-book count.
+        /// sign-in and the address-book count.
         /// </summary>
         private const int _TIMEOUT = 20000;
         private const int _FILETIMEOUT = 180000;
@@ -531,12 +531,12 @@ namespace Zenmevio.Client.Net.Http
                                 objResult.sendItem = objSendItem;
                                 objSendItem.status = SendItemStatus.Sent;
                                 break;
-                            case HttpEventType.VoiceFileDownLoadEvent:
+                            case HttpEventType.DownLoadVoiceClipFile:
                                 objResult = _httpClient.GetVoiceClipFile(objSendItem.RequestUrl, "", "", _FILETIMEOUT);
 
                                 if (objResult.StatusCode == HttpStatusCode.OK)
                                 {
-                                    objSendItem.url = ToolsUtility.TempFolderPath + objSendItem.FileName;
+                                    objSendItem.url = ToolsUtility.DefaultVoiceClipPath + objSendItem.FileName;
 
                                     ToolsUtility.ioManager.WriteInfoToFile(objSendItem.url, objResult.buffer);
                                 }
@@ -550,7 +550,7 @@ namespace Zenmevio.Client.Net.Http
                                 objResult.sendItem = objSendItem;
                                 objSendItem.status = SendItemStatus.Sent;
                                 break;
-                            case HttpEventType.NormalFileDownLoadEvent:
+                            case HttpEventType.DownLoadFile:
                                 objResult = _httpClient.PostMessageWithSSIC(objSendItem.RequestUrl, "", "", _FILETIMEOUT);
 
                                 if (objResult.StatusCode == HttpStatusCode.OK)
@@ -571,7 +571,7 @@ namespace Zenmevio.Client.Net.Http
                                 objResult.sendItem = objSendItem;
                                 objSendItem.status = SendItemStatus.Sent;
                                 break;
-                            case HttpEventType.DownLoadCabEvent:
+                            case HttpEventType.GetAppUpdate:
                                 objSendItem.url = ToolsUtility.m_sCabFilePath + "FetionUpdateSetup.cab";
 
                                 objResult = _httpClient.DownLoadCabFile(objSendItem.RequestUrl, objSendItem.url, _FILETIMEOUT);
@@ -584,11 +584,13 @@ namespace Zenmevio.Client.Net.Http
                                 objResult.sendItem = objSendItem;
                                 objSendItem.status = SendItemStatus.Sent;
                                 break;
+                            case HttpEventType.GetConfig:
                             case HttpEventType.OperateEvent:
                                 objResult = _httpClient.PostMessage(objSendItem.RequestUrl, objSendItem.RequestPostData, "text/xml", _TIMEOUT);
                                 objResult.sendItem = objSendItem;
                                 objSendItem.status = SendItemStatus.Sent;
                                 break;
+                            case HttpEventType.GetSsiCode:
                             case HttpEventType.GetAddressBookCountEvent:
                                 objResult = _httpClient.GetMessage(objSendItem.RequestUrl, _SSITIMEOUT);
                                 objResult.sendItem = objSendItem;
@@ -616,7 +618,8 @@ namespace Zenmevio.Client.Net.Http
                                         if (objResult.StatusCode == HttpStatusCode.OK && objSendItem.ThumbNailCrc != null &&
                                             objSendItem.ThumbNailCrc.Trim().Length > 0)
                                         {
-                                            objSendItem.url = ToolsUtility.ioManager.SavePortrait(objSendItem.uri, objSendItem.ThumbNailCrc, objResult.buffer, objSendItem);
+                                            objSendItem.ThumbNail = new System.Drawing.Bitmap(new System.IO.MemoryStream(objResult.buffer));
+                                            objSendItem.url = ToolsUtility.ioManager.SavePortrait(objSendItem.uri, objSendItem.ThumbNailCrc, objResult.buffer, (System.Drawing.Bitmap)objSendItem.ThumbNail);
                                         }
                                     }
                                     catch
@@ -638,16 +641,20 @@ namespace Zenmevio.Client.Net.Http
                                 objResult.sendItem = objSendItem;
                                 objSendItem.status = SendItemStatus.Sent;
                                 break;
+                            case HttpEventType.SetPersonalInfo:
                             case HttpEventType.SetPresenceEvent:
                                 objResult = _httpClient.PostMessageWithSSIC(objSendItem.RequestUrl, objSendItem.RequestPostData, "text/xml", _TIMEOUT);
                                 objResult.sendItem = objSendItem;
                                 objSendItem.status = SendItemStatus.Sent;
                                 break;
+                            case HttpEventType.Subscribe:
                             case HttpEventType.SendSMSEvent:
                                 objResult = _httpClient.PostMessage(objSendItem.RequestUrl, objSendItem.RequestPostData, "application/x-www-form-urlencoded; charset=utf-8", _TIMEOUT);
                                 objResult.sendItem = objSendItem;
                                 objSendItem.status = SendItemStatus.Sent;
                                 break;
+                            case HttpEventType.GeneralGetInfo:
+                            case HttpEventType.GetGroupCategory:
                             case HttpEventType.GetDynamicStatusEvent:
                                 objResult = _httpClient.GetMessage(objSendItem.RequestUrl, _TIMEOUT);
                                 objResult.sendItem = objSendItem;
@@ -663,7 +670,7 @@ namespace Zenmevio.Client.Net.Http
                                     objSendItem.status = SendItemStatus.Sent;
                                 }
                                 break;
-                            case HttpEventType.VoiceFileUploadEvent:
+                            case HttpEventType.UploadVoiceClipFile:
                                 {
                                     HttpWebRequestHelper httpUtility = new HttpWebRequestHelper();
 
@@ -679,36 +686,37 @@ namespace Zenmevio.Client.Net.Http
                                 objSendItem.status = SendItemStatus.Sent;
                                 break;
 
+                            case HttpEventType.GetGroupPortrait:
                             case HttpEventType.GetPortraitInHomePage:
                                 objResult = _httpClient.GetPortrait(objSendItem.RequestUrl, objSendItem.uri, objSendItem.FileName, _FILETIMEOUT);
 
                                 objResult.sendItem = objSendItem;
                                 objSendItem.status = SendItemStatus.Sent;
                                 break;
-                            case HttpEventType.NightFourEvents:
-                            case HttpEventType.MonthFourEvents:
-                            case HttpEventType.StatisticsFourEvents:
-                            case HttpEventType.TipsFourEvents:
+                            case HttpEventType.GetInfoImageList:
+                            case HttpEventType.GetInfoChannelList:
+                            case HttpEventType.GetInfoCatalog:
+                            case HttpEventType.GetInfoBody:
                                 objResult = _httpClient.GetNewsInfoMessage(objSendItem.RequestUrl, _TIMEOUT);
                                 objResult.sendItem = objSendItem;
                                 objSendItem.status = SendItemStatus.Sent;
                                 break;
                             
                             // 获取通讯录配置文件
-                            case HttpEventType.GetAddressBookConfigEvent:
+                            case HttpEventType.GetAddressBookConfig:
                                 // The config request always passes "0" as its third argument.
                                 objResult = this._httpClient.GetAddressBookConfig(objSendItem.RequestUrl, objSendItem.clientVersion, "0", _TIMEOUT);
                                 objResult.sendItem = objSendItem;
                                 objSendItem.status = SendItemStatus.Sent;
                                 break;
                             // 获取通讯录
-                            case HttpEventType.GetAddressBookEvent:
+                            case HttpEventType.GetAddressBookInfo:
                                 objResult = this._httpClient.GetAddressBook(objSendItem.RequestUrl, objSendItem.clientVersion, objSendItem.nAddressBookPageNum.ToString(), objSendItem.nAddressBookPageSize.ToString(), _TIMEOUT);
                                 objResult.sendItem = objSendItem;
                                 objSendItem.status = SendItemStatus.Sent;
                                 break;
                             // 上传通讯录
-                            case HttpEventType.UploadAddressBookEvent:
+                            case HttpEventType.SetAddressBookInfo:
                                 objResult = this._httpClient.UploadAddressBook(objSendItem.RequestUrl, objSendItem.clientVersion, objSendItem.FileStream, objSendItem.url, _TIMEOUT);
                                 objResult.sendItem = objSendItem;
                                 objSendItem.status = SendItemStatus.Sent;
