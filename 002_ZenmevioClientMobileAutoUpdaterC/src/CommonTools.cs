@@ -159,7 +159,7 @@ namespace Zenmevio.Client.Mobile.AutoUpdater.Common
 
 
         #region Public Static Field
-        public static string strApplicationPath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetCallingAssembly().GetName().CodeBase) + @"\";
+        public static string strApplicationPath = System.IO.Path.GetDirectoryName(new System.Uri(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath) + @"\";
 
         #endregion
 
@@ -401,12 +401,12 @@ namespace Zenmevio.Client.Mobile.AutoUpdater.Common
 
                     string strVersion = rader.ReadToEnd();
 
-                    string[] strVersions = strVersion.Split('.');
+                    string[] strVersions = strVersion.Split('/');
 
-                    _dblMinorVersion = Double.Parse(strVersions[2]);
+                    _dblMinorVersion = Double.Parse(strVersions[0]);
                     try
                     {
-                        _dblMajorVersion = Double.Parse(String.Format("{0}.{1}", strVersions[0], strVersions[1]));
+                        _dblMajorVersion = Double.Parse(strVersions[1]);
                     }
                     catch
                     {
