@@ -912,7 +912,7 @@ namespace Zenmevio.Client.IMCore
             {
                 try
                 {
-                    McpResponseBuilder.objResponseBuilder.GetSsiCode(objResult.strResult, ref strCode, ref strResultCode, ref args.PhoneNumber, ref args.Uri, ref args.ssis_code);
+                    McpResponseBuilder.objResponseBuilder.GetSsiCode(objResult.strResult, out strCode, out strResultCode, out args.PhoneNumber, out args.Uri, out args.ssis_code);
                     // A non-numeric code makes int.Parse throw, and the catch maps that to
                     // BadGateway, which goes on to be retried.
                     args.status = (HttpStatusCode) int.Parse(strCode);

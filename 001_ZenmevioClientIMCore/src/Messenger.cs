@@ -625,7 +625,7 @@ namespace Zenmevio.Client.IMCore
                 {
                     string[] _uriList = null;
                     // _uriList is an out value from the builder and is not used further here.
-                    im.toUri = Zenmevio.Client.Net.App.McpResponseBuilder.objResponseBuilder.CreateTemporaryGroup(((McpMessage)args.response).Body,ref _uriList);
+                    im.toUri = Zenmevio.Client.Net.App.McpResponseBuilder.objResponseBuilder.CreateTemporaryGroup(((McpMessage)args.response).Body,out _uriList);
                 }
                 else
                 {

@@ -46,7 +46,9 @@ namespace Zenmevio.Client.Mobile.Utility
     {
         True = 0,
         False =1,
-        Unknow=2
+        Unknow=2,
+        TRUE = True,
+        FALSE = False
         
     }
 
@@ -107,6 +109,7 @@ namespace Zenmevio.Client.Mobile.Utility
         relay = 0,//倒换
         block = 1,//阻止
         p2p = 2,//端到端
+        GPRSPush = 3,
     }
     #endregion
 

@@ -67,7 +67,19 @@ namespace Zenmevio.Client.Mobile.Utility
         //明确拒绝
         Decline,
         UnDefine = Unknown,
-        UNKNOWN = Unknown
+        UNKNOWN = Unknown,
+        None = Unknown,
+        NONE = Unknown,
+        True = Accept,
+        ENABLED = Accept,
+        Friend = Accept,
+        WE_AGREED = Accept,
+        False = Decline,
+        DISABLED = Decline,
+        Reject = Decline,
+        Hide = Decline,
+        WE_REJETCED = Decline,
+        Forward = 3
     }
 
     /// <summary>
@@ -81,7 +93,14 @@ namespace Zenmevio.Client.Mobile.Utility
         AllDecline = 0,
         AllAccept = 1,
         NeedApply = 2,
-        Unknow = 3
+        Unknow = 3,
+        DenyAll = AllDecline,
+        NO = AllDecline,
+        PermitAll = AllAccept,
+        YES = AllAccept,
+        Agree = AllAccept,
+        Default = Unknow,
+        UNCONFIRMED = Unknow
     }
 
     /// <summary>
@@ -98,7 +117,18 @@ namespace Zenmevio.Client.Mobile.Utility
         BuddyOkOtherDecline = 3,
         NeedApply = 4,
         BuddyApplyOtherDecline = 5,
-        Unkonw = 6
+        Unkonw = 6,
+        DenyAll = AllDecline,
+        Default = Unkonw,
+        NONE = Unkonw,
+        UNKNOWN = Unkonw,
+        // Scope codes as the server sends them, "0" to "5"; they share the numbers above.
+        ALL_FRIEND = 0,
+        ALL_STRANGER = 1,
+        CN_FRIEND = 2,
+        CN_STRANGER = 3,
+        HK_TW_MAC_FRIEND = 4,
+        HK_TW_MAC_STRANGER = 5
     }
 
     /// <summary>
@@ -228,7 +258,8 @@ namespace Zenmevio.Client.Mobile.Utility
         UnKnown,
         PC,
         Mobile,
-        Wap
+        Wap,
+        common = Mobile
     }
     #endregion
 
@@ -240,7 +271,8 @@ namespace Zenmevio.Client.Mobile.Utility
         Boy = 1,
         Girl = 2,
         UnKnown = 0,
-        None = -1
+        None = -1,
+        UNKOWN = UnKnown
     }
 
     /// <summary>
@@ -256,14 +288,17 @@ namespace Zenmevio.Client.Mobile.Utility
     public enum GprsLogType
     {
         sent = 0,
-        receive = 1
+        receive = 1,
+        Send = sent,
+        Receive = receive
     }
 
     public enum GprsLogChannel
     {
         tcp = 0,
         http = 1,
-        EventManager = 2
+        EventManager = 2,
+        MainSocket = tcp
     }
 
     //在线状态
@@ -310,7 +345,19 @@ namespace Zenmevio.Client.Mobile.Utility
         AddressListGroup = 8,
         AddressListUser = 9,
         UnGrouping = 10,
-        NormalGroup_DeleMember = 11
+        NormalGroup_DeleMember = 11,
+        Buddies = Buddy,
+        Contacts = Buddy,
+        Pending_ = Buddy,
+        MobileBuddies = MobileFriend,
+        MobileContacts = MobileFriend,
+        Mobile_ = MobileFriend,
+        MegWap = MobileFriend,
+        ContactList = BuddyGroup,
+        Group_ = BuddyGroup,
+        Blacklist = Block,
+        Blocked_ = Block,
+        AllFriends = 12
     }
 
     //消息类型
@@ -469,7 +516,14 @@ namespace Zenmevio.Client.Mobile.Utility
         DeleteMember,
         MemberDestroyed,
         PresenceChanged,
-        PresenceRsp
+        PresenceRsp,
+        Failed = Unknown,
+        PGGroupPresence = PresenceChanged,
+        PGGroupMemberRemove = DeleteMember,
+        PGGroupDelete = GroupDeleted,
+        PGGroupApprove = ApproveResult,
+        PGGroupExit = MemberDestroyed,
+        PGGroupJoinInGroup = PGJoinGroup
     }
 
     public enum PGGroupValidateType
@@ -477,7 +531,15 @@ namespace Zenmevio.Client.Mobile.Utility
         Unknown,
         Allowed,
         Forbidden,
-        ApproveNeeded
+        ApproveNeeded,
+        None = Unknown,
+        AllowAnyoneToJoin = Allowed,
+        JoinGroup = Allowed,
+        AutoValidate = Allowed,
+        InviteOnly = Forbidden,
+        RequireApprovalToJoin = ApproveNeeded,
+        OwnerMemberValidate = ApproveNeeded,
+        SendApplication = ApproveNeeded
     }
 
     public enum PGGroupSubscriptionStatus
@@ -487,14 +549,24 @@ namespace Zenmevio.Client.Mobile.Utility
         Admin,
         Subscriber,
         Applicant,
-        Rejected
+        Rejected,
+        Failed = Unknown,
+        Subscription = Subscriber,
+        JoinGroupAgree = Subscriber,
+        SubscriptionApprovaling = Applicant,
+        JoinGroupReject = Rejected,
+        UnSubscription = 6,
+        UnSubscribed = UnSubscription
     }
 
     public enum PGGroupSearchable
     {
         Unknown,
         Allowed,
-        Forbidden
+        Forbidden,
+        Yes = Allowed,
+        No = Forbidden,
+        DeleteHistoryRecord = 3
     }
 
    

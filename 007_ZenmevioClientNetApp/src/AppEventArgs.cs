@@ -3,19 +3,6 @@ using System;
 namespace Zenmevio.Client.Net.App
 {
     /// <summary>
-    /// 提供网络的各种状态
-    /// </summary>
-    public enum NetStatus 
-    { 
-        SEND_OK, 
-        RECEIVE_OK, 
-        DATA_VALID, 
-        RECEIVE_TIMEOUT, 
-        SEND_TIMEOUT, 
-        NO_CONNECTOR 
-    };
-
-    /// <summary>
     /// Carries network results in one of two forms: a status with a text value, or a status with a
     /// raw buffer and its received length.
     /// </summary>

@@ -35,9 +35,9 @@ namespace Zenmevio.Client.Net.App
 			mcbody.AddElement(Element.USE_RESOURCE);
 			mcbody.AddElement(Element.PRESENCE);
 			mcbody.AddAttribute(Attribute.ID,service_id);
-			mcbody.AddElementEnd(Element.SERVICE);
-			mcbody.AddElementEnd(Element.USE_RESOURCE);
 			mcbody.AddElementEnd(Element.PRESENCE);
+			mcbody.AddElementEnd(Element.USE_RESOURCE);
+			mcbody.AddElementEnd(Element.SERVICE);
 			mcbody.Flush();
 			return mcbody;
 		}
@@ -143,7 +143,7 @@ namespace Zenmevio.Client.Net.App
 
 			p_mcbody.AddElement(Element.BLACKLIST);
 			p_mcbody.AddAttribute(Attribute.EXPOSE ,"all");
-			p_mcbody.AddElementEnd(Element.BUDDY);
+			p_mcbody.AddElementEnd(Element.BLACKLIST);
 			p_mcbody.AddElementEnd(Element.RELATION);
 			
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using Zenmevio.Client.Mobile.Utility;
 using Zenmevio.Client.Net.Mcp;
+using Attribute = Zenmevio.Client.Net.Mcp.Attribute;
 
 namespace Zenmevio.Client.Net.App
 {

@@ -4,6 +4,7 @@ using System.Xml;
 using Zenmevio.Client.Net.Mcp;
 using Zenmevio.Client.Mobile.Utility;
 using McpAttribute = Zenmevio.Client.Net.Mcp.Attribute;
+using McpElement = Zenmevio.Client.Net.Mcp.Element;
 namespace Zenmevio.Client.Net.App
 {
     public partial class McpResponseBuilder

@@ -13,7 +13,7 @@ namespace Zenmevio.Client.Net.App
 	/// <summary>
 	/// This class for building Mcp responses received from COMMS
 	/// </summary>
-	public class McpResponseBuilder
+	public partial class McpResponseBuilder
 	{
 		public McpResponseBuilder()
 		{

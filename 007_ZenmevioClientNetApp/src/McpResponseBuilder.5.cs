@@ -8,7 +8,9 @@ using System.Xml.Schema;
 using System.Text;
 
 using Zenmevio.Client.Net.Mcp;
+using Attribute = Zenmevio.Client.Net.Mcp.Attribute;
 using Zenmevio.Client.Mobile.Utility;
+using Authorization = Zenmevio.Client.Mobile.Utility.Authorization;
 
 namespace Zenmevio.Client.Net.App
 {

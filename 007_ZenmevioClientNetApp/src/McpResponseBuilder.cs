@@ -2,15 +2,13 @@ using System;
 using System.Xml;
 using System.Collections;
 using Zenmevio.Client.Net.Mcp;
+using Attribute = Zenmevio.Client.Net.Mcp.Attribute;
 using Zenmevio.Client.Mobile.Utility;
 
 namespace Zenmevio.Client.Net.App
 {
-	public class McpResponseBuilder
+	public partial class McpResponseBuilder
 	{		
-		public McpResponseBuilder()
-		{
-		}
 
         /// <summary>
         /// Fills the ref arguments from a registration response. Each one is overwritten only when

@@ -547,10 +547,9 @@ namespace Zenmevio.Client.Net.App
 		#region Control Sent buffer methods
 		private void _mthBufferSentRequest(McpRequest p_objMcpRequest)
 		{
-            // ACK and REGISTER are never buffered, so they never time out and their replies are
-            // never matched; replies to them reach the receive queue but are discarded by the
-            // dequeue unless they carry a failure code.
-            if (p_objMcpRequest!=null && p_objMcpRequest.Method != Method.ACK && p_objMcpRequest.Method != Method.REGISTER)
+            // ACK is never buffered, so it never times out; a reply to it reaches the receive
+            // queue but is discarded by the dequeue unless it carries a failure code.
+            if (p_objMcpRequest!=null && p_objMcpRequest.Method != Method.ACK)
             {
                 // The key is Method, CallID and CSeqNumber run together with no separator. A
                 // response must produce the same three values to find its request, so a reply
@@ -812,7 +811,11 @@ namespace Zenmevio.Client.Net.App
             Message,
             Group,
             VoiceChat,
-            PGGroup
+            PGGroup,
+            IM = Message,
+            IM_SESSION = Message,
+            IVR = VoiceChat,
+            VECHAT = VoiceChat
         }
 
         public void INVITE_IM(string targetURI, string[] user_list, long CallID, int CSeq, SessionType type)

@@ -242,7 +242,7 @@ public class McpBody
 
         if (_blnIsWriting || _byeArrBody == null || _byeArrBody.Length <= _intOffSet)
             return blnResult;
-        Method enmMethod = this.Method == Method.Benotify ? Method.Message : this.Method;
+        Method enmMethod = this.Method;
         evtEvent = this.Event;
         intOffSet = _intOffSet;
         intDepth = _intDepth;
@@ -647,7 +647,8 @@ public abstract class McpMessage
         get;
     }
     
-    protected int _intProtocolVersion = 148;
+    // The version byte keeps 7 bits (bit 7 marks a response), so 148 goes out as 20.
+    protected int _intProtocolVersion = 148 & 0x7f;
     public int ProtocolVersion
     {
         get { return _intProtocolVersion; }
@@ -956,7 +957,8 @@ public class McpParser
         _intLength += p_intLength;
         try
         {
-            while (intIndex < _intLength && blnIsSucceed != false)
+            // The kind is read from the version byte, the third of a frame; a shorter tail waits.
+            while (intIndex + 2 < _intLength && blnIsSucceed != false)
                 if ((_byeBuffer[intIndex + 2] & 0x80) > 0)
                 {
                     blnIsSucceed = McpResponse.Parse(_byeBuffer, _intLength, ref intIndex, out objMcpResponse);

@@ -1,6 +1,7 @@
 using System;
 using System.Xml;
 using Zenmevio.Client.Net.Mcp;
+using Attribute = Zenmevio.Client.Net.Mcp.Attribute;
 using Zenmevio.Client.Mobile.Utility;
 
 

@@ -1,0 +1,228 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Xml;
+using Xunit;
+using Zenmevio.Client.Mobile.Utility;
+using Zenmevio.Client.Net.App;
+using Zenmevio.Client.Net.Mcp;
+using Attribute = Zenmevio.Client.Net.Mcp.Attribute;
+
+namespace Zenmevio.Tests
+{
+    public class McpTests
+    {
+        public McpTests()
+        {
+            TestEnv.EnsureAppConfig();
+            ToolsUtility._MyUserInfoConfig.userInfo.contact._Sid = "700001";
+        }
+
+        /// <summary>Feeds the frame to a parser in the given chunk sizes and returns what it raised.</summary>
+        static List<McpMessage> Parse(byte[] frame, params int[] chunks)
+        {
+            var parsed = new List<McpMessage>();
+            var parser = new McpParser();
+            parser.ParseMcpMessage += (s, m) => parsed.Add(m);
+            int pos = 0;
+            foreach (int n in chunks)
+            {
+                byte[] part = new byte[n];
+                Array.Copy(frame, pos, part, 0, n);
+                parser.Parse(part, n);
+                pos += n;
+            }
+            return parsed;
+        }
+
+        static byte[] ReadFrame(Stream stream)
+        {
+            byte[] head = new byte[2];
+            stream.Read(head, 0, 2);
+            byte[] frame = new byte[(head[0] << 8) | head[1]];
+            head.CopyTo(frame, 0);
+            for (int got = 2; got < frame.Length; )
+                got += stream.Read(frame, got, frame.Length - got);
+            return frame;
+        }
+
+        /// <summary>A SipcApp connected to a loopback listener; the test gets the accepted peer.</summary>
+        static SipcApp Connect(TcpListener listener, out NetworkStream peer)
+        {
+            var app = new SipcApp();
+            app.ConnectSocket(new IPEndPoint(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port));
+            peer = listener.AcceptTcpClient().GetStream();
+            Assert.True(TestEnv.Until(() => app.SocketStage == SocketStage.Connected));
+            app.Activate();
+            return app;
+        }
+
+        [Fact]
+        public void ServiceRequest_SentBySipcApp_ParsesBackInTwoChunks()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            SipcApp app = Connect(listener, out NetworkStream peer);
+            try
+            {
+                McpBody body = McpRequestBuilder.objRequestBuilder.MatchFriends(20, "ann", "18", null,
+                    GenderType.Girl, null, null, "Wuhan", ExBool.TRUE, ExBool.Unknow);
+                app.ServiceSender(Event.MatchFriends, body, 4711, "sip:700002@fx");
+                peer.ReadTimeout = 5000;
+                byte[] frame = ReadFrame(peer);
+
+                List<McpMessage> parsed = Parse(frame, frame.Length / 2, frame.Length - frame.Length / 2);
+                var request = Assert.IsType<McpRequest>(Assert.Single(parsed));
+                Assert.Equal(Method.SERVICE, request.Method);
+                Assert.Equal(Event.MatchFriends, request.Event);
+                Assert.Equal(4711, request.CallID);
+                Assert.Equal(Method.SERVICE, request.McpCSeqHeader.Method);
+                Assert.Equal("700001", request.FromUri);
+                Assert.Equal("sip:700002@fx", request.ToUri);
+                Assert.Equal(new McpRequest().ProtocolVersion, request.ProtocolVersion);
+
+                var elements = new List<Element>();
+                var attributes = new Dictionary<Attribute, string>();
+                request.Body.RefreshReader();
+                while (request.Body.Read())
+                    if (request.Body.CurrentFragment.NodeType == XmlNodeType.Element)
+                    {
+                        elements.Add(request.Body.CurrentFragment.Element);
+                        foreach (Attribute a in request.Body.CurrentFragment.Attributes.Keys)
+                            attributes[a] = (string)request.Body.CurrentFragment.Attributes[a];
+                    }
+                Assert.Equal(new[] { (int)Element.QUERY, (int)Element.MATCH, (int)Element.MATCH_CONDITION, (int)Element.MATCH_REQUIRE },
+                    elements.ConvertAll(e => (int)e));
+                Assert.Equal("20", attributes[Attribute.PAGE_SIZE]);
+                Assert.Equal("ann", attributes[Attribute.MATCH_NICK_NAME]);
+                Assert.Equal("Wuhan", attributes[Attribute.MATCH_CITY]);
+                Assert.Equal("1", attributes[Attribute.MATCH_MOBILE_ONLINE]);
+                Assert.False(attributes.ContainsKey(Attribute.MATCH_ONLY_BUDDY));
+            }
+            finally { app.Deactivate(); listener.Stop(); }
+        }
+
+        [Fact]
+        public void RegisterResponse_IsMatchedToItsPendingRequest()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            SipcApp app = Connect(listener, out NetworkStream peer);
+            McpNetEventArgs received = null;
+            app.OnMcpNetReceived += (s, e) => received = e;
+            try
+            {
+                var register = new McpRequest(Method.REGISTER, "sip:700001@fx");
+                register.Headers.Add(new McpFromHeader("700001"));
+                register.Headers.Add(new McpCallIdHeader(9));
+                register.Headers.Add(new McpCSeqHeader(3, Method.REGISTER));
+                register.Body = McpRequestBuilder.objRequestBuilder.REG1();
+                app.Send(register);
+
+                peer.ReadTimeout = 5000;
+                byte[] frame = ReadFrame(peer);
+                var request = (McpRequest)Assert.Single(Parse(frame, frame.Length));
+                var reply = new McpResponse(200);
+                reply.Headers.Add(new McpCallIdHeader(request.CallID));
+                reply.Headers.Add(new McpCSeqHeader(request.CSeqNumber, request.Method));
+                byte[] bytes = reply.ToMcp();
+                peer.Write(bytes, 0, bytes.Length);
+
+                Assert.True(TestEnv.Until(() => received != null));
+                Assert.True(received.IsResponse);
+                Assert.Equal(200, received.response.StatusCode);
+                Assert.Same(register, received.request);
+            }
+            finally { app.Deactivate(); listener.Stop(); }
+        }
+
+        [Fact]
+        public void ResponseBuilderREG_ReadsPublicIpAndVersions()
+        {
+            McpBody body = new McpBody();
+            body.AddElement(Element.SSR_UUL);
+            body.AddAttribute(Attribute.public_ip, "127.0.0.1");
+            body.AddElementEnd(Element.SSR_UUL);
+            body.AddElement(Element.SSR_VL);
+            body.AddAttribute(Attribute.personal_info_version, "5");
+            body.AddAttribute(Attribute.contact_version, "7");
+            body.AddAttribute(Attribute.permission_version, "3");
+            body.AddElementEnd(Element.SSR_VL);
+            body.AddElement(Element.SSR_P);
+            body.AddAttribute(Attribute.result_code, "200");
+            body.AddElementEnd(Element.SSR_P);
+            body.Flush();
+            var reply = new McpResponse(200);
+            reply.Headers.Add(new McpCallIdHeader(9));
+            reply.Headers.Add(new McpCSeqHeader(3, Method.REGISTER));
+            reply.Body = body;
+            byte[] frame = reply.ToMcp();
+
+            var parsed = Assert.IsType<McpResponse>(Assert.Single(Parse(frame, frame.Length)));
+            string ip = null, presence = null, personal = null, contacts = null, permission = null;
+            McpResponseBuilder.objResponseBuilder.REG(parsed.Body, ref ip, ref presence, ref personal, ref contacts, ref permission);
+            Assert.Equal("127.0.0.1", ip);
+            Assert.Equal("200", presence);
+            Assert.Equal(new[] { "5", "7", "3" }, new[] { personal, contacts, permission });
+        }
+
+        [Fact]
+        public void HeaderWithAppendedValues_WritesOneEntryPerValue()
+        {
+            var message = new McpRequest(Method.MESSAGE, "sip:700002@fx");
+            message.Headers.Add(new McpCallIdHeader(5));
+            message.Headers.Add(new McpSupportHeader("SaveHistory"));
+            message.Headers.Add(new McpSupportHeader("VoiceClip"));
+            message.Headers.Add(new McpCSeqHeader(2, Method.MESSAGE));
+            message.Body.Assign("hello");
+            byte[] frame = message.ToMcp();
+
+            var parsed = (McpRequest)Assert.Single(Parse(frame, frame.Length));
+            Assert.Equal(4, parsed.Headers.Count);
+            Assert.Equal("SaveHistory,VoiceClip", parsed.McpSupportHeader.Value);
+            Assert.Equal(2, parsed.CSeqNumber);
+            Assert.Equal("hello", parsed.Body.ToText());
+        }
+
+        [Fact]
+        public void FrameSplitInsideItsHeaders_IsRaisedOnceWhole()
+        {
+            var message = new McpRequest(Method.MESSAGE, "sip:700002@fx");
+            message.Headers.Add(new McpFromHeader("700001"));
+            message.Headers.Add(new McpCallIdHeader(6));
+            message.Headers.Add(new McpCSeqHeader(1, Method.MESSAGE));
+            byte[] frame = message.ToMcp();
+            byte[] two = new byte[frame.Length * 2];
+            frame.CopyTo(two, 0);
+            frame.CopyTo(two, frame.Length);
+
+            // The first chunk ends inside the From value; the second holds the rest and a whole second frame.
+            List<McpMessage> parsed = Parse(two, 24, two.Length - 24);
+            Assert.Equal(2, parsed.Count);
+            Assert.All(parsed, m => Assert.Equal(6, m.CallID));
+            // A chunk holding only the first byte of the length.
+            Assert.Equal(6, Assert.Single(Parse(frame, 1, frame.Length - 1)).CallID);
+        }
+
+        [Fact]
+        public void Notification_DecodesBodyWithItsOwnMethodAndEvent()
+        {
+            var notify = new McpRequest(Method.BN);
+            notify.Headers.Add(new McpEventHeader(Event.PersonalScore));
+            notify.Headers.Add(new McpCallIdHeader(8));
+            notify.Headers.Add(new McpCSeqHeader(1, Method.BN));
+            notify.Body.AddElement(Element.NTF_PS);
+            notify.Body.AddAttribute(Attribute.score_value, "120");
+            notify.Body.AddAttribute(Attribute.score_level, "4");
+            notify.Body.AddAttribute(Attribute.levle_score, "10");
+            notify.Body.AddElementEnd(Element.NTF_PS);
+            notify.Body.Flush();
+            byte[] frame = notify.ToMcp();
+
+            Score score = McpResponseBuilder.objResponseBuilder.OnNTF_PresenceScore(Assert.Single(Parse(frame, frame.Length)).Body);
+            Assert.Equal(new[] { 120, 4, 10 }, new[] { score.score_value, score.score_level, score.level_score });
+        }
+    }
+}
