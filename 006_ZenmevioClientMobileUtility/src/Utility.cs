@@ -73,7 +73,18 @@ namespace Zenmevio.Client.Mobile.Utility
         Reject = Decline,
         NotAccept = Decline,
         //曾经隐身
-        UsedToHidden = 3
+        UsedToHidden = 3,
+        None = Unknown,
+        NONE = Unknown,
+        True = Accept,
+        ENABLED = Accept,
+        Friend = Accept,
+        WE_AGREED = Accept,
+        False = Decline,
+        DISABLED = Decline,
+        Hide = Decline,
+        WE_REJETCED = Decline,
+        Forward = 4
     }
 
     /// <summary>
@@ -87,7 +98,14 @@ namespace Zenmevio.Client.Mobile.Utility
         AllDecline = 0,
         AllAccept = 1,
         NeedApply = 2,
-        Unknow = 3
+        Unknow = 3,
+        DenyAll = AllDecline,
+        NO = AllDecline,
+        PermitAll = AllAccept,
+        YES = AllAccept,
+        Agree = AllAccept,
+        Default = Unknow,
+        UNCONFIRMED = Unknow
     }
 
     /// <summary>
@@ -104,7 +122,18 @@ namespace Zenmevio.Client.Mobile.Utility
         BuddyOkOtherDecline = 3,
         NeedApply = 4,
         BuddyApplyOtherDecline = 5,
-        Unkonw = 6
+        Unkonw = 6,
+        DenyAll = AllDecline,
+        Default = Unkonw,
+        NONE = Unkonw,
+        UNKNOWN = Unkonw,
+        // Scope codes as the server sends them, "0" to "5"; they share the numbers above.
+        ALL_FRIEND = 0,
+        ALL_STRANGER = 1,
+        CN_FRIEND = 2,
+        CN_STRANGER = 3,
+        HK_TW_MAC_FRIEND = 4,
+        HK_TW_MAC_STRANGER = 5
     }
 
     /// <summary>
@@ -238,7 +267,8 @@ namespace Zenmevio.Client.Mobile.Utility
         UnKnown,
         PC,
         Mobile,
-        Wap
+        Wap,
+        common = Mobile
     }
     #endregion
 
@@ -250,7 +280,8 @@ namespace Zenmevio.Client.Mobile.Utility
         Boy = 1,
         Girl = 2,
         UnKnown = 0,
-        None = -1
+        None = -1,
+        UNKOWN = UnKnown
     }
 
     /// <summary>
@@ -268,7 +299,8 @@ namespace Zenmevio.Client.Mobile.Utility
         sent = 0,
         receive = 1,
         Send = sent,
-        Recv = receive
+        Recv = receive,
+        Receive = receive
     }
 
     public enum GprsLogChannel
@@ -276,7 +308,8 @@ namespace Zenmevio.Client.Mobile.Utility
         tcp = 0,
         http = 1,
         EventManager = 2,
-        PCSCF = http
+        PCSCF = http,
+        MainSocket = tcp
     }
 
     //在线状态
@@ -329,7 +362,19 @@ namespace Zenmevio.Client.Mobile.Utility
         group = ChatGroup,
         blacklist = Block,
         AlreadyBeDeleted = 12,
-        Separator = 13
+        Separator = 13,
+        Buddies = Buddy,
+        Contacts = Buddy,
+        Pending_ = Buddy,
+        MobileBuddies = MobileFriend,
+        MobileContacts = MobileFriend,
+        Mobile_ = MobileFriend,
+        MegWap = MobileFriend,
+        ContactList = BuddyGroup,
+        Group_ = BuddyGroup,
+        Blacklist = Block,
+        Blocked_ = Block,
+        AllFriends = 14
     }
 
     //消息类型
@@ -497,7 +542,14 @@ namespace Zenmevio.Client.Mobile.Utility
         DeleteMember,
         MemberDestroyed,
         PresenceChanged,
-        PresenceRsp
+        PresenceRsp,
+        Failed = Unknown,
+        PGGroupPresence = PresenceChanged,
+        PGGroupMemberRemove = DeleteMember,
+        PGGroupDelete = GroupDeleted,
+        PGGroupApprove = ApproveResult,
+        PGGroupExit = MemberDestroyed,
+        PGGroupJoinInGroup = PGJoinGroup
     }
 
     public enum PGGroupValidateType
@@ -505,7 +557,15 @@ namespace Zenmevio.Client.Mobile.Utility
         Unknown,
         Allowed,
         Forbidden,
-        ApproveNeeded
+        ApproveNeeded,
+        None = Unknown,
+        AllowAnyoneToJoin = Allowed,
+        JoinGroup = Allowed,
+        AutoValidate = Allowed,
+        InviteOnly = Forbidden,
+        RequireApprovalToJoin = ApproveNeeded,
+        OwnerMemberValidate = ApproveNeeded,
+        SendApplication = ApproveNeeded
     }
 
     public enum PGGroupSubscriptionStatus
@@ -515,14 +575,24 @@ namespace Zenmevio.Client.Mobile.Utility
         Admin,
         Subscriber,
         Applicant,
-        Rejected
+        Rejected,
+        Failed = Unknown,
+        Subscription = Subscriber,
+        JoinGroupAgree = Subscriber,
+        SubscriptionApprovaling = Applicant,
+        JoinGroupReject = Rejected,
+        UnSubscription = 6,
+        UnSubscribed = UnSubscription
     }
 
     public enum PGGroupSearchable
     {
         Unknown,
         Allowed,
-        Forbidden
+        Forbidden,
+        Yes = Allowed,
+        No = Forbidden,
+        DeleteHistoryRecord = 3
     }
 
    
