@@ -8,10 +8,13 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Xml;
 using Xunit;
 using Zenmevio.Client.Mobile.Utility;
+using Zenmevio.Client.Mobile.Utility.StringTable;
 using Zenmevio.Client.Net.Http;
 using Zenmevio.Services.Ssi;
+using ZenmevioServer;
 
 // ToolsUtility._AppConfig is process-wide and ReadConfig briefly holds a fresh one (NET true, the
 // carrier proxy); test classes must not run while another one swaps it.
@@ -215,6 +218,47 @@ namespace Zenmevio.Tests
             Assert.Equal(HttpStatusCode.BadGateway, Send(new SendItemClass { type = HttpEventType.GetGroupCategory, RequestUrl = "http://127.0.0.1:" + closedPort + "/gc" }, 2).StatusCode);
             Assert.Equal((HttpStatusCode)486, Send(new SendItemClass { type = HttpEventType.GetSsiCode, RequestUrl = _base + "/ssi/signin.aspx" }, 3).StatusCode);
             Assert.Single(_received);
+        }
+
+        [Fact]
+        public void ConfigAndSignIn_FromTheStandInServer_NameItsAddressesAndTheUser()
+        {
+            var state = ServerState.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "users.xml"), new IPEndPoint(IPAddress.Loopback, 0), new IPEndPoint(IPAddress.Loopback, FreePort()));
+            var server = new HttpService(state);
+            server.Start();
+            IWebProxy proxy = WebRequest.DefaultWebProxy;
+            bool environment = ToolsUtility._AppConfig.Environment;
+            try
+            {
+                // As the client process runs with http_proxy naming the server, and the release navigation host.
+                WebRequest.DefaultWebProxy = new WebProxy("http://" + state.HttpEndPoint);
+                ToolsUtility._AppConfig.Environment = true;
+                var config = new XmlDocument();
+                config.LoadXml(Send(new SendItemClass { type = HttpEventType.GetConfig, RequestUrl = ApplicationConst.NAV_SERVER, RequestPostData = "<config><servers version=\"0\" /></config>" }).strResult);
+
+                string signIn = config.SelectSingleNode("//wap-client-sign-in").InnerText;
+                Assert.Equal("13900000001", config.DocumentElement.GetAttribute("mobile-no"));
+                Assert.Equal("127.0.0.1:" + state.SipcEndPoint.Port, config.SelectSingleNode("//sipc-proxy").InnerText);
+                Assert.Equal("http://127.0.0.1:" + state.HttpEndPoint.Port + "/wap-client-sign-in", signIn);
+                Assert.StartsWith("http://127.0.0.1:" + state.HttpEndPoint.Port + "/", config.SelectSingleNode("//get-portrait").InnerText);
+
+                var reply = new XmlDocument();
+                reply.LoadXml(Send(new SendItemClass { type = HttpEventType.GetSsiCode, RequestUrl = signIn }, 2).strResult);
+                string credential = reply.SelectSingleNode("//credential").InnerText;
+                User alice = state.UserByNumber("13900000001");
+                Assert.Equal(alice.Credential, credential);
+                Assert.Equal((int)(alice.CredentialExpiry - new DateTime(1970, 1, 1)).TotalSeconds, new PCClientlib().GetExpirationTime(credential));
+                SignInInfo info = BinarySerializer.GetSignInInfoStruct(BinarySerializer.Bytes2Struct(Convert.FromBase64String(credential)).EncryptedData);
+                Assert.Equal("13900000001", info.UserMobileNo);
+                Assert.Equal(alice.Uri, info.UserUri);
+                Assert.Equal(alice.Uri, reply.SelectSingleNode("//user/@uri").Value);
+            }
+            finally
+            {
+                WebRequest.DefaultWebProxy = proxy;
+                ToolsUtility._AppConfig.Environment = environment;
+                server.Stop();
+            }
         }
     }
 }
