@@ -32,13 +32,13 @@ namespace Zenmevio.Client.Mobile.Utility
         /// <summary>
         /// 连接句柄
         /// </summary>
-        private static ConnectionManager _objConnMgr;
+        private static ConnectionManager _objConnMgr = new ConnectionManager();
         /// <summary>
         /// This is the last status reported to listeners, not the live link state. Read and write
         /// it only under _objConnStatusLocker.
         /// </summary>
         private static ConnStatus _enmConnStatus;
-        private static object _objConnStatusLocker;
+        private static object _objConnStatusLocker = new object();
         private static bool _blnActivated;
         /// <summary>
         /// 移动连接状态变化时触发的事件

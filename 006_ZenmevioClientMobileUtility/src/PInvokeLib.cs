@@ -335,27 +335,27 @@ namespace Zenmevio.Client.Mobile.Utility
 				ptrStruct = AllocUnmanagedBuffer(sizeTotal);
 				IntPtr ptrTemp = ptrStruct;
 				System.Runtime.InteropServices.Marshal.WriteInt32(ptrTemp, sizeTotal);
-				ptrTemp = new IntPtr(ptrTemp.ToInt32() + Marshal.SizeOf(sizeTotal));
+				ptrTemp = new IntPtr(ptrTemp.ToInt64() + Marshal.SizeOf(sizeTotal));
 				System.Runtime.InteropServices.Marshal.WriteInt32(ptrTemp, ptrTemp1.ToInt32());
 				// Skips the inline szFile buffer, so pszInitialDir lands at byte 528. szFile stays
 				// zeroed because the buffer came from LPTR.
-				ptrTemp = new IntPtr(ptrTemp.ToInt32() + Marshal.SizeOf(ptrTemp1) +  MaxPath * Marshal.SystemDefaultCharSize);
+				ptrTemp = new IntPtr(ptrTemp.ToInt64() + Marshal.SizeOf(ptrTemp1) +  MaxPath * Marshal.SystemDefaultCharSize);
 				System.Runtime.InteropServices.Marshal.WriteInt32(ptrTemp, ptrTemp2.ToInt32());
-				ptrTemp = new IntPtr(ptrTemp.ToInt32() + Marshal.SizeOf(ptrTemp2));
+				ptrTemp = new IntPtr(ptrTemp.ToInt64() + Marshal.SizeOf(ptrTemp2));
 				System.Runtime.InteropServices.Marshal.WriteInt32(ptrTemp, ptrTemp3.ToInt32());
-				ptrTemp = new IntPtr(ptrTemp.ToInt32() + Marshal.SizeOf(ptrTemp3));
+				ptrTemp = new IntPtr(ptrTemp.ToInt64() + Marshal.SizeOf(ptrTemp3));
 				System.Runtime.InteropServices.Marshal.WriteInt32(ptrTemp, ptrTemp4.ToInt32());
-				ptrTemp = new IntPtr(ptrTemp.ToInt32() + Marshal.SizeOf(ptrTemp4));
+				ptrTemp = new IntPtr(ptrTemp.ToInt64() + Marshal.SizeOf(ptrTemp4));
 				System.Runtime.InteropServices.Marshal.WriteInt32(ptrTemp, iStillQuality);
-				ptrTemp = new IntPtr(ptrTemp.ToInt32() + Marshal.SizeOf(iStillQuality));
+				ptrTemp = new IntPtr(ptrTemp.ToInt64() + Marshal.SizeOf(iStillQuality));
 				System.Runtime.InteropServices.Marshal.WriteInt32(ptrTemp, iVideoTypes);
-				ptrTemp = new IntPtr(ptrTemp.ToInt32() + Marshal.SizeOf(iVideoTypes));
+				ptrTemp = new IntPtr(ptrTemp.ToInt64() + Marshal.SizeOf(iVideoTypes));
 				System.Runtime.InteropServices.Marshal.WriteInt32(ptrTemp, nResWidth);
-				ptrTemp = new IntPtr(ptrTemp.ToInt32() + Marshal.SizeOf(nResWidth));
+				ptrTemp = new IntPtr(ptrTemp.ToInt64() + Marshal.SizeOf(nResWidth));
 				System.Runtime.InteropServices.Marshal.WriteInt32(ptrTemp, nResHeight);
-				ptrTemp = new IntPtr(ptrTemp.ToInt32() + Marshal.SizeOf(nResHeight));
+				ptrTemp = new IntPtr(ptrTemp.ToInt64() + Marshal.SizeOf(nResHeight));
 				System.Runtime.InteropServices.Marshal.WriteInt32(ptrTemp, nVTlimit);
-				ptrTemp = new IntPtr(ptrTemp.ToInt32() + Marshal.SizeOf(nVTlimit));
+				ptrTemp = new IntPtr(ptrTemp.ToInt64() + Marshal.SizeOf(nVTlimit));
 				System.Runtime.InteropServices.Marshal.WriteInt32(ptrTemp, nCMode);
 				#endregion
 
@@ -366,7 +366,7 @@ namespace Zenmevio.Client.Mobile.Utility
 				if (dialogResult == DialogResult.OK)
 				{
 					//Recive Pass File Path File Name
-					ptrTemp = new IntPtr(ptrStruct.ToInt32() + Marshal.SizeOf(sizeTotal) + Marshal.SizeOf(ptrTemp1));
+					ptrTemp = new IntPtr(ptrStruct.ToInt64() + Marshal.SizeOf(sizeTotal) + Marshal.SizeOf(ptrTemp1));
 					shcc.szFile = Marshal.PtrToStringUni(ptrTemp, MaxPath);
 					//Dismiss invaild data
 					int iPos = shcc.szFile.IndexOf('\0');
@@ -418,7 +418,7 @@ namespace Zenmevio.Client.Mobile.Utility
 			{
 				// Two bytes per character plus the terminator, so "abc" takes 8 bytes. LPTR
 				// zero-fills the block.
-				ptrUnmanaged = AllocUnmanagedBuffer((str.Length + 1) * Marshal.SystemDefaultCharSize);
+				ptrUnmanaged = AllocUnmanagedBuffer((str.Length + 1) * sizeof(char));
 				char[] chars = (str + '\0').ToCharArray();
 				Marshal.Copy(chars, 0, ptrUnmanaged, chars.Length);
 			}
@@ -843,7 +843,7 @@ namespace Zenmevio.Client.Mobile.Utility
 					throw new ArgumentOutOfRangeException("String too long for buffer");
 
 				// Allocate a buffer on the heap.
-				IntPtr ptrStr = Win32Api.LocalAlloc(0, cchSize * Marshal.SystemDefaultCharSize);
+				IntPtr ptrStr = Win32Api.LocalAlloc(0, cchSize * sizeof(char));
 				if (ptrStr == IntPtr.Zero)
 					throw new OutOfMemoryException("Failed to allocate unmanaged buffer");
 

@@ -5,7 +5,11 @@
  * into Local* memory as UTF-16, structs laid out as declared), and does the plain work with POSIX:
  * stat, statvfs, posix_spawn, kill, malloc. Paths from the code use '\': they are translated.
  * Special folders live under $DEVICELIB_ROOT (default /tmp/devicelib), laid out as on the device.
- * A process handle is the process id.
+ * A process handle is the process id. Where there is no such work (beep, LED, backlight event, idle
+ * timer) the call records the device state asked for in the device log (devicelib.h); the LED
+ * count is $DEVICELIB_LED_COUNT (default 1). Sounds play nothing. `free` is the C library's, found
+ * through this library's own dependency on it: it releases what aygshell's DMProcessConfigXML
+ * allocates.
  */
 #define _GNU_SOURCE
 #include <errno.h>
@@ -20,6 +24,7 @@
 #include <sys/statvfs.h>
 #include <sys/wait.h>
 #include <unistd.h>
+#include "devicelib.h"
 
 extern char **environ;
 
@@ -133,17 +138,11 @@ static const struct { int csidl; const char *path; } folders[] = {
 
 int SHGetSpecialFolderPath(void *hwndOwner, char *lpszPath, int nFolder, int fCreate)
 {
-	const char *root = getenv("DEVICELIB_ROOT");
-	char dir[260];
 	size_t i;
 	for (i = 0; i < sizeof folders / sizeof folders[0]; i++)
 		if (folders[i].csidl == nFolder) {
-			snprintf(lpszPath, 260, "%s/%s", root && *root ? root : "/tmp/devicelib", folders[i].path);
-			/* the device has its folders: make them once */
-			snprintf(dir, sizeof dir, "%s", lpszPath);
-			for (char *c = dir + 1; *c; c++)
-				if (*c == '/') { *c = 0; mkdir(dir, 0755); *c = '/'; }
-			mkdir(dir, 0755);
+			snprintf(lpszPath, 260, "%s/%s", device_root(), folders[i].path);
+			make_dirs(lpszPath); /* the device has its folders */
 			return 1;
 		}
 	return 0;
@@ -249,4 +248,86 @@ void *LocalFree(void *hMem)
 void *LocalLock(void *hMem)
 {
 	return hMem;
+}
+
+void MessageBeep(int type)
+{
+	record("MessageBeep %d", type);
+}
+
+typedef struct { uint32_t cLeds; } NLED_COUNT_INFO;
+typedef struct {
+	uint32_t LedNum;
+	int32_t lCycleAdjust;
+	int fAdjustTotalCycleTime, fAdjustOnTime, fAdjustOffTime, fMetaCycleOn, fMetaCycleOff;
+} NLED_SUPPORTS_INFO;
+typedef struct { int32_t LedNum, OffOnBlink, TotalCycleTime, OnTime, OffTime, MetaCycleOn, MetaCycleOff; } NLED_SETTINGS_INFO;
+
+static int led_count(void)
+{
+	const char *count = getenv("DEVICELIB_LED_COUNT");
+	return count && *count ? atoi(count) : 1;
+}
+
+/* Info 0 is the LED count; info 1 what an LED supports: on, off and blink, nothing adjustable. */
+int NLedGetDeviceInfo(short nID, void *pOutput)
+{
+	if (nID == 0) {
+		((NLED_COUNT_INFO *)pOutput)->cLeds = led_count();
+		return 1;
+	}
+	if (nID == 1 && ((NLED_SUPPORTS_INFO *)pOutput)->LedNum < (uint32_t)led_count()) {
+		*(NLED_SUPPORTS_INFO *)pOutput = (NLED_SUPPORTS_INFO){ ((NLED_SUPPORTS_INFO *)pOutput)->LedNum };
+		return 1;
+	}
+	return 0;
+}
+
+int NLedSetDevice(short nID, NLED_SETTINGS_INFO *pOutput)
+{
+	static const char *states[] = { "off", "on", "blink" };
+	if (nID != 2 || pOutput->LedNum < 0 || pOutput->LedNum >= led_count() || pOutput->OffOnBlink < 0 || pOutput->OffOnBlink > 2)
+		return 0;
+	record("LED %d %s", pOutput->LedNum, states[pOutput->OffOnBlink]);
+	return 1;
+}
+
+void SystemIdleTimerReset(void)
+{
+	record("SystemIdleTimerReset");
+}
+
+/* Events live as long as the process; a named one is opened again by its name. Handle: slot + 1. */
+#define MAX_EVENTS 64
+static char *events[MAX_EVENTS];
+static pthread_mutex_t events_lock = PTHREAD_MUTEX_INITIALIZER;
+
+void *CreateEvent(void *lpEventAttributes, int bManualReset, int bInitialState, const char *lpName)
+{
+	int slot;
+	pthread_mutex_lock(&events_lock);
+	for (slot = 0; slot < MAX_EVENTS && events[slot] && !(lpName && strcmp(events[slot], lpName) == 0); slot++) ;
+	if (slot < MAX_EVENTS && !events[slot]) events[slot] = strdup(lpName ? lpName : "");
+	pthread_mutex_unlock(&events_lock);
+	return slot < MAX_EVENTS ? (void *)(intptr_t)(slot + 1) : NULL;
+}
+
+/* ef: 1 EVENT_PULSE, 2 EVENT_RESET, 3 EVENT_SET. */
+int EventModify(void *hEvent, int ef)
+{
+	static const char *changes[] = { "pulse", "reset", "set" };
+	intptr_t slot = (intptr_t)hEvent - 1;
+	if (slot < 0 || slot >= MAX_EVENTS || !events[slot] || ef < 1 || ef > 3) return 0;
+	record("Event %s %s", events[slot], changes[ef - 1]);
+	return 1;
+}
+
+int PlaySound(const char *szSound, void *hModule, int flags)
+{
+	return 1;
+}
+
+int sndPlaySound(const char *soundfilename, int type)
+{
+	return 1;
 }
