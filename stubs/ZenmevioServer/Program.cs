@@ -1,6 +1,6 @@
 // Stand-in for the IM service the client talks to: a console program that loads the service's
-// state from the users file (and data.xml beside it) and serves the HTTP side on --http; the SIPC
-// side will serve --sipc, which the navigation config already names as sipc-proxy.
+// state from the users file (and data.xml beside it) and serves the HTTP side (HttpService) on
+// --http and the SIPC side (SipcService) on --sipc, which the navigation config names as sipc-proxy.
 // mono ZenmevioServer.exe --http 127.0.0.1:18080 --sipc 127.0.0.1:18081 --users stubs/ZenmevioServer/users.xml
 using System;
 using System.Net;
@@ -24,7 +24,8 @@ namespace ZenmevioServer
             }
             ServerState state = ServerState.Load(users, EndPoint(http), EndPoint(sipc));
             new HttpService(state).Start();
-            Console.WriteLine("ZenmevioServer: " + state.Users.Count + " users; http on " + state.HttpEndPoint + "; sipc-proxy named as " + state.SipcEndPoint);
+            new SipcService(state).Start();
+            Console.WriteLine("ZenmevioServer: " + state.Users.Count + " users; http on " + state.HttpEndPoint + "; sipc on " + state.SipcEndPoint);
             Thread.Sleep(Timeout.Infinite);
         }
 

@@ -14,6 +14,10 @@ namespace ZenmevioServer
     public class Buddy
     {
         public string Uri, LocalName, GroupIds;
+        /// <summary>"1" accepted (the buddies in users.xml), "0" asked and waiting, "2" declined.</summary>
+        public string Relation = "1", OnlineNotify = "1";
+        /// <summary>The owner's own notes on this buddy (SetBuddyInfo), under the profile's wire names.</summary>
+        public Dictionary<string, string> Info = new Dictionary<string, string>();
     }
 
     public class BuddyGroup
@@ -46,13 +50,21 @@ namespace ZenmevioServer
         public string Number, Sid, Uri, Password;
         /// <summary>Profile attributes under their wire names (nickname, impresa, gender, portrait-crc, ...).</summary>
         public Dictionary<string, string> Profile = new Dictionary<string, string>();
-        public int ProfileVersion = 1;
+        public int ProfileVersion = 1, ContactVersion = 1, PermissionVersion = 1;
+        /// <summary>Presence code while logged in (400 online, 600 busy, 100 away), extended type and SMS status.</summary>
+        public string Presence = "0", ExtendPresence = "", SmsStatus = "0.0:0:0";
+        public List<string> Phrases = new List<string>();
+        public List<string> Services = new List<string>();
+        /// <summary>Add-buddy requests waiting for this user's answer: requester uri to its message.</summary>
+        public Dictionary<string, string> Applications = new Dictionary<string, string>();
         public byte[] Portrait;
         public string PortraitType;
         public List<BuddyGroup> Groups = new List<BuddyGroup>();
         public List<Buddy> Buddies = new List<Buddy>();
         public List<string> Blacklist = new List<string>();
         public Dictionary<string, string> Permissions = new Dictionary<string, string>();
+        /// <summary>Per-contact permissions: contact uri to "identity=1;phone=0;...;".</summary>
+        public Dictionary<string, string> ContactPermissions = new Dictionary<string, string>();
         public List<OfflineMessage> OfflineMessages = new List<OfflineMessage>();
         /// <summary>Address-book contacts, attributes under their wire names; a backup in progress collects in PendingAddressBook.</summary>
         public List<Dictionary<string, string>> AddressBook = new List<Dictionary<string, string>>();
@@ -69,6 +81,8 @@ namespace ZenmevioServer
         public IPEndPoint HttpEndPoint, SipcEndPoint;
         public readonly List<User> Users = new List<User>();
         public readonly List<PgGroup> PgGroups = new List<PgGroup>();
+        /// <summary>Multi-party chats (sip:TG&lt;n&gt;@domain), while they have members.</summary>
+        public readonly List<PgGroup> TempGroups = new List<PgGroup>();
         public readonly Dictionary<int, StoredFile> Files = new Dictionary<int, StoredFile>();
         /// <summary>The catalogue data file (root element data).</summary>
         public XmlElement Data;
@@ -134,8 +148,13 @@ namespace ZenmevioServer
             return Users.Find(u => u.Number == p_strNumber);
         }
 
+        /// <summary>
+        /// The user of a sip uri, or of a "tel:" mobile number.
+        /// </summary>
         public User UserByUri(string p_strUri)
         {
+            if (p_strUri != null && p_strUri.StartsWith("tel:"))
+                return UserByNumber(p_strUri.Substring(4));
             string sid = SipcCodeDefine.getSidFromUri(p_strUri);
             return Users.Find(u => u.Sid == sid);
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Drawing;
@@ -12,7 +13,9 @@ using System.Xml;
 using Xunit;
 using Zenmevio.Client.Mobile.Utility;
 using Zenmevio.Client.Mobile.Utility.StringTable;
+using Zenmevio.Client.Net.App;
 using Zenmevio.Client.Net.Http;
+using Zenmevio.Client.Net.Mcp;
 using Zenmevio.Services.Ssi;
 using ZenmevioServer;
 
@@ -258,6 +261,65 @@ namespace Zenmevio.Tests
                 WebRequest.DefaultWebProxy = proxy;
                 ToolsUtility._AppConfig.Environment = environment;
                 server.Stop();
+            }
+        }
+
+        [Fact]
+        public void RegisterAndMatchFriends_FromSipcApp_AnsweredFromTheStandInServersUsers()
+        {
+            var state = ServerState.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "users.xml"), new IPEndPoint(IPAddress.Loopback, 0), new IPEndPoint(IPAddress.Loopback, 0));
+            var http = new HttpService(state);
+            var sipc = new SipcService(state);
+            http.Start();
+            sipc.Start();
+            var app = new SipcApp();
+            var received = new List<McpNetEventArgs>();
+            app.OnMcpNetReceived += (s, e) => { lock (received) received.Add(e); };
+            Func<long, McpResponse> reply = callId =>
+            {
+                Assert.True(TestEnv.Until(() => { lock (received) return received.Exists(e => e.IsResponse && e.response.CallID == callId); }));
+                lock (received) return received.Find(e => e.response.CallID == callId).response;
+            };
+            try
+            {
+                var signIn = new XmlDocument();
+                signIn.LoadXml(Send(new SendItemClass { type = HttpEventType.GetSsiCode, RequestUrl = "http://" + state.HttpEndPoint + "/wap-client-sign-in" }).strResult);
+                User alice = state.UserByNumber("13900000001"), bob = state.UserByNumber("13900000002");
+                ToolsUtility._MyUserInfoConfig.userInfo.contact._Sid = alice.Sid;
+                // As RegistrationManager connects to sipc-proxy and registers with the credential.
+                app.ConnectSocket(state.SipcEndPoint);
+                Assert.True(TestEnv.Until(() => app.SocketStage == SocketStage.Connected));
+                app.Activate();
+                McpResponse Register(string credential, long callId)
+                {
+                    var register = new McpRequest(Method.REGISTER, alice.Uri);
+                    register.Headers.Add(new McpFromHeader(alice.Sid));
+                    register.Headers.Add(new McpCallIdHeader(callId));
+                    register.Headers.Add(new McpCSeqHeader(1, Method.REGISTER));
+                    register.Headers.Add(new McpAuthorizationHeader(credential));
+                    register.Body = McpRequestBuilder.objRequestBuilder.REG2(StatusType.Online, "");
+                    app.Send(register);
+                    return reply(callId);
+                }
+                Assert.Equal(401, Register("unknown", 1).StatusCode);
+                McpResponse registered = Register(signIn.SelectSingleNode("//credential").InnerText, 2);
+                string ip = null, presence = null, personal = null, contacts = null, permission = null;
+                McpResponseBuilder.objResponseBuilder.REG(registered.Body, ref ip, ref presence, ref personal, ref contacts, ref permission);
+                Assert.Equal(200, registered.StatusCode);
+                Assert.Equal(new[] { "127.0.0.1", "200", alice.ProfileVersion.ToString() }, new[] { ip, presence, personal });
+
+                app.ServiceSender(Event.MatchFriends, McpRequestBuilder.objRequestBuilder.MatchFriends(10, "bo", null, null, GenderType.UnKnown, null, null, null, ExBool.Unknow, ExBool.Unknow), 4711, "");
+                McpResponse matched = reply(4711);
+                Hashtable friends = McpResponseBuilder.objResponseBuilder.MatchFriends(matched.Body);
+                Assert.Equal(Event.MatchFriends, matched.Event);
+                Assert.Equal(bob.Uri, Assert.Single(friends.Keys));
+                Assert.Equal("Bob", ((UserInfo)friends[bob.Uri]).contact._nickName);
+            }
+            finally
+            {
+                app.Deactivate();
+                sipc.Stop();
+                http.Stop();
             }
         }
     }
