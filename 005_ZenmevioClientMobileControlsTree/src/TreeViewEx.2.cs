@@ -38,9 +38,7 @@ namespace Zenmevio.Client.Mobile.Controls.TreeViewEx
                     nodex.TextBounds = nodex.Bounds;
                 }
 
-                // 树整体放得下时会从顶部再排一次，已在集合中的节点只更新位置
-                if (!FullVisibleTreeNodes.Contains(nodex))
-                    FullVisibleTreeNodes.Add(nodex);
+                FullVisibleTreeNodes.Add(nodex);
                 iVCurrentNodeLevel++;
                 iTreeViewHeight += height + iTreeNodeSeparatorHeight;
 

@@ -759,6 +759,7 @@ namespace Zenmevio.Client.Mobile.Controls.TreeViewEx
                 {
                     iTreeViewStartY = iTextHeight;
                     iTreeViewHeight = 0;
+                    FullVisibleTreeNodes.Clear();
                     if (!IsSearching)
                         DrawLayOut(TreeNodes);
                     else
