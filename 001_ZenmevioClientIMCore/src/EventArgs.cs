@@ -260,6 +260,7 @@ namespace Zenmevio.Client.IMCore
         /// 群邀请成功
         /// </summary>
         PGGroupInviteOK,
+        Null = unknow,
     }
 
     /// <summary>

@@ -1611,12 +1611,12 @@ namespace Zenmevio.Client.IMCore
                     }
                     switch (p_objMcpBody.CurrentFragment.Element)
                     {
-                        case Element.share_content:
+                        case Element.IN_SHARE_CONTENT:
                             {
                                 // The action attribute is copied as the tag. Handler switches on
                                 // this tag and knows only "request", "accept" and "cancel". Any
                                 // other value, or null, falls through without a reply.
-                                item.tag = p_objMcpBody.CurrentFragment.Attributes[Attribute.action] as string;
+                                item.tag = p_objMcpBody.CurrentFragment.Attributes[Attribute.IN_ACTION] as string;
                                 string sActionType = p_objMcpBody.CurrentFragment.Attributes[Attribute.additional] as string;
                                 item.actionType = this.GetActionType(sActionType);
                                 continue;
@@ -1629,11 +1629,11 @@ namespace Zenmevio.Client.IMCore
                                 item.tag = p_objMcpBody.CurrentFragment.Attributes[Attribute.code] as string;
                                 continue;
                             }
-                        case Element.file:
+                        case Element.IN_FILE:
                             {
-                                item.FileName = p_objMcpBody.CurrentFragment.Attributes[Attribute.name] as string;
-                                item.Size = p_objMcpBody.CurrentFragment.Attributes[Attribute.size] as string;
-                                item.url = p_objMcpBody.CurrentFragment.Attributes[Attribute.url] as string;
+                                item.FileName = p_objMcpBody.CurrentFragment.Attributes[Attribute.IN_NAME] as string;
+                                item.Size = p_objMcpBody.CurrentFragment.Attributes[Attribute.IN_SIZE] as string;
+                                item.url = p_objMcpBody.CurrentFragment.Attributes[Attribute.IN_URL] as string;
                                 continue;
                             }
                     }

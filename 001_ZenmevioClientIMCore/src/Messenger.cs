@@ -9,6 +9,9 @@ using Zenmevio.Client.Net.App;
 using Zenmevio.Client.Net.Mcp;
 using Zenmevio.Client.Net.Http;
 using Zenmevio.Client.Mobile.Utility;
+using Attribute = Zenmevio.Client.Net.Mcp.Attribute;
+using StringTable = Zenmevio.Client.Mobile.Utility.StringTable;
+using VoiceClipBuilder = Zenmevio.Client.Net.App.VoiceClipBuilder;
 
 namespace Zenmevio.Client.IMCore
 {
@@ -875,7 +878,7 @@ namespace Zenmevio.Client.IMCore
         /// </summary>
         private void OnMethod_IN_Request(McpNetEventArgs args)
         {
-            if(((McpMessage)args.request).Body.Contains(Element.UpgradeSessionRequest))
+            if(((McpMessage)args.request).Body.Contains(Element.IN_UPGRADE_SESSION))
             {
                 string[] _uriList = Zenmevio.Client.Net.App.McpResponseBuilder.objResponseBuilder.UpgradeSession(((McpMessage)args.request).Body);
                 IMManager im = this.GetIMManager(((McpMessage)args.request).CallID,"");
@@ -887,10 +890,10 @@ namespace Zenmevio.Client.IMCore
                 // sending them on the old dialog during the re-invite.
                 im.InviteIM();
             }
-            else if(((McpMessage)args.request).Body.Contains(Element.IsComposingRequest))
-                _app.INFO_RSP_IM_UAS(((McpMessage)args.request).URI,((McpMessage)args.request).CallID
+            else if(((McpMessage)args.request).Body.Contains(Element.IN_IS_COMPOSING))
+                _app.INFO_RSP_IM_UAS(args.request.URI,((McpMessage)args.request).CallID
                     ,((McpMessage)args.request).CSeqNumber);
-            else if(((McpMessage)args.request).Body.Contains(Element.IVRMutePlaybackRequest)||((McpMessage)args.request).Body.Contains(Attribute.UriUserAgentFlag,"voice-clip"))
+            else if(((McpMessage)args.request).Body.Contains(Element.IVRMutePlaybackRequest)||((McpMessage)args.request).Body.Contains(Attribute._role,"voice-clip"))
             {
                 IMManager im = null;
                 lock(MessengerList.SyncRoot)

@@ -10,8 +10,8 @@ namespace Zenmevio.Client.IMCore {
   public class NetClient {
 
     internal SipcApp NetApp;
-    private StatusType _LoginStatusType = StatusType.SC_STATUS_ONLINE;
-    private String _LoginExtendType = "";  //登录到业务状态
+    internal StatusType _LoginStatusType = StatusType.SC_STATUS_ONLINE;
+    internal String _LoginExtendType = "";  //登录到业务状态
 
     public event EventHandler OnIMCorePulse;
     private AccountsManager _accountManger;
@@ -258,6 +258,19 @@ namespace Zenmevio.Client.IMCore {
       if (e.request.Method == Method.PRESENCE) {
         _httpManager.Handler(e);
       }
+      // Notifications (BN) reach the manager of their event; the requests peers send within a
+      // session reach the messenger, and INFO and OPTIONS, which also carry share content, the
+      // HTTP manager too.
+      if (e.request.Method == Method.BN) {
+        _mthHandleByEvent(e);
+      }
+      if (e.request.Method == Method.ACK || e.request.Method == Method.BYE || e.request.Method == Method.CANCEL) {
+        _messenger.Handler(e);
+      }
+      if (e.request.Method == Method.INFO || e.request.Method == Method.OPTIONS) {
+        _messenger.Handler(e);
+        _httpManager.Handler(e);
+      }
     }
 
     //响应处理
@@ -300,28 +313,9 @@ namespace Zenmevio.Client.IMCore {
       else if (e.response.Method == Method.PRESENCE) {    //Ok
         _httpManager.Handler(e);
       }
-      else if (e.response.Method == Method.ACK) {  //Ok
-        // ACK responses carry no routable method, so the event decides the manager. An event with
-        // no mapping is dropped.
-        ManagerType type = GetManagerTypeByEvent(e.eventType);
-        if (type == ManagerType.AccountsManager) {
-          _accountManger.Handler(e);
-        }
-        else if (type == ManagerType.ContactManager) {
-          _contactManager.Handler(e);
-        }
-        else if (type == ManagerType.PermissionManager) {
-          _permissionManager.Handler(e);
-        }
-        else if (type == ManagerType.Messenger) {
-          _messenger.Handler(e);
-        }
-        else if (type == ManagerType.PGGroupManager) {
-          _pggroupmanager.Handler(e);
-        }
-        else if (type == ManagerType.RegistrationManager) {
-          _registrationManager.Handler(e);
-        }
+      else if (e.response.Method == Method.ACK || e.response.Method == Method.SERVICE) {  //Ok
+        // ACK and SERVICE responses carry no routable method, so the event decides the manager.
+        _mthHandleByEvent(e);
       } else if (e.response.Method == Method.RPT) { //Ok
         _messenger.Handler(e);
       }
@@ -336,12 +330,46 @@ namespace Zenmevio.Client.IMCore {
           _httpManager.Handler(e);
         }
       }
+      else if (e.response.Method == Method.BYE || e.response.Method == Method.CANCEL) {
+        _messenger.Handler(e);
+      }
+      else if (e.response.Method == Method.INFO || e.response.Method == Method.OPTIONS) {
+        _messenger.Handler(e);
+        _httpManager.Handler(e);
+      }
+    }
+
+    /// <summary>
+    /// Hands a notification or reply to the manager of its event. An event with no mapping is
+    /// dropped.
+    /// </summary>
+    private void _mthHandleByEvent(McpNetEventArgs e) {
+      ManagerType type = GetManagerTypeByEvent(e.eventType);
+      if (type == ManagerType.AccountsManager) {
+        _accountManger.Handler(e);
+      }
+      else if (type == ManagerType.ContactManager) {
+        _contactManager.Handler(e);
+      }
+      else if (type == ManagerType.PermissionManager) {
+        _permissionManager.Handler(e);
+      }
+      else if (type == ManagerType.Messenger) {
+        _messenger.Handler(e);
+      }
+      else if (type == ManagerType.PGGroupManager) {
+        _pggroupmanager.Handler(e);
+      }
+      else if (type == ManagerType.RegistrationManager) {
+        _registrationManager.Handler(e);
+      }
     }
     
     private ManagerType GetManagerTypeByEvent(Event Event) {
       ManagerType type = ManagerType.unkonw;
       switch (Event) {
         case Event.PUB_REGISTRATION:
+        case Event.registration:
           type = ManagerType.RegistrationManager;
           break;
         case Event.PUB_BUDDYLIST:
@@ -351,6 +379,15 @@ namespace Zenmevio.Client.IMCore {
         case Event.PUB_SERVICE_CONFIG:
         case Event.PUB_CUSTOM_CONFIG:
         case Event.PUB_PORTRAIT:
+        case Event.PersonalInfo:
+        case Event.GetPersonalInfo:
+        case Event.SetPersonalInfo:
+        case Event.SetPersonalConfig:
+        case Event.SetPassword:
+        case Event.SetPresence:
+        case Event.SubscribeService:
+        case Event.UnsubscribeService:
+        case Event.PersonalScore:
           type = ManagerType.AccountsManager;
           break;
         case Event.SUB_BUDDYLIST:
@@ -373,6 +410,27 @@ namespace Zenmevio.Client.IMCore {
         case Event.SUB_BLACKLIST_ADDED:
         case Event.SUB_BLACKLIST_DELETED:
         case Event.NTF_CONTACT_REFRESH:
+        case Event.ContactList:
+        case Event.GetContactList:
+        case Event.GetContactsInfo:
+        case Event.GetLocalContactsInfo:
+        case Event.AddBuddy:
+        case Event.DeleteBuddy:
+        case Event.DeleteChatFriend:
+        case Event.DeleteMobileBuddy:
+        case Event.SetBuddyInfo:
+        case Event.SetMobileBuddyInfo:
+        case Event.SetBuddyLists:
+        case Event.CreateBuddyList:
+        case Event.DeleteBuddyList:
+        case Event.SetBuddyListInfo:
+        case Event.InviteMobileUser:
+        case Event.HandleContactRequest:
+        case Event.contact:
+        case Event.AddToBlacklist:
+        case Event.RemoveFromBlacklist:
+        case Event.presence:
+        case Event.MatchFriends:
           type = ManagerType.ContactManager;
           break;
         case Event.DEFAULT_SUBSCRIBE_PERMISSION:
@@ -380,6 +438,11 @@ namespace Zenmevio.Client.IMCore {
         case Event.SUBSCRIBER_PERMISSIONS:
         case Event.SUBSCRIBER_PERMISSION_CHANGES:
         case Event.SUB_LIST:
+        case Event.permission:
+        case Event.GetGlobalPermission:
+        case Event.GetContactPermission:
+        case Event.SetGlobalPermission:
+        case Event.SetContactPermission:
           type = ManagerType.PermissionManager;
           break;
         case Event.SET_SERVICE_EXTEND_STATUS:
@@ -387,6 +450,10 @@ namespace Zenmevio.Client.IMCore {
         case Event.MSG_OUTAGE_ALERT:
         case Event.MSG_EUDEMON_INFO_NOTIFY:
         case Event.MSG_IVRRECV:
+        case Event.CreateTemporaryGroup:
+        case Event.AddParticipant:
+        case Event.Group:
+        case Event.StartVoiceChat:
           type = ManagerType.Messenger;
           break;
         // PGGROUP_GET_GROUP_RESPONSE is listed but stays unkonw, so ACKs for it reach no manager.
@@ -397,6 +464,17 @@ namespace Zenmevio.Client.IMCore {
         case Event.PGGROUP_ENUM_APPLY_GENERAL_CONTACT:
         case Event.PGGROUP_NOTIFY_MEMBERSHIP_ACTION:
         case Event.PGGROUP_NOTIFY_MERGE_GROUP:
+        case Event.PGSearchGroup:
+        case Event.PGGetGroupList:
+        case Event.PGApplyGroup:
+        case Event.PGCancelApplication:
+        case Event.PGPresence:
+        case Event.PGQuitGroup:
+        case Event.PGGetGroupInfo:
+        case Event.PGDeleteGroupMember:
+        case Event.PGDeleteGroup:
+        case Event.PGGroup:
+        case Event.PGGroupList:
           type = ManagerType.PGGroupManager;
           break;
       }

@@ -69,7 +69,8 @@ namespace Zenmevio.Client.IMCore
             pea.Type = e.eventType;
 
 			//获取权限设置
-            if( e.response.Body.Length < 1 )
+            // A notification carries its entries in the request; a reply in the response.
+            if( (e.IsResponse ? e.response.Body : e.request.Body).Length < 1 )
                 pea.authInfo = null;
             else if (e.eventType == McpMessageEvent.GetGlobal_Permission)
             {
@@ -97,7 +98,7 @@ namespace Zenmevio.Client.IMCore
             }
             else if (e.eventType == McpMessageEvent.NTF_update_permission)
             {
-                pea.authInfo = McpResponseBuilder.objResponseBuilder.NTF_Permission(e.response.Body);
+                pea.authInfo = McpResponseBuilder.objResponseBuilder.NTF_Permission(e.request.Body);
                 SyncPermission(pea.authInfo);                
             }
 

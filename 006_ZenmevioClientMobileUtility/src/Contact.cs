@@ -37,6 +37,15 @@ namespace Zenmevio.Client.Mobile.Utility
         public int _onlineCount;                                               //第几个联系人
         public int _ScoreLevel;                                                //信用积分等级
 
+        // The names the IM core gives the fields above.
+        public string currentUri { get { return _Uri; } set { _Uri = value; } }
+        public string sipuri { get { return _Uri; } set { _Uri = value; } }
+        public string sId { get { return _Sid; } set { _Sid = value; } }
+        public DeviceType deviceType { get { return _deviceType; } set { _deviceType = value; } }
+        public StatusType statuType { get { return _statuType; } set { _statuType = value; } }
+        public string extend_statuType { get { return _extend_statuType; } set { _extend_statuType = value; } }
+        public GenderType gender { get { return _genderType; } set { _genderType = value; } }
+
         public bool IsFuzzySmsOfPriviousStutsType         //判断之前的状态发送短信是否合适
         {
             get

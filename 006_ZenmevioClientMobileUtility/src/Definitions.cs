@@ -54,7 +54,8 @@ namespace Zenmevio.Client.Mobile.Utility
         False =1,
         Unknow=2,
         TRUE = True,
-        FALSE = False
+        FALSE = False,
+        Unknown = Unknow
         
     }
 

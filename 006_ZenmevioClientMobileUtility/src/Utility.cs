@@ -10,7 +10,9 @@ namespace Zenmevio.Client.Mobile.Utility
     {
         Zenmevio = 0,
         FriendMatching = 1,
-        AddressBook = 2
+        AddressBook = 2,
+        SubscribeService = FriendMatching,
+        registration = AddressBook
     }
 
     /// <summary>
@@ -84,7 +86,18 @@ namespace Zenmevio.Client.Mobile.Utility
         DISABLED = Decline,
         Hide = Decline,
         WE_REJETCED = Decline,
-        Forward = 4
+        Forward = 4,
+        NULL = Unknown,
+        NEW = WaitAccept,
+        WAITING = WaitAccept,
+        Waiting = WaitAccept,
+        ACTIVE = Accept,
+        ACCEPTED = Accept,
+        CONFIRMED = Accept,
+        OK = Accept,
+        INACTIVE = Decline,
+        BLOCKED = Decline,
+        REALLY_CLOSE = Decline
     }
 
     /// <summary>
@@ -105,7 +118,11 @@ namespace Zenmevio.Client.Mobile.Utility
         YES = AllAccept,
         Agree = AllAccept,
         Default = Unknow,
-        UNCONFIRMED = Unknow
+        UNCONFIRMED = Unknow,
+        E_PERMISSION_DENY = AllDecline,
+        E_PERMISSION_ALLOW = AllAccept,
+        E_PERMISSION_ASK = NeedApply,
+        E_PERMISSION_IGNORE = Unknow
     }
 
     /// <summary>
@@ -133,7 +150,13 @@ namespace Zenmevio.Client.Mobile.Utility
         CN_FRIEND = 2,
         CN_STRANGER = 3,
         HK_TW_MAC_FRIEND = 4,
-        HK_TW_MAC_STRANGER = 5
+        HK_TW_MAC_STRANGER = 5,
+        IVR_RELATION_IGNORE = Unkonw,
+        IVR_RELATION_ALLOW = AllAccpet,
+        IVR_RELATION_ASK = NeedApply,
+        IVR_RELATION_AUTH_TO_USE = BuddyOkOtherApply,
+        IVR_RELATION_FREE_TO_USE = BuddyOkOtherDecline,
+        IVR_RELATION_AUTO_ACCEPT_TO_USE = BuddyApplyOtherDecline
     }
 
     /// <summary>
@@ -268,7 +291,10 @@ namespace Zenmevio.Client.Mobile.Utility
         PC,
         Mobile,
         Wap,
-        common = Mobile
+        common = Mobile,
+        None = UnKnown,
+        Computer = PC,
+        Web = Wap
     }
     #endregion
 
@@ -281,7 +307,8 @@ namespace Zenmevio.Client.Mobile.Utility
         Girl = 2,
         UnKnown = 0,
         None = -1,
-        UNKOWN = UnKnown
+        UNKOWN = UnKnown,
+        NULL = UnKnown
     }
 
     /// <summary>
@@ -292,6 +319,10 @@ namespace Zenmevio.Client.Mobile.Utility
         unknow = 0,
         yes = 1,
         no = 2,
+        N = unknow,
+        YES = yes,
+        Supported = yes,
+        OK = no,
     }
 
     public enum GprsLogType
@@ -327,7 +358,19 @@ namespace Zenmevio.Client.Mobile.Utility
         OnLine = Online,
         Offline = OffLine,
         UnDefine = UnKnown,
-        UnAvaiable = -2
+        UnAvaiable = -2,
+        Hidden = -3,
+        OfflineAwaited = -4,
+        NULL = UnKnown,
+        None = UnKnown,
+        Unknown = UnKnown,
+        offline = OffLine,
+        Leave = Away,
+        SC_STATUS_ONLINE = Online,
+        STATUS_OPEN = Online,
+        STATUS_BUSY = Busy,
+        STATUS_AWAY = Away,
+        STATUS_CLOSED = OffLine
     }
 
     //列表模式
@@ -374,7 +417,20 @@ namespace Zenmevio.Client.Mobile.Utility
         Group_ = BuddyGroup,
         Blacklist = Block,
         Blocked_ = Block,
-        AllFriends = 14
+        AllFriends = 14,
+        NULL = UnKnown,
+        Normal = Buddy,
+        Mcloud = Buddy,
+        BIM = MobileFriend,
+        Chatfriend = ChatFriend,
+        Blocked = Block,
+        WATCHERS = Block,
+        SimpleIM = 15,
+        Last_Contacts = 16,
+        One = 17,
+        Two = 18,
+        cocall = 19,
+        MutiFriend = 20
     }
 
     //消息类型
@@ -426,7 +482,8 @@ namespace Zenmevio.Client.Mobile.Utility
         day7 = 7,
         offline = 36500,
         sms = 0,
-        unknow = -1
+        unknow = -1,
+        None = unknow
     }
 
     //手机设备指示器
@@ -439,7 +496,12 @@ namespace Zenmevio.Client.Mobile.Utility
         close = 1,
         open = 2,
         phoning = 3,
-        meeting = 4
+        meeting = 4,
+        NULL = unknow,
+        Closed = close,
+        Opened = open,
+        Phoning = phoning,
+        Conference = meeting
     }
 
     //IVR指示器
@@ -549,7 +611,18 @@ namespace Zenmevio.Client.Mobile.Utility
         PGGroupDelete = GroupDeleted,
         PGGroupApprove = ApproveResult,
         PGGroupExit = MemberDestroyed,
-        PGGroupJoinInGroup = PGJoinGroup
+        PGGroupJoinInGroup = PGJoinGroup,
+        SearchGroup = PGSearchGroup,
+        GetGrpList = PGGetGroupList,
+        Subscribe = PGApplyGroup,
+        CancelApp = PGCancelApplication,
+        QuitGroup = PGQuitGroup,
+        JoinGroup = PGJoinGroup,
+        AppResult = ApproveResult,
+        GrpDeleted = GroupDeleted,
+        MemberQuit = MemberDestroyed,
+        PresencePub = PresenceChanged,
+        PresenceSub = PresenceRsp
     }
 
     public enum PGGroupValidateType

@@ -1,6 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
 using System.Threading;
 using Zenmevio.Client.Mobile.Utility;
+using ZenmevioServer;
 
 namespace Zenmevio.Tests
 {
@@ -23,6 +28,71 @@ namespace Zenmevio.Tests
                 Thread.Sleep(20);
             }
             return true;
+        }
+    }
+
+    /// <summary>
+    /// The stand-in server in this process on free 127.0.0.1 ports, reached as the process's HTTP
+    /// proxy, as a client process runs with http_proxy naming it.
+    /// </summary>
+    sealed class StandInServer : IDisposable
+    {
+        public readonly ServerState State;
+        public readonly HttpService Http;
+        public SipcService Sipc;
+        private readonly IWebProxy _proxy = WebRequest.DefaultWebProxy;
+
+        public StandInServer()
+        {
+            TestEnv.EnsureAppConfig();
+            ToolsUtility._AppConfig.NET = false;
+            State = ServerState.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "users.xml"), new IPEndPoint(IPAddress.Loopback, 0), new IPEndPoint(IPAddress.Loopback, 0));
+            Http = new HttpService(State);
+            Sipc = new SipcService(State);
+            Http.Start();
+            Sipc.Start();
+            WebRequest.DefaultWebProxy = new WebProxy("http://" + State.HttpEndPoint);
+        }
+
+        public void Dispose()
+        {
+            Sipc.Stop();
+            Http.Stop();
+            WebRequest.DefaultWebProxy = _proxy;
+        }
+    }
+
+    /// <summary>
+    /// A second user in its own process (the chat example); its output lines are kept.
+    /// </summary>
+    sealed class ChatProcess : IDisposable
+    {
+        private readonly Process _process;
+        private readonly List<string> _lines = new List<string>();
+
+        public ChatProcess(StandInServer p_objServer, string p_strNumber, params string[] p_strArgs)
+        {
+            var info = new ProcessStartInfo("mono", "ChatExample.exe " + p_strNumber + " " + p_objServer.State.HttpEndPoint + " " + string.Join(" ", p_strArgs))
+            {
+                WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory,
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            };
+            _process = Process.Start(info);
+            _process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (_lines) _lines.Add(e.Data); };
+            _process.BeginOutputReadLine();
+        }
+
+        /// <summary>Waits for an output line that starts with the text.</summary>
+        public bool WaitFor(string p_strStart, int p_intMilliseconds = 20000)
+        {
+            return TestEnv.Until(() => { lock (_lines) return _lines.Exists(l => l.StartsWith(p_strStart)); }, p_intMilliseconds);
+        }
+
+        public void Dispose()
+        {
+            try { _process.Kill(); } catch (InvalidOperationException) { }
+            _process.Dispose();
         }
     }
 }

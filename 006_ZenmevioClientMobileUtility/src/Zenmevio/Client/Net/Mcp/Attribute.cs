@@ -1029,5 +1029,7 @@ namespace Zenmevio.Client.Net.Mcp
         AddParticpant_group = 0x000E0089,
         _desc = 0x000E008A,
         _role = 0x000E008B,
+        additional = 0x000E008C, // TEMP
+        code = 0x000E008D, // TEMP
     }
 }

@@ -28,6 +28,10 @@ namespace Zenmevio.Client.Net.Mcp
         StartSingleChatWithVoiceClip = InviteWithVoiceClip,
         StartSingleChat = Invite,
         KeepAlive = KeepALive,
+        /// <summary>
+        /// Named by NetClient's routing; no request is sent with it.
+        /// </summary>
+        GetMessInfo1 = 9,
     }
 
     /// <summary>
@@ -688,6 +692,8 @@ namespace Zenmevio.Client.Net.Mcp
         _voiceclip = 917714,
         _voiceclipcancle = 917715,
         _head = 917716,
+        response = 917717, // TEMP
+        IVRMutePlaybackRequest = 917718, // TEMP
     }
 
     /// <summary>
@@ -815,12 +821,102 @@ namespace Zenmevio.Client.Net.Mcp
         SetGlobal_Permission = SetGlobalPermission,
         SetContact_Permission = SetContactPermission,
         MATC_FRIENDS = MatchFriends,
+        NTF_PersonalInfo = PersonalInfo,
+        NTF_Subscribe = SubscribeService,
+        NTF_Unsubscribe = UnsubscribeService,
+        NTF_ServerUnReg = registration,
+        NTF_PresenceScore = PersonalScore,
+        GET_CONTACT_LIST_DELTA = ContactList,
+        NTF_PRESENCE = presence,
+        NTF_CONTACT = contact,
+        NTF_update_permission = permission,
+        PG_LIST = PGSearchGroup,
+        PG_GET_LIST = PGGetGroupList,
+        PG_CREATE = PGApplyGroup,
+        PG_CANCEL = PGCancelApplication,
+        PG_PRESENCE = PGPresence,
+        PG_QUIT = PGQuitGroup,
+        PG_INFO_G = PGGetGroupInfo,
+        PG_KICKED = PGDeleteGroupMember,
+        PG_DELETED = PGDeleteGroup,
+        PG_NTF = PGGroup,
+        PG_LIST_UP = PGGroupList,
+        UM_TEMPGROUP_INVITE = CreateTemporaryGroup,
+        groupchat = CreateTemporaryGroup,
+        UM_TEMPGROUP_ADD = AddParticipant,
+        groupnotify = Group,
+        ivr = StartVoiceChat,
+        fileshare = ShareContent,
+        voiceclip = VoiceClipInfo,
+        UNKOWN = Unknown,
+        /// <summary>
+        /// Events no message carries: ones the client sets on its own results (SET_MAGIC_LABEL) or
+        /// ignores, and the names of the other event set that NetClient's first routing names.
+        /// They take numbers after the last message event.
+        /// </summary>
+        SVC_RSP_PullOffline = 121,
+        SVC_RSP_Alert = 122,
+        SET_MAGIC_LABEL = 123,
+        PUB_PRESENCE = 124,
+        PUB_REGISTRATION = 125,
+        PUB_BUDDYLIST = 126,
+        PUB_GROUPLIST = 127,
+        PUB_PERSONAL_INFO_BASIC = 128,
+        PUB_PERSONAL_INFO_EXTEND = 129,
+        PUB_CELLULARCUSTOMIZATION = 130,
+        PUB_SERVICE_CONFIG = 131,
+        PUB_CUSTOM_CONFIG = 132,
+        PUB_PORTRAIT = 133,
+        PUBLISH_BASIC_INFO = 134,
+        SUB_BUDDYLIST = 135,
+        SUB_CONTACTLIST = 136,
+        SUB_BLACKLIST = 137,
+        SUB_BLACKLIST_ADDED = 138,
+        SUB_BLACKLIST_DELETED = 139,
+        SUB_ZENMEVIO_MESSAGE = 140,
+        SUB_LIST = 141,
+        NTF_ONLINE = 142,
+        NTF_STATUS = 143,
+        NTF_OFFLINE = 144,
+        NTF_SEVERSIGNATURE = 145,
+        NTF_NICKNAME = 146,
+        NTF_PORTRAIT = 147,
+        NTF_IMPRESA = 148,
+        NTF_DEVICE = 149,
+        NTF_CAPABILITY = 150,
+        NTF_BUDDY_ADDED = 151,
+        NTF_BUDDY_DELETED = 152,
+        NTF_BUDDY_UPDATED = 153,
+        NTF_CONTACT_REFRESH = 154,
+        NOTIFY_COUNTRYCODE = 155,
+        NOTIFY_PERSONAL_INFORMATION = 156,
+        DEFAULT_SUBSCRIBE_PERMISSION = 157,
+        SUBSCRIBER_PERMISSION = 158,
+        SUBSCRIBER_PERMISSIONS = 159,
+        SUBSCRIBER_PERMISSION_CHANGES = 160,
+        SET_SERVICE_EXTEND_STATUS = 161,
+        MSG_IMMESSAGE = 162,
+        MSG_CELLULARCUSTOMIZATION = 163,
+        MSG_OUTAGE_ALERT = 164,
+        MSG_EUDEMON_INFO_NOTIFY = 165,
+        MSG_IVRRECV = 166,
+        PGGROUP_ENUM_APPLY_GENERAL_CONTACT = 167,
+        PGGROUP_UPDATE_APPLY_GENERAL_CONTACT = 168,
+        PGGROUP_RECEIVE_APPLY_GENERAL_CONTACT = 169,
+        PGGROUP_NOTIFY_INVITATION = 170,
+        PGGROUP_NOTIFY_INVITATION_TO_CONFERENCE = 171,
+        PGGROUP_CONFERENCE_PARTICIPANTS = 172,
+        PGGROUP_GET_GROUP_RESPONSE = 173,
+        PGGROUP_NOTIFY_GROUP_INFORMATION_CHANGE_DELETE = 174,
+        PGGROUP_NOTIFY_ADD_MEMBERS = 175,
+        PGGROUP_NOTIFY_MEMBERSHIP_ACTION = 176,
+        PGGROUP_NOTIFY_MERGE_GROUP = 177,
     }
 
     /// <summary>
-    /// Header kinds are numbered from 16 to 37. They share no range with Method (0 to 14), but they
-    /// do overlap Event's range from 48 downward no further than 37, so header kinds and event
-    /// codes never share a value.
+    /// Header kinds are numbered from 16 to 38. They share no range with Method (0 to 14, then 64
+    /// up), and stay below Event's range from 48, so header kinds and event codes never share a
+    /// value.
     /// </summary>
     public enum Header
     {
@@ -877,6 +973,11 @@ namespace Zenmevio.Client.Net.Mcp
         Source = SO,
         ReceivedFrom = SO,
         MessageId = XI,
+        /// <summary>
+        /// The sender's display name that Messenger reads from a message; it continues the
+        /// sequence after XI.
+        /// </summary>
+        DISPLAY_NAME = 38,
     }
 
     /// <summary>
@@ -942,5 +1043,24 @@ namespace Zenmevio.Client.Net.Mcp
         Subscribe = SUB,
         OPTIONS = O,
         INFO = IN,
+        NTF = BN,
+        NTF_POST = BN,
+        INIT = R,
+        INV = I,
+        /// <summary>
+        /// Methods of the other set that NetClient and the managers also name; no message carries
+        /// them, and their numbers stay clear of the Header kinds.
+        /// </summary>
+        BND = 64,
+        PUB = 65,
+        EVT = 66,
+        QRY = 67,
+        RPT = 68,
+        PRESENCE = 69,
+        SIP_MESSAGE = 70,
+        CFR = 71,
+        POST = 72,
+        RESPONSE = 73,
+        RESPONSE_GET_PRESENCE = 74,
     }
 }
