@@ -56,9 +56,9 @@ namespace Zenmevio.Client.Mobile.AutoUpdater.Common
             if (p_objComponent == null)
                 return blnSucceed;
 
-            CopyHandler.blnDumpFile(p_objComponent.strAbsolutePath);
             if (!File.Exists(CommonTools.strBackupFolderPath + p_objComponent.strName))
                 return true;
+            CopyHandler.blnDumpFile(p_objComponent.strAbsolutePath);
 
             blnSucceed = CopyHandler.blnMoveFile(CommonTools.strBackupFolderPath + p_objComponent.strName, p_objComponent.strAbsolutePath, true);
 

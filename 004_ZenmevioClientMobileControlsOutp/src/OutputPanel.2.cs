@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using fg;
 using Zenmevio.Client.Mobile.Utility;
 
 namespace Zenmevio.Client.Mobile.Controls.OutputPanel
@@ -121,6 +122,19 @@ namespace Zenmevio.Client.Mobile.Controls.OutputPanel
 					mis.Bounds.Y + mis.Height - iItemHeight - (mis.ShowExtendLink ? iItemHeight : 0));
 				iOutputPanelHeight += h;
 			}
+		}
+
+		/// <summary>
+		/// While ShowStatusText's tip shows, draws it over the bottom row of the message area,
+		/// where the selected message's progress bar would cover it (the bar is hidden then).
+		/// </summary>
+		private void DrawStatusTip(MyGraphics mg)
+		{
+			if (!ShowStatus)
+				return;
+			Rectangle rc = new Rectangle(msgItemsRect.X, innererRect.Bottom - iItemHeight, msgItemsRect.Width, iItemHeight);
+			mg.FillRect(rc, ColorTable.OutputPanelColors.ButtonRectColor);
+			mg.DrawStringSusoension(StatusTip, new Rectangle(rc.X + iSpace, rc.Y + 4, rc.Width - 2 * iSpace, rc.Height - 4), Color.White);
 		}
 
 		private int MeasureWidth(string s, Font font)

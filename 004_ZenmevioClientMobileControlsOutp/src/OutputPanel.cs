@@ -808,7 +808,7 @@ namespace Zenmevio.Client.Mobile.Controls.OutputPanel
 											progressbarex.Visible = false ;
 										else
 										{
-											if(!ShowProgressBar)
+											if(!ShowProgressBar && !ShowStatus)
 												progressbarex.Visible = true;
 											
 											// While a status tip is showing, the bar is kept
@@ -994,6 +994,7 @@ namespace Zenmevio.Client.Mobile.Controls.OutputPanel
 			g.FillRectangle(sb,innererRect.X,0,innererRect.Width,innererRect.Y);
 			g.FillRectangle(sb,innererRect.X,innererRect.Y+innererRect.Height,innererRect.Width,this.ClientRectangle.Height - (innererRect.Y+innererRect.Height));
 			g.FillRectangle(sb,innererRect.X+innererRect.Width,innererRect.Y,iTextBoxSpace,innererRect.Height);
+			DrawStatusTip(mg);
 
 			//Draw innererRect border
 			p.Color = Color.Black;
@@ -1105,7 +1106,7 @@ namespace Zenmevio.Client.Mobile.Controls.OutputPanel
             // the bar before relaying out.
             if (mis.Bounds.Y + mis.Height > innererRect.Y + innererRect.Height)
                 iOutputPanelStartY -= iItemHeight;
-            this.DrawLayOut();
+            this.DrawAllLayOut();
             this.Invalidate();
         }
 

@@ -258,7 +258,7 @@ namespace Zenmevio.Client.Mobile.Utility
                     // Integer division maps pixels to a cell. For example, X 100 with a cell width
                     // of 48 gives column 2.
                     SelectXY.X = e.X / iRectWidth;
-                    SelectXY.Y = e.Y / iRectWidth;
+                    SelectXY.Y = (e.Y - iStartY) / iRectWidth;
                     this.Refresh();
                     this.OwnerForm.DialogResult = DialogResult.OK;
                     break;

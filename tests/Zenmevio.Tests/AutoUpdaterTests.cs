@@ -123,14 +123,17 @@ namespace Zenmevio.Tests
         }
 
         [Fact]
-        public void Rollback_AfterAComponentCopyFails_RestoresInstalledFiles()
+        public void Rollback_AfterAComponentFails_RestoresBackupsAndKeepsFilesNotReplaced()
         {
-            // ui.dll is marked downloaded but is missing from the buffer: its copy fails
+            // core.dll is replaced (backed up); ui.dll's pre-action fails before anything of it is replaced
             File.WriteAllText(CommonTools.strDownloadBufferFolderPath + "core.dll", "core 2.5");
-            DescriptionHandler.blnSaveAsNewVersionDescription(Describe("2.5", "2.1", "3", Part("core.dll", "2.5", 1, "3"), Part("ui.dll", "2.5", 1, "3")));
+            File.WriteAllText(CommonTools.strDownloadBufferFolderPath + "ui.dll", "ui 2.5");
+            string strFailingAction = "<C_P_A C_P_A_A=\"Zenmevio.Tests.dll\" C_P_A_T=\"Zenmevio.Tests.UpdaterActions\" C_P_A_M=\"Missing\"></C_P_A>";
+            DescriptionHandler.blnSaveAsNewVersionDescription(Describe("2.5", "2.1", "3", Part("core.dll", "2.5", 1, "3"), Part("ui.dll", "2.5", 1, "3", strFailingAction)));
 
             Assert.False(new UpdateHandler(Show).blnUpdateSoftware(DescriptionHandler.objNewVersionDescription));
             Assert.Equal("Updating ui.dll failed.", _messages.Last());
+            Assert.Equal("core 2.5", File.ReadAllText(App + "UpdaterApp\\core.dll"));
             Assert.True(new RollbackHandler(Show).blnRollBackSoftware(DescriptionHandler.objLocalVersionDescription, DescriptionHandler.objNewVersionDescription));
             Assert.Equal("core 2.4", File.ReadAllText(App + "UpdaterApp\\core.dll"));
             Assert.Equal("ui 2.4", File.ReadAllText(App + "UpdaterApp\\ui.dll"));

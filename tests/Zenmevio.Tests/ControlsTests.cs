@@ -122,6 +122,59 @@ namespace Zenmevio.Tests
             }
         }
 
+        static Bitmap Draw(Control control)
+        {
+            var bmp = new Bitmap(control.Width, control.Height);
+            control.DrawToBitmap(bmp, new Rectangle(0, 0, bmp.Width, bmp.Height));
+            return bmp;
+        }
+
+        [Fact]
+        public void OutputPanel_StatusTipDrawnInBottomRow_AlsoWithAFileMessageSelected()
+        {
+            var output = new OutputPanel { MaintainStatusTip = true };
+            using (Show(output, 300, 200))
+            {
+                output.AddMessage("Li", "Hi", "10:30", MessageType.User);
+                using (Bitmap before = Draw(output))
+                {
+                    output.ShowStatusText("Li is typing...");
+                    using (Bitmap after = Draw(output))
+                    {
+                        var changed = Enumerable.Range(0, 300 * 200).Where(i => before.GetPixel(i % 300, i / 300) != after.GetPixel(i % 300, i / 300)).Select(i => i / 300).ToArray();
+                        Assert.NotEmpty(changed);
+                        // the bottom row of the message area, above the button bar
+                        int barTop = output.Height - output.ButtonHeight;
+                        Assert.True(changed.Min() >= barTop - 24 && changed.Max() < barTop, "changed rows " + changed.Min() + "-" + changed.Max());
+                    }
+                }
+
+                // A file message selected and a second tip within the first one's time: each paint
+                // used to show and hide the bar, which repaints the panel at once, without end.
+                output.TransferFiles("Me", "/tmp/a.txt", 7, TransmissionStatus.Pending, false, "10:31");
+                output.ShowStatusText("Li is typing...");
+                output.ShowStatusText("Li is typing...");
+                Assert.False(output.Controls.OfType<ProgressBarEx>().Single().Visible);
+            }
+        }
+
+        [Fact]
+        public void OutputPanel_DownloadBarBelowItsText()
+        {
+            var output = new OutputPanel();
+            using (Show(output, 300, 200))
+            {
+                output.ReceiveFiles("http://127.0.0.1/f", 9, "/tmp/f.txt", "f.txt", "Li", TransmissionStatus.None, MessageType.ReceiveFile);
+                MessageItems file = output.SelectItems;
+                output.DownloadFileProcess(file);
+
+                // Location is where the panel puts the bar of the selected message.
+                int textBottom = file.Bounds.Y + file.msgitems.Cast<MessageItem>().Max(p => p.Bounds.Max(b => b.Bottom));
+                Assert.True(file.Location.Y >= textBottom, "bar at " + file.Location.Y + ", text to " + textBottom);
+                Assert.True(file.Bounds.Bottom >= file.Location.Y + output.Controls.OfType<ProgressBarEx>().Single().Height);
+            }
+        }
+
         [Fact]
         public void CheckListBox_EnterTogglesSelectedItem()
         {
@@ -179,25 +232,50 @@ namespace Zenmevio.Tests
 
                 Assert.Equal(";)", frm.SelectedEmotion);
                 Assert.Equal(DialogResult.OK, frm.DialogResult);
+
+                // Down to the row that scrolls the grid one cell, back up to the row now on top,
+                // then a tap on the top-left cell shown picks that row's first emoticon.
+                foreach (Keys key in Enumerable.Repeat(Keys.Left, 2).Concat(Enumerable.Repeat(Keys.Down, 6)).Concat(Enumerable.Repeat(Keys.Up, 5)))
+                    onKeyDown.Invoke(grid, new object[] { new KeyEventArgs(key) });
+                grid.Refresh();
+                string top = frm.SelectedEmotion;
+                onKeyDown.Invoke(grid, new object[] { new KeyEventArgs(Keys.Right) });
+                grid.Refresh();
+                typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(grid, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 2, 2, 0) });
+                Assert.NotEqual(":)", top);
+                Assert.Equal(top, frm.SelectedEmotion);
             }
         }
 
         [Fact]
-        public void FolderBrowser_ListsSubfolders()
+        public void FolderBrowser_ListsSubfoldersAndOpensThemFromTheRoot()
         {
             if (ToolsUtility._systemConfig == null)
                 ToolsUtility._systemConfig = new SystemConfig { Parameters = new parameters { forbidden_share_content_type = "exe" } };
             string dir = Path.Combine(Path.GetTempPath(), "fb" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(dir, "b"));
             Directory.CreateDirectory(Path.Combine(dir, "a"));
+            using (var png = new Bitmap(4, 4))
+                png.Save(Path.Combine(dir, "a", "p.png"));
             try
             {
                 using (var browser = new FolderBrowserForm())
                 {
                     browser.SelectPath = dir;
                     browser.InitTreeView();
-                    TreeNode root = browser.Controls.OfType<TreeView>().Single().Nodes[0];
-                    Assert.Equal(new[] { "a", "b" }, root.Nodes.Cast<TreeNode>().Select(n => n.Text));
+                    TreeView tree = browser.Controls.OfType<TreeView>().Single();
+                    Assert.Equal(new[] { "a", "b" }, tree.Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text));
+
+                    // As the user taps them: each folder from the root down, then the image in "a", then OK.
+                    browser.SelectPath = "";
+                    browser.InitTreeView();
+                    TreeNode node = tree.Nodes[0];
+                    foreach (string name in Path.Combine(dir, "a").Split('/').Where(n => n != ""))
+                        tree.SelectedNode = node = node.Nodes.Cast<TreeNode>().Single(n => n.Text == name);
+                    tree.SelectedNode = Assert.Single(node.Nodes.Cast<TreeNode>(), n => n.Text == "p.png");
+                    browser.Menu.MenuItems[0].PerformClick();
+                    Assert.Equal(DialogResult.OK, browser.DialogResult);
                 }
             }
             finally { Directory.Delete(dir, true); }

@@ -273,9 +273,9 @@ namespace Zenmevio.Client.Mobile.Utility.FolderBrowser
 			else
 			{
 				string rootpath = tvFolder.SelectedNode.FullPath;
-				// Drops the two leading characters that the root backslash and separator add,
-				// leaving a single leading backslash.
-				this._selectPath = rootpath.Substring(2,rootpath.Length-2);
+				// Drops the root's backslash; the separator after it stays as the single leading
+				// backslash, so the path is absolute.
+				this._selectPath = rootpath.Substring(1,rootpath.Length-1);
 				string suffix = e.Node.Text.Substring(e.Node.Text.LastIndexOf(".")+1).ToUpper();
 				if(suffix=="BMP" || suffix=="JPG" || suffix=="JPEG" || suffix=="GIF" || suffix=="PNG")
 				{
