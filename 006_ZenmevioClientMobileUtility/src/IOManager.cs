@@ -89,6 +89,13 @@ namespace Zenmevio.Client.Mobile.Utility
         /// </summary>
         Hashtable _hstPortrait = new Hashtable();
 
+        /// <summary>
+        /// The write queued last; each write is chained after it, so queued writes run on the
+        /// thread pool one at a time in the order they were asked for.
+        /// </summary>
+        System.Threading.Tasks.Task _tskLastWrite = System.Threading.Tasks.Task.FromResult(0);
+        readonly object _objQueueWriteLocker = new object();
+
         #endregion
 
         #region 构造函数...
@@ -133,6 +140,12 @@ namespace Zenmevio.Client.Mobile.Utility
         #endregion
 
         #region 文件操作方法...
+
+        void QueueWrite(WaitCallback write, object param)
+        {
+            lock (_objQueueWriteLocker)
+                _tskLastWrite = _tskLastWrite.ContinueWith(t => write(param));
+        }
 
         /// <summary>
         /// 追加历史记录到文件，线程安全
@@ -299,9 +312,7 @@ namespace Zenmevio.Client.Mobile.Utility
         public void AppendInfoToFile(string FileName, byte[] buffer)
         {
             WriteFileArgs fileArgs = new WriteFileArgs(FileName, buffer);
-            // Fire-and-forget: ordering between several queued appends to one file depends on
-            // thread-pool scheduling and the lock.
-            ThreadPool.QueueUserWorkItem(new WaitCallback(AppendFile), fileArgs);
+            QueueWrite(new WaitCallback(AppendFile), fileArgs);
         }
 
         /// <summary>
@@ -514,7 +525,7 @@ namespace Zenmevio.Client.Mobile.Utility
 
             // Queued through WriteFile, so the save completes after this method returns.
             if (setAccountArg != null)
-                ThreadPool.QueueUserWorkItem(new WaitCallback(WriteFile), setAccountArg);
+                QueueWrite(new WaitCallback(WriteFile), setAccountArg);
         }
 
         #endregion
@@ -546,7 +557,7 @@ namespace Zenmevio.Client.Mobile.Utility
                     pImage = _hstPortrait[path.Trim().ToLower()] as Bitmap;
                     if (pImage == null)
                     {
-                        pImage = new Bitmap(path);
+                        pImage = new Bitmap(new MemoryStream(File.ReadAllBytes(path)));
 
                         _hstPortrait[path.Trim().ToLower()] = pImage;
                     }
@@ -572,7 +583,7 @@ namespace Zenmevio.Client.Mobile.Utility
         {
             get
             {
-                return Path.Combine(_DefaultPortraitPath, "00.PNG");
+                return Path.Combine(_DefaultPortraitPath, "00.png");
             }
         }
 
@@ -593,7 +604,7 @@ namespace Zenmevio.Client.Mobile.Utility
                     return null;
                 try
                 {
-                    Bitmap b1 = new Bitmap(sPath);
+                    Bitmap b1 = new Bitmap(new MemoryStream(File.ReadAllBytes(sPath)));
                     Bitmap b2 = new Bitmap(32, 32);
                     Graphics g = Graphics.FromImage(b2);
                     // Scales the whole source image into 32x32, ignoring its aspect ratio.
@@ -679,7 +690,7 @@ namespace Zenmevio.Client.Mobile.Utility
                         return pimage;
                     }
 
-                    b1 = new Bitmap(path);
+                    b1 = new Bitmap(new MemoryStream(File.ReadAllBytes(path)));
                     pimage = new Bitmap(64, 64);
                     Graphics g = Graphics.FromImage(pimage);
                     g.DrawImage(b1, new Rectangle(0, 0, 64, 64), new Rectangle(0, 0, b1.Width, b1.Height), GraphicsUnit.Pixel);
@@ -725,7 +736,7 @@ namespace Zenmevio.Client.Mobile.Utility
             }
 
             WriteFileArgs args = new WriteFileArgs(path, Encoding.UTF8.GetBytes(sb.ToString()));
-            ThreadPool.QueueUserWorkItem(new WaitCallback(WriteLastMessageFile), args);
+            QueueWrite(new WaitCallback(WriteLastMessageFile), args);
 
             sb = null;
         }

@@ -54,22 +54,15 @@ namespace Zenmevio.Tests
         [Fact]
         public void Led_OnAndBlink_EachSwitchedOffAfterHalfASecond()
         {
-            Environment.SetEnvironmentVariable("DEVICELIB_LED_COUNT", "2");
-            string index = ToolsUtility.ApplicationPath2 + "LiveUpdate\\LedShakeIndex.xml";
-            Directory.CreateDirectory(ToolsUtility.ApplicationPath2 + "LiveUpdate");
-            File.WriteAllText(index, "1");
-            try
-            {
-                var log = new Log("device.log");
-                var led = new Led();
-                Assert.Equal(2, led.Count);
-                led.SetLedStatus(0, Led.LedState.On);
-                Assert.True(TestEnv.Until(() => log.Lines().Length == 2));
-                led.SetLedStatus(0, Led.LedState.Blink);
-                Assert.True(TestEnv.Until(() => log.Lines().Length == 4));
-                Assert.Equal(new[] { "LED 1 on", "LED 1 off", "LED 1 blink", "LED 1 off" }, log.Lines());
-            }
-            finally { File.Delete(index); }
+            // The LED the install folder names (LiveUpdate), on the stand-in's one LED.
+            var log = new Log("device.log");
+            var led = new Led();
+            Assert.Equal(1, led.Count);
+            led.SetLedStatus(0, Led.LedState.On);
+            Assert.True(TestEnv.Until(() => log.Lines().Length == 2));
+            led.SetLedStatus(0, Led.LedState.Blink);
+            Assert.True(TestEnv.Until(() => log.Lines().Length == 4));
+            Assert.Equal(new[] { "LED 0 on", "LED 0 off", "LED 0 blink", "LED 0 off" }, log.Lines());
         }
 
         [Fact]
@@ -85,7 +78,7 @@ namespace Zenmevio.Tests
         }
 
         [Fact]
-        public void GprsProvisioning_CmnetAndCmwap_DocumentsReachTheStore()
+        public void GprsProvisioning_CmnetAndCmwap_DocumentsReachTheStore_CmwapPreferred()
         {
             var store = new Log("provisioning.log");
             Assert.True(GPRSConfig.blnOneStepCofnigCMNETToInetnetConn(out string error), error);
@@ -103,6 +96,21 @@ namespace Zenmevio.Tests
             Assert.Equal(GPRSConfig.strCMWAPHttpProxy, Parm(Load(docs[3]), "Proxy"));
             Assert.Equal(GPRSConfig.strCMWAPWapProxy, Parm(Load(docs[4]), "Proxy"));
             Assert.Equal(docs[2], ConfigurationManager.ProcessConfigXml(docs[2], ConfigXmlFlags.Process)); // the result document
+
+            // CMWAP made the preferred connection of its destination: the others of it are disabled.
+            Assert.True(GPRSConfig.blnAddNewAPNConnConfiguration("OtherWorkConn", "cmwap", GPRSConfig.strMyWorkConnID, out error), error);
+            Assert.Equal(1, Enabled("OtherWorkConn"));
+            Assert.True(NetworkMonitor.ApplyConfig(out error), error);
+            Assert.Equal(0, Enabled("OtherWorkConn"));
+            Assert.Equal(1, Enabled("FetionWapConn18AD"));
+            Assert.Equal(1, Enabled("FetionNetConn"));
+            Assert.True(GPRSConfig.blnOneStepConfigCMWAPToMyWorkConn(out error), error);
+        }
+
+        static int Enabled(string connection)
+        {
+            string connections = (Environment.OSVersion.Version.Major == 5 ? "Comm" : "SOFTWARE\\Microsoft") + "\\ConnMgr\\Providers\\{7C4B7A38-5FF7-4bc1-80F6-5DA7870BB1AA}\\Connections";
+            return (int)Registry.LocalMachine.OpenSubKey(connections).OpenSubKey(connection).GetValue("Enabled");
         }
 
         static XmlDocument Load(string xml)

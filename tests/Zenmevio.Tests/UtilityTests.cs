@@ -1,8 +1,12 @@
 using System;
 using System.Collections;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using Xunit;
+using Zenmevio.Client.Mobile.Api.Poom;
 using Zenmevio.Client.Mobile.Poom;
 using Zenmevio.Client.Mobile.Utility;
 using Zenmevio.Client.Mobile.Utility.History;
@@ -37,7 +41,7 @@ namespace Zenmevio.Tests
         }
 
         [Fact]
-        public void IOManager_SaveConfigure_ThenLoadConfigure()
+        public void IOManager_SaveConfigureAndLastSentPhrases_ThenLoadThem()
         {
             var saved = ToolsUtility.ioManager.DefaultConfigure();
             saved.MsgShake = true;
@@ -54,29 +58,63 @@ namespace Zenmevio.Tests
             Assert.True(loaded.MsgShake);
             Assert.Equal(StatusType.Busy, loaded._StatuType);
             Assert.Equal(GroupType.Statu, loaded._groupType);
+
+            // Each phrase sent is saved at the head of the list, back to back: the newest list stays.
+            string phrases = Path.Combine(ToolsUtility.ApplicationPath, "CacheFile\\LastSentString.xml");
+            var sent = new ArrayList();
+            for (int i = 1; i <= 5; i++)
+            {
+                sent.Insert(0, "p" + i);
+                ToolsUtility.ioManager.SaveLastSentString(new ArrayList(sent));
+            }
+            Assert.True(TestEnv.Until(() => File.Exists(phrases) && new FileInfo(phrases).Length == 5 * 4));
+            Thread.Sleep(200); // an older list still on its way would land now
+            Assert.Equal(sent, ToolsUtility.ioManager.LoadLastSentString());
+        }
+
+        [Fact]
+        public void IOManager_PortraitSavedLoadsInAFreshManager_AndTheDefaultPortraits()
+        {
+            string uri = "sip:" + new Random().Next(100000, 999999) + "@zenmevio.test;p=1";
+            var png = new MemoryStream();
+            new Bitmap(5, 5).Save(png, ImageFormat.Png);
+            string path = ToolsUtility.ioManager.SavePortrait(uri, "crc42", png.ToArray(), null);
+            Assert.True(TestEnv.Until(() => File.Exists(path) && new FileInfo(path).Length == png.Length && File.Exists(path + ".crc") && new FileInfo(path + ".crc").Length > 0));
+
+            var fresh = new IOManager(); // no portrait in memory: read from disk
+            Image portrait = fresh.LoadPortrait(uri, out string crc, out string loaded);
+            Assert.Equal(5, portrait.Width);
+            Assert.Equal("crc42", crc);
+            Assert.Equal(path, loaded);
+            Assert.Equal(64, fresh.LoadDefaultPortrait(GenderType.Boy, out string boy).Width);
+            Assert.Equal(64, fresh.LoadDefaultPortrait(GenderType.Girl, out string girl).Width);
+            Assert.Equal(32, fresh.MobileBuddyPortrait.Width);
         }
 
         [Fact]
         public void HistoryManager_WriteReadAndDelete()
         {
             string sid = "hist" + Guid.NewGuid().ToString("N");
-            var first = new HistoryData { _SentTime = new DateTime(2024, 5, 6, 7, 8, 9), _MessageType = HistoryMessageType.Sms, FromName = "Li", ToName = "Wang", Message = "hello" };
-            var second = new HistoryData { _SentTime = new DateTime(2024, 5, 6, 10, 0, 0), _MessageType = HistoryMessageType.Message, FromName = "Wang", ToName = "Li", Message = "hi", Extra01 = "x" };
             string file = Path.Combine(ToolsUtility.ApplicationPath, sid + ".txt");
-            HistoryManager.WriterHistory(new ArrayList { first }, sid, 0);
-            Assert.True(TestEnv.Until(() => File.Exists(file)));
+            // Records of one size, sent at times with fractions of a second as DateTime.Now gives.
+            var records = new ArrayList();
+            for (int i = 0; i < 6; i++)
+                records.Add(new HistoryData { _SentTime = new DateTime(2024, 5, 6, 7, 8, 9 + i, 890), _MessageType = i == 0 ? HistoryMessageType.Sms : HistoryMessageType.Message, FromName = "Li", ToName = "Wang", Message = "m" + i, Extra01 = i == 2 ? "x" : null });
+            HistoryManager.WriterHistory(records.GetRange(0, 1), sid, 0);
+            Assert.True(TestEnv.Until(() => File.Exists(file) && new FileInfo(file).Length > 0));
             long length = new FileInfo(file).Length;
-            HistoryManager.WriterHistory(new ArrayList { first, second }, sid, 1);
-            Assert.True(TestEnv.Until(() => new FileInfo(file).Length > length));
+            // The next ones right after each other, each appending the newest record.
+            for (int i = 1; i < records.Count; i++)
+                HistoryManager.WriterHistory(records.GetRange(0, i + 1), sid, i);
+            Assert.True(TestEnv.Until(() => new FileInfo(file).Length == 6 * length - 5 * 3)); // the file begins with the 3-byte UTF-8 mark
 
             ArrayList read = HistoryManager.ReadHistoryInfo(0, 10, sid);
-            Assert.Equal(2, read.Count);
+            Assert.Equal(new[] { "m0", "m1", "m2", "m3", "m4", "m5" }, read.Cast<HistoryData>().Select(h => h.Message));
             var back = (HistoryData)read[0];
-            Assert.Equal(first._SentTime, back._SentTime);
+            Assert.Equal(new DateTime(2024, 5, 6, 7, 8, 9), back._SentTime);
             Assert.Equal(HistoryMessageType.Sms, back._MessageType);
-            Assert.Equal("hello", back.Message);
             Assert.Equal("\\", back.Extra01);
-            Assert.Equal("x", ((HistoryData)read[1]).Extra01);
+            Assert.Equal("x", ((HistoryData)read[2]).Extra01);
             Assert.Single(HistoryManager.ReadHistoryInfo(1, 1, sid));
 
             HistoryManager.DeleteHistoryInfo(sid);
@@ -122,7 +160,7 @@ namespace Zenmevio.Tests
         }
 
         [Fact]
-        public void PoomLogic_AddFindAndDeletePhoneContact()
+        public void PoomLogic_AddFindAndDeletePhoneContact_AndReadASimContact()
         {
             var poom = PoomLogic.GetPoomLogicInstance();
             int before = PoomInterface.ContactsCount;
@@ -133,6 +171,17 @@ namespace Zenmevio.Tests
 
             Assert.True(poom.DeleteContactFromAddressList(contact));
             Assert.Equal(string.Empty, poom.GetAddressListNameByPhoneNumber("13700000042"));
+
+            // A number with its country code, put on the SIM through the device API.
+            IntPtr hSim = IntPtr.Zero;
+            SimApi.SimInitialize(0, 0, 0, ref hSim);
+            SimApi.SimWritePhonebookEntry(hSim, 16, 7, "+8613900000002", "Qian");
+            var sim = SimInterface.GetSimInterfaceInstance();
+            Assert.True(sim.InitSimHandler());
+            AddressListContactBase simContact = sim.GetSimContactByIndex(7);
+            Assert.Equal("+8613900000002", simContact.phoneNumber);
+            Assert.Equal("Qian", simContact.name);
+            Assert.True(sim.DeleteSimContact(7));
         }
     }
 }

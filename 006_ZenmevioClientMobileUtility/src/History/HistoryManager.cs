@@ -149,7 +149,7 @@ namespace Zenmevio.Client.Mobile.Utility.History
                 {
                     hd._SentTime = hd._SentTime.AddHours(int.Parse(t[0]));
                     hd._SentTime = hd._SentTime.AddMinutes(int.Parse(t[1]));
-                    hd._SentTime = hd._SentTime.AddSeconds(int.Parse(t[2]));
+                    hd._SentTime = hd._SentTime.AddSeconds(int.Parse(t[2].Split('.')[0]));
                 }
                 else
                 {

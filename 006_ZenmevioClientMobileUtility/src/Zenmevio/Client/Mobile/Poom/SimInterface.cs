@@ -118,8 +118,8 @@ namespace Zenmevio.Client.Mobile.Poom
         {
             StringBuilder phonenumber = new StringBuilder(256);
             int type = 15;
-            // Set to 1 by the SIM call when the number had a leading '+'. It is read back but not
-            // applied to phoneNumber.
+            // Set to 1 by the SIM call when the number had a leading '+', which the number itself
+            // then lacks.
             int phoneNumberWithPlus = 0;
             int tagCount = 1;
             StringBuilder name = new StringBuilder(256);
@@ -136,7 +136,7 @@ namespace Zenmevio.Client.Mobile.Poom
             if (result != IntPtr.Zero)
                 return null;
             AddressListContactBase contact = new AddressListContactBase();
-            contact.phoneNumber = phonenumber.ToString();
+            contact.phoneNumber = (phoneNumberWithPlus == 1 ? "+" : "") + phonenumber.ToString();
             contact.name = name.ToString();
             contact._id = (int)index;
             contact._type = AddressListType.sim; //源于sim卡
