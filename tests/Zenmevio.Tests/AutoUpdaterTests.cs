@@ -43,7 +43,11 @@ namespace Zenmevio.Tests
         public void Dispose()
         {
             Directory.Delete(App + "UpdaterApp", true);
-            Directory.Delete(App + "LiveUpdate", true);
+            // What the updater made: LiveUpdate also holds the install folder's own data files.
+            foreach (string strPath in Directory.GetDirectories(App + "LiveUpdate"))
+                Directory.Delete(strPath, true);
+            foreach (string strPath in Directory.GetFiles(App + "LiveUpdate", "*Version*.xml"))
+                File.Delete(strPath);
             CultureInfo.CurrentCulture = _culture;
         }
 
