@@ -31,13 +31,13 @@ namespace Zenmevio.Client.Net.App
 		public McpBody SubscribeService(string service_id)
 		{
 			McpBody mcbody=new McpBody();
-			mcbody.AddElement(Element.SERVICE);
+			mcbody.AddElement(Element.S_SubscribeService_SERVICE);
 			mcbody.AddElement(Element.USE_RESOURCE);
-			mcbody.AddElement(Element.PRESENCE);
-			mcbody.AddAttribute(Attribute.ID,service_id);
-			mcbody.AddElementEnd(Element.PRESENCE);
+			mcbody.AddElement(Element.S_SubscribeService_PRESENCE);
+			mcbody.AddAttribute(Attribute.S_SubscribeService_ID,service_id);
+			mcbody.AddElementEnd(Element.S_SubscribeService_PRESENCE);
 			mcbody.AddElementEnd(Element.USE_RESOURCE);
-			mcbody.AddElementEnd(Element.SERVICE);
+			mcbody.AddElementEnd(Element.S_SubscribeService_SERVICE);
 			mcbody.Flush();
 			return mcbody;
 		}
@@ -53,34 +53,34 @@ namespace Zenmevio.Client.Net.App
 		{
 			//生成SIPC协议逻辑按照c#中的转换来走
 			McpBody p_mcbody = new McpBody();
-			p_mcbody.AddElement(Element.REG);
-			p_mcbody.AddElement(Element.CLIENT);
+			p_mcbody.AddElement(Element.R_ARGS);
+			p_mcbody.AddElement(Element.R_CLIENT);
 			p_mcbody.AddAttribute(Attribute.CLIENT_TYPE,"PocketPC");
 			p_mcbody.AddAttribute(Attribute.ATTRI_SUPPORT,"0");
-			p_mcbody.AddAttribute(Attribute.VERSION,"2.2");
-			p_mcbody.AddElementEnd(Element.CLIENT);
+			p_mcbody.AddAttribute(Attribute.R_VERSION,"2.2");
+			p_mcbody.AddElementEnd(Element.R_CLIENT);
 			p_mcbody.AddElement(Element.RESOURCE);
 			p_mcbody.AddAttribute(Attribute.LISTEN_SERVICE,"simple-im;temp-group;personal-group;im-session;personal-group");
 			p_mcbody.AddElementEnd(Element.RESOURCE);
-			p_mcbody.AddElement(Element.CONTACT);
+			p_mcbody.AddElement(Element.R_CONTACTS);
 			p_mcbody.AddAttribute(Attribute.LISTEN_SERVICE, "contact");
-			p_mcbody.AddElementEnd(Element.CONTACT);
+			p_mcbody.AddElementEnd(Element.R_CONTACTS);
 			p_mcbody.AddElement(Element.RELATION);
-			p_mcbody.AddElement(Element.BUDDY);
+			p_mcbody.AddElement(Element.R_BUDDIES);
 			p_mcbody.AddAttribute(Attribute.EXPOSE,"all");
-			p_mcbody.AddElementEnd(Element.BUDDY);
-			p_mcbody.AddElement(Element.BLACKLIST);
+			p_mcbody.AddElementEnd(Element.R_BUDDIES);
+			p_mcbody.AddElement(Element.R_BLACKLIST);
 			p_mcbody.AddAttribute(Attribute.EXPOSE ,"all");
-			p_mcbody.AddElementEnd(Element.BLACKLIST);
-			p_mcbody.AddElement(Element.CHATFRIENDS);
+			p_mcbody.AddElementEnd(Element.R_BLACKLIST);
+			p_mcbody.AddElement(Element.R_CHAT_FRIENDS);
 			p_mcbody.AddAttribute(Attribute.EXPOSE ,"phrases");
-			p_mcbody.AddElementEnd(Element.CHATFRIENDS);
+			p_mcbody.AddElementEnd(Element.R_CHAT_FRIENDS);
 			p_mcbody.AddElementEnd(Element.RELATION);
 			
 
 			p_mcbody.AddElement(Element.AUTH);
-			p_mcbody.AddElement(Element.PASSWORD);
-			p_mcbody.AddElementEnd(Element.PASSWORD);
+			p_mcbody.AddElement(Element.R_PASSWORD);
+			p_mcbody.AddElementEnd(Element.R_PASSWORD);
 			p_mcbody.AddElement(Element.IDENTITY);
 			p_mcbody.AddAttribute(Attribute.EXPOSE , "all");
 			p_mcbody.AddElementEnd(Element.IDENTITY);
@@ -92,21 +92,21 @@ namespace Zenmevio.Client.Net.App
             p_mcbody.AddElement(Element.EMAIL);
             p_mcbody.AddElementEnd(Element.EMAIL);
 			p_mcbody.AddElementEnd(Element.AUTH);
-			p_mcbody.AddElement(Element.EVENTS);
+			p_mcbody.AddElement(Element.R_EVENTS);
 			p_mcbody.AddAttribute(Attribute.LISTEN_SERVICE, "personal;contacts");
-			p_mcbody.AddElementEnd(Element.EVENTS);
+			p_mcbody.AddElementEnd(Element.R_EVENTS);
 			p_mcbody.AddElement(Element.USESECRET);
 			p_mcbody.AddElementEnd(Element.USESECRET);
 
 
-			p_mcbody.AddElement(Element.PRESENCE);
-			p_mcbody.AddElement(Element.BASIC);
+			p_mcbody.AddElement(Element.R_PRESENCE);
+			p_mcbody.AddElement(Element.R_BASIC);
 			// The presence type is sent as the numeric value of the StatusType enum.
 			p_mcbody.AddAttribute(Attribute.BASIC_TYPE,((int)p_enmType).ToString());
 			p_mcbody.AddAttribute(Attribute.EXTEND_TYPE,strExtendedType==null? string.Empty:strExtendedType.Trim());
-			p_mcbody.AddElementEnd(Element.BASIC);
-			p_mcbody.AddElementEnd(Element.PRESENCE);
-			p_mcbody.AddElementEnd(Element.REG);
+			p_mcbody.AddElementEnd(Element.R_BASIC);
+			p_mcbody.AddElementEnd(Element.R_PRESENCE);
+			p_mcbody.AddElementEnd(Element.R_ARGS);
 			p_mcbody.Flush();
 			return p_mcbody;
 		}
@@ -121,37 +121,37 @@ namespace Zenmevio.Client.Net.App
 		{
 			//生成SIPC协议逻辑按照c#中的转换来走
 			McpBody p_mcbody = new McpBody();
-			p_mcbody.AddElement(Element.REG);
-			p_mcbody.AddElement(Element.CLIENT);
+			p_mcbody.AddElement(Element.R_ARGS);
+			p_mcbody.AddElement(Element.R_CLIENT);
 			p_mcbody.AddAttribute(Attribute.CLIENT_TYPE,"PocketPC");
 			p_mcbody.AddAttribute(Attribute.ATTRI_SUPPORT,"0");
 
-			p_mcbody.AddAttribute(Attribute.VERSION,"3");
-			p_mcbody.AddElementEnd(Element.CLIENT);
+			p_mcbody.AddAttribute(Attribute.R_VERSION,"3");
+			p_mcbody.AddElementEnd(Element.R_CLIENT);
 			p_mcbody.AddElement(Element.RESOURCE);
 			p_mcbody.AddAttribute(Attribute.LISTEN_SERVICE,"simple-im;temp-group;im-session;personal-group");
 
 			p_mcbody.AddElementEnd(Element.RESOURCE);
-			p_mcbody.AddElement(Element.CONTACT);
+			p_mcbody.AddElement(Element.R_CONTACTS);
 			p_mcbody.AddAttribute(Attribute.LISTEN_SERVICE, "contact;personal-group");
-			p_mcbody.AddElementEnd(Element.CONTACT);
+			p_mcbody.AddElementEnd(Element.R_CONTACTS);
 
 			p_mcbody.AddElement(Element.RELATION);
-			p_mcbody.AddElement(Element.BUDDY);
+			p_mcbody.AddElement(Element.R_BUDDIES);
 			p_mcbody.AddAttribute(Attribute.EXPOSE,"all");
-			p_mcbody.AddElementEnd(Element.BUDDY);
+			p_mcbody.AddElementEnd(Element.R_BUDDIES);
 
-			p_mcbody.AddElement(Element.BLACKLIST);
+			p_mcbody.AddElement(Element.R_BLACKLIST);
 			p_mcbody.AddAttribute(Attribute.EXPOSE ,"all");
-			p_mcbody.AddElementEnd(Element.BLACKLIST);
+			p_mcbody.AddElementEnd(Element.R_BLACKLIST);
 			p_mcbody.AddElementEnd(Element.RELATION);
 			
 
 
 
 			p_mcbody.AddElement(Element.AUTH);
-			p_mcbody.AddElement(Element.PASSWORD);
-			p_mcbody.AddElementEnd(Element.PASSWORD);
+			p_mcbody.AddElement(Element.R_PASSWORD);
+			p_mcbody.AddElementEnd(Element.R_PASSWORD);
 			p_mcbody.AddElement(Element.IDENTITY);
 			p_mcbody.AddAttribute(Attribute.EXPOSE , "all");
 			p_mcbody.AddElementEnd(Element.IDENTITY);
@@ -163,21 +163,21 @@ namespace Zenmevio.Client.Net.App
              p_mcbody.AddElement(Element.EMAIL);
             p_mcbody.AddElementEnd(Element.EMAIL);
 			p_mcbody.AddElementEnd(Element.AUTH);
-			p_mcbody.AddElement(Element.EVENTS);
+			p_mcbody.AddElement(Element.R_EVENTS);
 			p_mcbody.AddAttribute(Attribute.LISTEN_SERVICE, "personal;contacts");
-			p_mcbody.AddElementEnd(Element.EVENTS);
+			p_mcbody.AddElementEnd(Element.R_EVENTS);
             p_mcbody.AddElement(Element.USESECRET);
-            p_mcbody.AddAttribute(Attribute.VALUE, "all");
+            p_mcbody.AddAttribute(Attribute.R_VALUE, "all");
             p_mcbody.AddAttribute(Attribute.EXPOSE, "all");
             p_mcbody.AddElementEnd(Element.USESECRET);
 
-			p_mcbody.AddElement(Element.PRESENCE);
-			p_mcbody.AddElement(Element.BASIC);
+			p_mcbody.AddElement(Element.R_PRESENCE);
+			p_mcbody.AddElement(Element.R_BASIC);
 			p_mcbody.AddAttribute(Attribute.BASIC_TYPE,((int)p_enmType).ToString());
 			p_mcbody.AddAttribute(Attribute.EXTEND_TYPE,strExtendedType==null? string.Empty:strExtendedType.Trim());
-			p_mcbody.AddElementEnd(Element.BASIC);
-			p_mcbody.AddElementEnd(Element.PRESENCE);
-			p_mcbody.AddElementEnd(Element.REG);
+			p_mcbody.AddElementEnd(Element.R_BASIC);
+			p_mcbody.AddElementEnd(Element.R_PRESENCE);
+			p_mcbody.AddElementEnd(Element.R_ARGS);
 			p_mcbody.Flush();
 			return p_mcbody;
 		}
@@ -192,13 +192,13 @@ namespace Zenmevio.Client.Net.App
 		{
 			//生成SIPC协议逻辑按照c#中的转换来走
 			McpBody p_mcbody = new McpBody();
-			p_mcbody.AddElement(Element.REG);
-			p_mcbody.AddElement(Element.CLIENT);
+			p_mcbody.AddElement(Element.R_ARGS);
+			p_mcbody.AddElement(Element.R_CLIENT);
 			p_mcbody.AddAttribute(Attribute.CLIENT_TYPE,"PocketPC");
 			p_mcbody.AddAttribute(Attribute.ATTRI_SUPPORT,"0");
-			p_mcbody.AddAttribute(Attribute.VERSION,"3");
-			p_mcbody.AddElementEnd(Element.CLIENT);
-            p_mcbody.AddElementEnd(Element.REG);
+			p_mcbody.AddAttribute(Attribute.R_VERSION,"3");
+			p_mcbody.AddElementEnd(Element.R_CLIENT);
+            p_mcbody.AddElementEnd(Element.R_ARGS);
             p_mcbody.Flush();
 			return p_mcbody;
 		}
@@ -212,25 +212,25 @@ namespace Zenmevio.Client.Net.App
 		public McpBody GetPersonalInfo(string ver_personal,string ver_service,string ver_config,string ver_device)
 		{
 			McpBody mcbody=new McpBody();
-			mcbody.AddElement(Element.FETCH);
-			mcbody.AddElement(Element.PERSONAL);
+			mcbody.AddElement(Element.S_GetPersonalInfo_ARGS);
+			mcbody.AddElement(Element.S_GetPersonalInfo_PERSONAL);
 			// Each section's version is sent only when it is non-blank. Without it, the server
 			// receives no version for that section.
 			if(ver_personal!=null && ver_personal.Trim().Length>0)
-				mcbody.AddAttribute(Attribute.VERSION, ver_personal.Trim());
-			mcbody.AddAttribute(Attribute.ATTRIBUTE, "all");
-			mcbody.AddElementEnd(Element.PERSONAL);
-			mcbody.AddElement(Element.SERVICE);
+				mcbody.AddAttribute(Attribute.S_GetPersonalInfo_VERSION, ver_personal.Trim());
+			mcbody.AddAttribute(Attribute.S_GetPersonalInfo_ATTRIBUTES, "all");
+			mcbody.AddElementEnd(Element.S_GetPersonalInfo_PERSONAL);
+			mcbody.AddElement(Element.S_GetPersonalInfo_SERVICES);
 			if(ver_service!=null && ver_service.Trim().Length>0)
-				mcbody.AddAttribute(Attribute.VERSION, ver_service.Trim());
-			mcbody.AddAttribute(Attribute.ATTRIBUTE, "all");
-			mcbody.AddElementEnd(Element.SERVICE);
-			mcbody.AddElement(Element.CONFIG);
+				mcbody.AddAttribute(Attribute.S_GetPersonalInfo_VERSION, ver_service.Trim());
+			mcbody.AddAttribute(Attribute.S_GetPersonalInfo_ATTRIBUTES, "all");
+			mcbody.AddElementEnd(Element.S_GetPersonalInfo_SERVICES);
+			mcbody.AddElement(Element.S_GetPersonalInfo_CONFIG);
 			if(ver_config!=null && ver_config.Trim().Length>0)
-				mcbody.AddAttribute(Attribute.VERSION, ver_config.Trim());
-			mcbody.AddAttribute(Attribute.ATTRIBUTE, "all");
-			mcbody.AddElementEnd(Element.CONFIG);
-			mcbody.AddElementEnd(Element.FETCH);
+				mcbody.AddAttribute(Attribute.S_GetPersonalInfo_VERSION, ver_config.Trim());
+			mcbody.AddAttribute(Attribute.S_GetPersonalInfo_ATTRIBUTES, "all");
+			mcbody.AddElementEnd(Element.S_GetPersonalInfo_CONFIG);
+			mcbody.AddElementEnd(Element.S_GetPersonalInfo_ARGS);
 			mcbody.Flush();
 			return mcbody;
 		}
@@ -381,74 +381,74 @@ namespace Zenmevio.Client.Net.App
 		{
 			//生成SIPC协议逻辑按照c#中的转换来走
 			McpBody p_mcbody = new McpBody();
-			p_mcbody.AddElement(Element.REPLACE);
-			p_mcbody.AddElement(Element.PERSONAL);
+			p_mcbody.AddElement(Element.S_SetPersonalInfo_ARGS);
+			p_mcbody.AddElement(Element.S_SetPersonalInfo_PERSONAL);
             // Null fields are left out, so REPLACE changes only the attributes that are present.
             // Empty strings are still sent.
             if (p_objUserInfo.contact._nickName !=null)
-                p_mcbody.AddAttribute(Attribute.NICK_NAME,p_objUserInfo.contact._nickName);
-            if (p_objUserInfo.Name!=null) p_mcbody.AddAttribute(Attribute.NAME, p_objUserInfo.Name);
-            p_mcbody.AddAttribute(Attribute.GENDER, SipcCodeDefine.Set_Gender(p_objUserInfo.contact._genderType));
+                p_mcbody.AddAttribute(Attribute.S_SetPersonalInfo_NICKNAME,p_objUserInfo.contact._nickName);
+            if (p_objUserInfo.Name!=null) p_mcbody.AddAttribute(Attribute.S_SetPersonalInfo_NAME, p_objUserInfo.Name);
+            p_mcbody.AddAttribute(Attribute.S_SetPersonalInfo_GENDER, SipcCodeDefine.Set_Gender(p_objUserInfo.contact._genderType));
             if (p_objUserInfo.contact._presence != null)
-                p_mcbody.AddAttribute(Attribute.IMPERSO, p_objUserInfo.contact._presence);
+                p_mcbody.AddAttribute(Attribute.S_SetPersonalInfo_IMPRESA, p_objUserInfo.contact._presence);
             if (p_objUserInfo.BirthDate != null)
             {
-                p_mcbody.AddAttribute(Attribute.BIRTH_DATE, p_objUserInfo.BirthDate);
+                p_mcbody.AddAttribute(Attribute.S_SetPersonalInfo_BIRTH_DATE, p_objUserInfo.BirthDate);
                 // The validity flag follows Information.IsDate on the untrimmed birth date and is
                 // added only alongside BIRTH_DATE.
                 if (Information.IsDate(p_objUserInfo.BirthDate))
                 {
-                    p_mcbody.AddAttribute(Attribute.BIRTH_DATE_IS_VALID, "1");
+                    p_mcbody.AddAttribute(Attribute.S_SetPersonalInfo_BIRTHDAY_VALID, "1");
                 }
                 else
                 {
-                    p_mcbody.AddAttribute(Attribute.BIRTH_DATE_IS_VALID, "0");
+                    p_mcbody.AddAttribute(Attribute.S_SetPersonalInfo_BIRTHDAY_VALID, "0");
                 }
             }
 
-            if (p_objUserInfo.Nation!=null) p_mcbody.AddAttribute(Attribute.NATIONALITY, p_objUserInfo.Nation);
-            if (p_objUserInfo.Province!=null) p_mcbody.AddAttribute(Attribute.PROVINCE, p_objUserInfo.Province);
-            if (p_objUserInfo.City != null) p_mcbody.AddAttribute(Attribute.CITY, p_objUserInfo.City);
+            if (p_objUserInfo.Nation!=null) p_mcbody.AddAttribute(Attribute.S_SetPersonalInfo_NATION, p_objUserInfo.Nation);
+            if (p_objUserInfo.Province!=null) p_mcbody.AddAttribute(Attribute.S_SetPersonalInfo_PROVINCE, p_objUserInfo.Province);
+            if (p_objUserInfo.City != null) p_mcbody.AddAttribute(Attribute.S_SetPersonalInfo_CITY, p_objUserInfo.City);
 
-            if (p_objUserInfo.Memo != null) p_mcbody.AddAttribute(Attribute.PROFILE, p_objUserInfo.Memo);
+            if (p_objUserInfo.Memo != null) p_mcbody.AddAttribute(Attribute.S_SetPersonalInfo_PROFILE, p_objUserInfo.Memo);
             
             if (p_objUserInfo.lunar_animal != null)
-                p_mcbody.AddAttribute(Attribute.LUNAR_ANIMAL, p_objUserInfo.lunar_animal);
+                p_mcbody.AddAttribute(Attribute.S_SetPersonalInfo_LUNAR_ANIMAL, p_objUserInfo.lunar_animal);
             if (p_objUserInfo.job_title != null)
-                p_mcbody.AddAttribute(Attribute.JOB_TITLE, p_objUserInfo.job_title);
+                p_mcbody.AddAttribute(Attribute.S_SetPersonalInfo_JOB_TITLE, p_objUserInfo.job_title);
             if (p_objUserInfo.horoscope != null)
-                p_mcbody.AddAttribute(Attribute.HOROSCOPE, p_objUserInfo.horoscope);
+                p_mcbody.AddAttribute(Attribute.S_SetPersonalInfo_HOROSCOPE, p_objUserInfo.horoscope);
             // Only blood type is converted through SipcCodeDefine here. Lunar animal and horoscope
             // are sent as given, unlike the HTTP variant.
             if (p_objUserInfo.BloodType != null)
-                p_mcbody.AddAttribute(Attribute.BLOOD_TYPE, SipcCodeDefine.Set_BloodType(p_objUserInfo.BloodType));
+                p_mcbody.AddAttribute(Attribute.S_SetPersonalInfo_BLOOD_TYPE, SipcCodeDefine.Set_BloodType(p_objUserInfo.BloodType));
             if (p_objUserInfo.occupation != null)
-                p_mcbody.AddAttribute(Attribute.OCCUPATION, p_objUserInfo.occupation);
+                p_mcbody.AddAttribute(Attribute.S_SetPersonalInfo_OCCUPATION, p_objUserInfo.occupation);
             if (p_objUserInfo.hobby != null)
-                p_mcbody.AddAttribute(Attribute.HOBBY, p_objUserInfo.hobby);
+                p_mcbody.AddAttribute(Attribute.S_SetPersonalInfo_HOBBY, p_objUserInfo.hobby);
             if (p_objUserInfo.home_phone != null)
-                p_mcbody.AddAttribute(Attribute.HOME_PHONE, p_objUserInfo.home_phone);
+                p_mcbody.AddAttribute(Attribute.S_SetPersonalInfo_HOME_PHONE, p_objUserInfo.home_phone);
             if (p_objUserInfo.work_phone != null)
-                p_mcbody.AddAttribute(Attribute.WORK_PHONE, p_objUserInfo.work_phone);
+                p_mcbody.AddAttribute(Attribute.S_SetPersonalInfo_WORK_PHONE, p_objUserInfo.work_phone);
             if (p_objUserInfo.other_phone != null)
-                p_mcbody.AddAttribute(Attribute.OTHER_PHONE, p_objUserInfo.other_phone);
+                p_mcbody.AddAttribute(Attribute.S_SetPersonalInfo_OTHER_PHONE, p_objUserInfo.other_phone);
             if (p_objUserInfo.personal_email != null)
-                p_mcbody.AddAttribute(Attribute.PERSONAL_EMAIL, p_objUserInfo.personal_email);
+                p_mcbody.AddAttribute(Attribute.S_SetPersonalInfo_PERSONAL_EMAIL, p_objUserInfo.personal_email);
             if (p_objUserInfo.work_email != null)
-                p_mcbody.AddAttribute(Attribute.WORK_EMAIL, p_objUserInfo.work_email);
+                p_mcbody.AddAttribute(Attribute.S_SetPersonalInfo_WORK_EMAIL, p_objUserInfo.work_email);
             if (p_objUserInfo.other_email != null)
-                p_mcbody.AddAttribute(Attribute.OTHER_EMAIL, p_objUserInfo.other_email);
+                p_mcbody.AddAttribute(Attribute.S_SetPersonalInfo_OTHER_EMAIL, p_objUserInfo.other_email);
             if (p_objUserInfo.primary_email != null)
-                p_mcbody.AddAttribute(Attribute.PRIMARY_EMAIL, p_objUserInfo.primary_email);
+                p_mcbody.AddAttribute(Attribute.S_SetPersonalInfo_PRIMARY_EMAIL, p_objUserInfo.primary_email);
 
 
             if (p_objUserInfo.Company != null)
-                p_mcbody.AddAttribute(Attribute.COMPANY, p_objUserInfo.Company);
+                p_mcbody.AddAttribute(Attribute.S_SetPersonalInfo_COMPANY, p_objUserInfo.Company);
             if (p_objUserInfo.Company_website != null)
-                p_mcbody.AddAttribute(Attribute.COMPANY_WEBSITE, p_objUserInfo.Company_website);
+                p_mcbody.AddAttribute(Attribute.S_SetPersonalInfo_COMPANY_WEBSITE, p_objUserInfo.Company_website);
             
-			p_mcbody.AddElementEnd(Element.PERSONAL);
-			p_mcbody.AddElementEnd(Element.REPLACE);
+			p_mcbody.AddElementEnd(Element.S_SetPersonalInfo_PERSONAL);
+			p_mcbody.AddElementEnd(Element.S_SetPersonalInfo_ARGS);
 			p_mcbody.Flush();
 			return p_mcbody;
 		}
@@ -458,20 +458,20 @@ namespace Zenmevio.Client.Net.App
 		public McpBody SetPersonalConfig(string [] p_strArrPhase)
 		{
 			McpBody p_mcbody = new McpBody();
-			p_mcbody.AddElement(Element.REPLACE);
-			p_mcbody.AddElement(Element.CONFIG);
-			p_mcbody.AddElement(Element.FAST_PHRASES);
+			p_mcbody.AddElement(Element.S_SetPersonalConfig_ARGS);
+			p_mcbody.AddElement(Element.S_SetPersonalConfig_CONFIG);
+			p_mcbody.AddElement(Element.S_SetPersonalConfig_PHRASES);
 			// A null array yields an empty FAST_PHRASES element, which replaces the phrase list
 			// with nothing. A null entry becomes an empty phrase rather than being skipped.
 			for(int i=0;p_strArrPhase!=null && i<p_strArrPhase.Length;i++)
 			{
-				p_mcbody.AddElement(Element.PHRASE);
-				p_mcbody.AddAttribute(Attribute.VALUE,p_strArrPhase[i]==null?string.Empty:p_strArrPhase[i]);
-				p_mcbody.AddElementEnd(Element.PHRASE);
+				p_mcbody.AddElement(Element.S_SetPersonalConfig_PHRASE);
+				p_mcbody.AddAttribute(Attribute.S_SetPersonalConfig_CONTENT,p_strArrPhase[i]==null?string.Empty:p_strArrPhase[i]);
+				p_mcbody.AddElementEnd(Element.S_SetPersonalConfig_PHRASE);
 			}
-			p_mcbody.AddElementEnd(Element.FAST_PHRASES);
-			p_mcbody.AddElementEnd(Element.CONFIG);
-			p_mcbody.AddElementEnd(Element.REPLACE);
+			p_mcbody.AddElementEnd(Element.S_SetPersonalConfig_PHRASES);
+			p_mcbody.AddElementEnd(Element.S_SetPersonalConfig_CONFIG);
+			p_mcbody.AddElementEnd(Element.S_SetPersonalConfig_ARGS);
 			p_mcbody.Flush();
 			return p_mcbody;
 		}
@@ -484,18 +484,18 @@ namespace Zenmevio.Client.Net.App
 		public McpBody SetPassword(string oldpassword,string newpassword,string encrypted_value)
 		{
 			McpBody p_mcbody = new McpBody();
-			p_mcbody.AddElement(Element.REPLACE);
-			p_mcbody.AddElement(Element.PASSWORD);
+			p_mcbody.AddElement(Element.S_SetPassword_ARGS);
+			p_mcbody.AddElement(Element.S_SetPassword_PASSWORD);
 			// OLD and NEW are both written only when a non-blank old password is given. Otherwise
 			// the PASSWORD element is sent empty. Both values are trimmed, and a null new password
 			// becomes empty.
 			if(oldpassword!=null && oldpassword.Trim().Length>0)
 			{
-				p_mcbody.AddAttribute(Attribute.OLD,oldpassword==null?string.Empty:oldpassword.Trim());
-				p_mcbody.AddAttribute(Attribute.NEW,newpassword==null?string.Empty:newpassword.Trim());
+				p_mcbody.AddAttribute(Attribute.S_SetPassword_OLD_VALUE,oldpassword==null?string.Empty:oldpassword.Trim());
+				p_mcbody.AddAttribute(Attribute.S_SetPassword_VALUE,newpassword==null?string.Empty:newpassword.Trim());
 			}
-			p_mcbody.AddElementEnd(Element.PASSWORD);
-			p_mcbody.AddElementEnd(Element.REPLACE);
+			p_mcbody.AddElementEnd(Element.S_SetPassword_PASSWORD);
+			p_mcbody.AddElementEnd(Element.S_SetPassword_ARGS);
 			p_mcbody.Flush();
 			return p_mcbody;
 		}
@@ -505,16 +505,16 @@ namespace Zenmevio.Client.Net.App
 		public McpBody SetPresence(Zenmevio.Client.Mobile.Utility.StatusType type,string extend_type)
 		{
 			McpBody p_mcbody = new McpBody();
-			p_mcbody.AddElement(Element.REPLACE);
-			p_mcbody.AddElement(Element.PRESENCE);
-			p_mcbody.AddElement(Element.BASIC);
+			p_mcbody.AddElement(Element.S_SetPresence_ARGS);
+			p_mcbody.AddElement(Element.S_SetPresence_PRESENCE);
+			p_mcbody.AddElement(Element.S_SetPresence_BASIC);
 			// The presence type is sent as the numeric enum value. A null extended type is sent as
 			// empty, and other values are trimmed.
-			p_mcbody.AddAttribute(Attribute.BASIC_TYPE,((int)type).ToString());
-			p_mcbody.AddAttribute(Attribute.EXTEND_TYPE,extend_type==null?string.Empty:extend_type.Trim());
-			p_mcbody.AddElementEnd(Element.BASIC);
-			p_mcbody.AddElementEnd(Element.PRESENCE);
-			p_mcbody.AddElementEnd(Element.REPLACE);
+			p_mcbody.AddAttribute(Attribute.S_SetPresence_VALUE,((int)type).ToString());
+			p_mcbody.AddAttribute(Attribute.networkAvailabilityState,extend_type==null?string.Empty:extend_type.Trim());
+			p_mcbody.AddElementEnd(Element.S_SetPresence_BASIC);
+			p_mcbody.AddElementEnd(Element.S_SetPresence_PRESENCE);
+			p_mcbody.AddElementEnd(Element.S_SetPresence_ARGS);
 			p_mcbody.Flush();
 			return p_mcbody;
 		}
@@ -524,9 +524,9 @@ namespace Zenmevio.Client.Net.App
 		public McpBody SetPresence(bool p_blnAcceptSMS)
 		{
 			McpBody p_mcbody = new McpBody();
-			p_mcbody.AddElement(Element.REPLACE);
-			p_mcbody.AddElement(Element.PRESENCE);
-			p_mcbody.AddElement(Element.STATUS_MOOD);
+			p_mcbody.AddElement(Element.S_SetPresence_ARGS);
+			p_mcbody.AddElement(Element.S_SetPresence_PRESENCE);
+			p_mcbody.AddElement(Element.S_SetPresence_EXTENDED);
 			p_mcbody.AddAttribute(Attribute.CHANNEL,"sms");
 			// The SMS channel text is "0.0:0:0" when SMS is accepted and "36500.0:0:0" otherwise.
 			// These literals are the only two values this builder ever sends.
@@ -534,9 +534,9 @@ namespace Zenmevio.Client.Net.App
 				p_mcbody.AddText("0.0:0:0");
 			else
 				p_mcbody.AddText("36500.0:0:0");
-			p_mcbody.AddElementEnd(Element.STATUS_MOOD);
-			p_mcbody.AddElementEnd(Element.PRESENCE);
-			p_mcbody.AddElementEnd(Element.REPLACE);
+			p_mcbody.AddElementEnd(Element.S_SetPresence_EXTENDED);
+			p_mcbody.AddElementEnd(Element.S_SetPresence_PRESENCE);
+			p_mcbody.AddElementEnd(Element.S_SetPresence_ARGS);
 			p_mcbody.Flush();
 			return p_mcbody;
 		}
@@ -578,33 +578,33 @@ namespace Zenmevio.Client.Net.App
 		public McpBody GetContactList(string contacts_version,bool mobile_buddies,bool chat_friend,bool blacklist)
 		{
 			McpBody p_mcbody = new McpBody();
-			p_mcbody.AddElement(Element.FETCH);
-			p_mcbody.AddElement(Element.USER_PROFILES);
+			p_mcbody.AddElement(Element.S_GetContactList_ARGS);
+			p_mcbody.AddElement(Element.S_GetContactList_CONTACTS);
 			// A version that Information.IsNumeric rejects, including null, is replaced by "0",
 			// which asks for the full list rather than a delta.
-			p_mcbody.AddAttribute(Attribute.VERSION,Information.IsNumeric(contacts_version)?contacts_version.Trim():"0");
+			p_mcbody.AddAttribute(Attribute.S_GetContactList_VERSION,Information.IsNumeric(contacts_version)?contacts_version.Trim():"0");
 			p_mcbody.AddElement(Element.USER_PROFILES_ATTRIBUTE_LIST);
 			p_mcbody.AddElementEnd(Element.USER_PROFILES_ATTRIBUTE_LIST);
-			p_mcbody.AddElement(Element.BUDDIES);
-			p_mcbody.AddAttribute(Attribute.ATTRIBUTE,"all");
-			p_mcbody.AddElementEnd(Element.BUDDIES);
+			p_mcbody.AddElement(Element.S_GetContactList_BUDDIES);
+			p_mcbody.AddAttribute(Attribute.S_GetContactList_ATTRIBUTES,"all");
+			p_mcbody.AddElementEnd(Element.S_GetContactList_BUDDIES);
 			// Each optional section is added only when its flag is set. Regular buddies are always
 			// requested.
 			if (mobile_buddies) {
-				p_mcbody.AddElement(Element.MOBILE_BUDDIES);
-				p_mcbody.AddAttribute(Attribute.ATTRIBUTE,"all");
-				p_mcbody.AddElementEnd(Element.MOBILE_BUDDIES);
+				p_mcbody.AddElement(Element.S_GetContactList_MOBILE_BUDDIES);
+				p_mcbody.AddAttribute(Attribute.S_GetContactList_ATTRIBUTES,"all");
+				p_mcbody.AddElementEnd(Element.S_GetContactList_MOBILE_BUDDIES);
 			}
 			if (chat_friend) {
-				p_mcbody.AddElement(Element.CHAT_FRIENDS);
-				p_mcbody.AddElementEnd(Element.CHAT_FRIENDS);
+				p_mcbody.AddElement(Element.S_GetContactList_CHAT_FRIENDS);
+				p_mcbody.AddElementEnd(Element.S_GetContactList_CHAT_FRIENDS);
 			}
 			if (blacklist) {
-				p_mcbody.AddElement(Element.BLACKLIST);
-				p_mcbody.AddElementEnd(Element.BLACKLIST);
+				p_mcbody.AddElement(Element.S_GetContactList_BLACKLIST);
+				p_mcbody.AddElementEnd(Element.S_GetContactList_BLACKLIST);
 			}
-			p_mcbody.AddElementEnd(Element.USER_PROFILES);
-			p_mcbody.AddElementEnd(Element.FETCH);
+			p_mcbody.AddElementEnd(Element.S_GetContactList_CONTACTS);
+			p_mcbody.AddElementEnd(Element.S_GetContactList_ARGS);
 			p_mcbody.Flush();
 			return p_mcbody;
 		}
@@ -614,28 +614,28 @@ namespace Zenmevio.Client.Net.App
 		public McpBody GetContactsInfo(string[] contact_attribute_list,string[] mobile_attribute_list,UserInfo[] users)
 		{
 			McpBody p_mcbody = new McpBody();
-			p_mcbody.AddElement(Element.FETCH);
-			p_mcbody.AddElement(Element.USER_PROFILES);
+			p_mcbody.AddElement(Element.S_GetContactsInfo_ARGS);
+			p_mcbody.AddElement(Element.S_GetContactsInfo_CONTACTS);
 
 			// Attribute names are joined with ';'. For example, {"nickname","impresa"} becomes
 			// "nickname;impresa". A null or empty array omits the attribute.
 			if(contact_attribute_list!=null && contact_attribute_list.Length>0)
-				p_mcbody.AddAttribute(Attribute.ATTRIBUTE_LIST, string.Join(";",contact_attribute_list));
+				p_mcbody.AddAttribute(Attribute.S_GetContactsInfo_ATTRIBUTES, string.Join(";",contact_attribute_list));
 
 			if(mobile_attribute_list!=null && mobile_attribute_list.Length>0)
-				p_mcbody.AddAttribute(Attribute.MOBILE_ATTRIBUTE_LIST,string.Join(";",mobile_attribute_list));
+				p_mcbody.AddAttribute(Attribute.S_GetContactsInfo_MOBILE_DEVICE_ATTRS,string.Join(";",mobile_attribute_list));
 
 			for(int i=0;users!=null && i<users.Length;i++)
 			{
-				p_mcbody.AddElement(Element.USER);
+				p_mcbody.AddElement(Element.S_GetContactsInfo_CONTACT);
 				// Every user is asked for at version "0", so full profiles come back whatever the
 				// client has cached. users[i].contact must be non-null.
-				p_mcbody.AddAttribute(Attribute.USER_URI,users[i].contact._Uri);
-                p_mcbody.AddAttribute(Attribute.VERSION, "0");
-				p_mcbody.AddElementEnd(Element.USER);
+				p_mcbody.AddAttribute(Attribute.S_GetContactsInfo_URI,users[i].contact._Uri);
+                p_mcbody.AddAttribute(Attribute.S_GetContactsInfo_VERSION, "0");
+				p_mcbody.AddElementEnd(Element.S_GetContactsInfo_CONTACT);
 			}
-			p_mcbody.AddElementEnd(Element.USER_PROFILES);
-			p_mcbody.AddElementEnd(Element.FETCH);
+			p_mcbody.AddElementEnd(Element.S_GetContactsInfo_CONTACTS);
+			p_mcbody.AddElementEnd(Element.S_GetContactsInfo_ARGS);
 			p_mcbody.Flush();
 			return p_mcbody;
 		}
@@ -645,23 +645,23 @@ namespace Zenmevio.Client.Net.App
 		public McpBody GetLocalContactsInfo(string[] attribute_list,UserInfo[] users)
 		{
 			McpBody p_mcbody = new McpBody();
-			p_mcbody.AddElement(Element.FETCH);
-			p_mcbody.AddElement(Element.USER_PROFILES);
+			p_mcbody.AddElement(Element.S_GetLocalContactsInfo_ARGS);
+			p_mcbody.AddElement(Element.S_GetLocalContactsInfo_CONTACTS);
 
 			if(attribute_list!=null && attribute_list.Length>0)
-				p_mcbody.AddAttribute(Attribute.ATTRIBUTE_LIST, string.Join(";",attribute_list));
+				p_mcbody.AddAttribute(Attribute.S_GetLocalContactsInfo_ATTRIBUTES, string.Join(";",attribute_list));
 				
 			for(int i=0;users!=null && i<users.Length;i++)
 			{
-				p_mcbody.AddElement(Element.USER);
-				p_mcbody.AddAttribute(Attribute.USER_URI,((ContactBase)users[i].contact)._Uri);
+				p_mcbody.AddElement(Element.S_GetLocalContactsInfo_CONTACT);
+				p_mcbody.AddAttribute(Attribute.S_GetLocalContactsInfo_URI,((ContactBase)users[i].contact)._Uri);
 				// Unlike GetContactsInfo, each user's cached version is sent, so the server can
 				// answer for changed profiles only.
-				p_mcbody.AddAttribute(Attribute.VERSION,users[i].version);
-				p_mcbody.AddElementEnd(Element.USER);
+				p_mcbody.AddAttribute(Attribute.S_GetLocalContactsInfo_VERSION,users[i].version);
+				p_mcbody.AddElementEnd(Element.S_GetLocalContactsInfo_CONTACT);
 			}
-			p_mcbody.AddElementEnd(Element.USER_PROFILES);
-			p_mcbody.AddElementEnd(Element.FETCH);
+			p_mcbody.AddElementEnd(Element.S_GetLocalContactsInfo_CONTACTS);
+			p_mcbody.AddElementEnd(Element.S_GetLocalContactsInfo_ARGS);
 			p_mcbody.Flush();
 			return p_mcbody;
 		}
@@ -671,40 +671,40 @@ namespace Zenmevio.Client.Net.App
 		public McpBody AddBuddy(string uri,string[] buddy_lists,string local_name,string desc,bool online_notify,bool expose_mobile_no,bool expose_name)
 		{
 			McpBody p_mcbody = new McpBody();
-			p_mcbody.AddElement(Element.CREATE);
-			p_mcbody.AddElement(Element.USER);
-			p_mcbody.AddElement(Element.BUDDY);
-			p_mcbody.AddElement(Element.BUDDY_ATTR);
+			p_mcbody.AddElement(Element.S_AddBuddy_ARGS);
+			p_mcbody.AddElement(Element.S_AddBuddy_CONTACTS);
+			p_mcbody.AddElement(Element.S_AddBuddy_BUDDIES);
+			p_mcbody.AddElement(Element.S_AddBuddy_BUDDY);
 			if(uri!=null && uri.Trim().Length>0)
-				p_mcbody.AddAttribute(Attribute.USER_URI, uri.Trim());
+				p_mcbody.AddAttribute(Attribute.S_AddBuddy_URI, uri.Trim());
 			// Buddy list ids are joined with ';'. For example, {"1","4"} becomes "1;4".
 			if(buddy_lists!=null && buddy_lists.Length>0)
-				p_mcbody.AddAttribute(Attribute.PARENT, string.Join(";",buddy_lists));
+				p_mcbody.AddAttribute(Attribute.S_AddBuddy_BUDDY_LISTS, string.Join(";",buddy_lists));
 			if(local_name!=null && local_name.Trim().Length>0 )
-				p_mcbody.AddAttribute(Attribute.DISPLAY_NAME, local_name.Trim());
+				p_mcbody.AddAttribute(Attribute.S_AddBuddy_LOCAL_NAME, local_name.Trim());
 			if(desc!=null && desc.Trim().Length>0)
-				p_mcbody.AddAttribute(Attribute.DESCRIPTION, desc.Trim());
+				p_mcbody.AddAttribute(Attribute.S_AddBuddy_DESC, desc.Trim());
 			// Each boolean option is always sent explicitly as "1" or "0", so the server never
 			// falls back to its own default for them.
 			if(online_notify)
-				p_mcbody.AddAttribute(Attribute.ONLINE_STATUS, "1");
+				p_mcbody.AddAttribute(Attribute.S_AddBuddy_ONLINE_NOTIFY, "1");
 			else
-				p_mcbody.AddAttribute(Attribute.ONLINE_STATUS, "0");
+				p_mcbody.AddAttribute(Attribute.S_AddBuddy_ONLINE_NOTIFY, "0");
 			if(expose_mobile_no)
-				p_mcbody.AddAttribute(Attribute.EXPOSE_MOBILE, "1");
+				p_mcbody.AddAttribute(Attribute.S_AddBuddy_EXPOSE_MOBILE_NO, "1");
 			else
-				p_mcbody.AddAttribute(Attribute.EXPOSE_MOBILE, "0");
+				p_mcbody.AddAttribute(Attribute.S_AddBuddy_EXPOSE_MOBILE_NO, "0");
 			if(expose_name)
-				p_mcbody.AddAttribute(Attribute.EXPOSE_NAME, "1");
+				p_mcbody.AddAttribute(Attribute.S_AddBuddy_EXPOSE_NAME, "1");
 			else
-				p_mcbody.AddAttribute(Attribute.EXPOSE_NAME, "0");
+				p_mcbody.AddAttribute(Attribute.S_AddBuddy_EXPOSE_NAME, "0");
 			// CO_STATUS "1" and BIT "0" are fixed for every add request.
 			p_mcbody.AddAttribute(Attribute.CO_STATUS, "1");
 			p_mcbody.AddAttribute(Attribute.BIT, "0");
-			p_mcbody.AddElementEnd(Element.BUDDY_ATTR);
-			p_mcbody.AddElementEnd(Element.BUDDY);
-			p_mcbody.AddElementEnd(Element.USER);
-			p_mcbody.AddElementEnd(Element.CREATE);
+			p_mcbody.AddElementEnd(Element.S_AddBuddy_BUDDY);
+			p_mcbody.AddElementEnd(Element.S_AddBuddy_BUDDIES);
+			p_mcbody.AddElementEnd(Element.S_AddBuddy_CONTACTS);
+			p_mcbody.AddElementEnd(Element.S_AddBuddy_ARGS);
 			p_mcbody.Flush();
 			return p_mcbody;
 		}
@@ -715,22 +715,22 @@ namespace Zenmevio.Client.Net.App
 		public McpBody AddBuddy(string uri,string[] buddy_lists,string desc)
 		{
 			McpBody p_mcbody = new McpBody();
-			p_mcbody.AddElement(Element.CREATE);
-			p_mcbody.AddElement(Element.USER);
-			p_mcbody.AddElement(Element.BUDDY);
-			p_mcbody.AddElement(Element.BUDDY_ATTR);
+			p_mcbody.AddElement(Element.S_AddBuddy_ARGS);
+			p_mcbody.AddElement(Element.S_AddBuddy_CONTACTS);
+			p_mcbody.AddElement(Element.S_AddBuddy_BUDDIES);
+			p_mcbody.AddElement(Element.S_AddBuddy_BUDDY);
 			if(uri!=null && uri.Trim().Length>0)
-				p_mcbody.AddAttribute(Attribute.USER_URI, uri.Trim());
+				p_mcbody.AddAttribute(Attribute.S_AddBuddy_URI, uri.Trim());
 			if(buddy_lists!=null && buddy_lists.Length>0)
-				p_mcbody.AddAttribute(Attribute.PARENT, string.Join(";",buddy_lists));
+				p_mcbody.AddAttribute(Attribute.S_AddBuddy_BUDDY_LISTS, string.Join(";",buddy_lists));
 			if(desc!=null && desc.Trim().Length>0)
-				p_mcbody.AddAttribute(Attribute.DESCRIPTION, desc.Trim());
+				p_mcbody.AddAttribute(Attribute.S_AddBuddy_DESC, desc.Trim());
 			p_mcbody.AddAttribute(Attribute.CO_STATUS, "1");
 			p_mcbody.AddAttribute(Attribute.BIT, "0");
-			p_mcbody.AddElementEnd(Element.BUDDY_ATTR);
-			p_mcbody.AddElementEnd(Element.BUDDY);
-			p_mcbody.AddElementEnd(Element.USER);
-			p_mcbody.AddElementEnd(Element.CREATE);
+			p_mcbody.AddElementEnd(Element.S_AddBuddy_BUDDY);
+			p_mcbody.AddElementEnd(Element.S_AddBuddy_BUDDIES);
+			p_mcbody.AddElementEnd(Element.S_AddBuddy_CONTACTS);
+			p_mcbody.AddElementEnd(Element.S_AddBuddy_ARGS);
 			p_mcbody.Flush();
 			return p_mcbody;
 		}
@@ -740,16 +740,16 @@ namespace Zenmevio.Client.Net.App
 		public McpBody DeleteBuddy(string uri)
 		{
 			McpBody p_mcbody = new McpBody();
-			p_mcbody.AddElement(Element.REMOVE);
-			p_mcbody.AddElement(Element.USER);
-			p_mcbody.AddElement(Element.BUDDY);
-			p_mcbody.AddElement(Element.BUDDY_ATTR);
+			p_mcbody.AddElement(Element.S_DeleteBuddy_ARGS);
+			p_mcbody.AddElement(Element.S_DeleteBuddy_CONTACTS);
+			p_mcbody.AddElement(Element.S_DeleteBuddy_BUDDIES);
+			p_mcbody.AddElement(Element.S_DeleteBuddy_BUDDY);
 			if (uri!=null && uri.Trim().Length > 0)
-				p_mcbody.AddAttribute(Attribute.USER_URI, uri.Trim());
-			p_mcbody.AddElementEnd(Element.BUDDY_ATTR);
-			p_mcbody.AddElementEnd(Element.BUDDY);
-			p_mcbody.AddElementEnd(Element.USER);
-			p_mcbody.AddElementEnd(Element.REMOVE);
+				p_mcbody.AddAttribute(Attribute.S_DeleteBuddy_URI, uri.Trim());
+			p_mcbody.AddElementEnd(Element.S_DeleteBuddy_BUDDY);
+			p_mcbody.AddElementEnd(Element.S_DeleteBuddy_BUDDIES);
+			p_mcbody.AddElementEnd(Element.S_DeleteBuddy_CONTACTS);
+			p_mcbody.AddElementEnd(Element.S_DeleteBuddy_ARGS);
 			p_mcbody.Flush();
 			return p_mcbody;
 		}
@@ -759,16 +759,16 @@ namespace Zenmevio.Client.Net.App
 		public McpBody DeleteChatFriend(string uri)
 		{
 			McpBody p_mcbody = new McpBody();
-			p_mcbody.AddElement(Element.REMOVE);
-			p_mcbody.AddElement(Element.USER);
-			p_mcbody.AddElement(Element.CHAT_FRIENDS);
+			p_mcbody.AddElement(Element.S_DeleteChatFriend_ARGS);
+			p_mcbody.AddElement(Element.S_DeleteChatFriend_CONTACTS);
+			p_mcbody.AddElement(Element.S_DeleteChatFriend_CHAT_FRIENDS);
 			p_mcbody.AddElement(Element.CHAT_FRIENDS_ATTR);
 			if (uri!=null && uri.Trim().Length > 0)
-				p_mcbody.AddAttribute(Attribute.USER_URI, uri.Trim());
+				p_mcbody.AddAttribute(Attribute.S_DeleteChatFriend_URI, uri.Trim());
 			p_mcbody.AddElementEnd(Element.CHAT_FRIENDS_ATTR);
-			p_mcbody.AddElementEnd(Element.CHAT_FRIENDS);
-			p_mcbody.AddElementEnd(Element.USER);
-			p_mcbody.AddElementEnd(Element.REMOVE);
+			p_mcbody.AddElementEnd(Element.S_DeleteChatFriend_CHAT_FRIENDS);
+			p_mcbody.AddElementEnd(Element.S_DeleteChatFriend_CONTACTS);
+			p_mcbody.AddElementEnd(Element.S_DeleteChatFriend_ARGS);
 			p_mcbody.Flush();
 			return p_mcbody;
 		}
@@ -778,16 +778,16 @@ namespace Zenmevio.Client.Net.App
 		public McpBody DeleteMobileBuddy(string uri)
 		{
 			McpBody p_mcbody = new McpBody();
-			p_mcbody.AddElement(Element.REMOVE);
-			p_mcbody.AddElement(Element.USER);
-			p_mcbody.AddElement(Element.MOBILE_BUDDIES);
+			p_mcbody.AddElement(Element.S_DeleteMobileBuddy_ARGS);
+			p_mcbody.AddElement(Element.S_DeleteMobileBuddy_CONTACTS);
+			p_mcbody.AddElement(Element.S_DeleteMobileBuddy_MOBILE_BUDDIES);
 			p_mcbody.AddElement(Element.MOBILE_BUDDIES_ATTR);
 			if (uri!=null && uri.Trim().Length > 0)
-				p_mcbody.AddAttribute(Attribute.USER_URI, uri.Trim());
+				p_mcbody.AddAttribute(Attribute.S_DeleteMobileBuddy_URI, uri.Trim());
 			p_mcbody.AddElementEnd(Element.MOBILE_BUDDIES_ATTR);
-			p_mcbody.AddElementEnd(Element.MOBILE_BUDDIES);
-			p_mcbody.AddElementEnd(Element.USER);
-			p_mcbody.AddElementEnd(Element.REMOVE);
+			p_mcbody.AddElementEnd(Element.S_DeleteMobileBuddy_MOBILE_BUDDIES);
+			p_mcbody.AddElementEnd(Element.S_DeleteMobileBuddy_CONTACTS);
+			p_mcbody.AddElementEnd(Element.S_DeleteMobileBuddy_ARGS);
 			p_mcbody.Flush();
 			return p_mcbody;
 		}
@@ -797,58 +797,57 @@ namespace Zenmevio.Client.Net.App
 		public McpBody SetBuddyInfo(UserInfo userinfo)
 		{
 			McpBody p_mcbody = new McpBody();
-			p_mcbody.AddElement(Element.REPLACE);
-			p_mcbody.AddElement(Element.USER);
-			p_mcbody.AddElement(Element.BUDDY);
-			p_mcbody.AddElement(Element.BUDDY_ATTR);
+			p_mcbody.AddElement(Element.S_SetBuddyInfo_ARGS);
+			p_mcbody.AddElement(Element.S_SetBuddyInfo_CONTACTS);
+			p_mcbody.AddElement(Element.S_SetBuddyInfo_BUDDIES);
+			p_mcbody.AddElement(Element.S_SetBuddyInfo_BUDDY);
 			// The uri is trimmed without a null check, so contact and _Uri must be non-null. The
 			// other fields are optional and are trimmed only when present.
-			p_mcbody.AddAttribute(Attribute.USER_URI, userinfo.contact._Uri.Trim());
+			p_mcbody.AddAttribute(Attribute.S_SetBuddyInfo_URI, userinfo.contact._Uri.Trim());
 			if(userinfo.contact._locationName!=null)
-				p_mcbody.AddAttribute(Attribute.DISPLAY_NAME, userinfo.contact._locationName.Trim());
+				p_mcbody.AddAttribute(Attribute.S_SetBuddyInfo_LOCAL_NAME, userinfo.contact._locationName.Trim());
 			if(userinfo.BirthDate !=null)
 			{
-				p_mcbody.AddAttribute(Attribute.BIRTH_DATE,userinfo.BirthDate.Trim());
+				p_mcbody.AddAttribute(Attribute.S_SetBuddyInfo_BIRTH_DATE,userinfo.BirthDate.Trim());
 			
 				if(Information.IsDate(userinfo.BirthDate))
-					p_mcbody.AddAttribute(Attribute.BIRTH_DATE_IS_VALID, "1");
+					p_mcbody.AddAttribute(Attribute.S_SetBuddyInfo_BIRTHDAY_VALID, "1");
 				else
-					p_mcbody.AddAttribute(Attribute.BIRTH_DATE_IS_VALID, "0");
+					p_mcbody.AddAttribute(Attribute.S_SetBuddyInfo_BIRTHDAY_VALID, "0");
 			}
 			if(userinfo.Nation!=null) 
-				p_mcbody.AddAttribute(Attribute.NATIONALITY, userinfo.Nation.Trim());
+				p_mcbody.AddAttribute(Attribute.S_SetBuddyInfo_NATION, userinfo.Nation.Trim());
 			if(userinfo.job_title!=null)
-				p_mcbody.AddAttribute(Attribute.JOB_TITLE, userinfo.job_title.Trim());
+				p_mcbody.AddAttribute(Attribute.S_SetBuddyInfo_JOB_TITLE, userinfo.job_title.Trim());
 			// Blood type goes through Set_BloodType here, while SetMobileBuddyInfo sends it
 			// unconverted.
 			if(userinfo.BloodType!=null)
-				p_mcbody.AddAttribute(Attribute.BLOOD_TYPE, SipcCodeDefine.Set_BloodType(userinfo.BloodType.Trim()));
+				p_mcbody.AddAttribute(Attribute.S_SetBuddyInfo_BLOOD_TYPE, SipcCodeDefine.Set_BloodType(userinfo.BloodType.Trim()));
 			if(userinfo.home_phone!=null)
-				p_mcbody.AddAttribute(Attribute.HOME_PHONE, userinfo.home_phone.Trim());
+				p_mcbody.AddAttribute(Attribute.S_SetBuddyInfo_HOME_PHONE, userinfo.home_phone.Trim());
 			if(userinfo.other_phone!=null)
-				p_mcbody.AddAttribute(Attribute.OTHER_PHONE, userinfo.other_phone.Trim());
+				p_mcbody.AddAttribute(Attribute.S_SetBuddyInfo_OTHER_PHONE, userinfo.other_phone.Trim());
 			if(userinfo.work_phone!=null)
-				p_mcbody.AddAttribute(Attribute.WORK_PHONE, userinfo.work_phone.Trim());
+				p_mcbody.AddAttribute(Attribute.S_SetBuddyInfo_WORK_PHONE, userinfo.work_phone.Trim());
 			if(userinfo.personal_email!=null)
-				p_mcbody.AddAttribute(Attribute.PERSONAL_EMAIL, userinfo.personal_email.Trim());
+				p_mcbody.AddAttribute(Attribute.S_SetBuddyInfo_PERSONAL_EMAIL, userinfo.personal_email.Trim());
 			if(userinfo.work_email!=null)
-				p_mcbody.AddAttribute(Attribute.WORK_EMAIL, userinfo.work_email.Trim());
+				p_mcbody.AddAttribute(Attribute.S_SetBuddyInfo_WORK_EMAIL, userinfo.work_email.Trim());
 			if(userinfo.other_email!=null)
-				p_mcbody.AddAttribute(Attribute.OTHER_EMAIL, userinfo.other_email.Trim());
+				p_mcbody.AddAttribute(Attribute.S_SetBuddyInfo_OTHER_EMAIL, userinfo.other_email.Trim());
 			if(userinfo.primary_email!=null)
-				p_mcbody.AddAttribute(Attribute.PRIMARY_EMAIL, userinfo.primary_email.Trim());
+				p_mcbody.AddAttribute(Attribute.S_SetBuddyInfo_PRIMARY_EMAIL, userinfo.primary_email.Trim());
 			if(userinfo.Company!=null)
-				p_mcbody.AddAttribute(Attribute.COMPANY,userinfo.Company.Trim());
+				p_mcbody.AddAttribute(Attribute.S_SetBuddyInfo_COMPANY,userinfo.Company.Trim());
 			if(userinfo.Company_website!=null)
-				p_mcbody.AddAttribute(Attribute.COMPANY_WEBSITE ,userinfo.Company_website.Trim());
-			// Memo is sent as the buddy's DESCRIPTION attribute, not as PROFILE.
+				p_mcbody.AddAttribute(Attribute.S_SetBuddyInfo_COMPANY_WEBSITE ,userinfo.Company_website.Trim());
 			if(userinfo.Memo!=null)
-				p_mcbody.AddAttribute(Attribute.DESCRIPTION ,userinfo.Memo.Trim());
+				p_mcbody.AddAttribute(Attribute.S_SetBuddyInfo_PROFILE ,userinfo.Memo.Trim());
 
-			p_mcbody.AddElementEnd(Element.BUDDY_ATTR);
-			p_mcbody.AddElementEnd(Element.BUDDY);
-			p_mcbody.AddElementEnd(Element.USER);
-			p_mcbody.AddElementEnd(Element.REPLACE);
+			p_mcbody.AddElementEnd(Element.S_SetBuddyInfo_BUDDY);
+			p_mcbody.AddElementEnd(Element.S_SetBuddyInfo_BUDDIES);
+			p_mcbody.AddElementEnd(Element.S_SetBuddyInfo_CONTACTS);
+			p_mcbody.AddElementEnd(Element.S_SetBuddyInfo_ARGS);
 			p_mcbody.Flush();
 			return p_mcbody;
 		}
@@ -858,54 +857,54 @@ namespace Zenmevio.Client.Net.App
 		public McpBody SetMobileBuddyInfo(UserInfo userinfo)
 		{
 			McpBody p_mcbody = new McpBody();
-			p_mcbody.AddElement(Element.REPLACE);
-			p_mcbody.AddElement(Element.USER);
-			p_mcbody.AddElement(Element.MOBILE_BUDDIES);
-			p_mcbody.AddElement(Element.MOBILE_BUDDIES_ATTR);
+			p_mcbody.AddElement(Element.S_SetMobileBuddyInfo_ARGS);
+			p_mcbody.AddElement(Element.S_SetMobileBuddyInfo_CONTACTS);
+			p_mcbody.AddElement(Element.S_SetMobileBuddyInfo_MOBILE_BUDDIES);
+			p_mcbody.AddElement(Element.S_SetMobileBuddyInfo_MOBILE_BUDDY);
 			// contact._Uri must be non-null because it is trimmed directly.
-			p_mcbody.AddAttribute(Attribute.USER_URI, userinfo.contact._Uri.Trim());
+			p_mcbody.AddAttribute(Attribute.S_SetMobileBuddyInfo_URI, userinfo.contact._Uri.Trim());
 			if(userinfo.contact._locationName!=null)
-				p_mcbody.AddAttribute(Attribute.DISPLAY_NAME, userinfo.contact._locationName.Trim());
+				p_mcbody.AddAttribute(Attribute.S_SetMobileBuddyInfo_LOCAL_NAME, userinfo.contact._locationName.Trim());
 			if(userinfo.BirthDate !=null)
 			{
-				p_mcbody.AddAttribute(Attribute.BIRTH_DATE,userinfo.BirthDate.Trim());
+				p_mcbody.AddAttribute(Attribute.S_SetMobileBuddyInfo_BIRTH_DATE,userinfo.BirthDate.Trim());
 			
 				if(Information.IsDate(userinfo.BirthDate))
-					p_mcbody.AddAttribute(Attribute.BIRTH_DATE_IS_VALID, "1");
+					p_mcbody.AddAttribute(Attribute.S_SetMobileBuddyInfo_BIRTHDAY_VALID, "1");
 				else
-					p_mcbody.AddAttribute(Attribute.BIRTH_DATE_IS_VALID, "0");
+					p_mcbody.AddAttribute(Attribute.S_SetMobileBuddyInfo_BIRTHDAY_VALID, "0");
 			}
 			if(userinfo.Nation!=null) 
-				p_mcbody.AddAttribute(Attribute.NATIONALITY, userinfo.Nation.Trim());
+				p_mcbody.AddAttribute(Attribute.S_SetMobileBuddyInfo_NATION, userinfo.Nation.Trim());
 			if(userinfo.job_title!=null)
-				p_mcbody.AddAttribute(Attribute.JOB_TITLE, userinfo.job_title.Trim());
+				p_mcbody.AddAttribute(Attribute.S_SetMobileBuddyInfo_JOB_TITLE, userinfo.job_title.Trim());
 			if(userinfo.BloodType!=null)
-				p_mcbody.AddAttribute(Attribute.BLOOD_TYPE, userinfo.BloodType.Trim());
+				p_mcbody.AddAttribute(Attribute.S_SetMobileBuddyInfo_BLOOD_TYPE, userinfo.BloodType.Trim());
 			if(userinfo.home_phone!=null)
-				p_mcbody.AddAttribute(Attribute.HOME_PHONE, userinfo.home_phone.Trim());
+				p_mcbody.AddAttribute(Attribute.S_SetMobileBuddyInfo_HOME_PHONE, userinfo.home_phone.Trim());
 			if(userinfo.other_phone!=null)
-				p_mcbody.AddAttribute(Attribute.OTHER_PHONE, userinfo.other_phone.Trim());
+				p_mcbody.AddAttribute(Attribute.S_SetMobileBuddyInfo_OTHER_PHONE, userinfo.other_phone.Trim());
 			if(userinfo.work_phone!=null)
-				p_mcbody.AddAttribute(Attribute.WORK_PHONE, userinfo.work_phone.Trim());
+				p_mcbody.AddAttribute(Attribute.S_SetMobileBuddyInfo_WORK_PHONE, userinfo.work_phone.Trim());
 			if(userinfo.personal_email!=null)
-				p_mcbody.AddAttribute(Attribute.PERSONAL_EMAIL, userinfo.personal_email.Trim());
+				p_mcbody.AddAttribute(Attribute.S_SetMobileBuddyInfo_PERSONAL_EMAIL, userinfo.personal_email.Trim());
 			if(userinfo.work_email!=null)
-				p_mcbody.AddAttribute(Attribute.WORK_EMAIL, userinfo.work_email.Trim());
+				p_mcbody.AddAttribute(Attribute.S_SetMobileBuddyInfo_WORK_EMAIL, userinfo.work_email.Trim());
 			if(userinfo.other_email!=null)
-				p_mcbody.AddAttribute(Attribute.OTHER_EMAIL, userinfo.other_email.Trim());
+				p_mcbody.AddAttribute(Attribute.S_SetMobileBuddyInfo_OTHER_EMAIL, userinfo.other_email.Trim());
 			if(userinfo.primary_email!=null)
-				p_mcbody.AddAttribute(Attribute.PRIMARY_EMAIL, userinfo.primary_email.Trim());
+				p_mcbody.AddAttribute(Attribute.S_SetMobileBuddyInfo_PRIMARY_EMAIL, userinfo.primary_email.Trim());
 			if(userinfo.Company!=null)
-				p_mcbody.AddAttribute(Attribute.COMPANY,userinfo.Company.Trim());
+				p_mcbody.AddAttribute(Attribute.S_SetMobileBuddyInfo_COMPANY,userinfo.Company.Trim());
 			if(userinfo.Company_website!=null)
-				p_mcbody.AddAttribute(Attribute.COMPANY_WEBSITE ,userinfo.Company_website.Trim());
+				p_mcbody.AddAttribute(Attribute.S_SetMobileBuddyInfo_COMPANY_WEBSITE ,userinfo.Company_website.Trim());
 			if(userinfo.Memo!=null)
-				p_mcbody.AddAttribute(Attribute.DESCRIPTION ,userinfo.Memo.Trim());
+				p_mcbody.AddAttribute(Attribute.S_SetMobileBuddyInfo_PROFILE ,userinfo.Memo.Trim());
 
-			p_mcbody.AddElementEnd(Element.MOBILE_BUDDIES_ATTR);
-			p_mcbody.AddElementEnd(Element.MOBILE_BUDDIES);
-			p_mcbody.AddElementEnd(Element.USER);
-			p_mcbody.AddElementEnd(Element.REPLACE);
+			p_mcbody.AddElementEnd(Element.S_SetMobileBuddyInfo_MOBILE_BUDDY);
+			p_mcbody.AddElementEnd(Element.S_SetMobileBuddyInfo_MOBILE_BUDDIES);
+			p_mcbody.AddElementEnd(Element.S_SetMobileBuddyInfo_CONTACTS);
+			p_mcbody.AddElementEnd(Element.S_SetMobileBuddyInfo_ARGS);
 			p_mcbody.Flush();
 			return p_mcbody;
 		}
@@ -926,36 +925,36 @@ namespace Zenmevio.Client.Net.App
 				else
 					type =FriendsType.Buddies;
 			}
-			p_mcbody.AddElement(Element.MODIFY);
-			p_mcbody.AddElement(Element.USER);
+			p_mcbody.AddElement(Element.S_SetBuddyLists_ARGS);
+			p_mcbody.AddElement(Element.S_SetBuddyLists_CONTACTS);
 			// Only Buddies and MobileBuddies add a child element. Any other FriendsType produces a
 			// MODIFY/USER pair with nothing inside it.
 			switch(type)
 			{
 				case FriendsType.Buddies:
-					p_mcbody.AddElement(Element.BUDDY);
-					p_mcbody.AddElement(Element.BUDDY_ATTR);
+					p_mcbody.AddElement(Element.S_SetBuddyLists_BUDDIES);
+					p_mcbody.AddElement(Element.S_SetBuddyLists_BUDDY);
 					if(uri!=null && uri.Trim().Length>0)
-						p_mcbody.AddAttribute(Attribute.USER_URI, uri.Trim());
+						p_mcbody.AddAttribute(Attribute.S_SetBuddyLists_URI, uri.Trim());
 					// Group ids are joined with ';'. For example, {"2","5"} becomes "2;5".
 					if(groups!=null && groups.Length>0)
-						p_mcbody.AddAttribute(Attribute.PARENT, string.Join(";",groups));
-					p_mcbody.AddElementEnd(Element.BUDDY_ATTR);
-					p_mcbody.AddElementEnd(Element.BUDDY);
+						p_mcbody.AddAttribute(Attribute.S_SetBuddyLists_BUDDY_LISTS, string.Join(";",groups));
+					p_mcbody.AddElementEnd(Element.S_SetBuddyLists_BUDDY);
+					p_mcbody.AddElementEnd(Element.S_SetBuddyLists_BUDDIES);
 					break;
 				case FriendsType.MobileBuddies:
-					p_mcbody.AddElement(Element.MOBILE_BUDDIES);
-					p_mcbody.AddElement(Element.MOBILE_BUDDIES_ATTR);
+					p_mcbody.AddElement(Element.S_SetBuddyLists_MOBILE_BUDDIES);
+					p_mcbody.AddElement(Element.S_SetBuddyLists_MOBILE_BUDDY);
 					if(uri!=null && uri.Trim().Length>0)
-						p_mcbody.AddAttribute(Attribute.USER_URI, uri.Trim());
+						p_mcbody.AddAttribute(Attribute.S_SetBuddyLists_URI, uri.Trim());
 					if(groups!=null && groups.Length>0)
-						p_mcbody.AddAttribute(Attribute.PARENT, string.Join(";",groups));
-					p_mcbody.AddElementEnd(Element.MOBILE_BUDDIES_ATTR);
-					p_mcbody.AddElementEnd(Element.MOBILE_BUDDIES);
+						p_mcbody.AddAttribute(Attribute.S_SetBuddyLists_BUDDY_LISTS, string.Join(";",groups));
+					p_mcbody.AddElementEnd(Element.S_SetBuddyLists_MOBILE_BUDDY);
+					p_mcbody.AddElementEnd(Element.S_SetBuddyLists_MOBILE_BUDDIES);
 					break;
 			}
-			p_mcbody.AddElementEnd(Element.USER);
-			p_mcbody.AddElementEnd(Element.MODIFY);
+			p_mcbody.AddElementEnd(Element.S_SetBuddyLists_CONTACTS);
+			p_mcbody.AddElementEnd(Element.S_SetBuddyLists_ARGS);
 			p_mcbody.Flush();
 			return p_mcbody;
 		}
@@ -965,16 +964,16 @@ namespace Zenmevio.Client.Net.App
 		public McpBody CreateBuddyList(string buddy_list_name)
 		{
 			McpBody p_mcbody = new McpBody();
-			p_mcbody.AddElement(Element.CREATE);
-			p_mcbody.AddElement(Element.USER);
-			p_mcbody.AddElement(Element.BUDDY_LIST);
+			p_mcbody.AddElement(Element.S_CreateBuddyList_ARGS);
+			p_mcbody.AddElement(Element.S_CreateBuddyList_CONTACTS);
+			p_mcbody.AddElement(Element.S_CreateBuddyList_BUDDY_LIST);
 			p_mcbody.AddElement(Element.BUDDY_LIST_ATTR);
 			if(buddy_list_name!=null && buddy_list_name.Trim().Length>0)
-				p_mcbody.AddAttribute(Attribute.DISPLAY_NAME, buddy_list_name.Trim());
+				p_mcbody.AddAttribute(Attribute.S_CreateBuddyList_NAME, buddy_list_name.Trim());
 			p_mcbody.AddElementEnd(Element.BUDDY_LIST_ATTR);
-			p_mcbody.AddElementEnd(Element.BUDDY_LIST);
-			p_mcbody.AddElementEnd(Element.USER);
-			p_mcbody.AddElementEnd(Element.CREATE);
+			p_mcbody.AddElementEnd(Element.S_CreateBuddyList_BUDDY_LIST);
+			p_mcbody.AddElementEnd(Element.S_CreateBuddyList_CONTACTS);
+			p_mcbody.AddElementEnd(Element.S_CreateBuddyList_ARGS);
 			p_mcbody.Flush();
 			return p_mcbody;
 		}
@@ -984,16 +983,16 @@ namespace Zenmevio.Client.Net.App
 		public McpBody DeleteBuddyList(string buddy_list_id)
 		{
 			McpBody p_mcbody = new McpBody();
-			p_mcbody.AddElement(Element.REMOVE);
-			p_mcbody.AddElement(Element.USER);
-			p_mcbody.AddElement(Element.BUDDY_LIST);
-			p_mcbody.AddElement(Element.BUDDY_LIST_ATTR);
+			p_mcbody.AddElement(Element.S_DeleteBuddyList_ARGS);
+			p_mcbody.AddElement(Element.S_DeleteBuddyList_CONTACTS);
+			p_mcbody.AddElement(Element.S_DeleteBuddyList_BUDDY_LISTS);
+			p_mcbody.AddElement(Element.S_DeleteBuddyList_BUDDY_LIST);
 			if(buddy_list_id!=null && buddy_list_id.Trim().Length>0)
-				p_mcbody.AddAttribute(Attribute.ID, buddy_list_id.Trim());
-			p_mcbody.AddElementEnd(Element.BUDDY_LIST_ATTR);
-			p_mcbody.AddElementEnd(Element.BUDDY_LIST);
-			p_mcbody.AddElementEnd(Element.USER);
-			p_mcbody.AddElementEnd(Element.REMOVE);
+				p_mcbody.AddAttribute(Attribute.S_DeleteBuddyList_ID, buddy_list_id.Trim());
+			p_mcbody.AddElementEnd(Element.S_DeleteBuddyList_BUDDY_LIST);
+			p_mcbody.AddElementEnd(Element.S_DeleteBuddyList_BUDDY_LISTS);
+			p_mcbody.AddElementEnd(Element.S_DeleteBuddyList_CONTACTS);
+			p_mcbody.AddElementEnd(Element.S_DeleteBuddyList_ARGS);
 			p_mcbody.Flush();
 			return p_mcbody;
 		}
@@ -1003,18 +1002,18 @@ namespace Zenmevio.Client.Net.App
 		public McpBody SetBuddyListInfo(string id,string name)
 		{
 			McpBody p_mcbody = new McpBody();
-			p_mcbody.AddElement(Element.REPLACE);
-			p_mcbody.AddElement(Element.USER);
-			p_mcbody.AddElement(Element.BUDDY_LIST);
-			p_mcbody.AddElement(Element.BUDDY_LIST_ATTR);
+			p_mcbody.AddElement(Element.S_SetBuddyListInfo_ARGS);
+			p_mcbody.AddElement(Element.S_SetBuddyListInfo_CONTACTS);
+			p_mcbody.AddElement(Element.S_SetBuddyListInfo_BUDDY_LISTS);
+			p_mcbody.AddElement(Element.S_SetBuddyListInfo_BUDDY_LIST);
 			if(id!=null && id.Trim().Length>0)
-				p_mcbody.AddAttribute(Attribute.ID, id.Trim());
+				p_mcbody.AddAttribute(Attribute.S_SetBuddyListInfo_ID, id.Trim());
 			if(name!=null && name.Trim().Length>0)
-				p_mcbody.AddAttribute(Attribute.NAME, name.Trim());
-			p_mcbody.AddElementEnd(Element.BUDDY_LIST_ATTR);
-			p_mcbody.AddElementEnd(Element.BUDDY_LIST);
-			p_mcbody.AddElementEnd(Element.USER);
-			p_mcbody.AddElementEnd(Element.REPLACE);
+				p_mcbody.AddAttribute(Attribute.S_SetBuddyListInfo_NAME, name.Trim());
+			p_mcbody.AddElementEnd(Element.S_SetBuddyListInfo_BUDDY_LIST);
+			p_mcbody.AddElementEnd(Element.S_SetBuddyListInfo_BUDDY_LISTS);
+			p_mcbody.AddElementEnd(Element.S_SetBuddyListInfo_CONTACTS);
+			p_mcbody.AddElementEnd(Element.S_SetBuddyListInfo_ARGS);
 			p_mcbody.Flush();
 			return p_mcbody;
 		}
@@ -1024,16 +1023,16 @@ namespace Zenmevio.Client.Net.App
 		public McpBody InviteMobileUser(string uri,string desc)
 		{
 			McpBody p_mcbody = new McpBody();
-			p_mcbody.AddElement(Element.INVITE);
-			p_mcbody.AddElement(Element.USER);
-			p_mcbody.AddElement(Element.BUDDY);
+			p_mcbody.AddElement(Element.S_InviteMobileUser_ARGS);
+			p_mcbody.AddElement(Element.S_InviteMobileUser_CONTACTS);
+			p_mcbody.AddElement(Element.S_InviteMobileUser_CONTACT);
 			if(uri!=null && uri.Trim().Length>0)
-				p_mcbody.AddAttribute(Attribute.USER_URI, uri.Trim());
+				p_mcbody.AddAttribute(Attribute.S_InviteMobileUser_URI, uri.Trim());
 			if(desc!=null && desc.Trim().Length>0)
-				p_mcbody.AddAttribute(Attribute.DISPLAY_NAME, desc.Trim());
-			p_mcbody.AddElementEnd(Element.BUDDY);
-			p_mcbody.AddElementEnd(Element.USER);
-			p_mcbody.AddElementEnd(Element.INVITE);
+				p_mcbody.AddAttribute(Attribute.S_InviteMobileUser_DESC, desc.Trim());
+			p_mcbody.AddElementEnd(Element.S_InviteMobileUser_CONTACT);
+			p_mcbody.AddElementEnd(Element.S_InviteMobileUser_CONTACTS);
+			p_mcbody.AddElementEnd(Element.S_InviteMobileUser_ARGS);
 			p_mcbody.Flush();
 			return p_mcbody;
 		}
@@ -1043,23 +1042,23 @@ namespace Zenmevio.Client.Net.App
 		public McpBody HandleContactRequest(UserInfo info)
 		{
 			McpBody mcbody=new McpBody();
-			mcbody.AddElement(Element.HANDLE);
-			mcbody.AddElement(Element.USER);
-			mcbody.AddElement(Element.BUDDY);
-			mcbody.AddElement(Element.BUDDY_ATTR);
+			mcbody.AddElement(Element.S_HandleContactRequest_ARGS);
+			mcbody.AddElement(Element.S_HandleContactRequest_CONTACTS);
+			mcbody.AddElement(Element.S_HandleContactRequest_BUDDIES);
+			mcbody.AddElement(Element.S_HandleContactRequest_BUDDY);
 			// info.contact must be non-null, and its _Uri is sent as is, without trimming.
-			mcbody.AddAttribute(Attribute.USER_URI,info.contact._Uri);
+			mcbody.AddAttribute(Attribute.S_HandleContactRequest_URI,info.contact._Uri);
 			// ACCEPT is "1" for WE_AGREED, "0" for WE_REJETCED, and "2" for every other relation
 			// status.
 			switch(info.contact._relation_status)
 			{
 				case RelationStatus.WE_AGREED:
 					mcbody.AddAttribute(Attribute.ACCEPT,"1");
-					if(info.contact._locationName!=null) mcbody.AddAttribute(Attribute.DISPLAY_NAME ,info.contact._locationName);
+					if(info.contact._locationName!=null) mcbody.AddAttribute(Attribute.S_HandleContactRequest_LOCAL_NAME ,info.contact._locationName);
 					// Parent list ids are stored space-separated but sent ';'-separated. For
 					// example, "3 7" becomes "3;7".
-					if(info.contact._parentContactListId!=null) mcbody.AddAttribute(Attribute.PARENT  ,info.contact._parentContactListId.Replace(" ",";"));
-					mcbody.AddAttribute(Attribute.ONLINE_STATUS,"1");
+					if(info.contact._parentContactListId!=null) mcbody.AddAttribute(Attribute.S_HandleContactRequest_BUDDY_LISTS  ,info.contact._parentContactListId.Replace(" ",";"));
+					mcbody.AddAttribute(Attribute.S_HandleContactRequest_ONLINE_NOTIFY,"1");
 					break;
 				case RelationStatus.WE_REJETCED:
 					mcbody.AddAttribute(Attribute.ACCEPT,"0");
@@ -1068,10 +1067,10 @@ namespace Zenmevio.Client.Net.App
 					mcbody.AddAttribute(Attribute.ACCEPT,"2");
 					break;
 			}
-			mcbody.AddElementEnd(Element.BUDDY_ATTR);
-			mcbody.AddElementEnd(Element.BUDDY);
-			mcbody.AddElementEnd(Element.USER);
-			mcbody.AddElementEnd(Element.HANDLE);
+			mcbody.AddElementEnd(Element.S_HandleContactRequest_BUDDY);
+			mcbody.AddElementEnd(Element.S_HandleContactRequest_BUDDIES);
+			mcbody.AddElementEnd(Element.S_HandleContactRequest_CONTACTS);
+			mcbody.AddElementEnd(Element.S_HandleContactRequest_ARGS);
 			mcbody.Flush();
 			return mcbody;
 		}
@@ -1081,23 +1080,23 @@ namespace Zenmevio.Client.Net.App
 		public McpBody AddToBlacklist(UserInfo[] contacts)
 		{
 			McpBody objMcpBody = new McpBody();
-			objMcpBody.AddElement(Element.CREATE);
-			objMcpBody.AddElement(Element.USER);
-			objMcpBody.AddElement(Element.BLACKLIST);
+			objMcpBody.AddElement(Element.S_AddToBlacklist_ARGS);
+			objMcpBody.AddElement(Element.S_AddToBlacklist_CONTACTS);
+			objMcpBody.AddElement(Element.S_AddToBlacklist_BLACKLIST);
 			objMcpBody.AddElement(Element.BLACKLIST_ATTR);
 			// All contacts' USER_URI and DISPLAY_NAME attributes are added to one BLACKLIST_ATTR
 			// element. A blank local name is omitted.
 			for(int i=0;contacts!=null && i<contacts.Length;i++)
 			{
-				objMcpBody.AddAttribute(Attribute.USER_URI, contacts[i].contact._Uri);
+				objMcpBody.AddAttribute(Attribute.S_AddToBlacklist_URI, contacts[i].contact._Uri);
 				if(contacts[i].contact._locationName!=null && contacts[i].contact._locationName.Trim().Length>0 )
-					objMcpBody.AddAttribute(Attribute.DISPLAY_NAME, contacts[i].contact._locationName);
+					objMcpBody.AddAttribute(Attribute.S_AddToBlacklist_LOCAL_NAME, contacts[i].contact._locationName);
 	
 			}
 			objMcpBody.AddElementEnd(Element.BLACKLIST_ATTR);
-			objMcpBody.AddElementEnd(Element.BLACKLIST);
-			objMcpBody.AddElementEnd(Element.USER);
-			objMcpBody.AddElementEnd(Element.CREATE);
+			objMcpBody.AddElementEnd(Element.S_AddToBlacklist_BLACKLIST);
+			objMcpBody.AddElementEnd(Element.S_AddToBlacklist_CONTACTS);
+			objMcpBody.AddElementEnd(Element.S_AddToBlacklist_ARGS);
 			objMcpBody.Flush();
 			return objMcpBody;
 		}
@@ -1107,16 +1106,16 @@ namespace Zenmevio.Client.Net.App
 		public McpBody RemoveFromBlacklist(string uri)
 		{
 			McpBody objMcpBody = new McpBody();
-			objMcpBody.AddElement(Element.REMOVE);
-			objMcpBody.AddElement(Element.USER);
-			objMcpBody.AddElement(Element.BLACKLIST);
-			objMcpBody.AddElement(Element.BLACKLIST_ATTR);
+			objMcpBody.AddElement(Element.S_RemoveFromBlacklist_ARGS);
+			objMcpBody.AddElement(Element.S_RemoveFromBlacklist_CONTACTS);
+			objMcpBody.AddElement(Element.S_RemoveFromBlacklist_BLACKLIST);
+			objMcpBody.AddElement(Element.S_RemoveFromBlacklist_BLOCKED);
 			if(uri!=null && uri.Trim().Length>0)
-				objMcpBody.AddAttribute(Attribute.USER_URI, uri.Trim());
-			objMcpBody.AddElementEnd(Element.BLACKLIST_ATTR);
-			objMcpBody.AddElementEnd(Element.BLACKLIST);
-			objMcpBody.AddElementEnd(Element.USER);
-			objMcpBody.AddElementEnd(Element.REMOVE);
+				objMcpBody.AddAttribute(Attribute.S_RemoveFromBlacklist_URI, uri.Trim());
+			objMcpBody.AddElementEnd(Element.S_RemoveFromBlacklist_BLOCKED);
+			objMcpBody.AddElementEnd(Element.S_RemoveFromBlacklist_BLACKLIST);
+			objMcpBody.AddElementEnd(Element.S_RemoveFromBlacklist_CONTACTS);
+			objMcpBody.AddElementEnd(Element.S_RemoveFromBlacklist_ARGS);
 			objMcpBody.Flush();
 			return objMcpBody;
 		}
@@ -1126,13 +1125,13 @@ namespace Zenmevio.Client.Net.App
 		public McpBody GetGlobalPermission(string version)
 		{
 			McpBody objMcpBody = new McpBody();
-			objMcpBody.AddElement(Element.FETCH);
+			objMcpBody.AddElement(Element.S_GetGlobalPermission_ARGS);
 			objMcpBody.AddElement(Element.AUTHORIZE);
 			// version is passed through as given, without a null or blank check.
-			objMcpBody.AddAttribute(Attribute.VERSION,version);
-			objMcpBody.AddAttribute(Attribute.ATTRIBUTE_LIST,"all");
+			objMcpBody.AddAttribute(Attribute.S_GetGlobalPermission_VERSION,version);
+			objMcpBody.AddAttribute(Attribute.S_GetGlobalPermission_OBJECTS,"all");
 			objMcpBody.AddElementEnd(Element.AUTHORIZE);
-			objMcpBody.AddElementEnd(Element.FETCH);
+			objMcpBody.AddElementEnd(Element.S_GetGlobalPermission_ARGS);
 			objMcpBody.Flush();
 			return objMcpBody;
 		}
@@ -1142,7 +1141,7 @@ namespace Zenmevio.Client.Net.App
 		public McpBody GetContactPermission(string[] uri)
 		{
 			McpBody objMcpBody = new McpBody();
-			objMcpBody.AddElement(Element.FETCH);
+			objMcpBody.AddElement(Element.S_GetContactPermission_ARGS);
 			objMcpBody.AddElement(Element.AUTHORIZES);
 			// With no uris, DEFAULT_FLAG "1" asks for the default permission and no USER children
 			// are added. Otherwise it is "0" and there is one USER per uri.
@@ -1150,15 +1149,15 @@ namespace Zenmevio.Client.Net.App
 				objMcpBody.AddAttribute(Attribute.DEFAULT_FLAG,"1");
 			else 
 				objMcpBody.AddAttribute(Attribute.DEFAULT_FLAG,"0");
-			objMcpBody.AddAttribute(Attribute.ATTRIBUTE_LIST,"all");
+			objMcpBody.AddAttribute(Attribute.S_GetContactPermission_OBJECTS,"all");
 			for(int i=0;uri!=null && i<uri.Length;i++)
 			{
-				objMcpBody.AddElement(Element.USER);
-				objMcpBody.AddAttribute(Attribute.USER_URI,uri[i]);
-				objMcpBody.AddElementEnd(Element.USER);
+				objMcpBody.AddElement(Element.S_GetContactPermission_PERMISSION);
+				objMcpBody.AddAttribute(Attribute.S_GetContactPermission_URI,uri[i]);
+				objMcpBody.AddElementEnd(Element.S_GetContactPermission_PERMISSION);
 			}
 			objMcpBody.AddElementEnd(Element.AUTHORIZES);
-			objMcpBody.AddElementEnd(Element.FETCH);
+			objMcpBody.AddElementEnd(Element.S_GetContactPermission_ARGS);
 			objMcpBody.Flush();
 			return objMcpBody;
 		}
@@ -1216,11 +1215,11 @@ namespace Zenmevio.Client.Net.App
 				value=value.Remove(value.Length-1,1);
 
 			McpBody objMcpBody = new McpBody();
-			objMcpBody.AddElement(Element.REPLACE);
-			objMcpBody.AddElement(Element.AUTHORIZE);
-			objMcpBody.AddAttribute(Attribute.VALUE,value);
-			objMcpBody.AddElementEnd(Element.AUTHORIZE);
-			objMcpBody.AddElementEnd(Element.REPLACE);
+			objMcpBody.AddElement(Element.S_SetGlobalPermission_ARGS);
+			objMcpBody.AddElement(Element.S_SetGlobalPermission_PERMISSIONS);
+			objMcpBody.AddAttribute(Attribute.S_SetGlobalPermission_VALUES,value);
+			objMcpBody.AddElementEnd(Element.S_SetGlobalPermission_PERMISSIONS);
+			objMcpBody.AddElementEnd(Element.S_SetGlobalPermission_ARGS);
 			objMcpBody.Flush();
 			return objMcpBody;
 		}
@@ -1236,9 +1235,9 @@ namespace Zenmevio.Client.Net.App
 			McpBody objMcpBody = new McpBody();
 			StringBuilder sb=null;
 			string value=null;
-			objMcpBody.AddElement(Element.REPLACE);
-			objMcpBody.AddElement(Element.AUTHORIZES);
-			objMcpBody.AddElement(Element.USER);
+			objMcpBody.AddElement(Element.S_SetContactPermission_ARGS);
+			objMcpBody.AddElement(Element.S_SetContactPermission_PERMISSIONS);
+			objMcpBody.AddElement(Element.S_SetContactPermission_PERMISSION);
 			for(int i=0;auths!=null && i<auths.Length;i++)
 			{
 				sb=new StringBuilder();
@@ -1291,12 +1290,12 @@ namespace Zenmevio.Client.Net.App
 				value=sb.ToString();
 				if(value.EndsWith(";"))
 					value=value.Remove(value.Length-1,1);
-				objMcpBody.AddAttribute(Attribute.USER_URI,auths[i].uri);
-				objMcpBody.AddAttribute(Attribute.VALUE,value);
+				objMcpBody.AddAttribute(Attribute.S_SetContactPermission_URI,auths[i].uri);
+				objMcpBody.AddAttribute(Attribute.S_SetContactPermission_VALUES,value);
 			}
-			objMcpBody.AddElementEnd(Element.USER);
-			objMcpBody.AddElementEnd(Element.AUTHORIZES);
-			objMcpBody.AddElementEnd(Element.REPLACE);
+			objMcpBody.AddElementEnd(Element.S_SetContactPermission_PERMISSION);
+			objMcpBody.AddElementEnd(Element.S_SetContactPermission_PERMISSIONS);
+			objMcpBody.AddElementEnd(Element.S_SetContactPermission_ARGS);
 			objMcpBody.Flush();
 			return objMcpBody;
 		}
@@ -1306,19 +1305,19 @@ namespace Zenmevio.Client.Net.App
 		public McpBody Info_ShareContent_UAC(Zenmevio.Client.Mobile.Utility.TransmitType type,string fileName,string size,string url)
 		{
 			McpBody objMcpBody= new McpBody();
-			objMcpBody.AddElement(Element.QUERY);
-			objMcpBody.AddAttribute(Attribute.ACTION,"share-content");
+			objMcpBody.AddElement(Element.IN_ARGS);
+			objMcpBody.AddAttribute(Attribute.IN_ACTION,"share-content");
 			objMcpBody.AddAttribute(Attribute.STATUS,"request");
 			objMcpBody.AddElement(Element.TYPE);
 			// The transfer type is sent as its enum member name via ToString, not as a number.
-			objMcpBody.AddAttribute(Attribute.ACTION,type.ToString());
+			objMcpBody.AddAttribute(Attribute.IN_ACTION,type.ToString());
 			objMcpBody.AddElementEnd(Element.TYPE);
-			objMcpBody.AddElement(Element.CONTENT);
-			objMcpBody.AddAttribute(Attribute.NAME,fileName);
-			objMcpBody.AddAttribute(Attribute.SIZE,size);
-			objMcpBody.AddAttribute(Attribute.URL,url);
-			objMcpBody.AddElementEnd(Element.CONTENT);
-			objMcpBody.AddElementEnd(Element.QUERY);
+			objMcpBody.AddElement(Element.IN_SHARE_CONTENT);
+			objMcpBody.AddAttribute(Attribute.IN_NAME,fileName);
+			objMcpBody.AddAttribute(Attribute.IN_SIZE,size);
+			objMcpBody.AddAttribute(Attribute.IN_URL,url);
+			objMcpBody.AddElementEnd(Element.IN_SHARE_CONTENT);
+			objMcpBody.AddElementEnd(Element.IN_ARGS);
 			objMcpBody.Flush();
 			return objMcpBody;
 		}
@@ -1332,10 +1331,10 @@ namespace Zenmevio.Client.Net.App
 			objMcpBody.AddAttribute(Attribute.SECFLAG,"share-content");
 			
 			objMcpBody.AddElement(Element.IMDN);
-			objMcpBody.AddAttribute(Attribute.NAME,fileName);
-			objMcpBody.AddAttribute(Attribute.SIZE,size);
-			objMcpBody.AddAttribute(Attribute.URL,url);
-			objMcpBody.AddAttribute(Attribute.DESC,desc);
+			objMcpBody.AddAttribute(Attribute.M_ShareContent_NAME,fileName);
+			objMcpBody.AddAttribute(Attribute.M_ShareContent_SIZE,size);
+			objMcpBody.AddAttribute(Attribute.M_ShareContent_URL,url);
+			objMcpBody.AddAttribute(Attribute.M_ShareContent_DESC,desc);
 			objMcpBody.AddElementEnd(Element.IMDN);
 			objMcpBody.AddElementEnd(Element.CONVERSATION);
 			objMcpBody.Flush();
@@ -1352,9 +1351,9 @@ namespace Zenmevio.Client.Net.App
 			McpBody objMcpBody= new McpBody();
 			objMcpBody.AddElement(Element.CANCEL);
 			objMcpBody.AddAttribute(Attribute.STATUS,"cancel");
-			objMcpBody.AddElement(Element.CONTENT);
-			objMcpBody.AddAttribute(Attribute.URL,url);
-			objMcpBody.AddElementEnd(Element.CONTENT);
+			objMcpBody.AddElement(Element.IN_SHARE_CONTENT);
+			objMcpBody.AddAttribute(Attribute.IN_URL,url);
+			objMcpBody.AddElementEnd(Element.IN_SHARE_CONTENT);
 			objMcpBody.AddElementEnd(Element.CANCEL);
 			objMcpBody.Flush();
 			return objMcpBody;
@@ -1365,17 +1364,17 @@ namespace Zenmevio.Client.Net.App
 		public McpBody CreateTemporaryGroup(string[] uriList)
 		{
 			McpBody objMcpBody= new McpBody();
-			objMcpBody.AddElement(Element.CREATE);
-			objMcpBody.AddElement(Element.USERS);
+			objMcpBody.AddElement(Element.S_CreateTemporaryGroup_ARGS);
+			objMcpBody.AddElement(Element.S_CreateTemporaryGroup_PARTICIPANTS);
 			// A null or empty list produces an empty USERS element.
 			for(int i=0;uriList!=null && i<uriList.Length;i++)
 			{
-				objMcpBody.AddElement(Element.USER);
-				objMcpBody.AddAttribute(Attribute.USER_URI,uriList[i]);
-				objMcpBody.AddElementEnd(Element.USER);
+				objMcpBody.AddElement(Element.S_CreateTemporaryGroup_PARTICIPANT);
+				objMcpBody.AddAttribute(Attribute.S_CreateTemporaryGroup_URI,uriList[i]);
+				objMcpBody.AddElementEnd(Element.S_CreateTemporaryGroup_PARTICIPANT);
 			}
-			objMcpBody.AddElementEnd(Element.USERS);
-			objMcpBody.AddElementEnd(Element.CREATE);
+			objMcpBody.AddElementEnd(Element.S_CreateTemporaryGroup_PARTICIPANTS);
+			objMcpBody.AddElementEnd(Element.S_CreateTemporaryGroup_ARGS);
 			objMcpBody.Flush();
 			return objMcpBody;
 		}
@@ -1385,14 +1384,14 @@ namespace Zenmevio.Client.Net.App
 		public McpBody AddParticipant(string group_uri,string buddy_uri)
 		{
 			McpBody objMcpBody= new McpBody();
-			objMcpBody.AddElement(Element.INVITE);
-			objMcpBody.AddElement(Element.USER);
-			objMcpBody.AddAttribute(Attribute.USER_URI,group_uri);
-			objMcpBody.AddElement(Element.INVITEE);
-			objMcpBody.AddAttribute(Attribute.USER_URI,buddy_uri);
-			objMcpBody.AddElementEnd(Element.INVITEE);
-			objMcpBody.AddElementEnd(Element.USER);
-			objMcpBody.AddElementEnd(Element.INVITE);
+			objMcpBody.AddElement(Element.S_AddParticipant_ARGS);
+			objMcpBody.AddElement(Element.S_AddParticipant_TEMPORARY_GROUP);
+			objMcpBody.AddAttribute(Attribute.S_AddParticipant_URI,group_uri);
+			objMcpBody.AddElement(Element.S_AddParticipant_PARTICIPANT);
+			objMcpBody.AddAttribute(Attribute.S_AddParticipant_URI,buddy_uri);
+			objMcpBody.AddElementEnd(Element.S_AddParticipant_PARTICIPANT);
+			objMcpBody.AddElementEnd(Element.S_AddParticipant_TEMPORARY_GROUP);
+			objMcpBody.AddElementEnd(Element.S_AddParticipant_ARGS);
 			objMcpBody.Flush();
 			return objMcpBody;
 		}
@@ -1403,15 +1402,14 @@ namespace Zenmevio.Client.Net.App
 		{
 			McpBody objMcpBody= new McpBody();
 			objMcpBody.AddElement(Element.UPLOAD);
-			objMcpBody.AddElement(Element.USERS);
+			objMcpBody.AddElement(Element.IN_PARTICIPANTS);
 			for(int i=0;uriList!=null && i<uriList.Length;i++)
 			{
-				objMcpBody.AddElement(Element.USER);
-				// This uses Attribute.URI, not USER_URI as CreateTemporaryGroup does.
-				objMcpBody.AddAttribute(Attribute.URI , uriList[i]);
-				objMcpBody.AddElementEnd(Element.USER);
+				objMcpBody.AddElement(Element.IN_PARTICIPANT);
+				objMcpBody.AddAttribute(Attribute.IN_URI , uriList[i]);
+				objMcpBody.AddElementEnd(Element.IN_PARTICIPANT);
 			}
-			objMcpBody.AddElementEnd(Element.USERS);
+			objMcpBody.AddElementEnd(Element.IN_PARTICIPANTS);
 			objMcpBody.AddElementEnd(Element.UPLOAD);
 			objMcpBody.Flush();
 			return objMcpBody;
@@ -1525,20 +1523,20 @@ namespace Zenmevio.Client.Net.App
 		public McpBody StartVoiceChat(string begin_date,string[] uris)
 		{
 			McpBody objMcpBody= new McpBody();
-			objMcpBody.AddElement(Element.START);
-			objMcpBody.AddElement(Element.LISTENEE);
+			objMcpBody.AddElement(Element.S_StartVoiceChat_ARGS);
+			objMcpBody.AddElement(Element.S_StartVoiceChat_USER);
 			// A null begin date is sent as an empty string, and any other value is trimmed.
-			objMcpBody.AddAttribute(Attribute.BEGIN_DATE,begin_date==null?string.Empty:begin_date.Trim());
-			objMcpBody.AddElementEnd(Element.LISTENEE);
-			objMcpBody.AddElement(Element.USERS);
+			objMcpBody.AddAttribute(Attribute.S_StartVoiceChat_BEGIN_DATE,begin_date==null?string.Empty:begin_date.Trim());
+			objMcpBody.AddElementEnd(Element.S_StartVoiceChat_USER);
+			objMcpBody.AddElement(Element.S_StartVoiceChat_USERS);
 			for(int i=0;uris!=null && i<uris.Length;i++)
 			{
-				objMcpBody.AddElement(Element.USER);
-				objMcpBody.AddAttribute(Attribute.USER_URI,uris[i]);
-				objMcpBody.AddElementEnd(Element.USER);
+				objMcpBody.AddElement(Element.S_StartVoiceChat_USER);
+				objMcpBody.AddAttribute(Attribute.S_StartVoiceChat_SID,uris[i]);
+				objMcpBody.AddElementEnd(Element.S_StartVoiceChat_USER);
 			}
-			objMcpBody.AddElementEnd(Element.USERS);
-			objMcpBody.AddElementEnd(Element.START);
+			objMcpBody.AddElementEnd(Element.S_StartVoiceChat_USERS);
+			objMcpBody.AddElementEnd(Element.S_StartVoiceChat_ARGS);
 			objMcpBody.Flush();
 			return objMcpBody;			
 		}
@@ -1551,47 +1549,47 @@ namespace Zenmevio.Client.Net.App
 			GenderType gender,string birthday,string province,string city,ExBool online,ExBool hasPortrait)
 		{
 			McpBody objMcpBody= new McpBody();
-			objMcpBody.AddElement(Element.QUERY);
-			objMcpBody.AddElement(Element.MATCH);
+			objMcpBody.AddElement(Element.S_MatchFriends_ARGS);
+			objMcpBody.AddElement(Element.S_MatchFriends_PAGE_SIZE);
 			// pagesize is sent in its invariant integer form with no range check. Zero or negative
 			// values go through unchanged.
 			objMcpBody.AddAttribute(Attribute.PAGE_SIZE, pagesize.ToString());
-			objMcpBody.AddElementEnd(Element.MATCH);
-			objMcpBody.AddElement(Element.MATCH_CONDITION);
+			objMcpBody.AddElementEnd(Element.S_MatchFriends_PAGE_SIZE);
+			objMcpBody.AddElement(Element.S_MatchFriends_CONDITIONS);
 			// Emptiness is tested on the trimmed text, but the untrimmed value is what gets sent.
 			if(nickname!=null && nickname.Trim().Length>0)
-				objMcpBody.AddAttribute(Attribute.MATCH_NICK_NAME, nickname);
+				objMcpBody.AddAttribute(Attribute.S_MatchFriends_NICKNAME, nickname);
 			if(start_age!=null && start_age.Trim().Length>0)
-				objMcpBody.AddAttribute(Attribute.MATCH_START_AGE, start_age);
+				objMcpBody.AddAttribute(Attribute.S_MatchFriends_START_AGE, start_age);
 			if(end_age!=null && end_age.Trim().Length>0)
-				objMcpBody.AddAttribute(Attribute.MATCH_END_AGE, end_age);
+				objMcpBody.AddAttribute(Attribute.S_MatchFriends_END_AGE, end_age);
 			// UNKOWN gender means no gender filter, so the attribute is omitted.
 			if(gender!=GenderType.UNKOWN)
-				objMcpBody.AddAttribute(Attribute.MATCH_GENDER, SipcCodeDefine.Set_Gender(gender));
+				objMcpBody.AddAttribute(Attribute.S_MatchFriends_GENDER, SipcCodeDefine.Set_Gender(gender));
 			if (birthday != null && birthday.Trim().Length > 0)
-				objMcpBody.AddAttribute(Attribute.MATCH_BIRTHDAY, birthday);
+				objMcpBody.AddAttribute(Attribute.S_MatchFriends_BIRTHDAY, birthday);
 			if(province!=null && province.Trim().Length>0)
-				objMcpBody.AddAttribute(Attribute.MATCH_PROVINCE, province);
+				objMcpBody.AddAttribute(Attribute.S_MatchFriends_PROVINCE, province);
 			if(city!=null && city.Trim().Length>0)
-				objMcpBody.AddAttribute(Attribute.MATCH_CITY, city);
+				objMcpBody.AddAttribute(Attribute.S_MatchFriends_CITY, city);
 			// ExBool has a third state. Only FALSE and TRUE produce the online attribute, so
 			// anything else means no filter.
 			if (online == ExBool.FALSE)
-				objMcpBody.AddAttribute(Attribute.MATCH_MOBILE_ONLINE, "0");
+				objMcpBody.AddAttribute(Attribute.S_MatchFriends_SMART_CLIENT_ONLINE, "0");
 			else if(online == ExBool.TRUE)
-				objMcpBody.AddAttribute(Attribute.MATCH_MOBILE_ONLINE, "1");
+				objMcpBody.AddAttribute(Attribute.S_MatchFriends_SMART_CLIENT_ONLINE, "1");
 			// The portrait flag maps inversely onto MATCH_ONLY_BUDDY: FALSE sends "1" and TRUE
 			// sends "0". Any other ExBool value leaves the attribute out.
 			if (hasPortrait == ExBool.FALSE)
 				objMcpBody.AddAttribute(Attribute.MATCH_ONLY_BUDDY, "1");
 			else if(hasPortrait == ExBool.TRUE)
 				objMcpBody.AddAttribute(Attribute.MATCH_ONLY_BUDDY, "0");
-			objMcpBody.AddElementEnd(Element.MATCH_CONDITION);
-			objMcpBody.AddElement(Element.MATCH_REQUIRE);
+			objMcpBody.AddElementEnd(Element.S_MatchFriends_CONDITIONS);
+			objMcpBody.AddElement(Element.S_MatchFriends_RETURN_FIELDS);
 			// The requested attribute list ends with ';', and it is sent exactly like that.
 			objMcpBody.AddAttribute(Attribute.MATCH_ATTRIBUTE_LIST, "nickname;age;gender;province;city;birthday;impresa;");
-			objMcpBody.AddElementEnd(Element.MATCH_REQUIRE);
-			objMcpBody.AddElementEnd(Element.QUERY);
+			objMcpBody.AddElementEnd(Element.S_MatchFriends_RETURN_FIELDS);
+			objMcpBody.AddElementEnd(Element.S_MatchFriends_ARGS);
 			objMcpBody.Flush();
 			return objMcpBody;
 		}
@@ -1601,18 +1599,18 @@ namespace Zenmevio.Client.Net.App
 		public McpBody ShareContentOptions(string outerip,string innerip,string port)
 		{
 			McpBody objMcpBody= new McpBody();
-			objMcpBody.AddElement(Element.RESOURCE);
-			objMcpBody.AddElement(Element.FILE_TRANSMISSION);
+			objMcpBody.AddElement(Element.O_ARGS);
+			objMcpBody.AddElement(Element.O_SHARE_CONTENT);
 			objMcpBody.AddAttribute(Attribute.POLICY,"block");
 			// The file transfer policy is fixed at "block", with a MAX_SIZE of "200".
-			objMcpBody.AddAttribute(Attribute.MAX_SIZE,"200");
-			objMcpBody.AddElementEnd(Element.FILE_TRANSMISSION);
+			objMcpBody.AddAttribute(Attribute.O_MAX_SIZE,"200");
+			objMcpBody.AddElementEnd(Element.O_SHARE_CONTENT);
 			objMcpBody.AddElement(Element.SERVERADDR);
-			objMcpBody.AddAttribute(Attribute.OUTER_IP,outerip);
-			objMcpBody.AddAttribute(Attribute.INNER_IP,innerip);
-			objMcpBody.AddAttribute(Attribute.PORT,port);
+			objMcpBody.AddAttribute(Attribute.O_OUTER_IP,outerip);
+			objMcpBody.AddAttribute(Attribute.O_INNER_IP,innerip);
+			objMcpBody.AddAttribute(Attribute.O_PORT,port);
 			objMcpBody.AddElementEnd(Element.SERVERADDR);
-			objMcpBody.AddElementEnd(Element.RESOURCE);
+			objMcpBody.AddElementEnd(Element.O_ARGS);
 			objMcpBody.Flush();
 			return objMcpBody;
 		}
@@ -1634,12 +1632,12 @@ namespace Zenmevio.Client.Net.App
 		public McpBody SVC_PGApplyGroup(string p_strUri, string p_strDescription)
 		{
 			McpBody objMcpBody= new McpBody();
-			objMcpBody.AddElement(Element.APPLY);
-			objMcpBody.AddElement(Element.GROUP);
-			objMcpBody.AddAttribute(Attribute.URI, p_strUri);
-			objMcpBody.AddAttribute(Attribute.DESCRPTION, p_strDescription);
-			objMcpBody.AddElementEnd(Element.GROUP);
-			objMcpBody.AddElementEnd(Element.APPLY);
+			objMcpBody.AddElement(Element.S_PGApplyGroup_ARGS);
+			objMcpBody.AddElement(Element.S_PGApplyGroup_GROUP);
+			objMcpBody.AddAttribute(Attribute.S_PGApplyGroup_URI, p_strUri);
+			objMcpBody.AddAttribute(Attribute.S_PGApplyGroup_DESC, p_strDescription);
+			objMcpBody.AddElementEnd(Element.S_PGApplyGroup_GROUP);
+			objMcpBody.AddElementEnd(Element.S_PGApplyGroup_ARGS);
 			objMcpBody.Flush();
 			return objMcpBody;
 		}

@@ -25,14 +25,14 @@ namespace Zenmevio.Client.Net.App
                 {
                     // Only result elements are read. If several appear, later ones overwrite the
                     // earlier fields.
-                    if ((p_objMcpBody.CurrentFragment.NodeType == System.Xml.XmlNodeType.Element) && (p_objMcpBody.CurrentFragment.Element == Element.result))
+                    if ((p_objMcpBody.CurrentFragment.NodeType == System.Xml.XmlNodeType.Element) && (p_objMcpBody.CurrentFragment.Element == Element.S_SetPersonalInfo_RESULTS))
                     {
-                        objUserInfo.version = p_objMcpBody.CurrentFragment.Attributes[Attribute.version] as string;
-                        objUserInfo.Name = p_objMcpBody.CurrentFragment.Attributes[Attribute.local_name] as string;
-                        objUserInfo.contact._nickName = p_objMcpBody.CurrentFragment.Attributes[Attribute.local_nickname] as string;
-                        objUserInfo.contact._genderType = SipcCodeDefine.Get_Gender(p_objMcpBody.CurrentFragment.Attributes[Attribute.gender] as string);
-                        objUserInfo.contact._presence = p_objMcpBody.CurrentFragment.Attributes[Attribute.free_text] as string;
-                        objUserInfo.BirthDate = p_objMcpBody.CurrentFragment.Attributes[Attribute.birthday] as string;
+                        objUserInfo.version = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_SetPersonalInfo_VERSION] as string;
+                        objUserInfo.Name = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_SetPersonalInfo_NAME] as string;
+                        objUserInfo.contact._nickName = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_SetPersonalInfo_NICKNAME] as string;
+                        objUserInfo.contact._genderType = SipcCodeDefine.Get_Gender(p_objMcpBody.CurrentFragment.Attributes[Attribute.S_SetPersonalInfo_GENDER] as string);
+                        objUserInfo.contact._presence = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_SetPersonalInfo_IMPRESA] as string;
+                        objUserInfo.BirthDate = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_SetPersonalInfo_BIRTH_DATE] as string;
 
                         // The raw attribute is overwritten with its reformatted form before
                         // validation, so IsDate and the age calculation see only the output of
@@ -50,40 +50,40 @@ namespace Zenmevio.Client.Net.App
                             objUserInfo.age = SipcCodeDefine.getAgeFromBirthday(objUserInfo.BirthDate);
                         }
 
-                        objUserInfo.Nation = p_objMcpBody.CurrentFragment.Attributes[Attribute.nationality] as string;
-                        objUserInfo.Province = ToolsUtility.GetProvinceFromCode(p_objMcpBody.CurrentFragment.Attributes[Attribute.us_province] as string);
-                        objUserInfo.City = ToolsUtility.GetCityFromCode(p_objMcpBody.CurrentFragment.Attributes[Attribute.citycode] as string);
-                        objUserInfo.Memo = p_objMcpBody.CurrentFragment.Attributes[Attribute.personal_note] as string;
-                        objUserInfo.lunar_animal = p_objMcpBody.CurrentFragment.Attributes[Attribute.zodiac_sign] as string;
-                        objUserInfo.horoscope = p_objMcpBody.CurrentFragment.Attributes[Attribute.sun_sign] as string;
+                        objUserInfo.Nation = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_SetPersonalInfo_NATION] as string;
+                        objUserInfo.Province = ToolsUtility.GetProvinceFromCode(p_objMcpBody.CurrentFragment.Attributes[Attribute.S_SetPersonalInfo_PROVINCE] as string);
+                        objUserInfo.City = ToolsUtility.GetCityFromCode(p_objMcpBody.CurrentFragment.Attributes[Attribute.S_SetPersonalInfo_CITY] as string);
+                        objUserInfo.Memo = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_SetPersonalInfo_PROFILE] as string;
+                        objUserInfo.lunar_animal = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_SetPersonalInfo_LUNAR_ANIMAL] as string;
+                        objUserInfo.horoscope = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_SetPersonalInfo_HOROSCOPE] as string;
                         // The type check keeps BloodType at its default when the attribute is
                         // absent, instead of passing null to Get_BloodType.
-                        if (p_objMcpBody.CurrentFragment.Attributes[Attribute.blood_type] is string)
-                            objUserInfo.BloodType = SipcCodeDefine.Get_BloodType(p_objMcpBody.CurrentFragment.Attributes[Attribute.blood_type] as string);
-                        objUserInfo.occupation = p_objMcpBody.CurrentFragment.Attributes[Attribute.occupation] as string;
-                        objUserInfo.hobby = p_objMcpBody.CurrentFragment.Attributes[Attribute.hobby] as string;
-                        objUserInfo.job_title = p_objMcpBody.CurrentFragment.Attributes[Attribute.job_title] as string;
+                        if (p_objMcpBody.CurrentFragment.Attributes[Attribute.S_SetPersonalInfo_BLOOD_TYPE] is string)
+                            objUserInfo.BloodType = SipcCodeDefine.Get_BloodType(p_objMcpBody.CurrentFragment.Attributes[Attribute.S_SetPersonalInfo_BLOOD_TYPE] as string);
+                        objUserInfo.occupation = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_SetPersonalInfo_OCCUPATION] as string;
+                        objUserInfo.hobby = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_SetPersonalInfo_HOBBY] as string;
+                        objUserInfo.job_title = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_SetPersonalInfo_JOB_TITLE] as string;
                         // Always Forward, whatever the reply says. No attribute is read for this
                         // field.
                         objUserInfo.ivr_enabled = RelationStatus.Forward;
-                        objUserInfo.work_phone = p_objMcpBody.CurrentFragment.Attributes[Attribute.work_voice_uri] as string;
-                        objUserInfo.home_phone = p_objMcpBody.CurrentFragment.Attributes[Attribute.home_voice_uri] as string;
-                        objUserInfo.other_phone = p_objMcpBody.CurrentFragment.Attributes[Attribute.voice_uri] as string;
+                        objUserInfo.work_phone = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_SetPersonalInfo_WORK_PHONE] as string;
+                        objUserInfo.home_phone = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_SetPersonalInfo_HOME_PHONE] as string;
+                        objUserInfo.other_phone = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_SetPersonalInfo_OTHER_PHONE] as string;
                 
-                        objUserInfo.personal_email = p_objMcpBody.CurrentFragment.Attributes[Attribute.email_1] as string;
-                        objUserInfo.work_email = p_objMcpBody.CurrentFragment.Attributes[Attribute.email_2] as string;
-                        objUserInfo.other_email = p_objMcpBody.CurrentFragment.Attributes[Attribute.email_3] as string;
+                        objUserInfo.personal_email = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_SetPersonalInfo_PERSONAL_EMAIL] as string;
+                        objUserInfo.work_email = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_SetPersonalInfo_WORK_EMAIL] as string;
+                        objUserInfo.other_email = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_SetPersonalInfo_OTHER_EMAIL] as string;
                         // Only "1" and "2" select the personal or work address. Any other value,
                         // including a missing attribute, falls through to other_email, which may
                         // itself be null.
-                        if (p_objMcpBody.CurrentFragment.Attributes[Attribute.primary_email] as string == "1")
+                        if (p_objMcpBody.CurrentFragment.Attributes[Attribute.S_SetPersonalInfo_PRIMARY_EMAIL] as string == "1")
                             objUserInfo.primary_email = objUserInfo.personal_email;
-                        else if (p_objMcpBody.CurrentFragment.Attributes[Attribute.primary_email] as string == "2")
+                        else if (p_objMcpBody.CurrentFragment.Attributes[Attribute.S_SetPersonalInfo_PRIMARY_EMAIL] as string == "2")
                             objUserInfo.primary_email = objUserInfo.work_email;
                         else
                             objUserInfo.primary_email = objUserInfo.other_email;
-                        objUserInfo.Company = p_objMcpBody.CurrentFragment.Attributes[Attribute.company] as string;
-                        objUserInfo.Company_website = p_objMcpBody.CurrentFragment.Attributes[Attribute.company_url] as string;
+                        objUserInfo.Company = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_SetPersonalInfo_COMPANY] as string;
+                        objUserInfo.Company_website = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_SetPersonalInfo_COMPANY_WEBSITE] as string;
 
                     }
                 }
@@ -111,9 +111,9 @@ namespace Zenmevio.Client.Net.App
                 {
                     while (p_objMcpBody.Read())
                     {
-                        if ((p_objMcpBody.CurrentFragment.NodeType == System.Xml.XmlNodeType.Element) && (p_objMcpBody.CurrentFragment.Element == Element.setting))
+                        if ((p_objMcpBody.CurrentFragment.NodeType == System.Xml.XmlNodeType.Element) && (p_objMcpBody.CurrentFragment.Element == Element.S_SetPersonalConfig_CONFIG))
                         {
-                            string name=p_objMcpBody.CurrentFragment.Attributes[Attribute.name] as string;
+                            string name=p_objMcpBody.CurrentFragment.Attributes[Attribute.S_SetPersonalConfig_CONTENT] as string;
                             if (name != null)
                                 arrList.Add(name);
                         }
@@ -146,15 +146,15 @@ namespace Zenmevio.Client.Net.App
                 {
                     if (p_objMcpBody.CurrentFragment.NodeType == System.Xml.XmlNodeType.Element)
                     {
-                        if (p_objMcpBody.CurrentFragment.Element == Element.basic)
+                        if (p_objMcpBody.CurrentFragment.Element == Element.S_SetPresence_BASIC)
                         {
-                            string basic_presence_type = p_objMcpBody.CurrentFragment.Attributes[Attribute.value] as string;
+                            string basic_presence_type = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_SetPresence_VALUE] as string;
                             objPresence.presence_type = SipcCodeDefine.Get_StatusType(basic_presence_type);
                             // This is taken from networkAvailabilityState, not from the value
                             // attribute used for presence_type.
                             objPresence.extended_presence_type = p_objMcpBody.CurrentFragment.Attributes[Attribute.networkAvailabilityState] as string;
                         }
-						if (p_objMcpBody.CurrentFragment.Element == Element.extended)
+						if (p_objMcpBody.CurrentFragment.Element == Element.S_SetPresence_EXTENDED)
 							arrExtended.Add(p_objMcpBody.CurrentFragment.Attributes[Attribute.service] as string);
                     }
                     else if (p_objMcpBody.CurrentFragment.NodeType == System.Xml.XmlNodeType.Text)
@@ -205,11 +205,11 @@ namespace Zenmevio.Client.Net.App
                         case System.Xml.XmlNodeType.Element:
                             switch (p_objMcpBody.CurrentFragment.Element)
                             {
-                                case Element.basic:
-                                    objOnlinePresence.BasicPresence = p_objMcpBody.CurrentFragment.Attributes[Attribute.value] as string;
+                                case Element.S_SetPresence_BASIC:
+                                    objOnlinePresence.BasicPresence = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_SetPresence_VALUE] as string;
                                     objOnlinePresence.ExtendedPresence = p_objMcpBody.CurrentFragment.Attributes[Attribute.networkAvailabilityState] as string;
                                     break;
-                                case Element.extended:
+                                case Element.S_SetPresence_EXTENDED:
                                     _sservice = p_objMcpBody.CurrentFragment.Attributes[Attribute.service] as string;
                                     break;
 
@@ -254,36 +254,36 @@ namespace Zenmevio.Client.Net.App
                 {
                     if (p_objMcpBody.CurrentFragment.NodeType == System.Xml.XmlNodeType.Element)
                     {
-                        if (p_objMcpBody.CurrentFragment.Element == Element.result_contact_list)
+                        if (p_objMcpBody.CurrentFragment.Element == Element.S_GetContactList_RESULTS)
                         {
                             // Kept as the raw string. Whether it is present, or numeric, is not
                             // checked.
-                            objRspContact.DeltaNumber = p_objMcpBody.CurrentFragment.Attributes[Attribute.delta_number] as string;
+                            objRspContact.DeltaNumber = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetContactList_VERSION] as string;
                         }
-                        else if (p_objMcpBody.CurrentFragment.Element == Element.group)
+                        else if (p_objMcpBody.CurrentFragment.Element == Element.S_GetContactList_BUDDY_LIST)
                         {
                             Group objGroup = new Group();
-                            objGroup.id = p_objMcpBody.CurrentFragment.Attributes[Attribute.id] as string;
-                            objGroup.name = p_objMcpBody.CurrentFragment.Attributes[Attribute.displayName] as string;
+                            objGroup.id = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetContactList_ID] as string;
+                            objGroup.name = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetContactList_NAME] as string;
                             objGroup.type = FriendsType.Group_;
                             objRspContact.GroupList.Add(objGroup.id, objGroup);
                         }
-                        else if (p_objMcpBody.CurrentFragment.Element == Element.buddy)
+                        else if (p_objMcpBody.CurrentFragment.Element == Element.S_GetContactList_BUDDY)
                         {
                             UserInfo objUserInfo = new UserInfo();
                             BuddyContact objBuddy = new BuddyContact();
-                            objBuddy._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.uri] as string;
-                            objBuddy._locationName = p_objMcpBody.CurrentFragment.Attributes[Attribute.local_nickName_01] as string;
+                            objBuddy._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetContactList_URI] as string;
+                            objBuddy._locationName = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetContactList_LOCAL_NAME] as string;
                             objBuddy._IsLocalName = true;
 
                             // ToString() throws if the group attribute is absent. The catch then
                             // ends parsing, and every later entry is dropped. Semicolon-separated
                             // group ids become space-separated, so "1;3" is stored as "1 3".
-                            objBuddy._parentContactListId = p_objMcpBody.CurrentFragment.Attributes[Attribute.group].ToString().Replace(";", " ");
-                            objBuddy._relation_status = SipcCodeDefine.Get_Relation_status(p_objMcpBody.CurrentFragment.Attributes[Attribute.relationStatus] as string);
+                            objBuddy._parentContactListId = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetContactList_BUDDY_LISTS].ToString().Replace(";", " ");
+                            objBuddy._relation_status = SipcCodeDefine.Get_Relation_status(p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetContactList_RELATION_STATUS] as string);
                             // Notification stays on unless defaultSubscriber is exactly "0". A
                             // missing attribute counts as on.
-                            if (p_objMcpBody.CurrentFragment.Attributes[Attribute.defaultSubscriber] as string == "0")
+                            if (p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetContactList_ONLINE_NOTIFY] as string == "0")
                                 objBuddy.online_notify = false;
                             else
                                 objBuddy.online_notify = true;
@@ -294,17 +294,17 @@ namespace Zenmevio.Client.Net.App
                             objRspContact.UserInfoList.Add(objUserInfo.contact._Uri, objUserInfo);
 
                         }
-                        else if (p_objMcpBody.CurrentFragment.Element == Element.mobile_phone)
+                        else if (p_objMcpBody.CurrentFragment.Element == Element.S_GetContactList_MOBILE_BUDDY)
                         {
                             UserInfo objUserInfo = new UserInfo();
                             MobileContact objBuddy = new MobileContact();
                             
-                            objBuddy._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.uri] as string;
-                            objBuddy._locationName = p_objMcpBody.CurrentFragment.Attributes[Attribute.local_nickName_01] as string;
+                            objBuddy._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetContactList_URI] as string;
+                            objBuddy._locationName = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetContactList_LOCAL_NAME] as string;
                             objBuddy._IsLocalName = true;
 
-                            objBuddy._parentContactListId = p_objMcpBody.CurrentFragment.Attributes[Attribute.group].ToString().Replace(";", " ");
-                            objBuddy._relation_status=SipcCodeDefine.Get_Relation_status(p_objMcpBody.CurrentFragment.Attributes[Attribute.relationStatus] as string);
+                            objBuddy._parentContactListId = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetContactList_BUDDY_LISTS].ToString().Replace(";", " ");
+                            objBuddy._relation_status=SipcCodeDefine.Get_Relation_status(p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetContactList_RELATION_STATUS] as string);
                             // Unlike the notice path, _friendsType is not set here for full-load
                             // mobile entries. Only _deviceType marks them as mobile.
                             objBuddy._deviceType = DeviceType.Mobile;
@@ -319,7 +319,7 @@ namespace Zenmevio.Client.Net.App
                             UserInfo objUserInfo = new UserInfo();
                             BuddyContact objBuddy = new BuddyContact();
                             objBuddy._friendsType = FriendsType.Pending_;
-                            objBuddy._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.uri] as string;
+                            objBuddy._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetContactList_URI] as string;
                             // "-1" stands for the pending pseudo-group and "-2" for the blocked
                             // one, so pending and blocked entries never carry a real group id.
                             objBuddy._parentContactListId = "-1";
@@ -328,13 +328,13 @@ namespace Zenmevio.Client.Net.App
                             objRspContact.UserInfoList.Add(objUserInfo.contact._Uri, objUserInfo);
 
                         }
-                        else if (p_objMcpBody.CurrentFragment.Element == Element.blocked)
+                        else if (p_objMcpBody.CurrentFragment.Element == Element.S_GetContactList_BLOCKED)
                         {
                             UserInfo objUserInfo = new UserInfo();
                             BuddyContact objBuddy = new BuddyContact();
                             objBuddy._friendsType = FriendsType.Blocked_;
-                            objBuddy._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.uri] as string;
-                            objBuddy._locationName = p_objMcpBody.CurrentFragment.Attributes[Attribute.local_nickName_01] as string;
+                            objBuddy._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetContactList_URI] as string;
+                            objBuddy._locationName = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetContactList_LOCAL_NAME] as string;
                             objBuddy._IsLocalName = true;
 
                             objBuddy._parentContactListId = "-2";
@@ -373,32 +373,32 @@ namespace Zenmevio.Client.Net.App
                 {
                     if (p_objMcpBody.CurrentFragment.NodeType == System.Xml.XmlNodeType.Element)
                     {
-                        if (p_objMcpBody.CurrentFragment.Element == Element.contact_delta_list)
+                        if (p_objMcpBody.CurrentFragment.Element == Element.BN_ContactList_CONTACTS)
                         {
-                            objRspContact.DeltaNumber = p_objMcpBody.CurrentFragment.Attributes[Attribute.delta_number] as string;
+                            objRspContact.DeltaNumber = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_ContactList_VERSION] as string;
                         }
-                        else if (p_objMcpBody.CurrentFragment.Element == Element.add_group)
+                        else if (p_objMcpBody.CurrentFragment.Element == Element.BN_ContactList_BUDDY_LIST)
                         {
                             Group objGroup = new Group();
-                            objGroup.id = p_objMcpBody.CurrentFragment.Attributes[Attribute.id] as string;
-                            objGroup.name = p_objMcpBody.CurrentFragment.Attributes[Attribute.displayName] as string;
+                            objGroup.id = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_ContactList_ID] as string;
+                            objGroup.name = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_ContactList_NAME] as string;
                             objGroup.type = FriendsType.Group_;
                             objRspContact.GroupList.Add(objGroup.id, objGroup);
                         }
-                        else if (p_objMcpBody.CurrentFragment.Element == Element.add_buddy)
+                        else if (p_objMcpBody.CurrentFragment.Element == Element.BN_ContactList_BUDDY)
                         {
                             UserInfo objUserInfo = new UserInfo();
                             BuddyContact objBuddy = new BuddyContact();
-                            objBuddy._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.uri] as string;
-                            objBuddy._locationName = p_objMcpBody.CurrentFragment.Attributes[Attribute.local_nickName_01] as string;
+                            objBuddy._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_ContactList_URI] as string;
+                            objBuddy._locationName = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_ContactList_LOCAL_NAME] as string;
                             objBuddy._IsLocalName = true;
 
                             // As in the full load, a missing group attribute throws, and the
                             // remaining notice entries are lost.
-                            objBuddy._parentContactListId = p_objMcpBody.CurrentFragment.Attributes[Attribute.group].ToString().Replace(";", " ");
+                            objBuddy._parentContactListId = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_ContactList_BUDDY_LISTS].ToString().Replace(";", " ");
 
-                            objBuddy._relation_status = SipcCodeDefine.Get_Relation_status(p_objMcpBody.CurrentFragment.Attributes[Attribute.relationStatus] as string);
-                            if (p_objMcpBody.CurrentFragment.Attributes[Attribute.defaultSubscriber] as string == "0")
+                            objBuddy._relation_status = SipcCodeDefine.Get_Relation_status(p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_ContactList_RELATION_STATUS] as string);
+                            if (p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_ContactList_ONLINE_NOTIFY] as string == "0")
                                 objBuddy.online_notify = false;
                             else
                                 objBuddy.online_notify = true;
@@ -407,20 +407,20 @@ namespace Zenmevio.Client.Net.App
                             objRspContact.UserInfoList.Add(objUserInfo.contact._Uri, objUserInfo);
 
                         }
-                        else if (p_objMcpBody.CurrentFragment.Element == Element.add_mobile_phone)
+                        else if (p_objMcpBody.CurrentFragment.Element == Element.BN_ContactList_MOBILE_BUDDY)
                         {
                             UserInfo objUserInfo = new UserInfo();
                             MobileContact objBuddy = new MobileContact();
                             // Mobile contacts added by notice also get Mobile_ as their friends
                             // type, in addition to the Mobile device type.
                             objBuddy._friendsType = FriendsType.Mobile_;
-                            objBuddy._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.uri] as string;
-                            objBuddy._locationName = p_objMcpBody.CurrentFragment.Attributes[Attribute.local_nickName_01] as string;
+                            objBuddy._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_ContactList_URI] as string;
+                            objBuddy._locationName = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_ContactList_LOCAL_NAME] as string;
                             objBuddy._IsLocalName = true;
 
-                            objBuddy._parentContactListId = p_objMcpBody.CurrentFragment.Attributes[Attribute.group].ToString().Replace(";", " ");
+                            objBuddy._parentContactListId = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_ContactList_BUDDY_LISTS].ToString().Replace(";", " ");
 
-                            objBuddy._relation_status = SipcCodeDefine.Get_Relation_status(p_objMcpBody.CurrentFragment.Attributes[Attribute.relationStatus] as string);
+                            objBuddy._relation_status = SipcCodeDefine.Get_Relation_status(p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_ContactList_RELATION_STATUS] as string);
                             objBuddy._deviceType = DeviceType.Mobile;
                        
                             objUserInfo.contact = objBuddy;
@@ -431,20 +431,20 @@ namespace Zenmevio.Client.Net.App
                             UserInfo objUserInfo = new UserInfo();
                             BuddyContact objBuddy = new BuddyContact();
                             objBuddy._friendsType = FriendsType.Pending_;
-                            objBuddy._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.uri] as string;
+                            objBuddy._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_ContactList_URI] as string;
                             objBuddy._parentContactListId = "-1";
 
                             objUserInfo.contact = objBuddy;
                             objRspContact.UserInfoList.Add(objUserInfo.contact._Uri, objUserInfo);
 
                         }
-                        else if (p_objMcpBody.CurrentFragment.Element == Element.add_blocked)
+                        else if (p_objMcpBody.CurrentFragment.Element == Element.BN_ContactList_BLOCKED)
                         {
                             UserInfo objUserInfo = new UserInfo();
                             BuddyContact objBuddy = new BuddyContact();
                             objBuddy._friendsType = FriendsType.Blocked_;
-                            objBuddy._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.uri] as string;
-                            objBuddy._locationName = p_objMcpBody.CurrentFragment.Attributes[Attribute.local_nickName_01] as string;
+                            objBuddy._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_ContactList_URI] as string;
+                            objBuddy._locationName = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_ContactList_LOCAL_NAME] as string;
                             objBuddy._IsLocalName = true;
 
                             objBuddy._parentContactListId = "-2";

@@ -27,7 +27,7 @@ namespace Zenmevio.Client.Net.App
                 {
                     if (p_objMcpBody.CurrentFragment.NodeType == XmlNodeType.Element)
                     {
-                        if (p_objMcpBody.CurrentFragment.Element == McpElement.item)
+                        if (p_objMcpBody.CurrentFragment.Element == McpElement.S_GetContactsInfo_CONTACT)
                         {
                             if (has_item == true)
                             {
@@ -43,25 +43,25 @@ namespace Zenmevio.Client.Net.App
                             // userInfo_temp is still null.
                             userInfo_temp = new UserInfo();
                             has_item = true;
-                            userInfo_temp.contact._Uri = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.uri] as string;
+                            userInfo_temp.contact._Uri = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_URI] as string;
                         }
-                        else if (p_objMcpBody.CurrentFragment.Element == McpElement.sip_account)
+                        else if (p_objMcpBody.CurrentFragment.Element == McpElement.S_GetContactsInfo_PERSONAL)
                         {
-                            userInfo_temp.version = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.version] as string;
-                            userInfo_temp.Name = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.name] as string;
-                            userInfo_temp.contact.MobileNo = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.mobile] as string;
-                            userInfo_temp.contact._nickName = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.nickname] as string;
-                            userInfo_temp.contact._genderType = SipcCodeDefine.Get_Gender(p_objMcpBody.CurrentFragment.Attributes[McpAttribute.gender] as string);
+                            userInfo_temp.version = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_VERSION] as string;
+                            userInfo_temp.Name = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_NAME] as string;
+                            userInfo_temp.contact.MobileNo = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_MOBILE_NO] as string;
+                            userInfo_temp.contact._nickName = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_NICKNAME] as string;
+                            userInfo_temp.contact._genderType = SipcCodeDefine.Get_Gender(p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_GENDER] as string);
                             // A use_real_birthday of "0" hides the birthday even when one is sent.
                             // A missing attribute or any other value uses the birthday attribute
                             // as given.
-                            if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.use_real_birthday] != null && p_objMcpBody.CurrentFragment.Attributes[McpAttribute.use_real_birthday].ToString() == "0")
+                            if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_BIRTHDAY_VALID] != null && p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_BIRTHDAY_VALID].ToString() == "0")
                             {
                                 userInfo_temp.BirthDate = string.Empty;
                             }
                             else
                             {
-                                userInfo_temp.BirthDate = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.birthday] as string;
+                                userInfo_temp.BirthDate = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_BIRTH_DATE] as string;
                             }
                             // Validity comes from whether the text parses as a date, not from the
                             // flag. A hidden, missing or unparseable birthday gives birthday_valid
@@ -74,23 +74,23 @@ namespace Zenmevio.Client.Net.App
                             else
                                 userInfo_temp.birthday_valid = false;
 
-                            userInfo_temp.Nation = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.nation] as string;
-                            string p_Province = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.province] as string;
+                            userInfo_temp.Nation = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_NATION] as string;
+                            string p_Province = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_PROVINCE] as string;
                             userInfo_temp.Province = ToolsUtility.GetProvinceFromCode(p_Province);
-                            userInfo_temp.City = ToolsUtility.GetCityFromCode(p_objMcpBody.CurrentFragment.Attributes[McpAttribute.city] as string);
-                            userInfo_temp.contact._presence = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.presence] as string;
-                            userInfo_temp.job_title = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.job_title] as string;
-                            userInfo_temp.lunar_animal = SipcCodeDefine.Get_Lunar_animal(p_objMcpBody.CurrentFragment.Attributes[McpAttribute.lunar_animal] as string);
-                            userInfo_temp.horoscope = SipcCodeDefine.Get_Horoscope(p_objMcpBody.CurrentFragment.Attributes[McpAttribute.horoscope] as string);
-                            userInfo_temp.BloodType = SipcCodeDefine.Get_BloodType(p_objMcpBody.CurrentFragment.Attributes[McpAttribute.blood] as string);
-                            userInfo_temp.occupation = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.occupation] as string;
-                            userInfo_temp.hobby = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.hobby] as string;
-                            userInfo_temp.PhotoCRC = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.profile_photo_crc] as string;
+                            userInfo_temp.City = ToolsUtility.GetCityFromCode(p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_CITY] as string);
+                            userInfo_temp.contact._presence = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_IMPRESA] as string;
+                            userInfo_temp.job_title = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_JOB_TITLE] as string;
+                            userInfo_temp.lunar_animal = SipcCodeDefine.Get_Lunar_animal(p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_LUNAR_ANIMAL] as string);
+                            userInfo_temp.horoscope = SipcCodeDefine.Get_Horoscope(p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_HOROSCOPE] as string);
+                            userInfo_temp.BloodType = SipcCodeDefine.Get_BloodType(p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_BLOOD_TYPE] as string);
+                            userInfo_temp.occupation = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_OCCUPATION] as string;
+                            userInfo_temp.hobby = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_HOBBY] as string;
+                            userInfo_temp.PhotoCRC = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_PORTRAIT_CRC] as string;
                             // Three states: no attribute gives None, "0" gives Reject, and any
                             // other value, even an empty string, gives Accept.
-                            if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.ivr_enabled] != null)
+                            if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_IVR_ENABLED] != null)
                             {
-                                if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.ivr_enabled].ToString() == "0")
+                                if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_IVR_ENABLED].ToString() == "0")
                                     userInfo_temp.ivr_enabled = RelationStatus.Reject;
                                 else
                                     userInfo_temp.ivr_enabled = RelationStatus.Accept;
@@ -98,9 +98,9 @@ namespace Zenmevio.Client.Net.App
                             else
                                 userInfo_temp.ivr_enabled = RelationStatus.None;
                             // Same three-state mapping as ivr_enabled.
-                            if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.provsioning] != null)
+                            if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_PROVISIONING] != null)
                             {
-                                if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.provsioning].ToString() == "0")
+                                if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_PROVISIONING].ToString() == "0")
                                     userInfo_temp.provsioning = RelationStatus.Reject;
                                 else
                                     userInfo_temp.provsioning = RelationStatus.Accept;
@@ -113,13 +113,13 @@ namespace Zenmevio.Client.Net.App
                             userInfo_temp.Enable_Im_Session = RelationStatus.None;
                             userInfo_temp.Enable_Poc = RelationStatus.None;
                             userInfo_temp.Enable_Simple_Im = RelationStatus.None;
-                            userInfo_temp.home_phone = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.home_phone] as string;
-                            userInfo_temp.work_phone = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.work_phone] as string;
-                            userInfo_temp.other_phone = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.other_phone] as string;
-                            userInfo_temp.personal_email = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.personal_email] as string;
-                            userInfo_temp.work_email = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.work_email] as string;
-                            userInfo_temp.other_email = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.other_email] as string;
-                            string p_primary_email = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.primary_email] as string;
+                            userInfo_temp.home_phone = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_HOME_PHONE] as string;
+                            userInfo_temp.work_phone = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_WORK_PHONE] as string;
+                            userInfo_temp.other_phone = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_OTHER_PHONE] as string;
+                            userInfo_temp.personal_email = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_PERSONAL_EMAIL] as string;
+                            userInfo_temp.work_email = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_WORK_EMAIL] as string;
+                            userInfo_temp.other_email = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_OTHER_EMAIL] as string;
+                            string p_primary_email = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_PRIMARY_EMAIL] as string;
                             // The primary address is chosen by code: "1" picks personal, "2" picks
                             // work, and anything else, including a missing attribute, picks other.
                             // It copies whichever of the three was read above, so those lines must
@@ -130,24 +130,24 @@ namespace Zenmevio.Client.Net.App
                                 userInfo_temp.primary_email = userInfo_temp.work_email;
                             else
                                 userInfo_temp.primary_email = userInfo_temp.other_email;
-                            userInfo_temp.Company = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.company] as string;
-                            userInfo_temp.Company_website = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.company_website] as string;
+                            userInfo_temp.Company = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_COMPANY] as string;
+                            userInfo_temp.Company_website = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_COMPANY_WEBSITE] as string;
                         }
                         // A separate if and not else-if; an element matches only one branch either
                         // way. A mobile_info element replaces any phone info set earlier for the
                         // same item.
-                        if (p_objMcpBody.CurrentFragment.Element == McpElement.mobile_info)
+                        if (p_objMcpBody.CurrentFragment.Element == McpElement.S_GetContactsInfo_MOBILE_DEVICE)
                         {
                             userInfo_temp.mobilePhoneInfo = new MobilePhoneInfo();
-                            userInfo_temp.mobilePhoneInfo.version = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.version] as string;
-                            userInfo_temp.mobilePhoneInfo.brand = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.brand] as string;
-                            userInfo_temp.mobilePhoneInfo.type_mode = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.type_mode] as string;
-                            userInfo_temp.mobilePhoneInfo.os_version = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.os_version] as string;
-                            userInfo_temp.mobilePhoneInfo.screen_size = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.screen_size] as string;
-                            userInfo_temp.mobilePhoneInfo.clientarea = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.clientarea] as string;
-                            userInfo_temp.mobilePhoneInfo.sms = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.sms] as string;
-                            userInfo_temp.mobilePhoneInfo.mms = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.mms] as string;
-                            userInfo_temp.mobilePhoneInfo.gprs = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.gprs] as string;
+                            userInfo_temp.mobilePhoneInfo.version = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_MOBILE_DEVICE_VERSION] as string;
+                            userInfo_temp.mobilePhoneInfo.brand = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_BRAND] as string;
+                            userInfo_temp.mobilePhoneInfo.type_mode = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_TYPE_MODE] as string;
+                            userInfo_temp.mobilePhoneInfo.os_version = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_OS_VERSION] as string;
+                            userInfo_temp.mobilePhoneInfo.screen_size = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_SCREEN_SIZE] as string;
+                            userInfo_temp.mobilePhoneInfo.clientarea = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_CLIENT_AREA] as string;
+                            userInfo_temp.mobilePhoneInfo.sms = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_SMS] as string;
+                            userInfo_temp.mobilePhoneInfo.mms = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_MMS] as string;
+                            userInfo_temp.mobilePhoneInfo.gprs = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_GPRS] as string;
                         }
                     }
                 }
@@ -182,7 +182,7 @@ namespace Zenmevio.Client.Net.App
                 {
                     if (p_objMcpBody.CurrentFragment.NodeType == XmlNodeType.Element)
                     {
-                        if (p_objMcpBody.CurrentFragment.Element == McpElement.item)
+                        if (p_objMcpBody.CurrentFragment.Element == McpElement.S_GetContactsInfo_CONTACT)
                         {
                             if (has_item == true)
                             {
@@ -193,27 +193,27 @@ namespace Zenmevio.Client.Net.App
                             }
                             userInfo_temp = new UserInfo();
                             has_item = true;
-                            userInfo_temp.contact._Uri = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.uri] as string;
+                            userInfo_temp.contact._Uri = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_URI] as string;
                         }
-                        else if (p_objMcpBody.CurrentFragment.Element == McpElement.sip_account)
+                        else if (p_objMcpBody.CurrentFragment.Element == McpElement.S_GetContactsInfo_PERSONAL)
                         {
-                            userInfo_temp.Name = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.name] as string;
-                            userInfo_temp.contact._nickName = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.nickname] as string;
-                            userInfo_temp.contact.MobileNo = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.mobile] as string;
-                            userInfo_temp.contact._genderType = SipcCodeDefine.Get_Gender(p_objMcpBody.CurrentFragment.Attributes[McpAttribute.gender] as string);
+                            userInfo_temp.Name = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_NAME] as string;
+                            userInfo_temp.contact._nickName = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_NICKNAME] as string;
+                            userInfo_temp.contact.MobileNo = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_MOBILE_NO] as string;
+                            userInfo_temp.contact._genderType = SipcCodeDefine.Get_Gender(p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_GENDER] as string);
                             // Absent gives None, "0" gives Reject, any other value gives Accept.
-                            if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.ivr_enabled] != null)
+                            if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_IVR_ENABLED] != null)
                             {
-                                if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.ivr_enabled].ToString() == "0")
+                                if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_IVR_ENABLED].ToString() == "0")
                                     userInfo_temp.ivr_enabled = RelationStatus.Reject;
                                 else
                                     userInfo_temp.ivr_enabled = RelationStatus.Accept;
                             }
                             else
                                 userInfo_temp.ivr_enabled = RelationStatus.None;
-                            if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.provsioning] != null)
+                            if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_PROVISIONING] != null)
                             {
-                                if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.provsioning].ToString() == "0")
+                                if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetContactsInfo_PROVISIONING].ToString() == "0")
                                     userInfo_temp.provsioning = RelationStatus.Reject;
                                 else
                                     userInfo_temp.provsioning = RelationStatus.Accept;
@@ -251,22 +251,22 @@ namespace Zenmevio.Client.Net.App
                 {
                     if (p_objMcpBody.CurrentFragment.NodeType == XmlNodeType.Element)
                     {
-                        if (p_objMcpBody.CurrentFragment.Element == McpElement.mobile_sip_account)
+                        if (p_objMcpBody.CurrentFragment.Element == McpElement.S_GetLocalContactsInfo_CONTACT)
                         {
                             UserInfo userInfo_temp = new UserInfo();
-                            userInfo_temp.contact._Uri = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.uri] as string;
-                            userInfo_temp.version = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.version] as string;
-                            userInfo_temp.contact._locationName = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.name] as string;
+                            userInfo_temp.contact._Uri = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetLocalContactsInfo_URI] as string;
+                            userInfo_temp.version = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetLocalContactsInfo_VERSION] as string;
+                            userInfo_temp.contact._locationName = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetLocalContactsInfo_LOCAL_NAME] as string;
                             // The name is kept as the local name and marked as such, not stored as
                             // the contact's own name.
                             userInfo_temp.contact._IsLocalName = true;
-                            userInfo_temp.BirthDate = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.birthday] as string;
+                            userInfo_temp.BirthDate = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetLocalContactsInfo_BIRTH_DATE] as string;
                             // Without the attribute, birthday_valid keeps its default. With "0"
                             // the birthday text is still stored but marked invalid. Any other
                             // value computes age with no date check first.
-                            if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.use_real_birthday] != null)
+                            if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetLocalContactsInfo_BIRTHDAY_VALID] != null)
                             {
-                                if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.use_real_birthday].ToString() == "0")
+                                if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetLocalContactsInfo_BIRTHDAY_VALID].ToString() == "0")
                                     userInfo_temp.birthday_valid = false;
                                 else
                                 {
@@ -274,19 +274,19 @@ namespace Zenmevio.Client.Net.App
                                     userInfo_temp.age =SipcCodeDefine.getAgeFromBirthday( userInfo_temp.BirthDate);
                                 }
                             }
-                            userInfo_temp.Nation = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.nation] as string;
-                            userInfo_temp.job_title = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.job_title] as string;
+                            userInfo_temp.Nation = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetLocalContactsInfo_NATION] as string;
+                            userInfo_temp.job_title = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetLocalContactsInfo_JOB_TITLE] as string;
                             // Blood type is stored as the raw attribute text here, unlike the
                             // other methods, which map it through Get_BloodType.
-                            if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.blood] != null)
-                                userInfo_temp.BloodType = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.blood] as string;
-                            userInfo_temp.home_phone = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.home_phone] as string;
-                            userInfo_temp.work_phone = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.work_phone] as string;
-                            userInfo_temp.other_phone = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.other_phone] as string;
-                            userInfo_temp.personal_email = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.personal_email] as string;
-                            userInfo_temp.work_email = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.work_email] as string;
-                            userInfo_temp.Company = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.company] as string;
-                            userInfo_temp.Company_website = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.company_website] as string;
+                            if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetLocalContactsInfo_BLOOD_TYPE] != null)
+                                userInfo_temp.BloodType = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetLocalContactsInfo_BLOOD_TYPE] as string;
+                            userInfo_temp.home_phone = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetLocalContactsInfo_HOME_PHONE] as string;
+                            userInfo_temp.work_phone = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetLocalContactsInfo_WORK_PHONE] as string;
+                            userInfo_temp.other_phone = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetLocalContactsInfo_OTHER_PHONE] as string;
+                            userInfo_temp.personal_email = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetLocalContactsInfo_PERSONAL_EMAIL] as string;
+                            userInfo_temp.work_email = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetLocalContactsInfo_WORK_EMAIL] as string;
+                            userInfo_temp.Company = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetLocalContactsInfo_COMPANY] as string;
+                            userInfo_temp.Company_website = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_GetLocalContactsInfo_COMPANY_WEBSITE] as string;
                             if (!returnData.Contains(userInfo_temp.contact._Uri))
                                 returnData.Add(userInfo_temp.contact._Uri, userInfo_temp);
                         }
@@ -315,40 +315,40 @@ namespace Zenmevio.Client.Net.App
                     {
                         // The list version is read only if contact_list comes before the added
                         // entry, because the loop ends at the first entry.
-                        if (p_objMcpBody.CurrentFragment.Element == McpElement.contact_list)
+                        if (p_objMcpBody.CurrentFragment.Element == McpElement.S_AddBuddy_RESULTS)
                         {
-                            userInfo_temp.version = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.version] as string; ;
+                            userInfo_temp.version = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_AddBuddy_VERSION] as string; ;
                             continue;
                         }
-                        else if (p_objMcpBody.CurrentFragment.Element == McpElement.item)
+                        else if (p_objMcpBody.CurrentFragment.Element == McpElement.S_AddBuddy_BUDDY)
                         {
                             Contact buddy_temp = new BuddyContact();
-                            buddy_temp._Uri = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.uri] as string;
-                            buddy_temp._locationName = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.name] as string;
+                            buddy_temp._Uri = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_AddBuddy_URI] as string;
+                            buddy_temp._locationName = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_AddBuddy_LOCAL_NAME] as string;
                             buddy_temp._IsLocalName = true;
                             // Group ids arrive separated by semicolons and are stored separated by
                             // spaces, e.g. "2;5;9" becomes "2 5 9".
-                            buddy_temp._parentContactListId = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.groups].ToString().Replace(";", " ");
-                            buddy_temp._relation_status = SipcCodeDefine.Get_Relation_status(p_objMcpBody.CurrentFragment.Attributes[McpAttribute.status] as string);
+                            buddy_temp._parentContactListId = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_AddBuddy_BUDDY_LISTS].ToString().Replace(";", " ");
+                            buddy_temp._relation_status = SipcCodeDefine.Get_Relation_status(p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_AddBuddy_RELATION_STATUS] as string);
                             // Only "1" turns notification on; every other value leaves it off.
                             buddy_temp.online_notify = false;
-                            if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.online_notify].ToString() == "1")
+                            if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_AddBuddy_ONLINE_NOTIFY].ToString() == "1")
                                 buddy_temp.online_notify = true;
                             userInfo_temp.contact = buddy_temp;
                             // Only the first added entry is returned; anything after it is not
                             // read.
                             break;
                         }
-                        else if (p_objMcpBody.CurrentFragment.Element == McpElement.mobile_sip_contact)
+                        else if (p_objMcpBody.CurrentFragment.Element == McpElement.S_AddBuddy_MOBILE_BUDDY)
                         {
                             MobileContact mobileContact_temp = new MobileContact();
-                            mobileContact_temp._Uri = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.uri] as string;
+                            mobileContact_temp._Uri = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_AddBuddy_URI] as string;
                             // A phone-book entry is named by its abnum value, not by a name
                             // attribute.
                             mobileContact_temp._locationName = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.abnum] as string;
                             mobileContact_temp._IsLocalName = true;
-                            mobileContact_temp._parentContactListId = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.groups].ToString().Replace(";", " ");
-                            mobileContact_temp._relation_status = SipcCodeDefine.Get_Relation_status(p_objMcpBody.CurrentFragment.Attributes[McpAttribute.status] as string);
+                            mobileContact_temp._parentContactListId = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_AddBuddy_BUDDY_LISTS].ToString().Replace(";", " ");
+                            mobileContact_temp._relation_status = SipcCodeDefine.Get_Relation_status(p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_AddBuddy_RELATION_STATUS] as string);
                             mobileContact_temp.online_notify = false;
                             // Phone-book entries always get this friend type and device type, and
                             // online notification is always off, whatever the reply says.
@@ -382,10 +382,10 @@ namespace Zenmevio.Client.Net.App
                     {
                         // version is changed only when contact_list is present; otherwise the
                         // caller's value stays as it was.
-                        if (p_objMcpBody.CurrentFragment.Element == McpElement.contact_list)
-                            version = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.version] as string;
-                        else if (p_objMcpBody.CurrentFragment.Element == McpElement.item)
-                            returnData.Add(p_objMcpBody.CurrentFragment.Attributes[McpAttribute.uri] as string);
+                        if (p_objMcpBody.CurrentFragment.Element == McpElement.S_DeleteBuddy_RESULTS)
+                            version = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_DeleteBuddy_VERSION] as string;
+                        else if (p_objMcpBody.CurrentFragment.Element == McpElement.S_DeleteBuddy_BUDDY)
+                            returnData.Add(p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_DeleteBuddy_URI] as string);
                     }
                 }
             }
@@ -412,9 +412,9 @@ namespace Zenmevio.Client.Net.App
                         // friends_list holds the version; other elements leave the ref argument
                         // unchanged.
                         if (p_objMcpBody.CurrentFragment.Element == McpElement.friends_list)
-                            version = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.version] as string;
-                        else if (p_objMcpBody.CurrentFragment.Element == McpElement.mobile_sip_contact)
-                            returnData.Add(p_objMcpBody.CurrentFragment.Attributes[McpAttribute.abnum] as string);
+                            version = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_DeleteMobileBuddy_VERSION] as string;
+                        else if (p_objMcpBody.CurrentFragment.Element == McpElement.S_DeleteMobileBuddy_MOBILE_BUDDY)
+                            returnData.Add(p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_DeleteMobileBuddy_URI] as string);
                     }
                 }
             }
@@ -439,9 +439,9 @@ namespace Zenmevio.Client.Net.App
                     if (p_objMcpBody.CurrentFragment.NodeType == XmlNodeType.Element)
                     {
                         if (p_objMcpBody.CurrentFragment.Element == McpElement.nickname_list)
-                            version = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.version] as string;
-                        else if (p_objMcpBody.CurrentFragment.Element == McpElement.item)
-                            returnData.Add(p_objMcpBody.CurrentFragment.Attributes[McpAttribute.abnum] as string);
+                            version = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_DeleteChatFriend_VERSION] as string;
+                        else if (p_objMcpBody.CurrentFragment.Element == McpElement.S_DeleteChatFriend_CHAT_FRIEND)
+                            returnData.Add(p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_DeleteChatFriend_URI] as string);
                     }
                 }
             }
@@ -455,51 +455,51 @@ namespace Zenmevio.Client.Net.App
         /// </summary>
         public UserInfo SetBuddyInfo(McpBody p_objMcpBody)
         {
-            // There is no NodeType check, so any fragment whose Element is sip_account is read. If
-            // more than one appears, later ones overwrite earlier fields, and the last one wins.
+            // If more than one buddy element appears, later ones overwrite earlier fields, and the
+            // last one wins.
             UserInfo returnUserInfo = new UserInfo();
             try
             {
                 p_objMcpBody.RefreshReader();
                 while (p_objMcpBody.Read())
                 {
-                    if (p_objMcpBody.CurrentFragment.Element == McpElement.sip_account)
+                    if (p_objMcpBody.CurrentFragment.NodeType == XmlNodeType.Element && p_objMcpBody.CurrentFragment.Element == McpElement.S_SetBuddyInfo_BUDDY)
                     {
-                        returnUserInfo.version = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.version] as string;
-                        returnUserInfo.contact._Uri = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.uri] as string;
-                        returnUserInfo.contact._locationName = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.name] as string;
+                        returnUserInfo.version = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetBuddyInfo_VERSION] as string;
+                        returnUserInfo.contact._Uri = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetBuddyInfo_URI] as string;
+                        returnUserInfo.contact._locationName = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetBuddyInfo_LOCAL_NAME] as string;
                         returnUserInfo.contact._IsLocalName = true;
-                        returnUserInfo.BirthDate = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.birthday] as string;
+                        returnUserInfo.BirthDate = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetBuddyInfo_BIRTH_DATE] as string;
                         // Any value other than "0" counts as a real birthday, and age is computed
                         // without checking that the text is a date.
-                        if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.use_real_birthday].ToString() != "0")
+                        if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetBuddyInfo_BIRTHDAY_VALID].ToString() != "0")
                         {
                             returnUserInfo.birthday_valid = true;
                             returnUserInfo.age = SipcCodeDefine.getAgeFromBirthday(returnUserInfo.BirthDate);
                         }
                         else
                             returnUserInfo.birthday_valid = false;
-                        returnUserInfo.Nation = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.nation] as string;
-                        returnUserInfo.job_title = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.job_title] as string;
-                        if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.blood] != null)
-                            returnUserInfo.BloodType = SipcCodeDefine.Get_BloodType(p_objMcpBody.CurrentFragment.Attributes[McpAttribute.blood] as string);
-                        returnUserInfo.home_phone = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.home_phone] as string;
-                        returnUserInfo.work_phone = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.work_phone] as string;
-                        returnUserInfo.other_phone = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.other_phone] as string;
-                        returnUserInfo.personal_email = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.personal_email] as string;
-                        returnUserInfo.work_email = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.work_email] as string;
-                        returnUserInfo.other_email = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.other_email] as string;
+                        returnUserInfo.Nation = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetBuddyInfo_NATION] as string;
+                        returnUserInfo.job_title = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetBuddyInfo_JOB_TITLE] as string;
+                        if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetBuddyInfo_BLOOD_TYPE] != null)
+                            returnUserInfo.BloodType = SipcCodeDefine.Get_BloodType(p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetBuddyInfo_BLOOD_TYPE] as string);
+                        returnUserInfo.home_phone = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetBuddyInfo_HOME_PHONE] as string;
+                        returnUserInfo.work_phone = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetBuddyInfo_WORK_PHONE] as string;
+                        returnUserInfo.other_phone = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetBuddyInfo_OTHER_PHONE] as string;
+                        returnUserInfo.personal_email = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetBuddyInfo_PERSONAL_EMAIL] as string;
+                        returnUserInfo.work_email = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetBuddyInfo_WORK_EMAIL] as string;
+                        returnUserInfo.other_email = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetBuddyInfo_OTHER_EMAIL] as string;
                         // Same code mapping as the full profile: "1" means personal, "2" means
                         // work, anything else means other.
-                        if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.primary_email].ToString() == "1")
+                        if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetBuddyInfo_PRIMARY_EMAIL].ToString() == "1")
                             returnUserInfo.primary_email = returnUserInfo.personal_email;
-                        else if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.primary_email].ToString() == "2")
+                        else if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetBuddyInfo_PRIMARY_EMAIL].ToString() == "2")
                             returnUserInfo.primary_email = returnUserInfo.work_email;
                         else
                             returnUserInfo.primary_email = returnUserInfo.other_email;
-                        returnUserInfo.Company = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.company] as string;
-                        returnUserInfo.Company_website = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.company_website] as string;
-                        returnUserInfo.Memo = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.memo] as string;
+                        returnUserInfo.Company = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetBuddyInfo_COMPANY] as string;
+                        returnUserInfo.Company_website = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetBuddyInfo_COMPANY_WEBSITE] as string;
+                        returnUserInfo.Memo = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetBuddyInfo_PROFILE] as string;
                     }
                 }
             }
@@ -513,52 +513,54 @@ namespace Zenmevio.Client.Net.App
         /// </summary>
         public UserInfo SetMobileBuddyInfo(McpBody p_objMcpBody)
         {
-            // Like SetBuddyInfo, but it reads mobile_sip_account and takes the version from
-            // friends_list instead of from the account element.
+            // Like SetBuddyInfo, but it reads the mobile buddy element and takes the version from
+            // the results element instead of from the account element.
             UserInfo returnUserInfo = new UserInfo();
             try
             {
                 p_objMcpBody.RefreshReader();
                 while (p_objMcpBody.Read())
                 {
-                    // Not else-if, so the version is read wherever friends_list appears, before or
-                    // after the account.
-                    if (p_objMcpBody.CurrentFragment.Element == McpElement.friends_list)
-                        returnUserInfo.version = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.version] as string;
-                    if (p_objMcpBody.CurrentFragment.Element == McpElement.mobile_sip_account)
+                    if (p_objMcpBody.CurrentFragment.NodeType != XmlNodeType.Element)
+                        continue;
+                    // Not else-if, so the version is read wherever the results element appears,
+                    // before or after the account.
+                    if (p_objMcpBody.CurrentFragment.Element == McpElement.S_SetMobileBuddyInfo_RESULTS)
+                        returnUserInfo.version = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetMobileBuddyInfo_VERSION] as string;
+                    if (p_objMcpBody.CurrentFragment.Element == McpElement.S_SetMobileBuddyInfo_MOBILE_BUDDY)
                     {
-                        returnUserInfo.contact._Uri = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.uri] as string;
-                        returnUserInfo.contact._locationName = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.name] as string;
+                        returnUserInfo.contact._Uri = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetMobileBuddyInfo_URI] as string;
+                        returnUserInfo.contact._locationName = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetMobileBuddyInfo_LOCAL_NAME] as string;
                         returnUserInfo.contact._IsLocalName = true;
-                        returnUserInfo.BirthDate = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.birthday] as string;
+                        returnUserInfo.BirthDate = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetMobileBuddyInfo_BIRTH_DATE] as string;
                         // "0" marks the birthday invalid but still keeps the text in BirthDate.
-                        if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.use_real_birthday].ToString() != "0")
+                        if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetMobileBuddyInfo_BIRTHDAY_VALID].ToString() != "0")
                         {
                             returnUserInfo.birthday_valid = true;
                             returnUserInfo.age = SipcCodeDefine.getAgeFromBirthday(returnUserInfo.BirthDate);
                         }
                         else
                             returnUserInfo.birthday_valid = false;
-                        returnUserInfo.Nation = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.nation] as string;
-                        returnUserInfo.job_title = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.job_title] as string;
-                        if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.blood] != null)
-                            returnUserInfo.BloodType = SipcCodeDefine.Get_BloodType(p_objMcpBody.CurrentFragment.Attributes[McpAttribute.blood] as string);
-                        returnUserInfo.home_phone = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.home_phone] as string;
-                        returnUserInfo.work_phone = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.work_phone] as string;
-                        returnUserInfo.other_phone = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.other_phone] as string;
-                        returnUserInfo.personal_email = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.personal_email] as string;
-                        returnUserInfo.work_email = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.work_email] as string;
-                        returnUserInfo.other_email = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.other_email] as string;
+                        returnUserInfo.Nation = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetMobileBuddyInfo_NATION] as string;
+                        returnUserInfo.job_title = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetMobileBuddyInfo_JOB_TITLE] as string;
+                        if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetMobileBuddyInfo_BLOOD_TYPE] != null)
+                            returnUserInfo.BloodType = SipcCodeDefine.Get_BloodType(p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetMobileBuddyInfo_BLOOD_TYPE] as string);
+                        returnUserInfo.home_phone = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetMobileBuddyInfo_HOME_PHONE] as string;
+                        returnUserInfo.work_phone = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetMobileBuddyInfo_WORK_PHONE] as string;
+                        returnUserInfo.other_phone = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetMobileBuddyInfo_OTHER_PHONE] as string;
+                        returnUserInfo.personal_email = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetMobileBuddyInfo_PERSONAL_EMAIL] as string;
+                        returnUserInfo.work_email = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetMobileBuddyInfo_WORK_EMAIL] as string;
+                        returnUserInfo.other_email = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetMobileBuddyInfo_OTHER_EMAIL] as string;
                         // "1" means personal, "2" means work, and any other value means other.
-                        if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.primary_email].ToString() == "1")
+                        if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetMobileBuddyInfo_PRIMARY_EMAIL].ToString() == "1")
                             returnUserInfo.primary_email = returnUserInfo.personal_email;
-                        else if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.primary_email].ToString() == "2")
+                        else if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetMobileBuddyInfo_PRIMARY_EMAIL].ToString() == "2")
                             returnUserInfo.primary_email = returnUserInfo.work_email;
                         else
                             returnUserInfo.primary_email = returnUserInfo.other_email;
-                        returnUserInfo.Company = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.company] as string;
-                        returnUserInfo.Company_website = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.company_website] as string;
-                        returnUserInfo.Memo = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.memo] as string;
+                        returnUserInfo.Company = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetMobileBuddyInfo_COMPANY] as string;
+                        returnUserInfo.Company_website = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetMobileBuddyInfo_COMPANY_WEBSITE] as string;
+                        returnUserInfo.Memo = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetMobileBuddyInfo_PROFILE] as string;
                     }
                 }
             }

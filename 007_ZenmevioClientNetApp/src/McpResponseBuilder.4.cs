@@ -38,23 +38,23 @@ namespace Zenmevio.Client.Net.App
                     {
 
                         if (p_objMcpBody.CurrentFragment.Element == Element.contactList)
-                            objUserInfo.version = p_objMcpBody.CurrentFragment.Attributes[Attribute.version] as string;
+                            objUserInfo.version = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_SetBuddyLists_VERSION] as string;
                         // Every matching element overwrites the one contact held by objUserInfo,
                         // so only the last contact in the body is kept.
                         if (p_objMcpBody.CurrentFragment.Element == Element.moblieContact)
                         {
                             objUserInfo.contact._friendsType = FriendsType.Contacts;
-                            objUserInfo.contact._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.uri] as string;
+                            objUserInfo.contact._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_SetBuddyLists_URI] as string;
                             // Unlike HandleContactRequest, this does not check for a missing
                             // parentContactListId. If it is missing, the call throws and the catch
                             // ends parsing quietly.
-                            objUserInfo.contact._parentContactListId = p_objMcpBody.CurrentFragment.Attributes[Attribute.parentContactListId].ToString().Replace(";", " ");
+                            objUserInfo.contact._parentContactListId = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_SetBuddyLists_BUDDY_LISTS].ToString().Replace(";", " ");
                         }
                         if (p_objMcpBody.CurrentFragment.Element == Element.ChatFriend)
                         {
                             objUserInfo.contact._friendsType = FriendsType.MobileContacts;
-                            objUserInfo.contact._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.uri] as string;
-                            objUserInfo.contact._parentContactListId = p_objMcpBody.CurrentFragment.Attributes[Attribute.parentContactListId].ToString().Replace(";", " ");
+                            objUserInfo.contact._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_SetBuddyLists_URI] as string;
+                            objUserInfo.contact._parentContactListId = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_SetBuddyLists_BUDDY_LISTS].ToString().Replace(";", " ");
                         }
                     }
 
@@ -87,11 +87,11 @@ namespace Zenmevio.Client.Net.App
 					{
 										
 						if( p_objMcpBody.CurrentFragment.Element == Element.contactListAckData )
-							version = p_objMcpBody.CurrentFragment.Attributes[Attribute.version] as string;
-						if( p_objMcpBody.CurrentFragment.Element == Element.contactList )
+							version = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_CreateBuddyList_VERSION] as string;
+						if( p_objMcpBody.CurrentFragment.Element == Element.S_CreateBuddyList_BUDDY_LIST )
 						{
-							objGroup.name = p_objMcpBody.CurrentFragment.Attributes[Attribute.DisplayName] as string;
-                            objGroup.id = p_objMcpBody.CurrentFragment.Attributes[Attribute.contactListID] as string;
+							objGroup.name = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_CreateBuddyList_NAME] as string;
+                            objGroup.id = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_CreateBuddyList_ID] as string;
                             objGroup.type = FriendsType.ContactList;
 						}
 					}
@@ -118,9 +118,9 @@ namespace Zenmevio.Client.Net.App
 					{	
 						
 						if (p_objMcpBody.CurrentFragment.Element == Element.deleteListAckData )
-							version = p_objMcpBody.CurrentFragment.Attributes[Attribute.version] as string;						
+							version = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_DeleteBuddyList_VERSION] as string;						
 						if (p_objMcpBody.CurrentFragment.Element == Element.deleteGList )
-                            contactListID = p_objMcpBody.CurrentFragment.Attributes[Attribute.contactListID] as string;	
+                            contactListID = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_DeleteBuddyList_ID] as string;	
 					}
 				}
 			}
@@ -146,11 +146,11 @@ namespace Zenmevio.Client.Net.App
 					{	
 						
 						if (p_objMcpBody.CurrentFragment.Element == Element.setContactListAckData )
-							version = p_objMcpBody.CurrentFragment.Attributes[Attribute.version] as string;						
+							version = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_SetBuddyListInfo_VERSION] as string;						
 						if (p_objMcpBody.CurrentFragment.Element == Element.contactsListInfo )
 						{
-							objGroup.name  = p_objMcpBody.CurrentFragment.Attributes[Attribute.DisplayName] as string;
-							objGroup.id = p_objMcpBody.CurrentFragment.Attributes[Attribute.contactListID] as string;
+							objGroup.name  = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_SetBuddyListInfo_NAME] as string;
+							objGroup.id = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_SetBuddyListInfo_ID] as string;
 						}
 					}
 				}
@@ -205,8 +205,8 @@ namespace Zenmevio.Client.Net.App
 						// elements are not read.
 						if (p_objMcpBody.CurrentFragment.Element == Element.contactRequest )
 						{
-                            tempContact._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.uri] as string;
-							string authorize = p_objMcpBody.CurrentFragment.Attributes[Attribute.authorize] as string;
+                            tempContact._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_HandleContactRequest_URI] as string;
+							string authorize = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_HandleContactRequest_RELATION_STATUS] as string;
                             if (authorize == "0")
                             {
                                 tempContact._relation_status = RelationStatus.None;
@@ -222,19 +222,19 @@ namespace Zenmevio.Client.Net.App
                                 tempContact._relation_status = RelationStatus.Hide;
 								break; 
 							}
-							if(p_objMcpBody.CurrentFragment.Attributes[Attribute.displayName] != null)
+							if(p_objMcpBody.CurrentFragment.Attributes[Attribute.S_HandleContactRequest_LOCAL_NAME] != null)
 							{
-                                tempContact._locationName = p_objMcpBody.CurrentFragment.Attributes[Attribute.displayName] as string;
+                                tempContact._locationName = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_HandleContactRequest_LOCAL_NAME] as string;
                                 tempContact._IsLocalName = true;
 							}
                             // Like the other parsers, this turns "a;b" into "a b".
-                            if (p_objMcpBody.CurrentFragment.Attributes[Attribute.parentContactListId] != null)
-                                tempContact._parentContactListId = p_objMcpBody.CurrentFragment.Attributes[Attribute.parentContactListId].ToString().Replace(";", " ");
+                            if (p_objMcpBody.CurrentFragment.Attributes[Attribute.S_HandleContactRequest_BUDDY_LISTS] != null)
+                                tempContact._parentContactListId = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_HandleContactRequest_BUDDY_LISTS].ToString().Replace(";", " ");
 
                             // Only the exact value "0" turns notification off. If the attribute is
                             // missing, online_notify is left as it is.
-                            if (p_objMcpBody.CurrentFragment.Attributes[Attribute.onlineNotification] != null)
-                                if (p_objMcpBody.CurrentFragment.Attributes[Attribute.onlineNotification].ToString() == "0")
+                            if (p_objMcpBody.CurrentFragment.Attributes[Attribute.S_HandleContactRequest_ONLINE_NOTIFY] != null)
+                                if (p_objMcpBody.CurrentFragment.Attributes[Attribute.S_HandleContactRequest_ONLINE_NOTIFY].ToString() == "0")
                                     tempContact.online_notify = false;
                                 else
                                     tempContact.online_notify = true;
@@ -302,33 +302,33 @@ namespace Zenmevio.Client.Net.App
                         // there. The lists collected up to that point are still returned.
                         case Element.NotifyData:
                             tempInfo = new UserInfo();
-                            tempInfo.version = p_objMcpBody.CurrentFragment.Attributes[Attribute.version] as string;
+                            tempInfo.version = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_contact_VERSION] as string;
                             break;
                         // The same tempInfo is added to a list and then reused by later contact
                         // elements under the same NotifyData. If several contacts follow one
                         // NotifyData, they share a single UserInfo, and the last one written wins
                         // in every list that holds it.
-                        case Element.contact:
+                        case Element.BN_contact_CONTACT:
                             tempInfo.contact._friendsType = FriendsType.Contacts;
                             switch (Operation)
                             {
                                 case "AddBuddy":
                                     BuddyContact tempContact = new BuddyContact();
-                                    tempContact._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.uri] as string;
-                                    tempContact._locationName = p_objMcpBody.CurrentFragment.Attributes[Attribute.displayName] as string;
+                                    tempContact._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_contact_URI] as string;
+                                    tempContact._locationName = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_contact_LOCAL_NAME] as string;
                                     tempInfo.ChangedUri = p_objMcpBody.CurrentFragment.Attributes[Attribute.ChangedUri] as string;
                                     tempContact._IsLocalName = true;
-                                    if (p_objMcpBody.CurrentFragment.Attributes[Attribute.parentContactListId] != null)
-                                        tempContact._parentContactListId = p_objMcpBody.CurrentFragment.Attributes[Attribute.parentContactListId].ToString().Replace(";", " ");
+                                    if (p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_contact_BUDDY_LISTS] != null)
+                                        tempContact._parentContactListId = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_contact_BUDDY_LISTS].ToString().Replace(";", " ");
                                     // A parentContactListId of "a;b" is stored as "a b", so a
                                     // contact in several groups keeps them as one string separated
                                     // by spaces.
-                                    tempContact._relation_status = SipcCodeDefine.Get_Relation_status(p_objMcpBody.CurrentFragment.Attributes[Attribute.authorize] as string);
+                                    tempContact._relation_status = SipcCodeDefine.Get_Relation_status(p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_contact_RELATION_STATUS] as string);
 
                                     // Online notification is switched off only when the attribute
                                     // is present and is exactly "0". If it is missing or has any
                                     // other value, it is switched on.
-                                    if (p_objMcpBody.CurrentFragment.Attributes[Attribute.onlineNotification] != null && p_objMcpBody.CurrentFragment.Attributes[Attribute.onlineNotification].ToString() == "0")
+                                    if (p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_contact_ONLINE_NOTIFY] != null && p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_contact_ONLINE_NOTIFY].ToString() == "0")
                                         tempContact.online_notify = false;
                                     else
                                         tempContact.online_notify = true;
@@ -337,14 +337,14 @@ namespace Zenmevio.Client.Net.App
                                     break;
                                 case "UpdateBuddy":
                                     BuddyContact tempContact1 = new BuddyContact();
-                                    tempContact1._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.uri] as string;
-                                    tempContact1._locationName = p_objMcpBody.CurrentFragment.Attributes[Attribute.displayName] as string;
+                                    tempContact1._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_contact_URI] as string;
+                                    tempContact1._locationName = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_contact_LOCAL_NAME] as string;
                                     tempContact1._IsLocalName = true;
-                                    if (p_objMcpBody.CurrentFragment.Attributes[Attribute.parentContactListId] != null)
-                                        tempContact1._parentContactListId = p_objMcpBody.CurrentFragment.Attributes[Attribute.parentContactListId].ToString().Replace(";", " ");
-                                    tempContact1._relation_status = SipcCodeDefine.Get_Relation_status(p_objMcpBody.CurrentFragment.Attributes[Attribute.authorize] as string);
+                                    if (p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_contact_BUDDY_LISTS] != null)
+                                        tempContact1._parentContactListId = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_contact_BUDDY_LISTS].ToString().Replace(";", " ");
+                                    tempContact1._relation_status = SipcCodeDefine.Get_Relation_status(p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_contact_RELATION_STATUS] as string);
 
-                                    if (p_objMcpBody.CurrentFragment.Attributes[Attribute.onlineNotification] != null && p_objMcpBody.CurrentFragment.Attributes[Attribute.onlineNotification].ToString() == "0")
+                                    if (p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_contact_ONLINE_NOTIFY] != null && p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_contact_ONLINE_NOTIFY].ToString() == "0")
                                         tempContact1.online_notify = false;
                                     else
                                         tempContact1.online_notify = true;
@@ -353,7 +353,7 @@ namespace Zenmevio.Client.Net.App
                                     break;
                                 case "DeleteBuddy":
                                     BuddyContact tempBuddy = new BuddyContact();
-                                    tempBuddy._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.uri] as string;
+                                    tempBuddy._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_contact_URI] as string;
                                     tempInfo.contact = tempBuddy;
                                     tempInfo.ChangedUri = p_objMcpBody.CurrentFragment.Attributes[Attribute.DeleteUri] as string;
                                     DeletedContact.Add(tempInfo);
@@ -362,37 +362,37 @@ namespace Zenmevio.Client.Net.App
                                     break;
                             }
                             break;
-                        case Element.contactMobile:
+                        case Element.BN_contact_MOBILE_BUDDY:
                             tempInfo.contact._friendsType = FriendsType.MobileContacts;
                             tempInfo.contact._deviceType = DeviceType.Mobile;
                             switch (Operation)
                             {
                                 case "AddMobileBuddy":
                                     MobileContact tempContact = new MobileContact();
-                                    tempContact._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.uri] as string;
-                                    tempContact._locationName = p_objMcpBody.CurrentFragment.Attributes[Attribute.displayName] as string;
+                                    tempContact._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_contact_URI] as string;
+                                    tempContact._locationName = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_contact_LOCAL_NAME] as string;
                                     tempContact._IsLocalName = true;
                                     tempInfo.ChangedUri = p_objMcpBody.CurrentFragment.Attributes[Attribute.ChangedUri] as string;
-                                    if (p_objMcpBody.CurrentFragment.Attributes[Attribute.parentContactListId] != null)
-                                        tempContact._parentContactListId = p_objMcpBody.CurrentFragment.Attributes[Attribute.parentContactListId].ToString().Replace(";", " ");
-                                    tempContact._relation_status = SipcCodeDefine.Get_Relation_status(p_objMcpBody.CurrentFragment.Attributes[Attribute.authorize] as string);
+                                    if (p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_contact_BUDDY_LISTS] != null)
+                                        tempContact._parentContactListId = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_contact_BUDDY_LISTS].ToString().Replace(";", " ");
+                                    tempContact._relation_status = SipcCodeDefine.Get_Relation_status(p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_contact_RELATION_STATUS] as string);
                                     tempInfo.contact = tempContact;
                                     AddMobileBuddy.Add(tempInfo);
                                     break;
                                 case "UpdateMobileBuddy":
                                     MobileContact tempContact1 = new MobileContact();
-                                    tempContact1._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.uri] as string;
-                                    tempContact1._locationName = p_objMcpBody.CurrentFragment.Attributes[Attribute.displayName] as string;
+                                    tempContact1._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_contact_URI] as string;
+                                    tempContact1._locationName = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_contact_LOCAL_NAME] as string;
                                     tempContact1._IsLocalName = true;
-                                    if (p_objMcpBody.CurrentFragment.Attributes[Attribute.parentContactListId] != null)
-                                        tempContact1._parentContactListId = p_objMcpBody.CurrentFragment.Attributes[Attribute.parentContactListId].ToString().Replace(";", " ");
-                                    tempContact1._relation_status = SipcCodeDefine.Get_Relation_status(p_objMcpBody.CurrentFragment.Attributes[Attribute.authorize] as string);
+                                    if (p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_contact_BUDDY_LISTS] != null)
+                                        tempContact1._parentContactListId = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_contact_BUDDY_LISTS].ToString().Replace(";", " ");
+                                    tempContact1._relation_status = SipcCodeDefine.Get_Relation_status(p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_contact_RELATION_STATUS] as string);
                                     tempInfo.contact = tempContact1;
                                     UpdateMobileBuddy.Add(tempInfo);
                                     break;
                                 case "DeleteMobileBuddy":
                                     MobileContact tempBuddy = new MobileContact();
-                                    tempBuddy._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.uri] as string;
+                                    tempBuddy._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_contact_URI] as string;
                                     tempInfo.contact = tempBuddy;
                                     tempInfo.ChangedUri = p_objMcpBody.CurrentFragment.Attributes[Attribute.DeleteUri] as string;
                                     DeleteMobileBuddy.Add(tempInfo);
@@ -401,40 +401,40 @@ namespace Zenmevio.Client.Net.App
                                     break;
                             }
                             break;
-                        case Element.ChatFriend:
+                        case Element.BN_contact_CHAT_FRIEND:
                             tempInfo.contact._friendsType = FriendsType.ChatFriend;
                             switch (Operation)
                             {
                                 case "AddChatFriend":
                                     BuddyContact tempBuddy = new BuddyContact();
                                     tempBuddy._friendsType = FriendsType.ChatFriend;
-                                    tempBuddy._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.uri] as string;
+                                    tempBuddy._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_contact_URI] as string;
                                     tempInfo.contact = tempBuddy;
                                     AddChatFriend.Add(tempInfo);
                                     break;
                                 case "DeleteChatFriend":
-                                    tempInfo.contact._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.uri] as string;
+                                    tempInfo.contact._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_contact_URI] as string;
                                     DeleteChatFriend.Add(tempInfo);
                                     break;
                                 default:
                                     break;
                             }
                             break;
-                        case Element.BlockedContact:
+                        case Element.BN_contact_BLOCKED:
                             switch (Operation)
                             {
                                 case "AddToBlacklist":
                                     BuddyContact tempBlackListContact = new BuddyContact();
                                     tempBlackListContact._friendsType = FriendsType.Blacklist;
-                                    tempBlackListContact._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.uri] as string;
-                                    tempBlackListContact._locationName = p_objMcpBody.CurrentFragment.Attributes[Attribute.displayName] as string;
+                                    tempBlackListContact._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_contact_URI] as string;
+                                    tempBlackListContact._locationName = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_contact_LOCAL_NAME] as string;
                                     tempBlackListContact._IsLocalName = true;
                                     tempInfo.ChangedUri = p_objMcpBody.CurrentFragment.Attributes[Attribute.ChangedUri] as string;
                                     tempInfo.contact = tempBlackListContact;
                                     AddToBlackList.Add(tempInfo);
                                     break;
                                 case "RemoveFromBlacklist":
-                                    tempInfo.contact._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.uri] as string;
+                                    tempInfo.contact._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_contact_URI] as string;
                                     tempInfo.ChangedUri = p_objMcpBody.CurrentFragment.Attributes[Attribute.ChangedUri] as string;
                                     RemoveFromBlackList.Add(tempInfo);
                                     break;
@@ -445,21 +445,21 @@ namespace Zenmevio.Client.Net.App
                         // A new AddBuddyApplicationClass is made for every such element, even when
                         // the operation matches no case. Only "AddBuddyApplication" adds it to a
                         // list.
-                        case Element.AddBuddyApplicationData:
+                        case Element.BN_contact_APPLICATION:
                             tmpclass = new AddBuddyApplicationClass();
                             switch (Operation)
                             {
                                 case "AddBuddyApplication":
                                     {
-                                        tmpclass.uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.uri] as string;
+                                        tmpclass.uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_contact_URI] as string;
                                         tmpclass.desc = p_objMcpBody.CurrentFragment.Attributes[Attribute.msg] as string;
                                         tmpclass.type = p_objMcpBody.CurrentFragment.Attributes[Attribute.Mop] as string;
                                         // The time is set only when the timestamp reads as a date.
                                         // If it does not, time keeps its default value rather than
                                         // throwing.
-                                        if (Information.IsDate(p_objMcpBody.CurrentFragment.Attributes[Attribute.BA_timestamp]))
+                                        if (Information.IsDate(p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_contact_TIME]))
                                         {
-                                            tmpclass.time = DateTime.Parse(p_objMcpBody.CurrentFragment.Attributes[Attribute.BA_timestamp] as string);
+                                            tmpclass.time = DateTime.Parse(p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_contact_TIME] as string);
                                         }
                                         AddBuddyApplication.Add(tmpclass);
                                     }
@@ -475,7 +475,7 @@ namespace Zenmevio.Client.Net.App
                             switch (Operation)
                             {
                                 case "SmsInviteSucceeded":
-                                    tempInfo.contact._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.uri] as string;
+                                    tempInfo.contact._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_contact_URI] as string;
                                     tempInfo.contact._Sid = p_objMcpBody.CurrentFragment.Attributes[Attribute.SID] as string;
                                     if (tempInfo.contact._Sid != null)
                                         tempInfo.contact.MobileNo = tempInfo.contact.MobileNo.ToLower().Replace("tel:", "");
@@ -531,14 +531,14 @@ namespace Zenmevio.Client.Net.App
 						// Version is set only if the ack element appears, and otherwise keeps the
 						// caller's value.
 						if( p_objMcpBody.CurrentFragment.Element == Element.blockedContactListAckData )
-                            version = p_objMcpBody.CurrentFragment.Attributes[Attribute.version] as string;
+                            version = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_AddToBlacklist_VERSION] as string;
 						// The key is the contact uri, and the first entry for a uri wins. A later
 						// duplicate is dropped, not overwritten.
 						if( p_objMcpBody.CurrentFragment.Element == Element.blockedContact )
 						{
                             UserInfo tmpUserInfo = new UserInfo();
-                            tmpUserInfo.contact._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.uri] as string;
-                            tmpUserInfo.contact._locationName = p_objMcpBody.CurrentFragment.Attributes[Attribute.displayName] as string;
+                            tmpUserInfo.contact._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_AddToBlacklist_URI] as string;
+                            tmpUserInfo.contact._locationName = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_AddToBlacklist_LOCAL_NAME] as string;
                             tmpUserInfo.contact._IsLocalName = true;
                             tmpUserInfo.contact._friendsType = FriendsType.Blacklist;
                             if (!blackList.Contains(tmpUserInfo.contact._Uri))

@@ -165,32 +165,32 @@ namespace Zenmevio.Client.Net.App
                             // text values after it fill in that entry. If one of them comes before
                             // any NTF_Presence, presence is null, the NullReferenceException is
                             // swallowed, and parsing stops there.
-                            if (l_eElement == Element.NTF_Presence)
+                            if (l_eElement == Element.BN_presence_PRESENCE)
                             {
                                 presence = new OnlinePresence();
                                 temp.Add(presence);
-                                presence.Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.uri] as string;
-                                presence.StatusCode = p_objMcpBody.CurrentFragment.Attributes[Attribute.status_code] as string;
+                                presence.Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_presence_URI] as string;
+                                presence.StatusCode = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_presence_StatusCode] as string;
                             }
                             
-                            if (l_eElement == Element.Device)
+                            if (l_eElement == Element.BN_presence_BASIC)
                             {
-                                presence.Device_ID = p_objMcpBody.CurrentFragment.Attributes[Attribute.id] as string;
-                                presence.BasicPresence = p_objMcpBody.CurrentFragment.Attributes[Attribute.type] as string;
+                                presence.Device_ID = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_presence_DEVICE_ID] as string;
+                                presence.BasicPresence = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_presence_TYPE] as string;
                                 presence.ExtendedPresence = p_objMcpBody.CurrentFragment.Attributes[Attribute.extended_presence_type] as string;
-                                presence.DeviceCaps = p_objMcpBody.CurrentFragment.Attributes[Attribute.caps] as string;
-                                presence.DeviceType = p_objMcpBody.CurrentFragment.Attributes[Attribute.client_type] as string;
+                                presence.DeviceCaps = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_presence_DEVICE_CAPS] as string;
+                                presence.DeviceType = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_presence_DEVICE_TYPE] as string;
                             }
                             
-                            if (l_eElement == Element.Personal)
+                            if (l_eElement == Element.BN_presence_PERSONAL)
                             {
-                                presence.NickName = p_objMcpBody.CurrentFragment.Attributes[Attribute.nickname] as string;
-                                presence.Impresa = p_objMcpBody.CurrentFragment.Attributes[Attribute.impresa] as string;
-                                presence.ThumbNailCRC = p_objMcpBody.CurrentFragment.Attributes[Attribute.crc] as string;
+                                presence.NickName = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_presence_NICKNAME] as string;
+                                presence.Impresa = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_presence_IMPRESA] as string;
+                                presence.ThumbNailCRC = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_presence_PORTRAIT_CRC] as string;
                             }
 
-                            if (l_eElement == Element.field)
-                                type = p_objMcpBody.CurrentFragment.Attributes[Attribute.name] as string;
+                            if (l_eElement == Element.BN_presence_SETTING)
+                                type = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_presence_NAME] as string;
                             break;
                         case XmlNodeType.Text:
                             // The field name from the last field element stays in effect, so any
@@ -246,33 +246,33 @@ namespace Zenmevio.Client.Net.App
                             
                             l_eElement = p_objMcpBody.CurrentFragment.Element;
 
-                            if (l_eElement == Element.NTF_Presence)
+                            if (l_eElement == Element.BN_presence_PRESENCE)
                             {
                                 presence = new Presence();
                                 temp.Add(presence);
-                                presence.uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.uri] as string;
+                                presence.uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_presence_URI] as string;
                             }
 
-                            if (l_eElement == Element.Device)
+                            if (l_eElement == Element.BN_presence_BASIC)
                             {
-                                presence.basic_device_id = p_objMcpBody.CurrentFragment.Attributes[Attribute.id] as string;
-                                String sTempPreValue= p_objMcpBody.CurrentFragment.Attributes[Attribute.type] as string;
+                                presence.basic_device_id = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_presence_DEVICE_ID] as string;
+                                String sTempPreValue= p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_presence_TYPE] as string;
                                 presence.presence_type = SipcCodeDefine.Get_StatusType(sTempPreValue);
                                 presence.extended_presence_type = p_objMcpBody.CurrentFragment.Attributes[Attribute.extended_presence_type] as string;
-                                presence.basic_device_caps = p_objMcpBody.CurrentFragment.Attributes[Attribute.caps] as string;
-                                presence.basic_device_type = p_objMcpBody.CurrentFragment.Attributes[Attribute.client_type] as string;
+                                presence.basic_device_caps = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_presence_DEVICE_CAPS] as string;
+                                presence.basic_device_type = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_presence_DEVICE_TYPE] as string;
                             }
 
-                            if (l_eElement == Element.Personal)
+                            if (l_eElement == Element.BN_presence_PERSONAL)
                             {
-                                presence.personal_nickname = p_objMcpBody.CurrentFragment.Attributes[Attribute.nickname] as string;
-                                presence.personal_impresa = p_objMcpBody.CurrentFragment.Attributes[Attribute.impresa] as string;
-                                presence.personal_portrait_crc = p_objMcpBody.CurrentFragment.Attributes[Attribute.crc] as string;
+                                presence.personal_nickname = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_presence_NICKNAME] as string;
+                                presence.personal_impresa = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_presence_IMPRESA] as string;
+                                presence.personal_portrait_crc = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_presence_PORTRAIT_CRC] as string;
                             }
 
-                            if (l_eElement==Element.field)
+                            if (l_eElement==Element.BN_presence_SETTING)
                             {
-                                type=p_objMcpBody.CurrentFragment.Attributes[Attribute.name] as string;
+                                type=p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_presence_NAME] as string;
                                 // The colorRing object is created only for a "ring-back-tone"
                                 // field. ToneName and the text cases below it need colorRing;
                                 // without it they throw and the scan stops.
@@ -280,8 +280,8 @@ namespace Zenmevio.Client.Net.App
                                     presence.colorRing = new ColorRing();
                             }
 
-                            if (l_eElement == Element.extend_presence)
-                                presence.mobile_device_status_value = (MobileDeviceStatus)Int32.Parse(p_objMcpBody.CurrentFragment.Attributes[Attribute.type].ToString());    
+                            if (l_eElement == Element.BN_presence_EXTENDED)
+                                presence.mobile_device_status_value = (MobileDeviceStatus)Int32.Parse(p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_presence_TYPE].ToString());    
                               
                             break;
                         case XmlNodeType.Text:
@@ -290,7 +290,7 @@ namespace Zenmevio.Client.Net.App
                             // element is therefore assigned again.
                             switch (l_eElement)
                             {
-                                case Element.field:
+                                case Element.BN_presence_SETTING:
                                     // The match is exact here. It is not trimmed or lower-cased as
                                     // it is in OnNTF_Presence.
                                     switch (type)
@@ -311,19 +311,19 @@ namespace Zenmevio.Client.Net.App
                                             break;
                                     }
                                     break;
-                                case Element.ToneName://彩铃名称
+                                case Element.BN_presence_TONE_NAME://彩铃名称
                                     presence.colorRing.tone_name = p_objMcpBody.CurrentFragment.Value;
                                     break;
-                                case Element.ToneId://彩铃编号
+                                case Element.BN_presence_TONE_CODE://彩铃编号
                                     presence.colorRing.id = p_objMcpBody.CurrentFragment.Value;
                                     break;
-                                case Element.ListeningUrl://彩铃试听地址
+                                case Element.BN_presence_PRELISTEN_URL://彩铃试听地址
                                     presence.colorRing.prelisten_url = p_objMcpBody.CurrentFragment.Value;
                                     break;
-                                case Element.Singer://歌手
+                                case Element.BN_presence_SINGER://歌手
                                     presence.colorRing.singer = p_objMcpBody.CurrentFragment.Value;
                                     break;
-                                case Element.SpName://提供彩铃服务的服务商名称
+                                case Element.BN_presence_SP_NAME://提供彩铃服务的服务商名称
                                     presence.colorRing.sp_name = p_objMcpBody.CurrentFragment.Value;
                                     break;
                                 default:
@@ -359,7 +359,7 @@ namespace Zenmevio.Client.Net.App
                 {
                     if (p_objMcpBody.CurrentFragment.NodeType == XmlNodeType.Element && p_objMcpBody.CurrentFragment.Element == Element.GetGlobal)
                     {
-                        authorization.version = p_objMcpBody.CurrentFragment.Attributes[Attribute.GetGlobal_version] as string;
+                        authorization.version = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetGlobalPermission_VERSION] as string;
                         string type = p_objMcpBody.CurrentFragment.Attributes[Attribute.GetGlobal_type] as string;
                         authorization.PhoneNumber = SipcCodeDefine.Get_BuddyRelationStatus(GetValueByTypeName(type, "phone"));
                         authorization.Email = SipcCodeDefine.Get_BuddyRelationStatus(GetValueByTypeName(type, "email"));
@@ -415,7 +415,7 @@ namespace Zenmevio.Client.Net.App
                 {
                     if (p_objMcpBody.CurrentFragment.NodeType == XmlNodeType.Element && p_objMcpBody.CurrentFragment.Element == Element.SetGlobal)
                     {
-                        authorization.version = p_objMcpBody.CurrentFragment.Attributes[Attribute.SetGlobal_version] as string;
+                        authorization.version = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_SetGlobalPermission_VERSION] as string;
                         string type = p_objMcpBody.CurrentFragment.Attributes[Attribute.SetGlobal_type] as string;
                         authorization.PhoneNumber = SipcCodeDefine.Get_BuddyRelationStatus(GetValueByTypeName(type, "phone"));
                         authorization.Email = SipcCodeDefine.Get_BuddyRelationStatus(GetValueByTypeName(type, "email"));
@@ -473,7 +473,7 @@ namespace Zenmevio.Client.Net.App
                     {
                         Authorization contact = new Authorization();
                         string type = p_objMcpBody.CurrentFragment.Attributes[Attribute.GetBuddy_type] as string;
-                        contact.uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.GetBuddy_strange_uri] as string;
+                        contact.uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetContactPermission_URI] as string;
                         // Here identity and presence are read, which the global settings do not
                         // have, and buddy is not read.
                         contact.identity = SipcCodeDefine.Get_BuddyRelationStatus(GetValueByTypeName(type, "identity"));
@@ -515,7 +515,7 @@ namespace Zenmevio.Client.Net.App
                     {
                         Authorization contact = new Authorization();
                         string type = p_objMcpBody.CurrentFragment.Attributes[Attribute.SetBuddy_type] as string;
-                        contact.uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.SetBuddy_strange_uri] as string;
+                        contact.uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_SetContactPermission_URI] as string;
                         contact.identity = SipcCodeDefine.Get_BuddyRelationStatus(GetValueByTypeName(type, "identity"));
                         contact.PhoneNumber = SipcCodeDefine.Get_BuddyRelationStatus(GetValueByTypeName(type, "phone"));
                         contact.Email = SipcCodeDefine.Get_BuddyRelationStatus(GetValueByTypeName(type, "email"));
@@ -553,8 +553,8 @@ namespace Zenmevio.Client.Net.App
                     // The NodeType is not checked here, so any fragment whose Element matches sets
                     // or reads the type. The type applies to every following global or buddy
                     // element until another NTF_Permission element replaces it.
-                    if (p_objMcpBody.CurrentFragment.Element == Element.NTF_Permission)
-                        type = p_objMcpBody.CurrentFragment.Attributes[Attribute.NTF_Permission_type] as string;
+                    if (p_objMcpBody.CurrentFragment.Element == Element.BN_permission_PERMISSIONS)
+                        type = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_permission_TYPE] as string;
                     // A global element is only taken when the enclosing type is exactly
                     // "GlobalPermissionChanged"; a buddy element needs "BuddyPermissionChanged".
                     // Unlike GetGlobalPermission, no Default values are replaced here, so unset
@@ -562,7 +562,7 @@ namespace Zenmevio.Client.Net.App
                     if (p_objMcpBody.CurrentFragment.Element == Element.NTF_Permission_global && type == "GlobalPermissionChanged")
                     {
                         authorization = new Authorization();
-                        authorization.version = p_objMcpBody.CurrentFragment.Attributes[Attribute.NTF_Permission_version] as string;
+                        authorization.version = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_permission_VERSION] as string;
                         string key = p_objMcpBody.CurrentFragment.Attributes[Attribute.NTF_Permission_item_type] as string;
                         authorization.PhoneNumber = SipcCodeDefine.Get_BuddyRelationStatus(GetValueByTypeName(key, "phone"));
                         authorization.Email = SipcCodeDefine.Get_BuddyRelationStatus(GetValueByTypeName(key, "email"));
@@ -573,11 +573,11 @@ namespace Zenmevio.Client.Net.App
                         authorization.BuddyMobileChat = GetIvrRelationStatus(GetValueByTypeName(key, "ivr"));
                         temp.Add(authorization);
                     }
-                    if (p_objMcpBody.CurrentFragment.Element == Element.NTF_Permission_buddy && type == "BuddyPermissionChanged")
+                    if (p_objMcpBody.CurrentFragment.Element == Element.BN_permission_PERMISSION && type == "BuddyPermissionChanged")
                     {
                         authorization = new Authorization();
                         string key = p_objMcpBody.CurrentFragment.Attributes[Attribute.NTF_Permission_item_type] as string;
-                        authorization.uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.NTF_Permission_strange_uri] as string;
+                        authorization.uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_permission_URI] as string;
                         authorization.identity = SipcCodeDefine.Get_BuddyRelationStatus(GetValueByTypeName(key, "identity"));
                         authorization.PhoneNumber = SipcCodeDefine.Get_BuddyRelationStatus(GetValueByTypeName(key, "phone"));
                         authorization.Email = SipcCodeDefine.Get_BuddyRelationStatus(GetValueByTypeName(key, "email"));
@@ -621,10 +621,10 @@ namespace Zenmevio.Client.Net.App
                         // The ResTempg uri attribute key is also used to read the Addition
                         // elements. The last ResTempg seen gives the group uri, or "" if there is
                         // none.
-                        if (p_objMcpBody.CurrentFragment.Element == Element.ResTempg)
-                            uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.ResTempg_uri] as string;
+                        if (p_objMcpBody.CurrentFragment.Element == Element.S_CreateTemporaryGroup_TEMPORARY_GROUP)
+                            uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_CreateTemporaryGroup_URI] as string;
                         if (p_objMcpBody.CurrentFragment.Element == Element.Addition)
-                            temp.Add(p_objMcpBody.CurrentFragment.Attributes[Attribute.ResTempg_uri] as string);
+                            temp.Add(p_objMcpBody.CurrentFragment.Attributes[Attribute.S_CreateTemporaryGroup_URI] as string);
                     }
                 }
             }
@@ -657,10 +657,10 @@ namespace Zenmevio.Client.Net.App
                         // The Tmpgroup_uri key is used for both elements. If an element appears
                         // more than once, the last one wins, and a missing element leaves its out
                         // value null.
-                        if (p_objMcpBody.CurrentFragment.Element == Element.Tmpgroup)
-                            group_uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.Tmpgroup_uri] as string;
-                        if (p_objMcpBody.CurrentFragment.Element == Element.Buddy)
-                            buddy_uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.Tmpgroup_uri] as string;
+                        if (p_objMcpBody.CurrentFragment.Element == Element.S_AddParticipant_TEMPORARY_GROUP)
+                            group_uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_AddParticipant_URI] as string;
+                        if (p_objMcpBody.CurrentFragment.Element == Element.S_AddParticipant_PARTICIPANT)
+                            buddy_uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_AddParticipant_URI] as string;
                     }
                 }
             }
@@ -684,9 +684,9 @@ namespace Zenmevio.Client.Net.App
             {
                 while (p_objMcpBody.Read())
                 {
-                    // Each AddParticpant element adds its group attribute, which can be null.
-                    if (p_objMcpBody.CurrentFragment.NodeType == XmlNodeType.Element && p_objMcpBody.CurrentFragment.Element == Element.AddParticpant)
-                        temp.Add(p_objMcpBody.CurrentFragment.Attributes[Attribute.AddParticpant_group] as string);
+                    // Each participant element adds its uri attribute, which can be null.
+                    if (p_objMcpBody.CurrentFragment.NodeType == XmlNodeType.Element && p_objMcpBody.CurrentFragment.Element == Element.IN_PARTICIPANT)
+                        temp.Add(p_objMcpBody.CurrentFragment.Attributes[Attribute.IN_URI] as string);
                 }
             }
             catch
@@ -718,12 +718,12 @@ namespace Zenmevio.Client.Net.App
                         if (p_objMcpBody.CurrentFragment.Element == Element.NTM_TempgP)
                         {
                             key = new NTFGroupChat();
-                            key.group = p_objMcpBody.CurrentFragment.Attributes[Attribute.NTF_Group_group] as string;
+                            key.group = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_Group_GROUP] as string;
                             // Any type other than exactly "UserEntered", including a different
                             // case, counts as leaving. If the type attribute is absent, ToString
                             // on null throws, and the catch ends the scan, keeping the events
                             // found so far.
-                            if (p_objMcpBody.CurrentFragment.Attributes[Attribute.NTF_Group_type].ToString() == "UserEntered")
+                            if (p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_Group_TYPE].ToString() == "UserEntered")
                                 key.InOrOut = true;
                             else
                                 key.InOrOut = false;
@@ -734,7 +734,7 @@ namespace Zenmevio.Client.Net.App
                         // read.
                         if (p_objMcpBody.CurrentFragment.Element == Element.SendTempgP)
                         {
-                            key.uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.NTF_Group_uri] as string;
+                            key.uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_Group_URI] as string;
                             temp.Add(key);
                         }
                     }

@@ -102,36 +102,36 @@ namespace Zenmevio.Client.Net.App
                 while (p_objMcpBody.Read())
                 {
                     if (p_objMcpBody.CurrentFragment.NodeType == XmlNodeType.Element
-                        && (Element)p_objMcpBody.CurrentFragment.Element == Element.Item)
+                        && (Element)p_objMcpBody.CurrentFragment.Element == Element.S_MatchFriends_FRIEND)
                     {
                         // A new UserInfo is built for every Item element. Any attribute that is
                         // absent keeps its default value.
                         objUser = new UserInfo();
 
-                        if (p_objMcpBody.CurrentFragment.Attributes[Attribute.Uri] != null)
-                            objUser.contact._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.Uri] as string;
+                        if (p_objMcpBody.CurrentFragment.Attributes[Attribute.S_MatchFriends_URI] != null)
+                            objUser.contact._Uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_MatchFriends_URI] as string;
 
-                        if (p_objMcpBody.CurrentFragment.Attributes[Attribute.NickName] != null)
-                            objUser.contact._nickName = p_objMcpBody.CurrentFragment.Attributes[Attribute.NickName] as string;
+                        if (p_objMcpBody.CurrentFragment.Attributes[Attribute.S_MatchFriends_NICKNAME] != null)
+                            objUser.contact._nickName = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_MatchFriends_NICKNAME] as string;
 
-                        if (p_objMcpBody.CurrentFragment.Attributes[Attribute.Age] != null)
-                            objUser.age = p_objMcpBody.CurrentFragment.Attributes[Attribute.Age] as string;
+                        if (p_objMcpBody.CurrentFragment.Attributes[Attribute.S_MatchFriends_AGE] != null)
+                            objUser.age = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_MatchFriends_AGE] as string;
 
                         // Province and City arrive as codes and are stored as whatever
                         // ToolsUtility maps them to. Sex goes through SipcCodeDefine in the same
                         // way.
-                        if (p_objMcpBody.CurrentFragment.Attributes[Attribute.Province] != null)
-                            objUser.Province = ToolsUtility.GetProvinceFromCode(p_objMcpBody.CurrentFragment.Attributes[Attribute.Province] as string);
-                        if (p_objMcpBody.CurrentFragment.Attributes[Attribute.Sex] != null)
-                            objUser.contact._genderType = SipcCodeDefine.Get_Gender(p_objMcpBody.CurrentFragment.Attributes[Attribute.Sex] as string);
+                        if (p_objMcpBody.CurrentFragment.Attributes[Attribute.S_MatchFriends_PROVINCE] != null)
+                            objUser.Province = ToolsUtility.GetProvinceFromCode(p_objMcpBody.CurrentFragment.Attributes[Attribute.S_MatchFriends_PROVINCE] as string);
+                        if (p_objMcpBody.CurrentFragment.Attributes[Attribute.S_MatchFriends_GENDER] != null)
+                            objUser.contact._genderType = SipcCodeDefine.Get_Gender(p_objMcpBody.CurrentFragment.Attributes[Attribute.S_MatchFriends_GENDER] as string);
 
-                        if (p_objMcpBody.CurrentFragment.Attributes[Attribute.BirthDate] != null)
-                            objUser.BirthDate = p_objMcpBody.CurrentFragment.Attributes[Attribute.BirthDate] as string;
+                        if (p_objMcpBody.CurrentFragment.Attributes[Attribute.S_MatchFriends_BIRTHDAY] != null)
+                            objUser.BirthDate = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_MatchFriends_BIRTHDAY] as string;
 
-                        if (p_objMcpBody.CurrentFragment.Attributes[Attribute.City] != null)
-                            objUser.City = ToolsUtility.GetCityFromCode(p_objMcpBody.CurrentFragment.Attributes[Attribute.City] as string);
-                        if (p_objMcpBody.CurrentFragment.Attributes[Attribute.Presence] != null)
-                            objUser.contact._presence = p_objMcpBody.CurrentFragment.Attributes[Attribute.Presence] as string;
+                        if (p_objMcpBody.CurrentFragment.Attributes[Attribute.S_MatchFriends_CITY] != null)
+                            objUser.City = ToolsUtility.GetCityFromCode(p_objMcpBody.CurrentFragment.Attributes[Attribute.S_MatchFriends_CITY] as string);
+                        if (p_objMcpBody.CurrentFragment.Attributes[Attribute.S_MatchFriends_IMPRESA] != null)
+                            objUser.contact._presence = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_MatchFriends_IMPRESA] as string;
                         // When the Uri attribute is absent, _Uri keeps its default. A Hashtable
                         // rejects a null key, and that exception is swallowed by the empty catch,
                         // which stops the whole parse.
@@ -743,7 +743,7 @@ namespace Zenmevio.Client.Net.App
                     if (p_objMcpBody.CurrentFragment.NodeType == XmlNodeType.Element)
                         Element = (Element)p_objMcpBody.CurrentFragment.Element;
                     else if (p_objMcpBody.CurrentFragment.NodeType == XmlNodeType.Text)
-                        if ((int)Element == (int)Element.System_Message)
+                        if ((int)Element == (int)Element.M_system_message_MSG)
                             msg = p_objMcpBody.CurrentFragment.Value;
                 }
             }

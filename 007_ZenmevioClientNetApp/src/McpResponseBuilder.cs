@@ -34,18 +34,18 @@ namespace Zenmevio.Client.Net.App
                     {
                         // If the same element appears more than once, the last occurrence wins,
                         // because nothing breaks out of the loop.
-                        if (p_objMcpBody.CurrentFragment.Element == Element.SSR_UUL)
-                            public_ip = p_objMcpBody.CurrentFragment.Attributes[Attribute.public_ip] as string;
-                        if (p_objMcpBody.CurrentFragment.Element == Element.SSR_VL)
+                        if (p_objMcpBody.CurrentFragment.Element == Element.R_USER_INFO)
+                            public_ip = p_objMcpBody.CurrentFragment.Attributes[Attribute.R_PUBLIC_IP] as string;
+                        if (p_objMcpBody.CurrentFragment.Element == Element.R_CONFIG)
                         {
                             // All three version strings come from the same element, so they are
                             // always updated together.
-                            personal_info_version = p_objMcpBody.CurrentFragment.Attributes[Attribute.personal_info_version] as string;
-                            contact_version = p_objMcpBody.CurrentFragment.Attributes[Attribute.contact_version] as string;
-                            permission_version = p_objMcpBody.CurrentFragment.Attributes[Attribute.permission_version] as string;
+                            personal_info_version = p_objMcpBody.CurrentFragment.Attributes[Attribute.R_PERSONAL_INFO_VERSION] as string;
+                            contact_version = p_objMcpBody.CurrentFragment.Attributes[Attribute.R_CONTACT_VERSION] as string;
+                            permission_version = p_objMcpBody.CurrentFragment.Attributes[Attribute.R_PERMISSION_VERSION] as string;
                         }
-                        if (p_objMcpBody.CurrentFragment.Element == Element.SSR_P)
-                            presence_result_code = p_objMcpBody.CurrentFragment.Attributes[Attribute.result_code] as string;
+                        if (p_objMcpBody.CurrentFragment.Element == Element.R_PRESENCE)
+                            presence_result_code = p_objMcpBody.CurrentFragment.Attributes[Attribute.R_RESULT] as string;
                     }
                 }
             }
@@ -74,12 +74,12 @@ namespace Zenmevio.Client.Net.App
                 {
                     ele = p_objMcpBody.CurrentFragment.Element;
 
-                    if (ele == Element.NTF_S)
+                    if (ele == Element.BN_SubscribeService_Service)
                     {
                         // Unlike REG, this uses ToString rather than "as string", so non-string
                         // attribute values are converted to text.
-                        service_id = p_objMcpBody.CurrentFragment.Attributes[Attribute.service_id].ToString();
-                        service_status = p_objMcpBody.CurrentFragment.Attributes[Attribute.service_status].ToString();
+                        service_id = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_SubscribeService_ID].ToString();
+                        service_status = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_SubscribeService_Status].ToString();
                         break;
                     }
                 }
@@ -110,10 +110,10 @@ namespace Zenmevio.Client.Net.App
                 while (p_objMcpBody.Read())
                 {
                     ele = p_objMcpBody.CurrentFragment.Element;
-                    if (ele == Element.NTF_U)
+                    if (ele == Element.BN_UnsubscribeService_Service)
                     {
-                        service_id = p_objMcpBody.CurrentFragment.Attributes[Attribute.service_id].ToString();
-                        service_status = p_objMcpBody.CurrentFragment.Attributes[Attribute.service_status].ToString();
+                        service_id = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_UnsubscribeService_ID].ToString();
+                        service_status = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_UnsubscribeService_Status].ToString();
                         break;
                     }
                 }
@@ -146,13 +146,11 @@ namespace Zenmevio.Client.Net.App
                 while (p_objMcpBody.Read())
                 {
                     ele = p_objMcpBody.CurrentFragment.Element;
-                    if (ele == Element.NTF_PS)
+                    if (ele == Element.BN_PersonalScore_SCORE)
                     {
-                        score_value = p_objMcpBody.CurrentFragment.Attributes[Attribute.score_value].ToString();
-                        score_level = p_objMcpBody.CurrentFragment.Attributes[Attribute.score_level].ToString();
-                        // The attribute key is spelled levle_score, and that key is what gets
-                        // looked up.
-                        level_score = p_objMcpBody.CurrentFragment.Attributes[Attribute.levle_score].ToString();
+                        score_value = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalScore_VALUE].ToString();
+                        score_level = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalScore_LEVEL].ToString();
+                        level_score = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalScore_LEVEL_SCORE].ToString();
                         break;
                     }
                 }
@@ -191,7 +189,7 @@ namespace Zenmevio.Client.Net.App
                 {
                     if (p_objMcpBody.CurrentFragment.NodeType == XmlNodeType.Element)
                     {
-                        if (p_objMcpBody.CurrentFragment.Element == Element.PersonalInfo)
+                        if (p_objMcpBody.CurrentFragment.Element == Element.S_GetPersonalInfo_PERSONAL)
                         {
                             string ivrStatus = "";
                        
@@ -199,13 +197,13 @@ namespace Zenmevio.Client.Net.App
                             // also discards any phone info attached to the earlier one.
                             retInfo.userInfo = new UserInfo();
 
-                            retInfo.userInfo.version = p_objMcpBody.CurrentFragment.Attributes[Attribute.version] as string;
-                            retInfo.userInfo.Name = p_objMcpBody.CurrentFragment.Attributes[Attribute.name] as string;
-                            retInfo.userInfo.contact._nickName = p_objMcpBody.CurrentFragment.Attributes[Attribute.nickname] as string;
-                            retInfo.userInfo.contact._genderType = SipcCodeDefine.Get_Gender(p_objMcpBody.CurrentFragment.Attributes[Attribute.gender] as string);
-                            retInfo.userInfo.contact._presence = p_objMcpBody.CurrentFragment.Attributes[Attribute.presence] as string;
-                            retInfo.userInfo.PhotoCRC = p_objMcpBody.CurrentFragment.Attributes[Attribute.crc_value] as string;
-                            retInfo.userInfo.BirthDate = p_objMcpBody.CurrentFragment.Attributes[Attribute.birthday] as string;
+                            retInfo.userInfo.version = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_VERSION] as string;
+                            retInfo.userInfo.Name = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_NAME] as string;
+                            retInfo.userInfo.contact._nickName = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_NICKNAME] as string;
+                            retInfo.userInfo.contact._genderType = SipcCodeDefine.Get_Gender(p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_GENDER] as string);
+                            retInfo.userInfo.contact._presence = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_IMPRESA] as string;
+                            retInfo.userInfo.PhotoCRC = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_PORTRAIT_CRC] as string;
+                            retInfo.userInfo.BirthDate = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_BIRTH_DATE] as string;
                             // Only a single trailing period is removed before the date test. For
                             // example, "1980-05-01." becomes "1980-05-01".
                             retInfo.userInfo.BirthDate = ParseBirthdayDate(retInfo.userInfo.BirthDate);
@@ -223,23 +221,23 @@ namespace Zenmevio.Client.Net.App
                                 retInfo.userInfo.birthday_valid = false;
                             }
 
-                            retInfo.userInfo.Nation = p_objMcpBody.CurrentFragment.Attributes[Attribute.nation] as string;
+                            retInfo.userInfo.Nation = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_NATION] as string;
 
-                            retInfo.userInfo.Province = ToolsUtility.GetProvinceFromCode(p_objMcpBody.CurrentFragment.Attributes[Attribute.province] as string);
+                            retInfo.userInfo.Province = ToolsUtility.GetProvinceFromCode(p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_PROVINCE] as string);
 
-                            retInfo.userInfo.City = ToolsUtility.GetCityFromCode(p_objMcpBody.CurrentFragment.Attributes[Attribute.city] as string);
+                            retInfo.userInfo.City = ToolsUtility.GetCityFromCode(p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_CITY] as string);
 
-                            retInfo.userInfo.Memo = p_objMcpBody.CurrentFragment.Attributes[Attribute.memo] as string;
+                            retInfo.userInfo.Memo = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_PROFILE] as string;
 
-                            retInfo.userInfo.lunar_animal = p_objMcpBody.CurrentFragment.Attributes[Attribute.lunar_animal] as string;
-                            retInfo.userInfo.horoscope = p_objMcpBody.CurrentFragment.Attributes[Attribute.horoscope] as string;
-                            retInfo.userInfo.BloodType = p_objMcpBody.CurrentFragment.Attributes[Attribute.BloodType] as string;
-                            retInfo.userInfo.occupation = p_objMcpBody.CurrentFragment.Attributes[Attribute.Occupation] as string;
-                            retInfo.userInfo.hobby = p_objMcpBody.CurrentFragment.Attributes[Attribute.Hobby] as string;
+                            retInfo.userInfo.lunar_animal = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_LUNAR_ANIMAL] as string;
+                            retInfo.userInfo.horoscope = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_HOROSCOPE] as string;
+                            retInfo.userInfo.BloodType = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_BLOOD_TYPE] as string;
+                            retInfo.userInfo.occupation = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_OCCUPATION] as string;
+                            retInfo.userInfo.hobby = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_HOBBY] as string;
 
-                            retInfo.userInfo.job_title = p_objMcpBody.CurrentFragment.Attributes[Attribute.job_title] as string;
+                            retInfo.userInfo.job_title = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_JOB_TITLE] as string;
 
-                            ivrStatus = p_objMcpBody.CurrentFragment.Attributes[Attribute.ivr] as string;
+                            ivrStatus = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_IVR_ENABLED] as string;
                             // A missing ivr attribute is kept distinct from a present one by
                             // mapping it to RelationStatus.None.
                             if (ivrStatus == null)
@@ -253,37 +251,37 @@ namespace Zenmevio.Client.Net.App
                                     retInfo.userInfo.ivr_enabled = RelationStatus.False;
                             }
 
-                            retInfo.userInfo.home_phone   = p_objMcpBody.CurrentFragment.Attributes[Attribute.home_phone] as string;
-                            retInfo.userInfo.other_phone  = p_objMcpBody.CurrentFragment.Attributes[Attribute.other_phone] as string;
-                            retInfo.userInfo.work_phone   = p_objMcpBody.CurrentFragment.Attributes[Attribute.work_phone] as string;
-                            retInfo.userInfo.personal_email  = p_objMcpBody.CurrentFragment.Attributes[Attribute.personal_email] as string;
-                            retInfo.userInfo.work_email  = p_objMcpBody.CurrentFragment.Attributes[Attribute.bussiness_email] as string;
-                            retInfo.userInfo.other_email  = p_objMcpBody.CurrentFragment.Attributes[Attribute.other_email] as string;
+                            retInfo.userInfo.home_phone   = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_HOME_PHONE] as string;
+                            retInfo.userInfo.other_phone  = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_OTHER_PHONE] as string;
+                            retInfo.userInfo.work_phone   = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_WORK_PHONE] as string;
+                            retInfo.userInfo.personal_email  = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_PERSONAL_EMAIL] as string;
+                            retInfo.userInfo.work_email  = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_WORK_EMAIL] as string;
+                            retInfo.userInfo.other_email  = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_OTHER_EMAIL] as string;
 
                             // primary_email selects one of the three addresses read just above:
                             // "1" selects personal, "2" selects work, and any other value,
                             // including a missing one, falls through to other_email. This has to
                             // come after those three reads.
-                            if ((p_objMcpBody.CurrentFragment.Attributes[Attribute.primary_email] as string) == "1")
+                            if ((p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_PRIMARY_EMAIL] as string) == "1")
                                 retInfo.userInfo.primary_email = retInfo.userInfo.personal_email;
-                            else if ((p_objMcpBody.CurrentFragment.Attributes[Attribute.primary_email] as string) == "2")
+                            else if ((p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_PRIMARY_EMAIL] as string) == "2")
                                 retInfo.userInfo.primary_email = retInfo.userInfo.work_email;
                             else
                                 retInfo.userInfo.primary_email = retInfo.userInfo.other_email;
 
-                            retInfo.userInfo.Company = p_objMcpBody.CurrentFragment.Attributes[Attribute.company] as string;
+                            retInfo.userInfo.Company = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_COMPANY] as string;
 
-                            retInfo.userInfo.Company_website = p_objMcpBody.CurrentFragment.Attributes[Attribute.company_website] as string;
+                            retInfo.userInfo.Company_website = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_COMPANY_WEBSITE] as string;
 
                             // The photo is always marked as non-default here, whatever PhotoCRC
                             // holds.
                             retInfo.userInfo._Is_Photo_Default = false;
 
-                            retInfo.userInfo.address_enabled = p_objMcpBody.CurrentFragment.Attributes[Attribute.address_enabled] as string;
+                            retInfo.userInfo.address_enabled = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_ADDRESS_ENABLED] as string;
                         }
-                        if (p_objMcpBody.CurrentFragment.Element == Element.ServiceInfos)
+                        if (p_objMcpBody.CurrentFragment.Element == Element.S_GetPersonalInfo_SERVICES)
                         {
-                            retInfo.ServiceInfoVersion = p_objMcpBody.CurrentFragment.Attributes[Attribute.version] as string;
+                            retInfo.ServiceInfoVersion = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_VERSION] as string;
 
                             // A fresh list is started at each ServiceInfos element, so only
                             // services listed after the last such element are kept.
@@ -291,15 +289,15 @@ namespace Zenmevio.Client.Net.App
                         }
 
 
-                        if (p_objMcpBody.CurrentFragment.Element == Element.ServiceInfo)
+                        if (p_objMcpBody.CurrentFragment.Element == Element.S_GetPersonalInfo_SERVICE)
                         {
                             ServiceInfo serviceItemInfo = new ServiceInfo();
 
                             // The service id goes through Get_ServiceType, while the name and
                             // description are kept as raw strings.
-                            serviceItemInfo.id = SipcCodeDefine.Get_ServiceType(p_objMcpBody.CurrentFragment.Attributes[Attribute.service_id] as string);
-                            serviceItemInfo.name = p_objMcpBody.CurrentFragment.Attributes[Attribute.name] as string; ;
-                            serviceItemInfo.desc = p_objMcpBody.CurrentFragment.Attributes[Attribute.description] as string;
+                            serviceItemInfo.id = SipcCodeDefine.Get_ServiceType(p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_ID] as string);
+                            serviceItemInfo.name = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_NAME] as string; ;
+                            serviceItemInfo.desc = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_DESC] as string;
 
                             // This throws a NullReferenceException when no ServiceInfos element
                             // has preceded this one.
@@ -307,46 +305,46 @@ namespace Zenmevio.Client.Net.App
                         }
 
 
-                        if (p_objMcpBody.CurrentFragment.Element == Element.PhrasesList)
+                        if (p_objMcpBody.CurrentFragment.Element == Element.S_GetPersonalInfo_PHRASES)
                         {
-                            retInfo.PhrasesVersion = p_objMcpBody.CurrentFragment.Attributes[Attribute.version] as string;
+                            retInfo.PhrasesVersion = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_VERSION] as string;
 
                             // As with services, a later PhrasesList discards the phrases collected
                             // so far.
                             phrasesDesc = new ArrayList();
                         }
-                        if (p_objMcpBody.CurrentFragment.Element == Element.Phrases)
+                        if (p_objMcpBody.CurrentFragment.Element == Element.S_GetPersonalInfo_PHRASE)
                         {
                             // A phrase without a desc attribute is still added, as a null entry,
                             // so the count matches the number of elements.
-                            phrasesDesc.Add(p_objMcpBody.CurrentFragment.Attributes[Attribute.desc] as string);
+                            phrasesDesc.Add(p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_DESC] as string);
                         }
 
 
-                        if (p_objMcpBody.CurrentFragment.Element == Element.MobilePhoneInfo)
+                        if (p_objMcpBody.CurrentFragment.Element == Element.S_GetPersonalInfo_MOBILE_DEVICE)
                         {
                             // This dereferences userInfo, so it requires a PersonalInfo element
                             // earlier in the body.
                             retInfo.userInfo.mobilePhoneInfo = new MobilePhoneInfo();
 
-                            retInfo.userInfo.mobilePhoneInfo.version = p_objMcpBody.CurrentFragment.Attributes[Attribute.version] as string;
-                            retInfo.userInfo.mobilePhoneInfo.brand = p_objMcpBody.CurrentFragment.Attributes[Attribute.brand] as string;
-                            retInfo.userInfo.mobilePhoneInfo.type_mode = p_objMcpBody.CurrentFragment.Attributes[Attribute.type_mode] as string;
-                            retInfo.userInfo.mobilePhoneInfo.os_version = p_objMcpBody.CurrentFragment.Attributes[Attribute.os_version] as string;
-                            retInfo.userInfo.mobilePhoneInfo.screen_size = p_objMcpBody.CurrentFragment.Attributes[Attribute.screen_size] as string;
-                            retInfo.userInfo.mobilePhoneInfo.sms = p_objMcpBody.CurrentFragment.Attributes[Attribute.sms] as string;
-                            retInfo.userInfo.mobilePhoneInfo.mms = p_objMcpBody.CurrentFragment.Attributes[Attribute.mms] as string;
-                            retInfo.userInfo.mobilePhoneInfo.gprs = p_objMcpBody.CurrentFragment.Attributes[Attribute.gprs] as string;
-                            retInfo.userInfo.mobilePhoneInfo.clientarea = p_objMcpBody.CurrentFragment.Attributes[Attribute.clientarea] as string;
-                            retInfo.userInfo.mobilePhoneInfo.color_depth = p_objMcpBody.CurrentFragment.Attributes[Attribute.color_depth] as string;
-                            retInfo.userInfo.mobilePhoneInfo.sms_esms = p_objMcpBody.CurrentFragment.Attributes[Attribute.sms_esms] as string;
-                            retInfo.userInfo.mobilePhoneInfo.sms_tsms = p_objMcpBody.CurrentFragment.Attributes[Attribute.sms_tsms] as string;
-                            retInfo.userInfo.mobilePhoneInfo.sms_wbsms = p_objMcpBody.CurrentFragment.Attributes[Attribute.sms_wbsms] as string;
-                            retInfo.userInfo.mobilePhoneInfo.gprs_class = p_objMcpBody.CurrentFragment.Attributes[Attribute.gprs_class] as string;
-                            retInfo.userInfo.mobilePhoneInfo.camera = p_objMcpBody.CurrentFragment.Attributes[Attribute.camera] as string;
-                            retInfo.userInfo.mobilePhoneInfo.camera_zoom = p_objMcpBody.CurrentFragment.Attributes[Attribute.camera_zoom] as string;
-                            retInfo.userInfo.mobilePhoneInfo.camera_pixels = p_objMcpBody.CurrentFragment.Attributes[Attribute.camera_pixels] as string;
-                            retInfo.userInfo.mobilePhoneInfo.ua = p_objMcpBody.CurrentFragment.Attributes[Attribute.ua] as string;
+                            retInfo.userInfo.mobilePhoneInfo.version = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_VERSION] as string;
+                            retInfo.userInfo.mobilePhoneInfo.brand = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_BRAND] as string;
+                            retInfo.userInfo.mobilePhoneInfo.type_mode = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_TYPE_MODE] as string;
+                            retInfo.userInfo.mobilePhoneInfo.os_version = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_OS_VERSION] as string;
+                            retInfo.userInfo.mobilePhoneInfo.screen_size = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_SCREEN_SIZE] as string;
+                            retInfo.userInfo.mobilePhoneInfo.sms = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_SMS] as string;
+                            retInfo.userInfo.mobilePhoneInfo.mms = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_MMS] as string;
+                            retInfo.userInfo.mobilePhoneInfo.gprs = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_GPRS] as string;
+                            retInfo.userInfo.mobilePhoneInfo.clientarea = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_CLIENTAREA] as string;
+                            retInfo.userInfo.mobilePhoneInfo.color_depth = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_COLOR_DEPTH] as string;
+                            retInfo.userInfo.mobilePhoneInfo.sms_esms = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_SMS_ESMS] as string;
+                            retInfo.userInfo.mobilePhoneInfo.sms_tsms = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_SMS_TSMS] as string;
+                            retInfo.userInfo.mobilePhoneInfo.sms_wbsms = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_SMS_WBSMS] as string;
+                            retInfo.userInfo.mobilePhoneInfo.gprs_class = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_GPRS_CLASS] as string;
+                            retInfo.userInfo.mobilePhoneInfo.camera = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_CAMERA] as string;
+                            retInfo.userInfo.mobilePhoneInfo.camera_zoom = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_CAMERA_ZOOM] as string;
+                            retInfo.userInfo.mobilePhoneInfo.camera_pixels = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_CAMERA_PIXELS] as string;
+                            retInfo.userInfo.mobilePhoneInfo.ua = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_GetPersonalInfo_UA] as string;
                         }
                     }
                 }
@@ -404,19 +402,19 @@ namespace Zenmevio.Client.Net.App
                 {
                     if (p_objMcpBody.CurrentFragment.NodeType == XmlNodeType.Element)
                     {
-                        if (p_objMcpBody.CurrentFragment.Element == Element.NtfPersonalInfo)
+                        if (p_objMcpBody.CurrentFragment.Element == Element.BN_PersonalInfo_PERSONAL)
                         {
                             string ivrStatus = "";
 
                             retInfo.userInfo = new UserInfo();
 
-                            retInfo.userInfo.version = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_version] as string;
-                            retInfo.userInfo.Name = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_name] as string;
-                            retInfo.userInfo.contact._nickName = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_nickname] as string;
-                            retInfo.userInfo.contact._genderType = SipcCodeDefine.Get_Gender(p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_gender] as string);
-                            retInfo.userInfo.contact._presence = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_presence] as string;
-                            retInfo.userInfo.PhotoCRC = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_crc_value] as string;
-                            retInfo.userInfo.BirthDate = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_birthday] as string;
+                            retInfo.userInfo.version = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_VERSION] as string;
+                            retInfo.userInfo.Name = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_NAME] as string;
+                            retInfo.userInfo.contact._nickName = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_NICKNAME] as string;
+                            retInfo.userInfo.contact._genderType = SipcCodeDefine.Get_Gender(p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_GENDER] as string);
+                            retInfo.userInfo.contact._presence = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_IMPRESA] as string;
+                            retInfo.userInfo.PhotoCRC = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_PORTRAIT_CRC] as string;
+                            retInfo.userInfo.BirthDate = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_BIRTH_DATE] as string;
                             // The same trailing-period trim as the response path, so both sources
                             // yield comparable dates.
                             retInfo.userInfo.BirthDate = ParseBirthdayDate(retInfo.userInfo.BirthDate);                           
@@ -431,23 +429,23 @@ namespace Zenmevio.Client.Net.App
                                 retInfo.userInfo.birthday_valid = false;
                             }
                             
-                            retInfo.userInfo.Nation = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_nation] as string;
+                            retInfo.userInfo.Nation = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_NATION] as string;
 
-                            retInfo.userInfo.Province = ToolsUtility.GetProvinceFromCode(p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_province] as string);
+                            retInfo.userInfo.Province = ToolsUtility.GetProvinceFromCode(p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_PROVINCE] as string);
 
-                            retInfo.userInfo.City = ToolsUtility.GetCityFromCode(p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_city] as string);
+                            retInfo.userInfo.City = ToolsUtility.GetCityFromCode(p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_CITY] as string);
 
-                            retInfo.userInfo.Memo = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_memo] as string;
+                            retInfo.userInfo.Memo = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_PROFILE] as string;
 
-                            retInfo.userInfo.lunar_animal = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_lunar_animal] as string;
-                            retInfo.userInfo.horoscope = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_horoscope] as string;
-                            retInfo.userInfo.BloodType = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_BloodType] as string;
-                            retInfo.userInfo.occupation = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_Occupation] as string;
-                            retInfo.userInfo.hobby = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_Hobby] as string;
+                            retInfo.userInfo.lunar_animal = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_LUNAR_ANIMAL] as string;
+                            retInfo.userInfo.horoscope = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_HOROSCOPE] as string;
+                            retInfo.userInfo.BloodType = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_BLOOD_TYPE] as string;
+                            retInfo.userInfo.occupation = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_OCCUPATION] as string;
+                            retInfo.userInfo.hobby = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_HOBBY] as string;
 
-                            retInfo.userInfo.job_title = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_job_title] as string;
+                            retInfo.userInfo.job_title = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_JOB_TITLE] as string;
 
-                            ivrStatus = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_ivr] as string;
+                            ivrStatus = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_IVR_ENABLED] as string;
                             if (ivrStatus == null)
                             {
                                 retInfo.userInfo.ivr_enabled = RelationStatus.None;
@@ -460,46 +458,46 @@ namespace Zenmevio.Client.Net.App
                                     retInfo.userInfo.ivr_enabled = RelationStatus.False;
                             }
 
-                            retInfo.userInfo.home_phone = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_home_phone] as string;
-                            retInfo.userInfo.other_phone = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_other_phone] as string;
-                            retInfo.userInfo.work_phone = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_work_phone] as string;
-                            retInfo.userInfo.personal_email = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_personal_email] as string;
-                            retInfo.userInfo.work_email = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_bussiness_email] as string;
-                            retInfo.userInfo.other_email = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_other_email] as string;
+                            retInfo.userInfo.home_phone = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_HOME_PHONE] as string;
+                            retInfo.userInfo.other_phone = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_OTHER_PHONE] as string;
+                            retInfo.userInfo.work_phone = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_WORK_PHONE] as string;
+                            retInfo.userInfo.personal_email = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_PERSONAL_EMAIL] as string;
+                            retInfo.userInfo.work_email = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_WORK_EMAIL] as string;
+                            retInfo.userInfo.other_email = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_OTHER_EMAIL] as string;
 
                             // The same selection applies: "1" selects personal, "2" selects work,
                             // and anything else selects other_email.
-                            if ((p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_primary_email] as string) == "1")
+                            if ((p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_PRIMARY_EMAIL] as string) == "1")
                                 retInfo.userInfo.primary_email = retInfo.userInfo.personal_email;
-                            else if ((p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_primary_email] as string) == "2")
+                            else if ((p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_PRIMARY_EMAIL] as string) == "2")
                                 retInfo.userInfo.primary_email = retInfo.userInfo.work_email;
                             else
                                 retInfo.userInfo.primary_email = retInfo.userInfo.other_email;
 
-                            retInfo.userInfo.Company = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_company] as string;
+                            retInfo.userInfo.Company = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_COMPANY] as string;
 
-                            retInfo.userInfo.Company_website = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_company_website] as string;
+                            retInfo.userInfo.Company_website = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_COMPANY_WEBSITE] as string;
 
                             retInfo.userInfo._Is_Photo_Default = false;
 
 
-                            retInfo.userInfo.address_enabled = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_address_enabled] as string;
+                            retInfo.userInfo.address_enabled = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_ADDRESS_ENABLED] as string;
                         }
-                        if (p_objMcpBody.CurrentFragment.Element == Element.NtfServiceInfos)
+                        if (p_objMcpBody.CurrentFragment.Element == Element.BN_PersonalInfo_SERVICES)
                         {
-                            retInfo.ServiceInfoVersion = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_version] as string;
+                            retInfo.ServiceInfoVersion = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_VERSION] as string;
 
                             serviceInfos = new ArrayList();
                         }
 
 
-                        if (p_objMcpBody.CurrentFragment.Element == Element.NtfServiceInfo)
+                        if (p_objMcpBody.CurrentFragment.Element == Element.BN_PersonalInfo_SERVICE)
                         {
                             ServiceInfo serviceItemInfo = new ServiceInfo();
 
-                            serviceItemInfo.id = SipcCodeDefine.Get_ServiceType(p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_service_id] as string);
-                            serviceItemInfo.name = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_name] as string;  ;
-                            serviceItemInfo.desc = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_description] as string;
+                            serviceItemInfo.id = SipcCodeDefine.Get_ServiceType(p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_ID] as string);
+                            serviceItemInfo.name = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_NAME] as string;  ;
+                            serviceItemInfo.desc = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_DESC] as string;
 
                             // This throws when no NtfServiceInfos element came first. The catch
                             // then logs the error and returns whatever was built so far.
@@ -507,41 +505,41 @@ namespace Zenmevio.Client.Net.App
                         }
 
 
-                        if (p_objMcpBody.CurrentFragment.Element == Element.NtfPhrasesList)
+                        if (p_objMcpBody.CurrentFragment.Element == Element.BN_PersonalInfo_PHRASES)
                         {
-                            retInfo.PhrasesVersion = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_version] as string;
+                            retInfo.PhrasesVersion = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_VERSION] as string;
 
                             phrasesDesc = new ArrayList();
                         }
-                        if (p_objMcpBody.CurrentFragment.Element == Element.NtfPhrases)
+                        if (p_objMcpBody.CurrentFragment.Element == Element.BN_PersonalInfo_PHRASE)
                         {
-                            phrasesDesc.Add(p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_desc] as string);
+                            phrasesDesc.Add(p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_DESC] as string);
                         }
 
-                        if (p_objMcpBody.CurrentFragment.Element == Element.NtfMobilePhoneInfo)
+                        if (p_objMcpBody.CurrentFragment.Element == Element.BN_PersonalInfo_MOBILE_DEVICE)
                         {
                             // This requires an NtfPersonalInfo element earlier in the body,
                             // otherwise userInfo is null.
                             retInfo.userInfo.mobilePhoneInfo = new MobilePhoneInfo();
 
-                            retInfo.userInfo.mobilePhoneInfo.version = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_version] as string;
-                            retInfo.userInfo.mobilePhoneInfo.brand = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_brand] as string;
-                            retInfo.userInfo.mobilePhoneInfo.type_mode = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_type_mode] as string;
-                            retInfo.userInfo.mobilePhoneInfo.os_version = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_os_version] as string;
-                            retInfo.userInfo.mobilePhoneInfo.screen_size = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_screen_size] as string;
-                            retInfo.userInfo.mobilePhoneInfo.sms = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_sms] as string;
-                            retInfo.userInfo.mobilePhoneInfo.mms = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_mms] as string;
-                            retInfo.userInfo.mobilePhoneInfo.gprs = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_gprs] as string;
-                            retInfo.userInfo.mobilePhoneInfo.clientarea = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_clientarea] as string;
-                            retInfo.userInfo.mobilePhoneInfo.color_depth = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_color_depth] as string;
-                            retInfo.userInfo.mobilePhoneInfo.sms_esms = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_sms_esms] as string;
-                            retInfo.userInfo.mobilePhoneInfo.sms_tsms = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_sms_tsms] as string;
-                            retInfo.userInfo.mobilePhoneInfo.sms_wbsms = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_sms_wbsms] as string;
-                            retInfo.userInfo.mobilePhoneInfo.gprs_class = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_gprs_class] as string;
-                            retInfo.userInfo.mobilePhoneInfo.camera = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_camera] as string;
-                            retInfo.userInfo.mobilePhoneInfo.camera_zoom = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_camera_zoom] as string;
-                            retInfo.userInfo.mobilePhoneInfo.camera_pixels = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_camera_pixels] as string;
-                            retInfo.userInfo.mobilePhoneInfo.ua = p_objMcpBody.CurrentFragment.Attributes[Attribute.ntf_ua] as string;
+                            retInfo.userInfo.mobilePhoneInfo.version = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_VERSION] as string;
+                            retInfo.userInfo.mobilePhoneInfo.brand = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_BRAND] as string;
+                            retInfo.userInfo.mobilePhoneInfo.type_mode = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_TYPE_MODE] as string;
+                            retInfo.userInfo.mobilePhoneInfo.os_version = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_OS_VERSION] as string;
+                            retInfo.userInfo.mobilePhoneInfo.screen_size = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_SCREEN_SIZE] as string;
+                            retInfo.userInfo.mobilePhoneInfo.sms = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_SMS] as string;
+                            retInfo.userInfo.mobilePhoneInfo.mms = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_MMS] as string;
+                            retInfo.userInfo.mobilePhoneInfo.gprs = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_GPRS] as string;
+                            retInfo.userInfo.mobilePhoneInfo.clientarea = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_CLIENTAREA] as string;
+                            retInfo.userInfo.mobilePhoneInfo.color_depth = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_COLOR_DEPTH] as string;
+                            retInfo.userInfo.mobilePhoneInfo.sms_esms = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_SMS_ESMS] as string;
+                            retInfo.userInfo.mobilePhoneInfo.sms_tsms = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_SMS_TSMS] as string;
+                            retInfo.userInfo.mobilePhoneInfo.sms_wbsms = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_SMS_WBSMS] as string;
+                            retInfo.userInfo.mobilePhoneInfo.gprs_class = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_GPRS_CLASS] as string;
+                            retInfo.userInfo.mobilePhoneInfo.camera = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_CAMERA] as string;
+                            retInfo.userInfo.mobilePhoneInfo.camera_zoom = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_CAMERA_ZOOM] as string;
+                            retInfo.userInfo.mobilePhoneInfo.camera_pixels = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_CAMERA_PIXELS] as string;
+                            retInfo.userInfo.mobilePhoneInfo.ua = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PersonalInfo_UA] as string;
                         }
 
                     }

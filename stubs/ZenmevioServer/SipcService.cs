@@ -9,8 +9,9 @@
 //   or unknown one gets 401 with WWW-Authenticate. Expires 0 logs the user out. One login per user:
 //   a new one closes the old connection.
 // - The client rebuilds body ids from a reply's CSeq method and Event and the wire carries only
-//   their low byte, so replies echo CallID, CSeq and Event, and bodies are written with the
-//   Element/Attribute names the client's parsers read. Client bodies are read by low byte.
+//   their low byte, so replies echo CallID, CSeq and Event. Bodies are read and written through
+//   McpBody with the Element/Attribute members of their own message's (method, event): a request
+//   body decodes with the request's method and Event, and writing a member of another pair throws.
 // - Notifications are requests of method BN, the method of the BN_* tags the parsers compare.
 // - Relayed requests keep method, headers and body; From becomes the sender's uri. Replies go
 //   back to the sender with To = the replier's uri (and a Date, which marks a message as sent).
@@ -56,38 +57,20 @@ namespace ZenmevioServer
         }
 
         /// <summary>
-        /// Profile fields: wire name (as HttpService keeps them), then the attribute of the
-        /// SetPersonalInfo request (also used by SetBuddyInfo), and the names the GetPersonalInfo,
-        /// SetPersonalInfo and GetContactsInfo/SetBuddyInfo parsers read. SetBuddyInfo sends the
-        /// first BuddyFields of them.
+        /// Profile fields: wire name (as HttpService keeps them), then the field, named in each
+        /// message's pair as prefix + field (S_SetPersonalInfo_NICKNAME, S_GetContactsInfo_NICKNAME
+        /// ...). SetBuddyInfo and SetMobileBuddyInfo carry the first BuddyFields of them.
         /// </summary>
-        private static readonly object[][] ProfileFields =
+        private static readonly string[][] ProfileFields =
         {
-            new object[] { "birth-date", Attribute.BIRTH_DATE, Attribute.birthday, Attribute.birthday, Attribute.birthday },
-            new object[] { "nation", Attribute.NATIONALITY, Attribute.nation, Attribute.nationality, Attribute.nation },
-            new object[] { "job-title", Attribute.JOB_TITLE, Attribute.job_title, Attribute.job_title, Attribute.job_title },
-            new object[] { "blood-type", Attribute.BLOOD_TYPE, Attribute.BloodType, Attribute.blood_type, Attribute.blood },
-            new object[] { "home-phone", Attribute.HOME_PHONE, Attribute.home_phone, Attribute.home_voice_uri, Attribute.home_phone },
-            new object[] { "work-phone", Attribute.WORK_PHONE, Attribute.work_phone, Attribute.work_voice_uri, Attribute.work_phone },
-            new object[] { "other-phone", Attribute.OTHER_PHONE, Attribute.other_phone, Attribute.voice_uri, Attribute.other_phone },
-            new object[] { "personal-email", Attribute.PERSONAL_EMAIL, Attribute.personal_email, Attribute.email_1, Attribute.personal_email },
-            new object[] { "work-email", Attribute.WORK_EMAIL, Attribute.bussiness_email, Attribute.email_2, Attribute.work_email },
-            new object[] { "other-email", Attribute.OTHER_EMAIL, Attribute.other_email, Attribute.email_3, Attribute.other_email },
-            new object[] { "primary-email", Attribute.PRIMARY_EMAIL, Attribute.primary_email, Attribute.primary_email, Attribute.primary_email },
-            new object[] { "company", Attribute.COMPANY, Attribute.company, Attribute.company, Attribute.company },
-            new object[] { "company-website", Attribute.COMPANY_WEBSITE, Attribute.company_website, Attribute.company_url, Attribute.company_website },
-            new object[] { "nickname", Attribute.NICK_NAME, Attribute.nickname, Attribute.local_nickname, Attribute.nickname },
-            new object[] { "name", Attribute.NAME, Attribute.name, Attribute.local_name, Attribute.name },
-            new object[] { "gender", Attribute.GENDER, Attribute.gender, Attribute.gender, Attribute.gender },
-            new object[] { "impresa", Attribute.IMPERSO, Attribute.presence, Attribute.free_text, Attribute.presence },
-            new object[] { "province", Attribute.PROVINCE, Attribute.province, Attribute.us_province, Attribute.province },
-            new object[] { "city", Attribute.CITY, Attribute.city, Attribute.citycode, Attribute.city },
-            new object[] { "profile", Attribute.PROFILE, Attribute.memo, Attribute.personal_note, Attribute.memo },
-            new object[] { "lunar-animal", Attribute.LUNAR_ANIMAL, Attribute.lunar_animal, Attribute.zodiac_sign, Attribute.lunar_animal },
-            new object[] { "horoscope", Attribute.HOROSCOPE, Attribute.horoscope, Attribute.sun_sign, Attribute.horoscope },
-            new object[] { "occupation", Attribute.OCCUPATION, Attribute.Occupation, Attribute.occupation, Attribute.occupation },
-            new object[] { "hobby", Attribute.HOBBY, Attribute.Hobby, Attribute.hobby, Attribute.hobby },
-            new object[] { "portrait-crc", null, Attribute.crc_value, null, Attribute.profile_photo_crc },
+            new[] { "birth-date", "BIRTH_DATE" }, new[] { "nation", "NATION" }, new[] { "job-title", "JOB_TITLE" },
+            new[] { "blood-type", "BLOOD_TYPE" }, new[] { "home-phone", "HOME_PHONE" }, new[] { "work-phone", "WORK_PHONE" },
+            new[] { "other-phone", "OTHER_PHONE" }, new[] { "personal-email", "PERSONAL_EMAIL" }, new[] { "work-email", "WORK_EMAIL" },
+            new[] { "other-email", "OTHER_EMAIL" }, new[] { "primary-email", "PRIMARY_EMAIL" }, new[] { "company", "COMPANY" },
+            new[] { "company-website", "COMPANY_WEBSITE" }, new[] { "nickname", "NICKNAME" }, new[] { "name", "NAME" },
+            new[] { "gender", "GENDER" }, new[] { "impresa", "IMPRESA" }, new[] { "province", "PROVINCE" }, new[] { "city", "CITY" },
+            new[] { "profile", "PROFILE" }, new[] { "lunar-animal", "LUNAR_ANIMAL" }, new[] { "horoscope", "HOROSCOPE" },
+            new[] { "occupation", "OCCUPATION" }, new[] { "hobby", "HOBBY" }, new[] { "portrait-crc", "PORTRAIT_CRC" },
         };
         private const int BuddyFields = 13;
         private const int PgGroupLimit = 100;
@@ -186,7 +169,7 @@ namespace ZenmevioServer
             {
                 c.Subscribed = r.McpExpiresHeader == null || r.McpExpiresHeader.Value != "0";
                 Reply(c, r, 200, null);
-                var body = new McpBody();
+                McpBody body = Notice(Event.presence);
                 foreach (Buddy b in c.User.Buddies)
                 {
                     User t = _state.UserByUri(b.Uri);
@@ -194,7 +177,7 @@ namespace ZenmevioServer
                         PresenceOf(body, t);
                 }
                 if (body.BinCount > 0)
-                    Notify(c.User, Event.presence, body);
+                    Notify(c.User, body);
             }
             else
                 Relay(c, r);
@@ -222,13 +205,13 @@ namespace ZenmevioServer
             }
             c.User = u;
             _online[u.Sid] = c;
-            List<KeyValuePair<int, string>> a = Read(r.Body);
+            Dictionary<Attribute, List<string>> a = Read(r.Body);
             u.Presence = V(a, Attribute.BASIC_TYPE) ?? "400";
             u.ExtendPresence = V(a, Attribute.EXTEND_TYPE) ?? "";
-            Reply(c, r, 200, new McpBody()
-                .El(Element.SSR_UUL, Attribute.public_ip, ((IPEndPoint)c.Client.Client.RemoteEndPoint).Address)
-                .El(Element.SSR_VL, Attribute.personal_info_version, u.ProfileVersion, Attribute.contact_version, u.ContactVersion, Attribute.permission_version, u.PermissionVersion)
-                .El(Element.SSR_P, Attribute.result_code, 200));
+            Reply(c, r, 200, new McpBody(r)
+                .El(Element.R_USER_INFO, Attribute.R_PUBLIC_IP, ((IPEndPoint)c.Client.Client.RemoteEndPoint).Address)
+                .El(Element.R_CONFIG, Attribute.R_PERSONAL_INFO_VERSION, u.ProfileVersion, Attribute.R_CONTACT_VERSION, u.ContactVersion, Attribute.R_PERMISSION_VERSION, u.PermissionVersion)
+                .El(Element.R_PRESENCE, Attribute.R_RESULT, 200));
             PushPresence(u);
             foreach (OfflineMessage m in u.OfflineMessages)
                 Deliver(u, m);
@@ -256,81 +239,85 @@ namespace ZenmevioServer
         {
             User u = c.User, t;
             Buddy bd;
-            List<KeyValuePair<int, string>> a = Read(r.Body);
-            var b = new McpBody();
+            Dictionary<Attribute, List<string>> a = Read(r.Body);
+            var b = new McpBody(r);
             int status = 200;
             Action after = null;
             switch (r.Event)
             {
                 case Event.GetPersonalInfo:
-                    b.El(Element.PersonalInfo, Fields(u.Profile, 2, Attribute.version, u.ProfileVersion));
-                    b.El(Element.ServiceInfos, Attribute.version, u.ProfileVersion);
+                    b.El(Element.S_GetPersonalInfo_PERSONAL, Fields(u.Profile, "S_GetPersonalInfo_", Attribute.S_GetPersonalInfo_VERSION, u.ProfileVersion));
+                    b.El(Element.S_GetPersonalInfo_SERVICES, Attribute.S_GetPersonalInfo_VERSION, u.ProfileVersion);
                     foreach (string s in u.Services)
-                        b.El(Element.ServiceInfo, Attribute.service_id, s, Attribute.name, s);
-                    b.El(Element.PhrasesList, Attribute.version, u.ProfileVersion);
+                        b.El(Element.S_GetPersonalInfo_SERVICE, Attribute.S_GetPersonalInfo_ID, s, Attribute.S_GetPersonalInfo_NAME, s);
+                    b.El(Element.S_GetPersonalInfo_PHRASES, Attribute.S_GetPersonalInfo_VERSION, u.ProfileVersion);
                     foreach (string p in u.Phrases)
-                        b.El(Element.Phrases, Attribute.desc, p);
+                        b.El(Element.S_GetPersonalInfo_PHRASE, Attribute.S_GetPersonalInfo_DESC, p);
                     break;
                 case Event.SetPersonalInfo:
-                    foreach (object[] f in ProfileFields)
-                        if (f[1] != null && V(a, (Attribute)f[1]) != null)
-                            u.Profile[(string)f[0]] = V(a, (Attribute)f[1]);
+                    foreach (string[] f in ProfileFields)
+                        if (V(a, Field("S_SetPersonalInfo_", f[1])) != null)
+                            u.Profile[f[0]] = V(a, Field("S_SetPersonalInfo_", f[1]));
                     u.ProfileVersion++;
-                    b.El(Element.result, Fields(u.Profile, 3, Attribute.version, u.ProfileVersion));
+                    b.El(Element.S_SetPersonalInfo_RESULTS, Fields(u.Profile, "S_SetPersonalInfo_", Attribute.S_SetPersonalInfo_VERSION, u.ProfileVersion));
                     PushPresence(u);
                     break;
                 case Event.SetPersonalConfig:
-                    u.Phrases = Vs(a, Attribute.VALUE);
+                    u.Phrases = Vs(a, Attribute.S_SetPersonalConfig_CONTENT);
                     u.ProfileVersion++;
                     foreach (string p in u.Phrases)
-                        b.El(Element.setting, Attribute.name, p);
+                        b.El(Element.S_SetPersonalConfig_CONFIG, Attribute.S_SetPersonalConfig_CONTENT, p);
                     break;
                 case Event.SetPassword:
-                    if (V(a, Attribute.OLD) != u.Password)
-                        status = V(a, Attribute.OLD) == null ? 400 : 401;
+                    if (V(a, Attribute.S_SetPassword_OLD_VALUE) != u.Password)
+                        status = V(a, Attribute.S_SetPassword_OLD_VALUE) == null ? 400 : 401;
                     else
-                        u.Password = V(a, Attribute.NEW);
+                        u.Password = V(a, Attribute.S_SetPassword_VALUE);
                     break;
                 case Event.SetPresence:
-                    if (V(a, Attribute.BASIC_TYPE) != null)
+                    if (V(a, Attribute.S_SetPresence_VALUE) != null)
                     {
-                        u.Presence = V(a, Attribute.BASIC_TYPE);
-                        u.ExtendPresence = V(a, Attribute.EXTEND_TYPE) ?? "";
+                        u.Presence = V(a, Attribute.S_SetPresence_VALUE);
+                        u.ExtendPresence = V(a, Attribute.networkAvailabilityState) ?? "";
                     }
                     if (V(a, Attribute.CHANNEL) == "sms")
                         u.SmsStatus = V(a, Attribute.Unknown);
-                    b.El(Element.basic, Attribute.value, u.Presence, Attribute.networkAvailabilityState, u.ExtendPresence);
-                    b.Open(Element.extended, Attribute.service, "sms").AddText(u.SmsStatus);
-                    b.AddElementEnd(Element.extended);
+                    b.El(Element.S_SetPresence_BASIC, Attribute.S_SetPresence_VALUE, u.Presence, Attribute.networkAvailabilityState, u.ExtendPresence);
+                    b.Open(Element.S_SetPresence_EXTENDED, Attribute.service, "sms").AddText(u.SmsStatus);
+                    b.AddElementEnd(Element.S_SetPresence_EXTENDED);
                     PushPresence(u);
                     break;
                 case Event.SubscribeService:
                 case Event.UnsubscribeService:
-                    string id = V(a, Attribute.ID);
-                    bool subscribe = r.Event == Event.SubscribeService, known = u.Services.Remove(id);
+                    bool subscribe = r.Event == Event.SubscribeService;
+                    string id = V(a, subscribe ? Attribute.S_SubscribeService_ID : Attribute.S_UnsubscribeService_ID);
+                    bool known = u.Services.Remove(id);
                     if (subscribe)
                         u.Services.Add(id);
                     int result = subscribe || known ? 200 : 404;
-                    after = () => Notify(u, r.Event, new McpBody().El(subscribe ? Element.NTF_S : Element.NTF_U, Attribute.service_id, id, Attribute.service_status, result));
+                    after = () => Notify(u, Notice(r.Event).El(subscribe ? Element.BN_SubscribeService_Service : Element.BN_UnsubscribeService_Service,
+                        subscribe ? Attribute.BN_SubscribeService_ID : Attribute.BN_UnsubscribeService_ID, id, subscribe ? Attribute.BN_SubscribeService_Status : Attribute.BN_UnsubscribeService_Status, result));
                     break;
                 case Event.GetContactList:
-                    b.El(Element.result_contact_list, Attribute.delta_number, u.ContactVersion);
+                    b.El(Element.S_GetContactList_RESULTS, Attribute.S_GetContactList_VERSION, u.ContactVersion);
                     foreach (BuddyGroup g in u.Groups)
-                        b.El(Element.group, Attribute.id, g.Id, Attribute.displayName, g.Name);
+                        b.El(Element.S_GetContactList_BUDDY_LIST, Attribute.S_GetContactList_ID, g.Id, Attribute.S_GetContactList_NAME, g.Name);
                     foreach (Buddy x in u.Buddies)
-                        b.El(Element.buddy, Attribute.uri, x.Uri, Attribute.local_nickName_01, x.LocalName, Attribute.group, x.GroupIds, Attribute.relationStatus, x.Relation, Attribute.defaultSubscriber, x.OnlineNotify);
+                        b.El(Element.S_GetContactList_BUDDY, Attribute.S_GetContactList_URI, x.Uri, Attribute.S_GetContactList_LOCAL_NAME, x.LocalName, Attribute.S_GetContactList_BUDDY_LISTS, x.GroupIds,
+                            Attribute.S_GetContactList_RELATION_STATUS, x.Relation, Attribute.S_GetContactList_ONLINE_NOTIFY, x.OnlineNotify);
                     foreach (string from in u.Applications.Keys)
-                        b.El(Element.pending_buddy, Attribute.uri, from);
+                        b.El(Element.pending_buddy, Attribute.S_GetContactList_URI, from);
                     foreach (string blocked in u.Blacklist)
-                        b.El(Element.blocked, Attribute.uri, blocked, Attribute.local_nickName_01, LocalName(u, blocked));
+                        b.El(Element.S_GetContactList_BLOCKED, Attribute.S_GetContactList_URI, blocked, Attribute.S_GetContactList_LOCAL_NAME, LocalName(u, blocked));
                     break;
                 case Event.GetContactsInfo:
-                    foreach (string uri in Vs(a, Attribute.USER_URI))
+                    foreach (string uri in Vs(a, Attribute.S_GetContactsInfo_URI))
                         if ((t = _state.UserByUri(uri)) != null)
-                            b.El(Element.item, Attribute.uri, t.Uri).El(Element.sip_account, Fields(t.Profile, 4, Attribute.version, t.ProfileVersion, Attribute.mobile, t.Number));
+                            b.El(Element.S_GetContactsInfo_CONTACT, Attribute.S_GetContactsInfo_URI, t.Uri).El(Element.S_GetContactsInfo_PERSONAL,
+                                Fields(t.Profile, "S_GetContactsInfo_", Attribute.S_GetContactsInfo_VERSION, t.ProfileVersion, Attribute.S_GetContactsInfo_MOBILE_NO, t.Number));
                     break;
                 case Event.AddBuddy:
-                    t = _state.UserByUri(V(a, Attribute.USER_URI));
+                    t = _state.UserByUri(V(a, Attribute.S_AddBuddy_URI));
                     if (t == null || t == u)
                     {
                         status = 404;
@@ -339,7 +326,7 @@ namespace ZenmevioServer
                     bd = u.Buddies.Find(x => x.Uri == t.Uri);
                     if (bd == null)
                     {
-                        bd = new Buddy { Uri = t.Uri, LocalName = V(a, Attribute.DISPLAY_NAME), GroupIds = V(a, Attribute.PARENT) ?? "", Relation = "0", OnlineNotify = V(a, Attribute.ONLINE_STATUS) ?? "1" };
+                        bd = new Buddy { Uri = t.Uri, LocalName = V(a, Attribute.S_AddBuddy_LOCAL_NAME), GroupIds = V(a, Attribute.S_AddBuddy_BUDDY_LISTS) ?? "", Relation = "0", OnlineNotify = V(a, Attribute.S_AddBuddy_ONLINE_NOTIFY) ?? "1" };
                         u.Buddies.Add(bd);
                         u.ContactVersion++;
                     }
@@ -347,18 +334,20 @@ namespace ZenmevioServer
                         Accept(u, t);
                     else if (bd.Relation != "1")
                     {
-                        t.Applications[u.Uri] = V(a, Attribute.DESCRIPTION) ?? "";
-                        Notify(t, Event.contact, new McpBody().El(Element.contactAckData, Attribute.Mop, "AddBuddyApplication")
-                            .El(Element.AddBuddyApplicationData, Attribute.uri, u.Uri, Attribute.msg, t.Applications[u.Uri], Attribute.Mop, "AddBuddy", Attribute.BA_timestamp, DateTime.Now.ToString("s")));
+                        t.Applications[u.Uri] = V(a, Attribute.S_AddBuddy_DESC) ?? "";
+                        Notify(t, Notice(Event.contact).El(Element.contactAckData, Attribute.Mop, "AddBuddyApplication")
+                            .El(Element.BN_contact_APPLICATION, Attribute.BN_contact_URI, u.Uri, Attribute.msg, t.Applications[u.Uri], Attribute.Mop, "AddBuddy", Attribute.BN_contact_TIME, DateTime.Now.ToString("s")));
                     }
-                    b.El(Element.contact_list, Attribute.version, u.ContactVersion)
-                        .El(Element.item, Attribute.uri, bd.Uri, Attribute.name, bd.LocalName, Attribute.groups, bd.GroupIds, Attribute.status, bd.Relation, Attribute.online_notify, bd.OnlineNotify);
+                    b.El(Element.S_AddBuddy_RESULTS, Attribute.S_AddBuddy_VERSION, u.ContactVersion)
+                        .El(Element.S_AddBuddy_BUDDY, Attribute.S_AddBuddy_URI, bd.Uri, Attribute.S_AddBuddy_LOCAL_NAME, bd.LocalName, Attribute.S_AddBuddy_BUDDY_LISTS, bd.GroupIds,
+                            Attribute.S_AddBuddy_RELATION_STATUS, bd.Relation, Attribute.S_AddBuddy_ONLINE_NOTIFY, bd.OnlineNotify);
                     break;
                 case Event.DeleteBuddy:
                 case Event.DeleteChatFriend:
                 case Event.DeleteMobileBuddy:
-                    t = _state.UserByUri(V(a, Attribute.USER_URI));
-                    string gone = t == null ? V(a, Attribute.USER_URI) : t.Uri;
+                    string asked = V(a, r.Event == Event.DeleteBuddy ? Attribute.S_DeleteBuddy_URI : r.Event == Event.DeleteMobileBuddy ? Attribute.S_DeleteMobileBuddy_URI : Attribute.S_DeleteChatFriend_URI);
+                    t = _state.UserByUri(asked);
+                    string gone = t == null ? asked : t.Uri;
                     if (u.Buddies.RemoveAll(x => x.Uri == gone) == 0)
                     {
                         status = 404;
@@ -366,11 +355,11 @@ namespace ZenmevioServer
                     }
                     u.ContactVersion++;
                     if (r.Event == Event.DeleteBuddy)
-                        b.El(Element.contact_list, Attribute.version, u.ContactVersion).El(Element.item, Attribute.uri, gone);
+                        b.El(Element.S_DeleteBuddy_RESULTS, Attribute.S_DeleteBuddy_VERSION, u.ContactVersion).El(Element.S_DeleteBuddy_BUDDY, Attribute.S_DeleteBuddy_URI, gone);
                     else if (r.Event == Event.DeleteMobileBuddy)
-                        b.El(Element.friends_list, Attribute.version, u.ContactVersion).El(Element.mobile_sip_contact, Attribute.abnum, gone);
+                        b.El(Element.friends_list, Attribute.S_DeleteMobileBuddy_VERSION, u.ContactVersion).El(Element.S_DeleteMobileBuddy_MOBILE_BUDDY, Attribute.S_DeleteMobileBuddy_URI, gone);
                     else
-                        b.El(Element.nickname_list, Attribute.version, u.ContactVersion).El(Element.item, Attribute.abnum, gone);
+                        b.El(Element.nickname_list, Attribute.S_DeleteChatFriend_VERSION, u.ContactVersion).El(Element.S_DeleteChatFriend_CHAT_FRIEND, Attribute.S_DeleteChatFriend_URI, gone);
                     // The other side keeps the user, no longer accepted.
                     if (t != null && (bd = t.Buddies.Find(x => x.Uri == u.Uri)) != null && bd.Relation == "1")
                     {
@@ -381,49 +370,49 @@ namespace ZenmevioServer
                     break;
                 case Event.SetBuddyInfo:
                 case Event.SetMobileBuddyInfo:
-                    if ((bd = BuddyOf(u, V(a, Attribute.USER_URI))) == null)
+                    string prefix = r.Event == Event.SetBuddyInfo ? "S_SetBuddyInfo_" : "S_SetMobileBuddyInfo_";
+                    if ((bd = BuddyOf(u, V(a, Field(prefix, "URI")))) == null)
                     {
                         status = 404;
                         break;
                     }
-                    bd.LocalName = V(a, Attribute.DISPLAY_NAME) ?? bd.LocalName;
+                    bd.LocalName = V(a, Field(prefix, "LOCAL_NAME")) ?? bd.LocalName;
                     for (int i = 0; i < BuddyFields; i++)
-                        if (V(a, (Attribute)ProfileFields[i][1]) != null)
-                            bd.Info[(string)ProfileFields[i][0]] = V(a, (Attribute)ProfileFields[i][1]);
-                    // DESCRIPTION (the memo) shares its byte with BIRTH_DATE and comes after it.
-                    List<string> texts = Vs(a, Attribute.DESCRIPTION);
-                    if (texts.Count > (V(a, Attribute.BIRTH_DATE_IS_VALID) == null ? 0 : 1))
-                        bd.Info["profile"] = texts[texts.Count - 1];
-                    if (V(a, Attribute.BIRTH_DATE_IS_VALID) == null)
+                        if (V(a, Field(prefix, ProfileFields[i][1])) != null)
+                            bd.Info[ProfileFields[i][0]] = V(a, Field(prefix, ProfileFields[i][1]));
+                    if (V(a, Field(prefix, "PROFILE")) != null)
+                        bd.Info["profile"] = V(a, Field(prefix, "PROFILE"));
+                    if (V(a, Field(prefix, "BIRTHDAY_VALID")) == null)
                         bd.Info.Remove("birth-date");
                     u.ContactVersion++;
                     if (r.Event == Event.SetMobileBuddyInfo)
-                        b.El(Element.friends_list, Attribute.version, u.ContactVersion);
-                    b.El(r.Event == Event.SetBuddyInfo ? Element.sip_account : Element.mobile_sip_account, Fields(bd.Info, 4, Attribute.version, u.ContactVersion, Attribute.uri, bd.Uri,
-                        Attribute.name, bd.LocalName, Attribute.use_real_birthday, bd.Info.ContainsKey("birth-date") ? "1" : "0", Attribute.primary_email, bd.Info.ContainsKey("primary-email") ? null : "0"));
+                        b.El(Element.S_SetMobileBuddyInfo_RESULTS, Attribute.S_SetMobileBuddyInfo_VERSION, u.ContactVersion);
+                    b.El(r.Event == Event.SetBuddyInfo ? Element.S_SetBuddyInfo_BUDDY : Element.S_SetMobileBuddyInfo_MOBILE_BUDDY, Fields(bd.Info, prefix, Field(prefix, "VERSION"), u.ContactVersion,
+                        Field(prefix, "URI"), bd.Uri, Field(prefix, "LOCAL_NAME"), bd.LocalName, Field(prefix, "BIRTHDAY_VALID"), bd.Info.ContainsKey("birth-date") ? "1" : "0",
+                        Field(prefix, "PRIMARY_EMAIL"), bd.Info.ContainsKey("primary-email") ? null : "0"));
                     break;
                 case Event.SetBuddyLists:
-                    if ((bd = BuddyOf(u, V(a, Attribute.USER_URI))) == null)
+                    if ((bd = BuddyOf(u, V(a, Attribute.S_SetBuddyLists_URI))) == null)
                     {
                         status = 404;
                         break;
                     }
-                    bd.GroupIds = V(a, Attribute.PARENT) ?? "";
+                    bd.GroupIds = V(a, Attribute.S_SetBuddyLists_BUDDY_LISTS) ?? "";
                     u.ContactVersion++;
-                    b.El(Element.contactList, Attribute.version, u.ContactVersion).El(Element.moblieContact, Attribute.uri, bd.Uri, Attribute.parentContactListId, bd.GroupIds);
+                    b.El(Element.contactList, Attribute.S_SetBuddyLists_VERSION, u.ContactVersion).El(Element.moblieContact, Attribute.S_SetBuddyLists_URI, bd.Uri, Attribute.S_SetBuddyLists_BUDDY_LISTS, bd.GroupIds);
                     break;
                 case Event.CreateBuddyList:
                     int next = 1;
                     foreach (BuddyGroup g in u.Groups)
                         next = Math.Max(next, int.Parse(g.Id) + 1);
-                    var group = new BuddyGroup { Id = next.ToString(), Name = V(a, Attribute.DISPLAY_NAME) };
+                    var group = new BuddyGroup { Id = next.ToString(), Name = V(a, Attribute.S_CreateBuddyList_NAME) };
                     u.Groups.Add(group);
                     u.ContactVersion++;
-                    b.El(Element.contactListAckData, Attribute.version, u.ContactVersion).El(Element.contactList, Attribute.DisplayName, group.Name, Attribute.contactListID, group.Id);
+                    b.El(Element.contactListAckData, Attribute.S_CreateBuddyList_VERSION, u.ContactVersion).El(Element.S_CreateBuddyList_BUDDY_LIST, Attribute.S_CreateBuddyList_NAME, group.Name, Attribute.S_CreateBuddyList_ID, group.Id);
                     break;
                 case Event.DeleteBuddyList:
                 case Event.SetBuddyListInfo:
-                    BuddyGroup listed = u.Groups.Find(g => g.Id == V(a, Attribute.ID));
+                    BuddyGroup listed = u.Groups.Find(g => g.Id == V(a, r.Event == Event.SetBuddyListInfo ? Attribute.S_SetBuddyListInfo_ID : Attribute.S_DeleteBuddyList_ID));
                     if (listed == null)
                     {
                         status = 404;
@@ -432,21 +421,21 @@ namespace ZenmevioServer
                     u.ContactVersion++;
                     if (r.Event == Event.SetBuddyListInfo)
                     {
-                        listed.Name = V(a, Attribute.NAME) ?? listed.Name;
-                        b.El(Element.setContactListAckData, Attribute.version, u.ContactVersion).El(Element.contactsListInfo, Attribute.DisplayName, listed.Name, Attribute.contactListID, listed.Id);
+                        listed.Name = V(a, Attribute.S_SetBuddyListInfo_NAME) ?? listed.Name;
+                        b.El(Element.setContactListAckData, Attribute.S_SetBuddyListInfo_VERSION, u.ContactVersion).El(Element.contactsListInfo, Attribute.S_SetBuddyListInfo_NAME, listed.Name, Attribute.S_SetBuddyListInfo_ID, listed.Id);
                         break;
                     }
                     u.Groups.Remove(listed);
                     foreach (Buddy x in u.Buddies)
                         x.GroupIds = string.Join(";", Array.FindAll(x.GroupIds.Split(';'), id2 => id2 != listed.Id));
-                    b.El(Element.deleteListAckData, Attribute.version, u.ContactVersion).El(Element.deleteGList, Attribute.contactListID, listed.Id);
+                    b.El(Element.deleteListAckData, Attribute.S_DeleteBuddyList_VERSION, u.ContactVersion).El(Element.deleteGList, Attribute.S_DeleteBuddyList_ID, listed.Id);
                     break;
                 case Event.InviteMobileUser:
-                    status = V(a, Attribute.USER_URI) == null ? 400 : 200;
+                    status = V(a, Attribute.S_InviteMobileUser_URI) == null ? 400 : 200;
                     b.El(Element.UpdateFriendAck, Attribute.TransactionID, r.CallID);
                     break;
                 case Event.HandleContactRequest:
-                    t = _state.UserByUri(V(a, Attribute.USER_URI));
+                    t = _state.UserByUri(V(a, Attribute.S_HandleContactRequest_URI));
                     string accept = V(a, Attribute.ACCEPT);
                     if (t == null || !u.Applications.Remove(t.Uri))
                     {
@@ -457,8 +446,8 @@ namespace ZenmevioServer
                     {
                         if ((bd = u.Buddies.Find(x => x.Uri == t.Uri)) == null)
                             u.Buddies.Add(bd = new Buddy { Uri = t.Uri });
-                        bd.LocalName = V(a, Attribute.DISPLAY_NAME) ?? bd.LocalName;
-                        bd.GroupIds = V(a, Attribute.PARENT) ?? bd.GroupIds ?? "";
+                        bd.LocalName = V(a, Attribute.S_HandleContactRequest_LOCAL_NAME) ?? bd.LocalName;
+                        bd.GroupIds = V(a, Attribute.S_HandleContactRequest_BUDDY_LISTS) ?? bd.GroupIds ?? "";
                         Accept(u, t);
                     }
                     else if (accept == "0" && (bd = t.Buddies.Find(x => x.Uri == u.Uri)) != null)
@@ -468,83 +457,80 @@ namespace ZenmevioServer
                         ContactChanged(t, bd);
                     }
                     bd = u.Buddies.Find(x => x.Uri == t.Uri) ?? new Buddy();
-                    b.El(Element.contactRequest, Attribute.uri, t.Uri, Attribute.authorize, accept, Attribute.displayName, bd.LocalName, Attribute.parentContactListId, bd.GroupIds, Attribute.onlineNotification, bd.OnlineNotify);
+                    b.El(Element.contactRequest, Attribute.S_HandleContactRequest_URI, t.Uri, Attribute.S_HandleContactRequest_RELATION_STATUS, accept, Attribute.S_HandleContactRequest_LOCAL_NAME, bd.LocalName,
+                        Attribute.S_HandleContactRequest_BUDDY_LISTS, bd.GroupIds, Attribute.S_HandleContactRequest_ONLINE_NOTIFY, bd.OnlineNotify);
                     break;
                 case Event.AddToBlacklist:
-                    b.El(Element.blockedContactListAckData, Attribute.version, ++u.ContactVersion);
-                    foreach (string uri in Vs(a, Attribute.USER_URI))
+                    b.El(Element.blockedContactListAckData, Attribute.S_AddToBlacklist_VERSION, ++u.ContactVersion);
+                    foreach (string uri in Vs(a, Attribute.S_AddToBlacklist_URI))
                     {
                         t = _state.UserByUri(uri);
                         string blocked = t == null ? uri : t.Uri;
                         if (!u.Blacklist.Contains(blocked))
                             u.Blacklist.Add(blocked);
-                        b.El(Element.blockedContact, Attribute.uri, blocked, Attribute.displayName, LocalName(u, blocked));
+                        b.El(Element.blockedContact, Attribute.S_AddToBlacklist_URI, blocked, Attribute.S_AddToBlacklist_LOCAL_NAME, LocalName(u, blocked));
                     }
                     break;
                 case Event.RemoveFromBlacklist:
-                    t = _state.UserByUri(V(a, Attribute.USER_URI));
-                    string unblocked = t == null ? V(a, Attribute.USER_URI) : t.Uri;
+                    t = _state.UserByUri(V(a, Attribute.S_RemoveFromBlacklist_URI));
+                    string unblocked = t == null ? V(a, Attribute.S_RemoveFromBlacklist_URI) : t.Uri;
                     if (!u.Blacklist.Remove(unblocked))
                         status = 404;
                     u.ContactVersion++;
                     b.El(Element.UpdateBlockedContactListAck, Attribute.transactionID, unblocked);
                     break;
                 case Event.GetGlobalPermission:
-                    b.El(Element.GetGlobal, Attribute.GetGlobal_version, u.PermissionVersion, Attribute.GetGlobal_type, Permissions(u));
+                    b.El(Element.GetGlobal, Attribute.S_GetGlobalPermission_VERSION, u.PermissionVersion, Attribute.GetGlobal_type, Permissions(u));
                     break;
                 case Event.SetGlobalPermission:
-                    foreach (string pair in (V(a, Attribute.VALUE) ?? "").Split(';'))
+                    foreach (string pair in (V(a, Attribute.S_SetGlobalPermission_VALUES) ?? "").Split(';'))
                         if (pair.IndexOf('=') > 0)
                             u.Permissions[pair.Substring(0, pair.IndexOf('='))] = pair.Substring(pair.IndexOf('=') + 1);
                     u.PermissionVersion++;
-                    b.El(Element.SetGlobal, Attribute.SetGlobal_version, u.PermissionVersion, Attribute.SetGlobal_type, Permissions(u));
+                    b.El(Element.SetGlobal, Attribute.S_SetGlobalPermission_VERSION, u.PermissionVersion, Attribute.SetGlobal_type, Permissions(u));
                     break;
                 case Event.GetContactPermission:
-                    List<string> uris = Vs(a, Attribute.USER_URI).FindAll(x => _state.UserByUri(x) != null);
+                    List<string> uris = Vs(a, Attribute.S_GetContactPermission_URI).FindAll(x => _state.UserByUri(x) != null);
                     if (uris.Count == 0)
                         uris = u.Buddies.ConvertAll(x => x.Uri);
                     foreach (string uri in uris)
                     {
                         string value;
-                        b.El(Element.GetBuddy, Attribute.GetBuddy_type, u.ContactPermissions.TryGetValue(uri, out value) ? value : Permissions(u), Attribute.GetBuddy_strange_uri, uri);
+                        b.El(Element.GetBuddy, Attribute.GetBuddy_type, u.ContactPermissions.TryGetValue(uri, out value) ? value : Permissions(u), Attribute.S_GetContactPermission_URI, uri);
                     }
                     break;
                 case Event.SetContactPermission:
-                    // USER_URI and VALUE pairs, all on one element.
-                    string contact = null;
-                    foreach (KeyValuePair<int, string> kv in a)
+                    // The builder writes every uri and value on one element: the last pair stands.
+                    string contact = V(a, Attribute.S_SetContactPermission_URI);
+                    if (contact != null && V(a, Attribute.S_SetContactPermission_VALUES) != null)
                     {
-                        if (kv.Key == ((int)Attribute.USER_URI & 0xFF))
-                            contact = kv.Value;
-                        else if (kv.Key == ((int)Attribute.VALUE & 0xFF) && contact != null)
-                        {
-                            u.ContactPermissions[contact] = kv.Value.TrimEnd(';') + ";";
-                            b.El(Element.SetBuddy, Attribute.SetBuddy_type, u.ContactPermissions[contact], Attribute.SetBuddy_strange_uri, contact);
-                        }
+                        u.ContactPermissions[contact] = V(a, Attribute.S_SetContactPermission_VALUES).TrimEnd(';') + ";";
+                        b.El(Element.SetBuddy, Attribute.SetBuddy_type, u.ContactPermissions[contact], Attribute.S_SetContactPermission_URI, contact);
                     }
                     u.PermissionVersion++;
                     break;
                 case Event.MatchFriends:
                     int size = int.Parse(V(a, Attribute.PAGE_SIZE) ?? "20");
-                    string nick = V(a, Attribute.MATCH_NICK_NAME);
+                    string nick = V(a, Attribute.S_MatchFriends_NICKNAME);
                     // Ages and birthdays are not matched.
                     foreach (User x in _state.Users)
                         if (x != u && (nick == null || Profile(x, "nickname").IndexOf(nick, StringComparison.OrdinalIgnoreCase) >= 0)
-                            && !Unlike(a, Attribute.MATCH_GENDER, x, "gender") && !Unlike(a, Attribute.MATCH_PROVINCE, x, "province") && !Unlike(a, Attribute.MATCH_CITY, x, "city")
-                            && (V(a, Attribute.MATCH_MOBILE_ONLINE) != "1" || _online.ContainsKey(x.Sid)) && size-- > 0)
-                            b.El(Element.Item, Attribute.Uri, x.Uri, Attribute.NickName, Profile(x, "nickname"), Attribute.Sex, Profile(x, "gender"), Attribute.Province, Profile(x, "province"),
-                                Attribute.City, Profile(x, "city"), Attribute.BirthDate, Profile(x, "birth-date"), Attribute.Presence, Profile(x, "impresa"));
+                            && !Unlike(a, Attribute.S_MatchFriends_GENDER, x, "gender") && !Unlike(a, Attribute.S_MatchFriends_PROVINCE, x, "province") && !Unlike(a, Attribute.S_MatchFriends_CITY, x, "city")
+                            && (V(a, Attribute.S_MatchFriends_SMART_CLIENT_ONLINE) != "1" || _online.ContainsKey(x.Sid)) && size-- > 0)
+                            b.El(Element.S_MatchFriends_FRIEND, Attribute.S_MatchFriends_URI, x.Uri, Attribute.S_MatchFriends_NICKNAME, Profile(x, "nickname"), Attribute.S_MatchFriends_GENDER, Profile(x, "gender"),
+                                Attribute.S_MatchFriends_PROVINCE, Profile(x, "province"), Attribute.S_MatchFriends_CITY, Profile(x, "city"), Attribute.S_MatchFriends_BIRTHDAY, Profile(x, "birth-date"),
+                                Attribute.S_MatchFriends_IMPRESA, Profile(x, "impresa"));
                     break;
                 case Event.CreateTemporaryGroup:
                     var temp = new PgGroup { Uri = "sip:TG" + _intNextGroup++ + "@" + _state.Domain };
                     temp.Members[u.Uri] = "1";
-                    foreach (string uri in Vs(a, Attribute.USER_URI))
+                    foreach (string uri in Vs(a, Attribute.S_CreateTemporaryGroup_URI))
                         if ((t = _state.UserByUri(uri)) != null && _online.ContainsKey(t.Sid))
                             temp.Members[t.Uri] = "3";
                     _state.TempGroups.Add(temp);
-                    b.El(Element.ResTempg, Attribute.ResTempg_uri, temp.Uri);
+                    b.El(Element.S_CreateTemporaryGroup_TEMPORARY_GROUP, Attribute.S_CreateTemporaryGroup_URI, temp.Uri);
                     foreach (string member in temp.Members.Keys)
-                        b.El(Element.Addition, Attribute.ResTempg_uri, member);
+                        b.El(Element.Addition, Attribute.S_CreateTemporaryGroup_URI, member);
                     // The creator's INVITE carries its session's CallID.
                     after = () =>
                     {
@@ -554,7 +540,7 @@ namespace ZenmevioServer
                     break;
                 case Event.AddParticipant:
                     PgGroup joined = _state.TempGroups.Find(g => g.Uri == r.ToUri);
-                    List<string> invitees = Vs(a, Attribute.USER_URI);
+                    List<string> invitees = Vs(a, Attribute.S_AddParticipant_URI);
                     t = invitees.Count == 0 ? null : _state.UserByUri(invitees[invitees.Count - 1]);
                     if (joined == null || t == null || !_online.ContainsKey(t.Sid) || !joined.Members.ContainsKey(u.Uri))
                     {
@@ -567,16 +553,17 @@ namespace ZenmevioServer
                 case Event.StartVoiceChat:
                     break;
                 case Event.PGSearchGroup:
-                    string pgId = V(a, Attribute.GROUPID), category = V(a, Attribute.CATEGORYID), keywords = V(a, Attribute.KEYWORDS);
+                    string pgId = V(a, Attribute.S_PGSearchGroup_SID), category = V(a, Attribute.S_PGSearchGroup_CATEGORY), keywords = V(a, Attribute.S_PGSearchGroup_KEYWORDS);
                     List<PgGroup> found = _state.PgGroups.FindAll(g => pgId != null ? g.Uri == "sip:PG" + pgId + "@" + _state.Domain
                         : (category == null || g.Category == category) && (keywords == null || g.Name.Contains(keywords) || g.Intro.Contains(keywords)));
-                    b.El(Element.SEARCHGROUPS_RESULTCOUNT, Attribute.TOTALNUMBER, found.Count, Attribute.PAGESIZE, found.Count);
+                    b.El(Element.S_PGSearchGroup_GROUPS, Attribute.S_PGSearchGroup_GROUP_COUNT, found.Count, Attribute.S_PGSearchGroup_PAGE_SIZE, found.Count);
                     foreach (PgGroup g in found)
-                        b.El(Element.SEARCHGROUPS_GROUP, Attribute.GROUPURI, g.Uri, Attribute.GROUPNAME, g.Name, Attribute.CATEGORYID, g.Category, Attribute.INTRODUCTION, g.Intro,
-                            Attribute.CURRENTCOUNT, Members(g).Count, Attribute.LIMITEDCOUNT, PgGroupLimit, Attribute.VALIDATETYPE, "1");
+                        b.El(Element.S_PGSearchGroup_GROUP, Attribute.S_PGSearchGroup_URI, g.Uri, Attribute.S_PGSearchGroup_NAME, g.Name, Attribute.S_PGSearchGroup_CATEGORY, g.Category,
+                            Attribute.S_PGSearchGroup_INTRODUCE, g.Intro, Attribute.S_PGSearchGroup_CURRENT_MEMBER_COUNT, Members(g).Count, Attribute.S_PGSearchGroup_LIMIT_MEMBER_COUNT, PgGroupLimit,
+                            Attribute.S_PGSearchGroup_VALID_TYPE, "1");
                     break;
                 case Event.PGApplyGroup:
-                    PgGroup applied = _state.PgGroups.Find(g => g.Uri == V(a, Attribute.uri));
+                    PgGroup applied = _state.PgGroups.Find(g => g.Uri == V(a, Attribute.S_PGApplyGroup_URI));
                     if (applied == null)
                     {
                         status = 404;
@@ -585,44 +572,47 @@ namespace ZenmevioServer
                     if (!Members(applied).Contains(u.Uri))
                     {
                         applied.Members[u.Uri] = "3";
-                        PgNotice(applied, u, "joingroup", Element.BN_PGGroup_GROUP, Attribute.uri, applied.Uri, Attribute.memberUri, u.Uri);
-                        after = () => Notify(u, Event.PGGroupList, GroupList(u));
+                        PgNotice(applied, u, "joingroup", Element.BN_PGGroup_GROUP, Attribute.BN_PGGroup_URI, applied.Uri, Attribute.BN_PGGroup_MEMBER_URI, u.Uri);
+                        after = () => Notify(u, GroupList(u));
                     }
-                    b.El(Element.S_PGApplyGroup_STATUS_CODE, Attribute.result, "3").El(Element.applyItem, Attribute.uri, applied.Uri);
+                    b.El(Element.S_PGApplyGroup_STATUS_CODE, Attribute.S_PGApplyGroup_VALUE, "3").El(Element.S_PGApplyGroup_GROUP, Attribute.S_PGApplyGroup_URI, applied.Uri);
                     break;
                 case Event.PGCancelApplication:
-                    PgGroup cancelled = _state.PgGroups.Find(g => g.Uri == V(a, Attribute.uri));
+                    PgGroup cancelled = _state.PgGroups.Find(g => g.Uri == V(a, Attribute.S_PGCancelApplication_GROUP_URI));
                     string role;
                     if (cancelled == null || !cancelled.Members.TryGetValue(u.Uri, out role) || role != "4")
                         status = 404;
                     else
+                    {
                         cancelled.Members.Remove(u.Uri);
+                        b.El(Element.S_PGCancelApplication_APPLICATIONS, Attribute.S_PGCancelApplication_GROUP_URI, cancelled.Uri);
+                    }
                     break;
                 case Event.PGQuitGroup:
-                    PgGroup left = _state.PgGroups.Find(g => g.Uri == V(a, Attribute.PGURI));
+                    PgGroup left = _state.PgGroups.Find(g => g.Uri == V(a, Attribute.S_PGQuitGroup_URI));
                     if (left == null || !Members(left).Contains(u.Uri))
                     {
                         status = 404;
                         break;
                     }
                     left.Members.Remove(u.Uri);
-                    PgNotice(left, u, "exitgroup", Element.NTF_PG_QUITJOIN, Attribute.NTF_PGURI, left.Uri, Attribute.FROM, u.Uri);
-                    b.El(Element.GROUP, Attribute.PGURI, left.Uri);
-                    after = () => Notify(u, Event.PGGroupList, GroupList(u));
+                    PgNotice(left, u, "exitgroup", Element.BN_PGGroup_MEMBER, Attribute.BN_PGGroup_GROUP_URI, left.Uri, Attribute.BN_PGGroup_EXIT_MEMBER_URI, u.Uri);
+                    b.El(Element.S_PGQuitGroup_GROUP, Attribute.S_PGQuitGroup_URI, left.Uri);
+                    after = () => Notify(u, GroupList(u));
                     break;
                 case Event.PGGetGroupList:
                     foreach (PgGroup g in _state.PgGroups)
                         if (Members(g).Contains(u.Uri))
-                            b.El(Element.idItem, Attribute.uri, g.Uri, Attribute.subscriptionStatus, "1");
+                            b.El(Element.S_PGGetGroupList_GROUP, Attribute.S_PGGetGroupList_URI, g.Uri, Attribute.S_PGGetGroupList_IDENTITY, "1");
                     break;
                 case Event.PGGetGroupInfo:
-                    foreach (string uri in Vs(a, Attribute.uri))
+                    foreach (string uri in Vs(a, Attribute.S_PGGetGroupInfo_URI))
                     {
                         PgGroup g = _state.PgGroups.Find(x => x.Uri == uri);
                         if (g != null)
-                            b.El(Element.S_PGGetGroupInfo_GROUP, Attribute.uri, g.Uri, Attribute.version, 1, Attribute.groupName, g.Name, Attribute.category, g.Category, Attribute.introduction, g.Intro,
-                                Attribute.memberCount, Members(g).Count, Attribute.onLineMemberCount, Members(g).FindAll(m => _state.UserByUri(m) != null && _online.ContainsKey(_state.UserByUri(m).Sid)).Count,
-                                Attribute.ValidateType, "1", Attribute.Searchable, "1", Attribute.subscriptionStatus, Members(g).Contains(u.Uri) ? "1" : "4");
+                            b.El(Element.S_PGGetGroupInfo_GROUP, Attribute.S_PGGetGroupInfo_URI, g.Uri, Attribute.S_PGGetGroupInfo_ATTRIBUTES_VERSION, 1, Attribute.S_PGGetGroupInfo_NAME, g.Name,
+                                Attribute.S_PGGetGroupInfo_CATEGORY, g.Category, Attribute.S_PGGetGroupInfo_INTRODUCE, g.Intro, Attribute.S_PGGetGroupInfo_CURRENT_MEMBER_COUNT, Members(g).Count,
+                                Attribute.S_PGGetGroupInfo_LIMIT_MEMBER_COUNT, PgGroupLimit, Attribute.S_PGGetGroupInfo_JOIN_APPROVED_TYPE, "1", Attribute.S_PGGetGroupInfo_SEARCHABLE, "1");
                     }
                     break;
                 default:
@@ -652,7 +642,7 @@ namespace ZenmevioServer
                     ContactChanged(t, bd);
                 Conn c;
                 if (_online.TryGetValue(pair[0].Sid, out c) && c.Subscribed && Sees(pair[0], pair[1]))
-                    Notify(pair[0], Event.presence, PresenceOf(new McpBody(), pair[1]));
+                    Notify(pair[0], PresenceOf(Notice(Event.presence), pair[1]));
             }
         }
 
@@ -661,9 +651,9 @@ namespace ZenmevioServer
         /// </summary>
         private void ContactChanged(User p_objOwner, Buddy p_objBuddy)
         {
-            Notify(p_objOwner, Event.contact, new McpBody().El(Element.contactAckData, Attribute.Mop, "UpdateBuddy").El(Element.NotifyData, Attribute.version, p_objOwner.ContactVersion)
-                .El(Element.contact, Attribute.uri, p_objBuddy.Uri, Attribute.displayName, p_objBuddy.LocalName, Attribute.parentContactListId, p_objBuddy.GroupIds,
-                    Attribute.authorize, p_objBuddy.Relation, Attribute.onlineNotification, p_objBuddy.OnlineNotify));
+            Notify(p_objOwner, Notice(Event.contact).El(Element.contactAckData, Attribute.Mop, "UpdateBuddy").El(Element.NotifyData, Attribute.BN_contact_VERSION, p_objOwner.ContactVersion)
+                .El(Element.BN_contact_CONTACT, Attribute.BN_contact_URI, p_objBuddy.Uri, Attribute.BN_contact_LOCAL_NAME, p_objBuddy.LocalName, Attribute.BN_contact_BUDDY_LISTS, p_objBuddy.GroupIds,
+                    Attribute.BN_contact_RELATION_STATUS, p_objBuddy.Relation, Attribute.BN_contact_ONLINE_NOTIFY, p_objBuddy.OnlineNotify));
         }
 
         /// <summary>
@@ -676,14 +666,14 @@ namespace ZenmevioServer
 
         private McpBody PresenceOf(McpBody b, User t)
         {
-            b.El(Element.NTF_Presence, Attribute.uri, t.Uri)
-                .El(Element.Device, Attribute.id, t.Sid, Attribute.type, _online.ContainsKey(t.Sid) ? t.Presence : "0", Attribute.extended_presence_type, t.ExtendPresence,
-                    Attribute.caps, "simple-im;im-session;temp-group;personal-group", Attribute.client_type, "pocketpc")
-                .El(Element.Personal, Attribute.nickname, Profile(t, "nickname"), Attribute.impresa, Profile(t, "impresa"), Attribute.crc, Profile(t, "portrait-crc"));
-            b.Open(Element.field, Attribute.name, "sms").AddText(t.SmsStatus);
-            b.AddElementEnd(Element.field);
-            b.Open(Element.field, Attribute.name, "mobile-no").AddText(t.Number);
-            b.AddElementEnd(Element.field);
+            b.El(Element.BN_presence_PRESENCE, Attribute.BN_presence_URI, t.Uri)
+                .El(Element.BN_presence_BASIC, Attribute.BN_presence_DEVICE_ID, t.Sid, Attribute.BN_presence_TYPE, _online.ContainsKey(t.Sid) ? t.Presence : "0", Attribute.extended_presence_type, t.ExtendPresence,
+                    Attribute.BN_presence_DEVICE_CAPS, "simple-im;im-session;temp-group;personal-group", Attribute.BN_presence_DEVICE_TYPE, "pocketpc")
+                .El(Element.BN_presence_PERSONAL, Attribute.BN_presence_NICKNAME, Profile(t, "nickname"), Attribute.BN_presence_IMPRESA, Profile(t, "impresa"), Attribute.BN_presence_PORTRAIT_CRC, Profile(t, "portrait-crc"));
+            b.Open(Element.BN_presence_SETTING, Attribute.BN_presence_NAME, "sms").AddText(t.SmsStatus);
+            b.AddElementEnd(Element.BN_presence_SETTING);
+            b.Open(Element.BN_presence_SETTING, Attribute.BN_presence_NAME, "mobile-no").AddText(t.Number);
+            b.AddElementEnd(Element.BN_presence_SETTING);
             return b;
         }
 
@@ -694,7 +684,7 @@ namespace ZenmevioServer
         {
             foreach (Conn w in new List<Conn>(_online.Values))
                 if (w.Subscribed && w.User != t && Sees(w.User, t))
-                    Notify(w.User, Event.presence, PresenceOf(new McpBody(), t));
+                    Notify(w.User, PresenceOf(Notice(Event.presence), t));
         }
 
         private List<string> Members(PgGroup g)
@@ -704,10 +694,10 @@ namespace ZenmevioServer
 
         private McpBody GroupList(User u)
         {
-            var b = new McpBody();
+            McpBody b = Notice(Event.PGGroupList);
             foreach (PgGroup g in _state.PgGroups)
                 if (Members(g).Contains(u.Uri))
-                    b.El(Element.BN_PGGroupList_GROUP, Attribute.uri, g.Uri, Attribute.subscriptionStatus, "1");
+                    b.El(Element.BN_PGGroupList_GROUP, Attribute.BN_PGGroupList_URI, g.Uri, Attribute.BN_PGGroupList_IDENTITY, "1");
             return b;
         }
 
@@ -718,7 +708,7 @@ namespace ZenmevioServer
         {
             foreach (string m in Members(g))
                 if (m != p_objWho.Uri)
-                    Notify(_state.UserByUri(m), Event.PGGroup, new McpBody().El(Element.BN_PGGroup_EVENT, Attribute.type, p_strType).El(p_enmDetail, p_objAttributes));
+                    Notify(_state.UserByUri(m), Notice(Event.PGGroup).El(Element.BN_PGGroup_EVENT, Attribute.BN_PGGroup_TYPE, p_strType).El(p_enmDetail, p_objAttributes));
         }
 
         /// <summary>
@@ -751,8 +741,8 @@ namespace ZenmevioServer
         {
             foreach (string m in g.Members.Keys)
                 if (m != p_objWho.Uri)
-                    Notify(_state.UserByUri(m), Event.Group, new McpBody().El(Element.NTM_TempgP, Attribute.NTF_Group_group, g.Uri, Attribute.NTF_Group_type, p_blnEntered ? "UserEntered" : "UserLeft")
-                        .El(Element.SendTempgP, Attribute.NTF_Group_uri, p_objWho.Uri));
+                    Notify(_state.UserByUri(m), Notice(Event.Group).El(Element.NTM_TempgP, Attribute.BN_Group_GROUP, g.Uri, Attribute.BN_Group_TYPE, p_blnEntered ? "UserEntered" : "UserLeft")
+                        .El(Element.SendTempgP, Attribute.BN_Group_URI, p_objWho.Uri));
         }
 
         /// <summary>
@@ -882,14 +872,23 @@ namespace ZenmevioServer
         }
 
         /// <summary>
-        /// A notification (method BN) to a logged-in user.
+        /// An empty notification body, written in the pair (BN, event).
         /// </summary>
-        private void Notify(User u, Event p_enmEvent, McpBody p_objBody)
+        private static McpBody Notice(Event p_enmEvent)
         {
             var n = new McpRequest(Method.BN);
             n.Headers.Add(new McpEventHeader(p_enmEvent));
-            n.Headers.Add(new McpCallIdHeader(_lngNextCallId++));
             n.Headers.Add(new McpCSeqHeader(1, Method.BN));
+            return new McpBody(n);
+        }
+
+        /// <summary>
+        /// A notification (method BN, the body's Event) to a logged-in user.
+        /// </summary>
+        private void Notify(User u, McpBody p_objBody)
+        {
+            var n = (McpRequest)p_objBody.McpMessage;
+            n.Headers.Add(new McpCallIdHeader(_lngNextCallId++));
             p_objBody.Flush();
             n.Body = p_objBody;
             Send(u, n);
@@ -948,7 +947,7 @@ namespace ZenmevioServer
             return u.Profile.TryGetValue(p_strName, out value) ? value : "";
         }
 
-        private static bool Unlike(List<KeyValuePair<int, string>> a, Attribute p_enmCondition, User u, string p_strName)
+        private static bool Unlike(Dictionary<Attribute, List<string>> a, Attribute p_enmCondition, User u, string p_strName)
         {
             return V(a, p_enmCondition) != null && V(a, p_enmCondition) != Profile(u, p_strName);
         }
@@ -962,47 +961,56 @@ namespace ZenmevioServer
         }
 
         /// <summary>
-        /// Attribute pairs for the profile fields present in p_objValues, in the given column of
-        /// ProfileFields, after the pairs in p_objHead.
+        /// The member named p_strPrefix + p_strField (S_GetContactsInfo_ + NICKNAME), or Unknown
+        /// where that pair has no such field.
         /// </summary>
-        private static object[] Fields(Dictionary<string, string> p_objValues, int p_intColumn, params object[] p_objHead)
+        private static Attribute Field(string p_strPrefix, string p_strField)
+        {
+            return Enum.IsDefined(typeof(Attribute), p_strPrefix + p_strField) ? (Attribute)Enum.Parse(typeof(Attribute), p_strPrefix + p_strField) : Attribute.Unknown;
+        }
+
+        /// <summary>
+        /// Attribute pairs for the profile fields present in p_objValues, named with p_strPrefix
+        /// (the fields the pair has), after the pairs in p_objHead.
+        /// </summary>
+        private static object[] Fields(Dictionary<string, string> p_objValues, string p_strPrefix, params object[] p_objHead)
         {
             var list = new List<object>(p_objHead);
-            foreach (object[] f in ProfileFields)
-                if (f[p_intColumn] != null && p_objValues.ContainsKey((string)f[0]))
+            for (int i = 0; i < ProfileFields.Length; i++)
+                if (Field(p_strPrefix, ProfileFields[i][1]) != Attribute.Unknown && p_objValues.ContainsKey(ProfileFields[i][0]))
                 {
-                    list.Add(f[p_intColumn]);
-                    list.Add(p_objValues[(string)f[0]]);
+                    list.Add(Field(p_strPrefix, ProfileFields[i][1]));
+                    list.Add(p_objValues[ProfileFields[i][0]]);
                 }
             return list.ToArray();
         }
 
         /// <summary>
-        /// A client body as (low byte, value) pairs in order: attributes under their byte, text
-        /// under 0. Names on the client's side hold one (method, event) each, so only the byte
-        /// says which attribute it is.
+        /// A client body read as the client reads one: McpBody decodes each id with the method
+        /// and Event of the request that carries it. Attribute values in order of elements, text
+        /// under Unknown.
         /// </summary>
-        private static List<KeyValuePair<int, string>> Read(McpBody p_objBody)
+        private static Dictionary<Attribute, List<string>> Read(McpBody p_objBody)
         {
-            var list = new List<KeyValuePair<int, string>>();
-            byte[] data = p_objBody.ToMcp();
-            for (int i = 0; i < data.Length; )
-            {
-                byte code = data[i++];
-                if (code < 0x80)
-                    list.Add(new KeyValuePair<int, string>(0, CommonTools.GetString(data, ref i)));
-                else if (code < 0xC0)
-                    list.Add(new KeyValuePair<int, string>(code, CommonTools.GetString(data, ref i)));
-            }
-            return list;
+            var a = new Dictionary<Attribute, List<string>>();
+            Action<Attribute, string> add = (k, v) => { if (!a.ContainsKey(k)) a[k] = new List<string>(); a[k].Add(v); };
+            p_objBody.RefreshReader();
+            while (p_objBody.Read())
+                if (p_objBody.CurrentFragment.NodeType == System.Xml.XmlNodeType.Text)
+                    add(Attribute.Unknown, p_objBody.CurrentFragment.Value);
+                else
+                    foreach (System.Collections.DictionaryEntry kv in p_objBody.CurrentFragment.Attributes)
+                        add((Attribute)kv.Key, (string)kv.Value);
+            return a;
         }
 
-        private static List<string> Vs(List<KeyValuePair<int, string>> a, Attribute p_enmAttribute)
+        private static List<string> Vs(Dictionary<Attribute, List<string>> a, Attribute p_enmAttribute)
         {
-            return a.FindAll(kv => kv.Key == ((int)p_enmAttribute & 0xFF)).ConvertAll(kv => kv.Value);
+            List<string> values;
+            return a.TryGetValue(p_enmAttribute, out values) ? values : new List<string>();
         }
 
-        private static string V(List<KeyValuePair<int, string>> a, Attribute p_enmAttribute)
+        private static string V(Dictionary<Attribute, List<string>> a, Attribute p_enmAttribute)
         {
             List<string> values = Vs(a, p_enmAttribute);
             return values.Count == 0 ? null : values[0];
@@ -1010,20 +1018,35 @@ namespace ZenmevioServer
     }
 
     /// <summary>
-    /// Writes reply and notification bodies.
+    /// Writes reply and notification bodies in the pair of the message they belong to.
     /// </summary>
     static class McpBodyWriter
     {
         /// <summary>
         /// Opens an element with its attributes, given as name, value pairs (null values left out).
+        /// Each name must be of the body's (method, event), as the client decodes it.
         /// </summary>
         public static McpBody Open(this McpBody b, Element e, params object[] p_objAttributes)
         {
-            b.AddElement(e);
+            b.AddElement(Own(b, e));
             for (int i = 0; i + 1 < p_objAttributes.Length; i += 2)
                 if (p_objAttributes[i + 1] != null)
-                    b.AddAttribute((Attribute)p_objAttributes[i], p_objAttributes[i + 1].ToString());
+                    b.AddAttribute(Own(b, (Attribute)p_objAttributes[i]), p_objAttributes[i + 1].ToString());
             return b;
+        }
+
+        /// <summary>
+        /// p_objName when it is a member of the body's pair: CSeq method (a request's own method)
+        /// and Event, as McpBody rebuilds ids on decode.
+        /// </summary>
+        private static T Own<T>(McpBody b, T p_objName)
+        {
+            McpMessage m = b.McpMessage;
+            int method = (int)(m.IsResponse ? m.McpCSeqHeader.Method : ((McpRequest)m).Method);
+            int pair = method << 8 | (m.McpEventHeader == null ? 0 : (int)m.McpEventHeader.Event);
+            if (Convert.ToInt32(p_objName) >> 8 != pair)
+                throw new ArgumentException(p_objName + " is not of the pair " + (Method)method + "," + (m.McpEventHeader == null ? Event.Unknown : m.McpEventHeader.Event));
+            return p_objName;
         }
 
         /// <summary>

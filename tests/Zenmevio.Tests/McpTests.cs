@@ -93,12 +93,12 @@ namespace Zenmevio.Tests
                         foreach (Attribute a in request.Body.CurrentFragment.Attributes.Keys)
                             attributes[a] = (string)request.Body.CurrentFragment.Attributes[a];
                     }
-                Assert.Equal(new[] { (int)Element.QUERY, (int)Element.MATCH, (int)Element.MATCH_CONDITION, (int)Element.MATCH_REQUIRE },
+                Assert.Equal(new[] { (int)Element.S_MatchFriends_ARGS, (int)Element.S_MatchFriends_PAGE_SIZE, (int)Element.S_MatchFriends_CONDITIONS, (int)Element.S_MatchFriends_RETURN_FIELDS },
                     elements.ConvertAll(e => (int)e));
                 Assert.Equal("20", attributes[Attribute.PAGE_SIZE]);
-                Assert.Equal("ann", attributes[Attribute.MATCH_NICK_NAME]);
-                Assert.Equal("Wuhan", attributes[Attribute.MATCH_CITY]);
-                Assert.Equal("1", attributes[Attribute.MATCH_MOBILE_ONLINE]);
+                Assert.Equal("ann", attributes[Attribute.S_MatchFriends_NICKNAME]);
+                Assert.Equal("Wuhan", attributes[Attribute.S_MatchFriends_CITY]);
+                Assert.Equal("1", attributes[Attribute.S_MatchFriends_SMART_CLIENT_ONLINE]);
                 Assert.False(attributes.ContainsKey(Attribute.MATCH_ONLY_BUDDY));
             }
             finally { app.Deactivate(); listener.Stop(); }
@@ -142,17 +142,17 @@ namespace Zenmevio.Tests
         public void ResponseBuilderREG_ReadsPublicIpAndVersions()
         {
             McpBody body = new McpBody();
-            body.AddElement(Element.SSR_UUL);
-            body.AddAttribute(Attribute.public_ip, "127.0.0.1");
-            body.AddElementEnd(Element.SSR_UUL);
-            body.AddElement(Element.SSR_VL);
-            body.AddAttribute(Attribute.personal_info_version, "5");
-            body.AddAttribute(Attribute.contact_version, "7");
-            body.AddAttribute(Attribute.permission_version, "3");
-            body.AddElementEnd(Element.SSR_VL);
-            body.AddElement(Element.SSR_P);
-            body.AddAttribute(Attribute.result_code, "200");
-            body.AddElementEnd(Element.SSR_P);
+            body.AddElement(Element.R_USER_INFO);
+            body.AddAttribute(Attribute.R_PUBLIC_IP, "127.0.0.1");
+            body.AddElementEnd(Element.R_USER_INFO);
+            body.AddElement(Element.R_CONFIG);
+            body.AddAttribute(Attribute.R_PERSONAL_INFO_VERSION, "5");
+            body.AddAttribute(Attribute.R_CONTACT_VERSION, "7");
+            body.AddAttribute(Attribute.R_PERMISSION_VERSION, "3");
+            body.AddElementEnd(Element.R_CONFIG);
+            body.AddElement(Element.R_PRESENCE);
+            body.AddAttribute(Attribute.R_RESULT, "200");
+            body.AddElementEnd(Element.R_PRESENCE);
             body.Flush();
             var reply = new McpResponse(200);
             reply.Headers.Add(new McpCallIdHeader(9));
@@ -213,11 +213,11 @@ namespace Zenmevio.Tests
             notify.Headers.Add(new McpEventHeader(Event.PersonalScore));
             notify.Headers.Add(new McpCallIdHeader(8));
             notify.Headers.Add(new McpCSeqHeader(1, Method.BN));
-            notify.Body.AddElement(Element.NTF_PS);
-            notify.Body.AddAttribute(Attribute.score_value, "120");
-            notify.Body.AddAttribute(Attribute.score_level, "4");
-            notify.Body.AddAttribute(Attribute.levle_score, "10");
-            notify.Body.AddElementEnd(Element.NTF_PS);
+            notify.Body.AddElement(Element.BN_PersonalScore_SCORE);
+            notify.Body.AddAttribute(Attribute.BN_PersonalScore_VALUE, "120");
+            notify.Body.AddAttribute(Attribute.BN_PersonalScore_LEVEL, "4");
+            notify.Body.AddAttribute(Attribute.BN_PersonalScore_LEVEL_SCORE, "10");
+            notify.Body.AddElementEnd(Element.BN_PersonalScore_SCORE);
             notify.Body.Flush();
             byte[] frame = notify.ToMcp();
 

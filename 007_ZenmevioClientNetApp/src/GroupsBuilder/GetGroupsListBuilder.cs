@@ -46,15 +46,15 @@ namespace Zenmevio.Client.Net.App.GroupsBuilder
 		/// </summary>
 		public override McpBody ToGetRequestMcpBody()
 		{
-			objReturnValue.AddElement(Element.apply);
-			objReturnValue.AddElement(Element.applyItem);
-			objReturnValue.AddAttribute(Attribute.nickname,_strNickName);
-			objReturnValue.AddAttribute(Attribute.uri,_strUri);
+			objReturnValue.AddElement(Element.S_PGApplyGroup_ARGS);
+			objReturnValue.AddElement(Element.S_PGApplyGroup_GROUP);
+			objReturnValue.AddAttribute(Attribute.S_PGApplyGroup_NICKNAME,_strNickName);
+			objReturnValue.AddAttribute(Attribute.S_PGApplyGroup_URI,_strUri);
 			objReturnValue.AddAttribute(Attribute.Type,"");
 			if(_strDescription != null)
 				objReturnValue.AddAttribute(Attribute.Type,_strDescription);
-			objReturnValue.AddElementEnd(Element.applyItem);
-			objReturnValue.AddElementEnd(Element.apply);
+			objReturnValue.AddElementEnd(Element.S_PGApplyGroup_GROUP);
+			objReturnValue.AddElementEnd(Element.S_PGApplyGroup_ARGS);
 			
 			objReturnValue.Flush();
 			return objReturnValue;
@@ -80,9 +80,9 @@ namespace Zenmevio.Client.Net.App.GroupsBuilder
 				if((p_objMcpBody.CurrentFragment.NodeType == XmlNodeType.Element)
 					&& ((int)p_objMcpBody.CurrentFragment.Element == 225733))
 				{
-					tmpGroupName = p_objMcpBody.CurrentFragment.Attributes[Attribute.name] as string;
-					tmpSubscriptionStatus = p_objMcpBody.CurrentFragment.Attributes[Attribute.result] as string;
-					tmpMemberUri = p_objMcpBody.CurrentFragment.Attributes[Attribute.memberUri] as string;
+					tmpGroupName = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PGGroup_NAME] as string;
+					tmpSubscriptionStatus = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PGGroup_APPROVE_RESULT] as string;
+					tmpMemberUri = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PGGroup_MEMBER_URI] as string;
 				}
 			}
 			
@@ -116,9 +116,9 @@ namespace Zenmevio.Client.Net.App.GroupsBuilder
 				if(p_objMcpBody.CurrentFragment.NodeType == XmlNodeType.Element)
 				{
 					if((int)p_objMcpBody.CurrentFragment.Element == 746436)
-						tmpResult = p_objMcpBody.CurrentFragment.Attributes[Attribute.result] as string;
+						tmpResult = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_PGApplyGroup_VALUE] as string;
 					if((int)p_objMcpBody.CurrentFragment.Element == 746434)
-						tmpUri = p_objMcpBody.CurrentFragment.Attributes[Attribute.uri] as string;
+						tmpUri = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_PGApplyGroup_URI] as string;
 				}
 			}
 
@@ -171,13 +171,13 @@ namespace Zenmevio.Client.Net.App.GroupsBuilder
 		/// </summary>
 		public override McpBody ToGetRequestMcpBody()
 		{
-			objReturnValue.AddElement(Element.cancelApplication);
-			objReturnValue.AddElement(Element.cancelList);
-			objReturnValue.AddElement(Element.groupItem);
-			objReturnValue.AddAttribute(Attribute.uri,_sUrl);
-			objReturnValue.AddElementEnd(Element.groupItem);
-			objReturnValue.AddElementEnd(Element.cancelList);
-			objReturnValue.AddElementEnd(Element.cancelApplication);
+			objReturnValue.AddElement(Element.S_PGCancelApplication_ARGS);
+			objReturnValue.AddElement(Element.S_PGCancelApplication_APPLICATIONS);
+			objReturnValue.AddElement(Element.S_PGCancelApplication_APPLICATION);
+			objReturnValue.AddAttribute(Attribute.S_PGCancelApplication_GROUP_URI,_sUrl);
+			objReturnValue.AddElementEnd(Element.S_PGCancelApplication_APPLICATION);
+			objReturnValue.AddElementEnd(Element.S_PGCancelApplication_APPLICATIONS);
+			objReturnValue.AddElementEnd(Element.S_PGCancelApplication_ARGS);
 			//结束标记	
 			objReturnValue.Flush();
 			return objReturnValue;
@@ -192,16 +192,13 @@ namespace Zenmevio.Client.Net.App.GroupsBuilder
 			HybridDictionary	tmpDictionaryList		= new HybridDictionary();
 			while (p_objMcpBody.Read())
 			{
-				// The inner test needs the same Element to equal a second code, so as written no
-				// group is ever added and the dictionary comes back empty.
-				if(p_objMcpBody.CurrentFragment.NodeType == XmlNodeType.Element
-							&& (int)p_objMcpBody.CurrentFragment.Element == 746689)
+				if(p_objMcpBody.CurrentFragment.NodeType == XmlNodeType.Element)
 				{
 					if((int)p_objMcpBody.CurrentFragment.Element == 746690)
 					{
-						string uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.uri] as string;
+						string uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_PGCancelApplication_GROUP_URI] as string;
 						PGGroup group = new PGGroup(uri);
-
+						group.ApproveResult = new PGGroupApproveResult();
 						group.ApproveResult.ApproveResult = PGGroupValidateType.SendApplication;
 					
 						tmpDictionaryList.Add(group.Uri,group);
@@ -250,11 +247,11 @@ public class GetGroupsListBuilder : GroupBuilderBase
 	private McpBody GetGroupListByVersionMcpBody()
 	{
 		//GetGroupsListReq
-		objReturnValue.AddElement(Element.getGroupList);
+		objReturnValue.AddElement(Element.S_PGGetGroupList_ARGS);
 		objReturnValue.AddElement(Element.groupListVersion);
-		objReturnValue.AddAttribute(Attribute.value,_intGroupListVersion.ToString());
+		objReturnValue.AddAttribute(Attribute.S_PGGetGroupList_VERSION,_intGroupListVersion.ToString());
 		objReturnValue.AddElementEnd(Element.groupListVersion);
-		objReturnValue.AddElementEnd(Element.getGroupList);
+		objReturnValue.AddElementEnd(Element.S_PGGetGroupList_ARGS);
 		//结束标记	
 		objReturnValue.Flush();
 		return objReturnValue;
@@ -267,22 +264,22 @@ public class GetGroupsListBuilder : GroupBuilderBase
 	private McpBody GetGroupListByArrayMcpBody()
 	{
 		//GetGroupsListReq
-		objReturnValue.AddElement(Element.getGroupList);
-		objReturnValue.AddElement(Element.groupIdList);
-		objReturnValue.AddAttribute(Attribute.type,"all");
+		objReturnValue.AddElement(Element.S_PGGetGroupInfo_ARGS);
+		objReturnValue.AddElement(Element.S_PGGetGroupInfo_GROUPS);
+		objReturnValue.AddAttribute(Attribute.S_PGGetGroupInfo_ATTRIBUTES,"all");
 		foreach(DictionaryEntry element in _pgGroupArr)
 		{
 			PGGroup tmpPGGroup = element.Value as PGGroup;
 			if(tmpPGGroup != null)
 			{
-				objReturnValue.AddElement(Element.idItem);
-				objReturnValue.AddAttribute(Attribute.uri,tmpPGGroup.Uri);
-				objReturnValue.AddAttribute(Attribute.version,tmpPGGroup.Version.ToString());
-				objReturnValue.AddElementEnd(Element.idItem);
+				objReturnValue.AddElement(Element.S_PGGetGroupInfo_GROUP);
+				objReturnValue.AddAttribute(Attribute.S_PGGetGroupInfo_URI,tmpPGGroup.Uri);
+				objReturnValue.AddAttribute(Attribute.S_PGGetGroupInfo_ATTRIBUTES_VERSION,tmpPGGroup.Version.ToString());
+				objReturnValue.AddElementEnd(Element.S_PGGetGroupInfo_GROUP);
 			}
 		}
-		objReturnValue.AddElementEnd(Element.groupIdList);
-		objReturnValue.AddElementEnd(Element.getGroupList);
+		objReturnValue.AddElementEnd(Element.S_PGGetGroupInfo_GROUPS);
+		objReturnValue.AddElementEnd(Element.S_PGGetGroupInfo_ARGS);
 		//结束标记	
 		objReturnValue.Flush();
 		return objReturnValue;
@@ -303,12 +300,12 @@ public class GetGroupsListBuilder : GroupBuilderBase
 			{
 				if((int)p_objMcpBody.CurrentFragment.Element == 746179)
 				{
-					string uri		= p_objMcpBody.CurrentFragment.Attributes[Attribute.uri] as string;
+					string uri		= p_objMcpBody.CurrentFragment.Attributes[Attribute.S_PGGetGroupList_URI] as string;
 					PGGroup tmpPGGroup = new PGGroup(uri);
 					// A missing or unknown status becomes Failed. Adding a duplicate uri throws,
 					// because Add rejects existing keys.
 					tmpPGGroup.SubscriptionStatus = ConvertValueToSubscriptionStatus(
-						p_objMcpBody.CurrentFragment.Attributes[Attribute.subscriptionStatus] as string);
+						p_objMcpBody.CurrentFragment.Attributes[Attribute.S_PGGetGroupList_IDENTITY] as string);
 					tmpDictionaryList.Add(tmpPGGroup.Uri,tmpPGGroup);
 				}
 			}
@@ -331,10 +328,10 @@ public class GetGroupsListBuilder : GroupBuilderBase
 			{
 				if((int)p_objMcpBody.CurrentFragment.Element == 225989)
 				{
-					string uri		= p_objMcpBody.CurrentFragment.Attributes[Attribute.uri] as string;
+					string uri		= p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PGGroupList_URI] as string;
 					PGGroup tmpPGGroup = new PGGroup(uri);
 					tmpPGGroup.SubscriptionStatus = ConvertValueToSubscriptionStatus(
-						p_objMcpBody.CurrentFragment.Attributes[Attribute.subscriptionStatus] as string);
+						p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PGGroupList_IDENTITY] as string);
 					tmpDictionaryList.Add(tmpPGGroup.Uri,tmpPGGroup);
 				}
 			}

@@ -36,8 +36,8 @@ namespace Zenmevio.Client.Net.App.GroupsBuilder
 				if(p_objMcpBody.CurrentFragment.NodeType == XmlNodeType.Element
 					&& (int)p_objMcpBody.CurrentFragment.Element == 225734)
 				{
-					PGGroup tmpPGGroup = new PGGroup(p_objMcpBody.CurrentFragment.Attributes[Attribute.name] as string);
-					tmpPGGroup.MemberUri = p_objMcpBody.CurrentFragment.Attributes[Attribute.uri] as string;
+					PGGroup tmpPGGroup = new PGGroup(p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PGGroup_NAME] as string);
+					tmpPGGroup.MemberUri = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PGGroup_URI] as string;
 					tmpDictionaryList.Add(tmpPGGroup.Uri, tmpPGGroup);
 					break;
 				}

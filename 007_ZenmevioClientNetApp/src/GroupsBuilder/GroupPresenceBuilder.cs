@@ -26,29 +26,29 @@ namespace Zenmevio.Client.Net.App.GroupsBuilder
 		private McpBody GetGroupPresenceMcpBody()
 		{
 			//subscriptionReq
-			objReturnValue.AddElement(Element.subscription);
+			objReturnValue.AddElement(Element.SUB_PGPresence_SUBSCRIPTION);
 			objReturnValue.AddElement(Element.sync);
 			objReturnValue.AddElement(Element.syncReq);
 			// Each value is cast without a null check, so a non-PGGroup entry fails on Uri.
 			foreach(DictionaryEntry element in _pgGroupArr)
 			{
 				PGGroup tmpPGGroup = element.Value as PGGroup;
-				objReturnValue.AddElement(Element.groupId);
-				objReturnValue.AddAttribute(Attribute.uri,tmpPGGroup.Uri);
-				objReturnValue.AddElementEnd(Element.groupId);
+				objReturnValue.AddElement(Element.SUB_PGPresence_GROUP);
+				objReturnValue.AddAttribute(Attribute.SUB_PGPresence_URI,tmpPGGroup.Uri);
+				objReturnValue.AddElementEnd(Element.SUB_PGPresence_GROUP);
 			}
 			// Asks for all party presence plus updates for authorize-result and delete-group.
 			objReturnValue.AddElement(Element.notifyType);
-			objReturnValue.AddElement(Element.partyPresence);
+			objReturnValue.AddElement(Element.SUB_PGPresence_PRESENCE);
 			objReturnValue.AddAttribute(Attribute.partyType,"all");
-			objReturnValue.AddElementEnd(Element.partyPresence);
+			objReturnValue.AddElementEnd(Element.SUB_PGPresence_PRESENCE);
 			objReturnValue.AddElement(Element.update);
 			objReturnValue.AddAttribute(Attribute.partyType,"authorize-result;delete-group");
 			objReturnValue.AddElementEnd(Element.update);
 			objReturnValue.AddElementEnd(Element.notifyType);
 			objReturnValue.AddElementEnd(Element.syncReq);
 			objReturnValue.AddElementEnd(Element.sync);
-			objReturnValue.AddElementEnd(Element.subscription);
+			objReturnValue.AddElementEnd(Element.SUB_PGPresence_SUBSCRIPTION);
 			objReturnValue.Flush();
 			return objReturnValue;
 		}
@@ -72,7 +72,7 @@ namespace Zenmevio.Client.Net.App.GroupsBuilder
 					}
 					if((int)p_objMcpBody.CurrentFragment.Element == 812484)
 					{
-						string uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.uri] as string;
+						string uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.SUB_PGPresence_URI] as string;
 						PGGroup tmpPGGroup = new PGGroup(uri);
 						tmpDictionaryList.Add(tmpPGGroup.Uri,tmpPGGroup);
 					}
@@ -118,39 +118,39 @@ namespace Zenmevio.Client.Net.App.GroupsBuilder
 					if(p_objMcpBody.CurrentFragment.NodeType == XmlNodeType.Element
 						&& (int)p_objMcpBody.CurrentFragment.Element == 225732)
 					{
-						string uri		= p_objMcpBody.CurrentFragment.Attributes[Attribute.uri] as string;
+						string uri		= p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PGGroup_URI] as string;
 						tmpPGGroup		= new PGGroup(uri);
-						string version	= p_objMcpBody.CurrentFragment.Attributes[Attribute.version] as string;
+						string version	= p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PGGroup_GROUP_ATTRIBUTES_VERSION] as string;
 						
 						// An empty or missing version leaves Version unchanged. A non-numeric
 						// value makes int.Parse throw.
 						if(version != null && version.Length > 0   )	
 							tmpPGGroup.Version = int.Parse(version);
 
-						tmpPGGroup.Name		 = p_objMcpBody.CurrentFragment.Attributes[Attribute.groupName] as string;
-						tmpPGGroup.Category	 = p_objMcpBody.CurrentFragment.Attributes[Attribute.category] as string;
-						tmpPGGroup.Bulletin	 = p_objMcpBody.CurrentFragment.Attributes[Attribute.bulletin] as string;
-						tmpPGGroup.Introduction	 = p_objMcpBody.CurrentFragment.Attributes[Attribute.introduction] as string;
-						tmpPGGroup.ThumbCRC= p_objMcpBody.CurrentFragment.Attributes[Attribute.thumb] as string;
+						tmpPGGroup.Name		 = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PGGroup_NAME] as string;
+						tmpPGGroup.Category	 = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PGGroup_CATEGORY] as string;
+						tmpPGGroup.Bulletin	 = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PGGroup_BULLETIN] as string;
+						tmpPGGroup.Introduction	 = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PGGroup_INTRODUCE] as string;
+						tmpPGGroup.ThumbCRC= p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PGGroup_PORTRAIT_CRC] as string;
 
-						string tmpSearchable = p_objMcpBody.CurrentFragment.Attributes[Attribute.Searchable] as string;
+						string tmpSearchable = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PGGroup_ENABLE_SEARCHED] as string;
 						tmpPGGroup.Searchable = GetPGGroupSearchable(tmpSearchable);
 
-						string tmpValidate	 =  p_objMcpBody.CurrentFragment.Attributes[Attribute.ValidateType] as string;
+						string tmpValidate	 =  p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PGGroup_VALID_TYPE] as string;
 						tmpPGGroup.ValidateType = GetPGGroupValidateType(tmpValidate);
 
-						string memberCount = p_objMcpBody.CurrentFragment.Attributes[Attribute.memberCount] as string;
+						string memberCount = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PGGroup_MEMBER_COUNT] as string;
 						// Only the empty string is skipped. A missing attribute (null) converts to
 						// 0 through Convert.ToInt32.
 						if(memberCount != "")
 							tmpPGGroup.CurrentMemberCount = System.Convert.ToInt32(memberCount);
 
-						string onMemberCount = p_objMcpBody.CurrentFragment.Attributes[Attribute.onLineMemberCount] as string;
+						string onMemberCount = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PGGroup_OnLine_MEMBER_COUNT] as string;
 						if(onMemberCount != "")
 							tmpPGGroup.MemberOnlineCount = System.Convert.ToInt32(onMemberCount);
 
 
-						string subscriptionStatus = p_objMcpBody.CurrentFragment.Attributes[Attribute.subscriptionStatus] as string;
+						string subscriptionStatus = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PGGroup_IDENTITY] as string;
 						tmpPGGroup.SubscriptionStatus = GetPGGroupSubscriptionStatus(subscriptionStatus);
 
 						// The indexer is used instead of Add, so a repeated uri overwrites the

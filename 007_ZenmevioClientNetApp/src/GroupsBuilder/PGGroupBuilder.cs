@@ -37,7 +37,7 @@ namespace Zenmevio.Client.Net.App.GroupsBuilder
 					&& (int)p_objMcpBody.CurrentFragment.Element == 225731)
 				{
 					// Only the first matching element's type is used.
-					tmpRequestType = p_objMcpBody.CurrentFragment.Attributes[Attribute.type] as string;
+					tmpRequestType = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PGGroup_TYPE] as string;
 					break;
 				}
 			}

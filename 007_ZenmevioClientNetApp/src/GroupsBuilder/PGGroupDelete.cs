@@ -36,7 +36,7 @@ namespace Zenmevio.Client.Net.App.GroupsBuilder
 				{
 					// Takes only the first group element. The result is keyed by its uri, or an
 					// empty dictionary is returned when no group element is present.
-					PGGroup tmpPGGroup = new PGGroup(p_objMcpBody.CurrentFragment.Attributes[Attribute.uri] as string);
+					PGGroup tmpPGGroup = new PGGroup(p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PGGroup_URI] as string);
 					tmpDictionaryList.Add(tmpPGGroup.Uri, tmpPGGroup);
 					break;
 				}

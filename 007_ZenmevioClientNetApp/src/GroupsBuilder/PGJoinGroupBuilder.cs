@@ -34,8 +34,8 @@ namespace Zenmevio.Client.Net.App.GroupsBuilder
 				if(p_objMcpBody.CurrentFragment.NodeType == XmlNodeType.Element
 					&& (int)p_objMcpBody.CurrentFragment.Element == 225732)
 				{
-					string groupUri		= p_objMcpBody.CurrentFragment.Attributes[Attribute.uri] as string;
-					string memberUri	= p_objMcpBody.CurrentFragment.Attributes[Attribute.memberUri] as string;
+					string groupUri		= p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PGGroup_URI] as string;
+					string memberUri	= p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PGGroup_MEMBER_URI] as string;
 					PGGroup tmpPGGroup	= new PGGroup(groupUri);
 					tmpPGGroup.MemberUri= memberUri;
 					tmpDictionaryList.Add(tmpPGGroup.Uri, tmpPGGroup);

@@ -36,11 +36,11 @@ namespace Zenmevio.Client.Net.App.GroupsBuilder
             // The element order builds Quit > Group pguri, the same shape as the sample at the top
             // of this file; every AddElement must be matched by its AddElementEnd in reverse
             // order.
-            objReturnValue.AddElement(el.GROUPS_QUIT);
-            objReturnValue.AddElement(el.GROUP);
-            objReturnValue.AddAttribute(am.PGURI, _sUrl);
-            objReturnValue.AddElementEnd(el.GROUP);
-            objReturnValue.AddElementEnd(el.GROUPS_QUIT);
+            objReturnValue.AddElement(el.S_PGQuitGroup_ARGS);
+            objReturnValue.AddElement(el.S_PGQuitGroup_GROUP);
+            objReturnValue.AddAttribute(am.S_PGQuitGroup_URI, _sUrl);
+            objReturnValue.AddElementEnd(el.S_PGQuitGroup_GROUP);
+            objReturnValue.AddElementEnd(el.S_PGQuitGroup_ARGS);
 
             // Flush is called once, after the last end element; the body is returned only after
             // that.
@@ -72,9 +72,9 @@ namespace Zenmevio.Client.Net.App.GroupsBuilder
             {
                 if(p_objMcpBody.CurrentFragment.NodeType == System.Xml.XmlNodeType.Element)
                 {
-                    if(p_objMcpBody.CurrentFragment.Element == el.GROUP)
+                    if(p_objMcpBody.CurrentFragment.Element == el.S_PGQuitGroup_GROUP)
                     {
-                        string strGroupUrl = p_objMcpBody.CurrentFragment.Attributes[am.PGURI] as string;
+                        string strGroupUrl = p_objMcpBody.CurrentFragment.Attributes[am.S_PGQuitGroup_URI] as string;
                         
                         PGGroup objPGGroup = new PGGroup(strGroupUrl);
                         
@@ -109,15 +109,15 @@ namespace Zenmevio.Client.Net.App.GroupsBuilder
                 {
                     // Only the first matching notification element is taken; the break below stops
                     // the scan after it.
-                    if (p_objMcpBody.CurrentFragment.Element == el.NTF_PG_QUITJOIN)
+                    if (p_objMcpBody.CurrentFragment.Element == el.BN_PGGroup_MEMBER)
                     {
-                        string strGroupUrl = p_objMcpBody.CurrentFragment.Attributes[am.NTF_PGURI] as string;
+                        string strGroupUrl = p_objMcpBody.CurrentFragment.Attributes[am.BN_PGGroup_GROUP_URI] as string;
 
                         PGGroup objPGGroup = new PGGroup(strGroupUrl);
 
                         // MemberUri is filled from the FROM attribute and may be null if the
                         // notification has none.
-                        objPGGroup.MemberUri = p_objMcpBody.CurrentFragment.Attributes[am.FROM] as string;
+                        objPGGroup.MemberUri = p_objMcpBody.CurrentFragment.Attributes[am.BN_PGGroup_EXIT_MEMBER_URI] as string;
 
                         objReturnValue.Add(objPGGroup.Uri, objPGGroup);
 

@@ -55,50 +55,50 @@ namespace Zenmevio.Client.Net.App.GroupsBuilder
 
         private McpBody GetExactSearchMctBody()
         {
-            objReturnValue.AddElement(el.SEARCHGROPUS);
+            objReturnValue.AddElement(el.S_PGSearchGroup_ARGS);
 
             objReturnValue.AddElement(el.SEARCHGROPUS_EXACT);
-            objReturnValue.AddAttribute(am.GROUPID, _strGroupId);
+            objReturnValue.AddAttribute(am.S_PGSearchGroup_SID, _strGroupId);
             objReturnValue.AddElementEnd(el.SEARCHGROPUS_EXACT);
 
-            objReturnValue.AddElement(el.SEARCHGROPUS_RESULT);
+            objReturnValue.AddElement(el.S_PGSearchGroup_RESULT_FIELDS);
             objReturnValue.AddAttribute(am.RTYPE, "all");
-            objReturnValue.AddElementEnd(el.SEARCHGROPUS_RESULT);
+            objReturnValue.AddElementEnd(el.S_PGSearchGroup_RESULT_FIELDS);
 
-            objReturnValue.AddElementEnd(el.SEARCHGROPUS);
+            objReturnValue.AddElementEnd(el.S_PGSearchGroup_ARGS);
             objReturnValue.Flush();
             return objReturnValue;
         }
 
         private McpBody GetConditionSearchMcpBody()
         {
-            objReturnValue.AddElement(el.SEARCHGROPUS);
+            objReturnValue.AddElement(el.S_PGSearchGroup_ARGS);
 
-            objReturnValue.AddElement(el.SEARCHGROPUS_CONDITION);
+            objReturnValue.AddElement(el.S_PGSearchGroup_CONDITION);
             // Blank or null values are left out of the request instead of being sent as empty
             // attributes; values are trimmed first.
             if (_strCagetoryID != null && _strCagetoryID.Trim().Length > 0)
             {
-                objReturnValue.AddAttribute(am.CATEGORYID, _strCagetoryID.Trim());
+                objReturnValue.AddAttribute(am.S_PGSearchGroup_CATEGORY, _strCagetoryID.Trim());
             }
             // A negative page number leaves the page attribute out, so -1 can mean "no page"; 0 is
             // still sent.
             if (_intPageNumber >= 0)
             {
-                objReturnValue.AddAttribute(am.PAGE, _intPageNumber.ToString());
+                objReturnValue.AddAttribute(am.S_PGSearchGroup_PAGE_NO, _intPageNumber.ToString());
             }
             if (_strKeyWords != null && _strKeyWords.Trim().Length > 0)
             {
-                objReturnValue.AddAttribute(am.KEYWORDS, _strKeyWords.Trim());
+                objReturnValue.AddAttribute(am.S_PGSearchGroup_KEYWORDS, _strKeyWords.Trim());
             }
-            objReturnValue.AddElementEnd(el.SEARCHGROPUS_CONDITION);
+            objReturnValue.AddElementEnd(el.S_PGSearchGroup_CONDITION);
 
-            objReturnValue.AddElement(el.SEARCHGROPUS_RESULT);
+            objReturnValue.AddElement(el.S_PGSearchGroup_RESULT_FIELDS);
             // Both search modes ask for the same result type, "all".
             objReturnValue.AddAttribute(am.RTYPE, "all");
-            objReturnValue.AddElementEnd(el.SEARCHGROPUS_RESULT);
+            objReturnValue.AddElementEnd(el.S_PGSearchGroup_RESULT_FIELDS);
 
-            objReturnValue.AddElementEnd(el.SEARCHGROPUS);
+            objReturnValue.AddElementEnd(el.S_PGSearchGroup_ARGS);
             objReturnValue.Flush();
             return objReturnValue;
         }
@@ -119,33 +119,33 @@ namespace Zenmevio.Client.Net.App.GroupsBuilder
                 if (p_objMcpBody.CurrentFragment.NodeType == System.Xml.XmlNodeType.Element)
                 {
                     // The total and page size are read into locals only and are not kept anywhere.
-                    if (p_objMcpBody.CurrentFragment.Element == el.SEARCHGROUPS_RESULTCOUNT)
+                    if (p_objMcpBody.CurrentFragment.Element == el.S_PGSearchGroup_GROUPS)
                     {
                         //You can get the result count;
-                        string strTotalNumber = p_objMcpBody.CurrentFragment.Attributes[am.TOTALNUMBER] as string;
-                        string strPageSize = p_objMcpBody.CurrentFragment.Attributes[am.PAGESIZE] as string;
+                        string strTotalNumber = p_objMcpBody.CurrentFragment.Attributes[am.S_PGSearchGroup_GROUP_COUNT] as string;
+                        string strPageSize = p_objMcpBody.CurrentFragment.Attributes[am.S_PGSearchGroup_PAGE_SIZE] as string;
                     }
-                    else if (p_objMcpBody.CurrentFragment.Element == el.SEARCHGROUPS_GROUP)
+                    else if (p_objMcpBody.CurrentFragment.Element == el.S_PGSearchGroup_GROUP)
                     {
                         //With MUC of Jaber Protocol,it is Pguri
-                        string strPGGroupURL = p_objMcpBody.CurrentFragment.Attributes[am.GROUPURI] as string;
+                        string strPGGroupURL = p_objMcpBody.CurrentFragment.Attributes[am.S_PGSearchGroup_URI] as string;
                         PGGroup objPGGroup = new PGGroup(strPGGroupURL);
 
                         //With MUC of Jaber Protocol,it is Name
-                        objPGGroup.Name = p_objMcpBody.CurrentFragment.Attributes[am.GROUPNAME] as string;
+                        objPGGroup.Name = p_objMcpBody.CurrentFragment.Attributes[am.S_PGSearchGroup_NAME] as string;
 
-                        objPGGroup.Category = p_objMcpBody.CurrentFragment.Attributes[am.CATEGORYID] as string;
-                        objPGGroup.Introduction = p_objMcpBody.CurrentFragment.Attributes[am.INTRODUCTION] as string;
+                        objPGGroup.Category = p_objMcpBody.CurrentFragment.Attributes[am.S_PGSearchGroup_CATEGORY] as string;
+                        objPGGroup.Introduction = p_objMcpBody.CurrentFragment.Attributes[am.S_PGSearchGroup_INTRODUCE] as string;
 
                         //current member count
-                        string strCurrentMemberCount = p_objMcpBody.CurrentFragment.Attributes[am.CURRENTCOUNT] as string;
-                        string strMemberLimitCount = p_objMcpBody.CurrentFragment.Attributes[am.LIMITEDCOUNT] as string;
+                        string strCurrentMemberCount = p_objMcpBody.CurrentFragment.Attributes[am.S_PGSearchGroup_CURRENT_MEMBER_COUNT] as string;
+                        string strMemberLimitCount = p_objMcpBody.CurrentFragment.Attributes[am.S_PGSearchGroup_LIMIT_MEMBER_COUNT] as string;
                         // An empty count becomes 0, but a missing attribute (null) or a
                         // non-numeric value makes int.Parse throw, which ends the whole parse.
                         objPGGroup.CurrentMemberCount = strCurrentMemberCount == "" ? 0 : int.Parse(strCurrentMemberCount);
                         objPGGroup.MemberLimitCount = strMemberLimitCount == "" ? 0 : int.Parse(strMemberLimitCount);
 
-                        objPGGroup.ValidateType = GetPGGroupValidateType(p_objMcpBody.CurrentFragment.Attributes[am.VALIDATETYPE] as string);
+                        objPGGroup.ValidateType = GetPGGroupValidateType(p_objMcpBody.CurrentFragment.Attributes[am.S_PGSearchGroup_VALID_TYPE] as string);
 
                         //Thumbnail picture url
                         objPGGroup.ThumbNailURL = p_objMcpBody.CurrentFragment.Attributes[am.THUMBNAIL] as string;

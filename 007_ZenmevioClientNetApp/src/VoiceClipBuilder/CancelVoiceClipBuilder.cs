@@ -34,7 +34,7 @@ namespace Zenmevio.Client.Net.App.VoiceClipBuilder
             objReturnValue.AddElement(Element._voiceclip);
             objReturnValue.AddElement(Element._voiceclipcancle);
             // The url attribute is attached to the voiceclipcancle element opened just above.
-            objReturnValue.AddAttribute(Attribute._url, _sUrl);
+            objReturnValue.AddAttribute(Attribute.IN_URL, _sUrl);
             objReturnValue.AddElementEnd(Element._voiceclipcancle);
             objReturnValue.AddElementEnd(Element._voiceclip);
             objReturnValue.Flush();
@@ -64,7 +64,7 @@ namespace Zenmevio.Client.Net.App.VoiceClipBuilder
                         case Element._voiceclipcancle:
                             // A missing url attribute gives null through the as cast; with several
                             // cancel elements the last one wins.
-                            m_objVoiceClip.sUrl = p_objMcpBody.CurrentFragment.Attributes[Attribute._url] as string;
+                            m_objVoiceClip.sUrl = p_objMcpBody.CurrentFragment.Attributes[Attribute.IN_URL] as string;
                             break;
                     }
                 }

@@ -33,24 +33,24 @@ namespace Zenmevio.Client.Net.App.VoiceClipBuilder
             // The role value on the root element marks the body as a voice-clip request; head
             // carries role block.
             objReturnValue.AddAttribute(Attribute._role, "voice-clip");
-            objReturnValue.AddAttribute(Attribute._mode, "request");
+            objReturnValue.AddAttribute(Attribute.STATUS, "request");
             //头
             objReturnValue.AddElement(Element._head);
             objReturnValue.AddAttribute(Attribute._role, "block");
             objReturnValue.AddElementEnd(Element._head);
             //内容
-            objReturnValue.AddElement(Element._content);
+            objReturnValue.AddElement(Element.IN_SHARE_CONTENT);
 
-            objReturnValue.AddAttribute(Attribute._name, fileName);
-            objReturnValue.AddAttribute(Attribute._size, size);
+            objReturnValue.AddAttribute(Attribute.IN_NAME, fileName);
+            objReturnValue.AddAttribute(Attribute.IN_SIZE, size);
             // The transmit type is written by its enum name, so renaming a TransmitType member
             // changes the wire text.
             objReturnValue.AddAttribute(Attribute._role, type.ToString());
-            objReturnValue.AddAttribute(Attribute._url, url);
+            objReturnValue.AddAttribute(Attribute.IN_URL, url);
             // desc is always sent with the fixed value shown.
             objReturnValue.AddAttribute(Attribute._desc, "123");
 
-            objReturnValue.AddElementEnd(Element._content);
+            objReturnValue.AddElementEnd(Element.IN_SHARE_CONTENT);
             objReturnValue.AddElementEnd(Element._voiceclip);
             objReturnValue.Flush();
             return objReturnValue;
@@ -78,10 +78,10 @@ namespace Zenmevio.Client.Net.App.VoiceClipBuilder
                             break;
                         // Only content carries name, size and url; if several appear, the last one
                         // overwrites the earlier values.
-                        case Element._content:
-                            objVoiceClip.sName = p_objMcpBody.CurrentFragment.Attributes[Attribute._name] as string;
-                            objVoiceClip.sSize = p_objMcpBody.CurrentFragment.Attributes[Attribute._size] as string;
-                            objVoiceClip.sUrl = p_objMcpBody.CurrentFragment.Attributes[Attribute._url] as string;
+                        case Element.IN_SHARE_CONTENT:
+                            objVoiceClip.sName = p_objMcpBody.CurrentFragment.Attributes[Attribute.IN_NAME] as string;
+                            objVoiceClip.sSize = p_objMcpBody.CurrentFragment.Attributes[Attribute.IN_SIZE] as string;
+                            objVoiceClip.sUrl = p_objMcpBody.CurrentFragment.Attributes[Attribute.IN_URL] as string;
                             break;
                     }
                 }

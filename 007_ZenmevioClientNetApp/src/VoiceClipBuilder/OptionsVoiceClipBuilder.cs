@@ -39,15 +39,15 @@ namespace Zenmevio.Client.Net.App.VoiceClipBuilder
         {
             // Uses the body created by the base constructor; calling this twice on one instance
             // appends a second voiceclip element to the same body.
-            objReturnValue.AddElement(Element._voiceclip);
+            objReturnValue.AddElement(Element.O_Voice_Clip);
             objReturnValue.AddElement(Element._responsecontent);
-            objReturnValue.AddAttribute(Attribute._mode, "block");
+            objReturnValue.AddAttribute(Attribute.O_MODES, "block");
             // Size and type come from system configuration, not from the constructor values, which
             // are not used in the body.
-            objReturnValue.AddAttribute(Attribute._size, ToolsUtility._systemConfig.Parameters.max_voice_clip_size);
-            objReturnValue.AddAttribute(Attribute._type, ToolsUtility._systemConfig.Parameters.voice_clip_encoding);
+            objReturnValue.AddAttribute(Attribute.O_MAX_SIZE, ToolsUtility._systemConfig.Parameters.max_voice_clip_size);
+            objReturnValue.AddAttribute(Attribute.O_Types, ToolsUtility._systemConfig.Parameters.voice_clip_encoding);
             objReturnValue.AddElementEnd(Element._responsecontent);
-            objReturnValue.AddElementEnd(Element._voiceclip);
+            objReturnValue.AddElementEnd(Element.O_Voice_Clip);
             objReturnValue.Flush();
             return objReturnValue;
         }
@@ -60,13 +60,13 @@ namespace Zenmevio.Client.Net.App.VoiceClipBuilder
         {
             // Produces the same XML as the request body; only the method name marks it as the
             // answer side.
-            objReturnValue.AddElement(Element._voiceclip);
+            objReturnValue.AddElement(Element.O_Voice_Clip);
             objReturnValue.AddElement(Element._responsecontent);
-            objReturnValue.AddAttribute(Attribute._mode, "block");
-            objReturnValue.AddAttribute(Attribute._size, ToolsUtility._systemConfig.Parameters.max_voice_clip_size);
-            objReturnValue.AddAttribute(Attribute._type, ToolsUtility._systemConfig.Parameters.voice_clip_encoding);
+            objReturnValue.AddAttribute(Attribute.O_MODES, "block");
+            objReturnValue.AddAttribute(Attribute.O_MAX_SIZE, ToolsUtility._systemConfig.Parameters.max_voice_clip_size);
+            objReturnValue.AddAttribute(Attribute.O_Types, ToolsUtility._systemConfig.Parameters.voice_clip_encoding);
             objReturnValue.AddElementEnd(Element._responsecontent);
-            objReturnValue.AddElementEnd(Element._voiceclip);
+            objReturnValue.AddElementEnd(Element.O_Voice_Clip);
             objReturnValue.Flush();
             return objReturnValue;
         }
@@ -92,9 +92,9 @@ namespace Zenmevio.Client.Net.App.VoiceClipBuilder
                         case Element._responsecontent:
                             // All three values are kept as raw strings, so MaxSize is not checked
                             // or parsed here.
-                            m_objVoiceClipOption.Types = p_oMcpBody.CurrentFragment.Attributes[Attribute._type] as string;
-                            m_objVoiceClipOption.MaxSize = p_oMcpBody.CurrentFragment.Attributes[Attribute._size] as string;
-                            m_objVoiceClipOption.Modes = p_oMcpBody.CurrentFragment.Attributes[Attribute._mode] as string;
+                            m_objVoiceClipOption.Types = p_oMcpBody.CurrentFragment.Attributes[Attribute.O_Types] as string;
+                            m_objVoiceClipOption.MaxSize = p_oMcpBody.CurrentFragment.Attributes[Attribute.O_MAX_SIZE] as string;
+                            m_objVoiceClipOption.Modes = p_oMcpBody.CurrentFragment.Attributes[Attribute.O_MODES] as string;
                             break;
                     }
                 }
