@@ -1401,7 +1401,7 @@ namespace Zenmevio.Client.Net.App
 		public McpBody UpgradeSession(string[] uriList)
 		{
 			McpBody objMcpBody= new McpBody();
-			objMcpBody.AddElement(Element.UPLOAD);
+			objMcpBody.AddElement(Element.IN_UPGRADE_SESSION);
 			objMcpBody.AddElement(Element.IN_PARTICIPANTS);
 			for(int i=0;uriList!=null && i<uriList.Length;i++)
 			{
@@ -1410,7 +1410,7 @@ namespace Zenmevio.Client.Net.App
 				objMcpBody.AddElementEnd(Element.IN_PARTICIPANT);
 			}
 			objMcpBody.AddElementEnd(Element.IN_PARTICIPANTS);
-			objMcpBody.AddElementEnd(Element.UPLOAD);
+			objMcpBody.AddElementEnd(Element.IN_UPGRADE_SESSION);
 			objMcpBody.Flush();
 			return objMcpBody;
 		}

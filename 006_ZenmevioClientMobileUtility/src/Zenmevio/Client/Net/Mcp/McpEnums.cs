@@ -567,7 +567,6 @@ namespace Zenmevio.Client.Net.Mcp
         KEEPALIVE_PING = 917709,
         CANCEL = 917710,
         TYPE = 917711,
-        UPLOAD = 917712,
         _voiceclip = 917714,
         _voiceclipcancle = 917715,
         _head = 917716,
