@@ -270,7 +270,7 @@ namespace Zenmevio.Client.IMCore
                             // option-not-supported reply goes out.
                             if ((e.request.McpSupportHeader != null) && (e.request.McpSupportHeader.Value.IndexOf("ShareContent") > -1))
                             {
-                                if (e.request.Body.Contains(Attribute.value, "block"))
+                                if (e.request.Body.Contains(Attribute.POLICY, "block"))
                                 {
                                     this._app.SendShareContentOption(keyWord, e.request.CallID, e.request.CSeqNumber);
                                 }
@@ -1590,7 +1590,7 @@ namespace Zenmevio.Client.IMCore
         /// Parses a share_content INFO body into a SendItemClass used only as a carrier. The action
         /// or response code goes in tag, the file name, size and url go in the matching fields, and
         /// the voice-clip flag goes in actionType. It returns null for a null body or when parsing
-        /// throws. Elements other than share_content, response and file are skipped.
+        /// throws. Elements other than the root, response and share_content are skipped.
         /// </summary>
         private SendItemClass ShareContent(McpBody p_objMcpBody)
         {
@@ -1611,25 +1611,27 @@ namespace Zenmevio.Client.IMCore
                     }
                     switch (p_objMcpBody.CurrentFragment.Element)
                     {
-                        case Element.IN_SHARE_CONTENT:
+                        case Element.IN_ARGS:
+                        case Element._voiceclip:
+                        case Element.CANCEL:
                             {
-                                // The action attribute is copied as the tag. Handler switches on
-                                // this tag and knows only "request", "accept" and "cancel". Any
+                                // The body's root carries the verb as its status. Handler switches
+                                // on this tag and knows only "request", "accept" and "cancel". Any
                                 // other value, or null, falls through without a reply.
-                                item.tag = p_objMcpBody.CurrentFragment.Attributes[Attribute.IN_ACTION] as string;
-                                string sActionType = p_objMcpBody.CurrentFragment.Attributes[Attribute.additional] as string;
+                                item.tag = p_objMcpBody.CurrentFragment.Attributes[Attribute.STATUS] as string;
+                                string sActionType = p_objMcpBody.CurrentFragment.Attributes[Attribute._role] as string;
                                 item.actionType = this.GetActionType(sActionType);
                                 continue;
                             }
-                        case Element.response:
+                        case Element.IN_RESPONSE:
                             {
                                 // A response element also writes tag, so a code here replaces any
                                 // action read earlier. The last matching element in the body
                                 // decides the tag.
-                                item.tag = p_objMcpBody.CurrentFragment.Attributes[Attribute.code] as string;
+                                item.tag = p_objMcpBody.CurrentFragment.Attributes[Attribute.IN_CODE] as string;
                                 continue;
                             }
-                        case Element.IN_FILE:
+                        case Element.IN_SHARE_CONTENT:
                             {
                                 item.FileName = p_objMcpBody.CurrentFragment.Attributes[Attribute.IN_NAME] as string;
                                 item.Size = p_objMcpBody.CurrentFragment.Attributes[Attribute.IN_SIZE] as string;

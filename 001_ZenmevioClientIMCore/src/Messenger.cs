@@ -893,7 +893,7 @@ namespace Zenmevio.Client.IMCore
             else if(((McpMessage)args.request).Body.Contains(Element.IN_IS_COMPOSING))
                 _app.INFO_RSP_IM_UAS(args.request.URI,((McpMessage)args.request).CallID
                     ,((McpMessage)args.request).CSeqNumber);
-            else if(((McpMessage)args.request).Body.Contains(Element.IVRMutePlaybackRequest)||((McpMessage)args.request).Body.Contains(Attribute._role,"voice-clip"))
+            else if(((McpMessage)args.request).Body.Contains(Element.IN_IVR_MUTE_PLAYBACK_REQUEST)||((McpMessage)args.request).Body.Contains(Attribute._role,"voice-clip"))
             {
                 IMManager im = null;
                 lock(MessengerList.SyncRoot)
