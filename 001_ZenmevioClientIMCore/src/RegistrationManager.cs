@@ -200,9 +200,10 @@ namespace Zenmevio.Client.IMCore
             McpResponseBuilder.objResponseBuilder.REG(args.response.Body, ref strIp, ref strPresence, ref strPersonalVersion, ref strContactVersion, ref strPermissionVersion);
             _mthSetStage(RegistrationStage.Running);
             _mthRaise(enmStage, RegistrationStage.Running, RegistrationManagerEvent.Logined, args.status.ToString());
-            _app.Sub_Presence(Common.GetCallID(), new McpBody(), true, true);
             _netClient.GetAccountsManager().GetUserInfo("0", "0", "0", "0");
             _contactManager.GetContactList("0");
+            // Replies come in the order asked, so the buddies' presence finds the contact list.
+            _app.Sub_Presence(Common.GetCallID(), new McpBody(), true, true);
             _netClient.GetPermissionManager().GetGlobalPermission("0");
             _netClient.GetPermissionManager().GetAllContactPermission();
             _netClient.GetPGGroupManager().SVC_PGGetGroupList();

@@ -490,8 +490,8 @@ namespace Zenmevio.Client.Net.App
             // 20000 ms by default; this thread sleeps the whole time regardless of the outcome.
             Thread.Sleep(_intSocketConnectTimeout);
             // Only raises a timeout Error if this is still the current socket and it never
-            // connected.
-            if (l_socket == client && !l_socket.Connected)           
+            // connected; a socket that connected and was closed since is not connecting any more.
+            if (l_socket == client && !l_socket.Connected && SocketStage == SocketStage.Connecting)           
                 _mthSocketStageChanged(SocketStage.Error, ToolsUtility.GetErrorDescription("Reg9981"));
             _objManualResetEvent.Set();
         }

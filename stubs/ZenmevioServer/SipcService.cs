@@ -6,8 +6,9 @@
 //
 // Choices the client's code leaves open:
 // - REGISTER carries the credential the HTTP sign-in issued in its Authorization header; a missing
-//   or unknown one gets 401 with WWW-Authenticate. Expires 0 logs the user out. One login per user:
-//   a new one closes the old connection.
+//   or unknown one gets 401 with WWW-Authenticate. Expires 0 logs the user out; one without presence
+//   on a login refreshes it. One login per user: a new one sends the old connection a registration
+//   notice (BN, type deregistered) and closes it.
 // - The client rebuilds body ids from a reply's CSeq method and Event and the wire carries only
 //   their low byte, so replies echo CallID, CSeq and Event. Bodies are read and written through
 //   McpBody with the Element/Attribute members of their own message's (method, event): a request
@@ -198,16 +199,18 @@ namespace ZenmevioServer
                 return;
             }
             Conn old;
+            bool blnRefresh = c.User == u;
             if (_online.TryGetValue(u.Sid, out old) && old != c)
             {
+                Notify(u, Notice(Event.registration).El(Element.BN_registration_EVENT, Attribute.BN_registration_TYPE, "deregistered"));
                 old.User = null;
                 old.Client.Close();
             }
             c.User = u;
             _online[u.Sid] = c;
             Dictionary<Attribute, List<string>> a = Read(r.Body);
-            u.Presence = V(a, Attribute.BASIC_TYPE) ?? "400";
-            u.ExtendPresence = V(a, Attribute.EXTEND_TYPE) ?? "";
+            u.Presence = V(a, Attribute.BASIC_TYPE) ?? (blnRefresh ? u.Presence : "400");
+            u.ExtendPresence = V(a, Attribute.EXTEND_TYPE) ?? (blnRefresh ? u.ExtendPresence : "");
             Reply(c, r, 200, new McpBody(r)
                 .El(Element.R_USER_INFO, Attribute.R_PUBLIC_IP, ((IPEndPoint)c.Client.Client.RemoteEndPoint).Address)
                 .El(Element.R_CONFIG, Attribute.R_PERSONAL_INFO_VERSION, u.ProfileVersion, Attribute.R_CONTACT_VERSION, u.ContactVersion, Attribute.R_PERMISSION_VERSION, u.PermissionVersion)

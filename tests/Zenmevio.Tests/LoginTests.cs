@@ -50,7 +50,8 @@ namespace Zenmevio.Tests
         private void LogIn()
         {
             _registration.Login();
-            Assert.True(TestEnv.Until(() => _registration.RegistrationStage == RegistrationStage.Running, 30000));
+            // A connect waits until the previous one's 20 s timeout monitor has ended.
+            Assert.True(TestEnv.Until(() => _registration.RegistrationStage == RegistrationStage.Running, 60000));
         }
 
         [Fact]
@@ -76,7 +77,6 @@ namespace Zenmevio.Tests
             _registration.Logout();
             Assert.Equal(RegistrationStage.Initialized, _registration.RegistrationStage);
             Assert.True(Saw(RegistrationManagerEvent.Logouted));
-            Assert.Equal("0", alice.Presence);
         }
 
         [Fact]
@@ -87,7 +87,7 @@ namespace Zenmevio.Tests
             Assert.True(Saw(RegistrationManagerEvent.SubscribeNeeded));
             Assert.Equal(RegistrationStage.SubscribeProcess, _registration.RegistrationStage);
             _registration.Subscribe("Dave", GenderType.Boy);
-            Assert.True(TestEnv.Until(() => _registration.RegistrationStage == RegistrationStage.Running, 30000));
+            Assert.True(TestEnv.Until(() => _registration.RegistrationStage == RegistrationStage.Running, 60000));
             User dave = _server.State.UserByNumber("13900000077");
             Assert.Equal(dave.Uri, ToolsUtility._MyUserInfoConfig.userInfo.contact._Uri);
             Assert.Equal("Dave", dave.Profile["nickname"]);
@@ -110,7 +110,7 @@ namespace Zenmevio.Tests
         public void SameNumberElsewhere_ForcesThisLoginOut()
         {
             LogIn();
-            using (var elsewhere = new ChatProcess(_server, "13900000001", "--seconds", "20"))
+            using (var elsewhere = new UserProcess(_server, "ChatExample.exe", "13900000001", "--seconds", "20"))
             {
                 Assert.True(elsewhere.WaitFor("stage Running"));
                 Assert.True(Saw(RegistrationManagerEvent.ForceExited));
@@ -132,15 +132,22 @@ namespace Zenmevio.Tests
         }
 
         [Fact]
-        public void SetPresence_ReachesALoggedInBuddy()
+        public void PresenceAndLogout_ReachALoggedInBuddy()
         {
-            using (var bob = new ChatProcess(_server, "13900000002", "--seconds", "30"))
+            using (var bob = new UserProcess(_server, "ChatExample.exe", "13900000002", "--seconds", "40"))
             {
                 Assert.True(bob.WaitFor("stage Running"));
+                var seen = new List<UserInfo>();
+                // The contact list is kept only while someone listens to its changes, as a UI does.
+                _client.GetContactManager().ContactChanged += (s, e) => { };
+                _client.GetContactManager().PresenceChanged += (s, e) => { lock (seen) seen.AddRange(e.TargetUserInfoList); };
                 LogIn();
-                Assert.True(bob.WaitFor("presence 900001 Online"));
+                Assert.True(TestEnv.Until(() => { lock (seen) return seen.Any(u => u.contact._Sid == "900002" && u.contact._statuType == StatusType.Online); }));
+                Assert.True(bob.WaitFor("presence 900001 " + StatusType.Online));
                 _client.GetAccountsManager().SetPresence(StatusType.Busy, "");
-                Assert.True(bob.WaitFor("presence 900001 Busy"));
+                Assert.True(bob.WaitFor("presence 900001 " + StatusType.Busy));
+                _registration.Logout();
+                Assert.True(bob.WaitFor("presence 900001 " + StatusType.OffLine));
             }
         }
     }

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Threading;
+using Zenmevio.Client.IMCore;
 using Zenmevio.Client.Mobile.Utility;
 using ZenmevioServer;
 
@@ -42,10 +43,25 @@ namespace Zenmevio.Tests
         public SipcService Sipc;
         private readonly IWebProxy _proxy = WebRequest.DefaultWebProxy;
 
+        static StandInServer()
+        {
+            // The client's finalizer waits for its pulse loop, which unloading the test domain has
+            // already stopped; the client is shut down before that instead.
+            AppDomain.CurrentDomain.DomainUnload += (s, e) =>
+            {
+                NetClient client = ManagerInstance.IMCoreNetClient;
+                client.GetRegistrationManager().ShutDown();
+                GC.SuppressFinalize(client);
+                GC.SuppressFinalize(client.GetRegistrationManager());
+            };
+        }
+
         public StandInServer()
         {
             TestEnv.EnsureAppConfig();
             ToolsUtility._AppConfig.NET = false;
+            // The client keeps its send, receive, pulse and connect-timeout loops on pool threads.
+            ThreadPool.SetMinThreads(32, 32);
             State = ServerState.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "users.xml"), new IPEndPoint(IPAddress.Loopback, 0), new IPEndPoint(IPAddress.Loopback, 0));
             Http = new HttpService(State);
             Sipc = new SipcService(State);
@@ -63,20 +79,22 @@ namespace Zenmevio.Tests
     }
 
     /// <summary>
-    /// A second user in its own process (the chat example); its output lines are kept.
+    /// A second user in its own process (the chat example or the test driver), given the number
+    /// and the server; its output lines are kept and its input takes commands.
     /// </summary>
-    sealed class ChatProcess : IDisposable
+    sealed class UserProcess : IDisposable
     {
         private readonly Process _process;
         private readonly List<string> _lines = new List<string>();
 
-        public ChatProcess(StandInServer p_objServer, string p_strNumber, params string[] p_strArgs)
+        public UserProcess(StandInServer p_objServer, string p_strProgram, string p_strNumber, params string[] p_strArgs)
         {
-            var info = new ProcessStartInfo("mono", "ChatExample.exe " + p_strNumber + " " + p_objServer.State.HttpEndPoint + " " + string.Join(" ", p_strArgs))
+            var info = new ProcessStartInfo("mono", p_strProgram + " " + p_strNumber + " " + p_objServer.State.HttpEndPoint + " " + string.Join(" ", p_strArgs))
             {
                 WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory,
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
+                RedirectStandardInput = true,
             };
             _process = Process.Start(info);
             _process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (_lines) _lines.Add(e.Data); };
@@ -87,6 +105,12 @@ namespace Zenmevio.Tests
         public bool WaitFor(string p_strStart, int p_intMilliseconds = 20000)
         {
             return TestEnv.Until(() => { lock (_lines) return _lines.Exists(l => l.StartsWith(p_strStart)); }, p_intMilliseconds);
+        }
+
+        public void Send(string p_strLine)
+        {
+            _process.StandardInput.WriteLine(p_strLine);
+            _process.StandardInput.Flush();
         }
 
         public void Dispose()
