@@ -40,6 +40,10 @@ namespace Zenmevio.Client.IMCore
         /// </summary>
         private ManualResetEvent _objStopReconnect = new ManualResetEvent(false);
         private bool _blnShutDown = false;
+        /// <summary>
+        /// Stops the network after a login elsewhere; a new login waits for it.
+        /// </summary>
+        private Thread _trdStop = null;
 
         private RegistrationStageEventHandler _registrationStageChanged;
         public event RegistrationStageEventHandler RegistrationStageChanged
@@ -101,6 +105,8 @@ namespace Zenmevio.Client.IMCore
                     return;
                 _enmStage = RegistrationStage.LoginProcess;
             }
+            if (_trdStop != null)
+                _trdStop.Join();
             _blnShutDown = false;
             _objStopReconnect.Reset();
             _objNewUserInfo = null;
@@ -176,7 +182,9 @@ namespace Zenmevio.Client.IMCore
                     _mthSetStage(RegistrationStage.Initialized);
                     _objStopReconnect.Set();
                     // This runs on the receiving thread, which stopping the network waits for.
-                    ThreadPool.QueueUserWorkItem(delegate(object state) { _mthStop(); });
+                    _trdStop = new Thread(new ThreadStart(_mthStop));
+                    _trdStop.IsBackground = true;
+                    _trdStop.Start();
                     _mthRaise(enmPrevious, RegistrationStage.Initialized, RegistrationManagerEvent.ForceExited, string.Empty);
                 }
                 return;
