@@ -437,8 +437,7 @@ namespace Zenmevio.Client.IMCore
 				{
 					break;
 				}
-				// Backup contacts are addressed from 1, while i counts from 0.
-				IPhoneContactNV nvc = _backUp.GetContact(i+1);
+				IPhoneContactNV nvc = _backUp.GetContact(i);
 				nvc.Load();
 				System.Collections.ArrayList ls = nvc.GetList();
 				writer.WriteStartElement("contact");

@@ -72,6 +72,14 @@ namespace Zenmevio.Client.IMCore
 					case Event.PG_QUIT:
 						arg = this._objSVC_RSP_PGQuitGroup(args);
 						break;
+						//群列表
+					case Event.PG_GET_LIST:
+						arg = this._objSVC_RSP_PGGetGroups(args, PGGroupAction.GetGrpList);
+						break;
+						//群信息
+					case Event.PG_INFO_G:
+						arg = this._objSVC_RSP_PGGetGroups(args, PGGroupAction.PGGetGroupInfo);
+						break;
 				}
 			}
 				//服务请求消息或通知消息
@@ -330,6 +338,23 @@ namespace Zenmevio.Client.IMCore
 			// This local shadows the field, so a quit response leaves m_PGGroupColl unchanged.
 			HybridDictionary m_PGGroupColl = QuitGroupBuilder.ParseResponse(args.response.Body);
 			arg.PGGroupArr = m_PGGroupColl;
+			return arg;
+		}
+
+		/// <summary>
+		/// The group list (GetGrpList) or the groups' details (PGGetGroupInfo).
+		/// </summary>
+		private PGGroupEventArgs _objSVC_RSP_PGGetGroups(McpNetEventArgs args, PGGroupAction p_enmAction)
+		{
+			PGGroupEventArgs arg = new PGGroupEventArgs();
+			arg.StatusCode = args.response.StatusCode;
+			arg.Action=p_enmAction;
+			if(args.response.StatusCode!=200)
+				return arg;
+			if(p_enmAction==PGGroupAction.GetGrpList)
+				arg.PGGroupArr = GetGroupsListBuilder.ParseResponse(args.response.Body);
+			else
+				arg.PGGroupArr = GetGroupsListBuilder.ParseInfoResponse(args.response.Body);
 			return arg;
 		}
 

@@ -17,7 +17,8 @@
 // - Subscribe answers is-fresh-user="0" (which the client reads as fresh) for a user it has just
 //   created, "1" for a number it already knows.
 // - Paths: /nav/getsystemconfig.aspx; each config entry is served at /<its element name>; news
-//   at /news/<id> (ids from data.xml), uploaded files at /files/<n>, the update at /update/<file>.
+//   at /news/<id> (ids from data.xml), uploaded files at /files/<n>, the update at /update/<file>
+//   (announced with the app-update's size attribute as its length where data.xml gives one).
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -49,6 +50,8 @@ namespace ZenmevioServer
             public int Status;
             public string ContentType;
             public byte[] Body;
+            /// <summary>The Content-Length sent, when not the body's length.</summary>
+            public int? Length;
         }
 
         private static readonly string[] ServerNames = { "sub-service", "get-general-info", "group-category", "wap-client-sign-in" };
@@ -110,7 +113,7 @@ namespace ZenmevioServer
                         reply = Xml(500, "<results status-code=\"500\"/>");
                     }
                     byte[] head = Latin1.GetBytes("HTTP/1.1 " + reply.Status + " " + (HttpStatusCode)reply.Status + "\r\nContent-Type: " + reply.ContentType
-                        + "\r\nContent-Length: " + reply.Body.Length + "\r\nConnection: close\r\n\r\n");
+                        + "\r\nContent-Length: " + (reply.Length ?? reply.Body.Length) + "\r\nConnection: close\r\n\r\n");
                     stream.Write(head, 0, head.Length);
                     stream.Write(reply.Body, 0, reply.Body.Length);
                 }
@@ -374,16 +377,24 @@ namespace ZenmevioServer
                     continue;
                 if (e.Name != "image")
                     return Xml(200, e.OuterXml);
-                using (var bmp = new Bitmap(int.Parse(e.GetAttribute("w")), int.Parse(e.GetAttribute("h"))))
-                {
-                    using (Graphics g = Graphics.FromImage(bmp))
-                        g.Clear(ColorTranslator.FromHtml(e.GetAttribute("color")));
-                    var ms = new MemoryStream();
-                    bmp.Save(ms, ImageFormat.Png);
-                    return Binary(ms.ToArray(), "image/png");
-                }
+                return Binary(Png(int.Parse(e.GetAttribute("w")), int.Parse(e.GetAttribute("h")), e.GetAttribute("color")), "image/png");
             }
             return NotFound();
+        }
+
+        /// <summary>
+        /// A PNG of the given size filled with one colour ("#3366CC").
+        /// </summary>
+        public static byte[] Png(int p_intWidth, int p_intHeight, string p_strColor)
+        {
+            using (var bmp = new Bitmap(p_intWidth, p_intHeight))
+            {
+                using (Graphics g = Graphics.FromImage(bmp))
+                    g.Clear(ColorTranslator.FromHtml(p_strColor));
+                var ms = new MemoryStream();
+                bmp.Save(ms, ImageFormat.Png);
+                return ms.ToArray();
+            }
         }
 
         private Reply Update(string p_strFile)
@@ -391,7 +402,9 @@ namespace ZenmevioServer
             XmlElement update = _state.Data["app-update"];
             if (update.GetAttribute("file") != p_strFile)
                 return NotFound();
-            return new Reply { Status = 200, ContentType = "application/octet-stream", Body = Encoding.UTF8.GetBytes(update.InnerText) };
+            byte[] file = Encoding.UTF8.GetBytes(update.InnerText);
+            // A declared size past the content sends the file cut short, as a broken transfer would.
+            return new Reply { Status = 200, ContentType = "application/octet-stream", Body = file, Length = update.HasAttribute("size") ? int.Parse(update.GetAttribute("size")) : file.Length };
         }
 
         private static Reply Xml(int p_intStatus, string p_strXml)

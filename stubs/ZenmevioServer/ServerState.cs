@@ -1,6 +1,7 @@
 // Stand-in for the IM service the client talks to: the service's state, in memory, seeded from
-// users.xml (users, buddies, groups, blacklists, permissions, PG groups) and data.xml (news,
-// group categories, general info, address-book fields, config sections, app update) beside it.
+// users.xml (users, buddies, groups, blacklists, permissions, PG groups with their portraits drawn
+// in the colour given) and data.xml (news, group categories, general info, address-book fields,
+// config sections, app update) beside it.
 // Both sides (HTTP and SIPC) read and change it under lock(state).
 using System;
 using System.Collections.Generic;
@@ -34,6 +35,8 @@ namespace ZenmevioServer
     public class PgGroup
     {
         public string Uri, Name, Category, Intro;
+        /// <summary>Who may join: "1" anyone at once, "2" applicants wait for approval.</summary>
+        public string Validate = "1";
         /// <summary>Member uri to role (1 owner, 2 manager, 3 member, 4 applicant).</summary>
         public Dictionary<string, string> Members = new Dictionary<string, string>();
         public byte[] Portrait;
@@ -114,6 +117,10 @@ namespace ZenmevioServer
             foreach (XmlElement g in users.DocumentElement.SelectNodes("pg-group"))
             {
                 var pg = new PgGroup { Uri = "sip:PG" + g.GetAttribute("id") + "@" + state.Domain, Name = g.GetAttribute("name"), Category = g.GetAttribute("category"), Intro = g.GetAttribute("intro") };
+                if (g.HasAttribute("validate"))
+                    pg.Validate = g.GetAttribute("validate");
+                if (g.HasAttribute("portrait"))
+                    pg.Portrait = HttpService.Png(16, 16, g.GetAttribute("portrait"));
                 foreach (XmlElement m in g.SelectNodes("member"))
                     pg.Members[state.UriOf(m.GetAttribute("sid"))] = m.GetAttribute("role");
                 state.PgGroups.Add(pg);

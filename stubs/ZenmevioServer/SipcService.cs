@@ -23,8 +23,9 @@
 // - Multi-party chats are groups sip:TG<n>@<domain>: the server INVITEs each member (with a
 //   Require header and an SDP body naming a session) and ACKs the 200; MESSAGEs to a group or a
 //   PG group go to the other online members with From = group uri and Source = sender.
-// - Add-buddy requests wait in the target's Applications until answered; PG applications are
-//   accepted at once (result 3).
+// - Add-buddy requests wait in the target's Applications until answered. PG applications are
+//   accepted at once (result 3), or, to a group with validate 2, wait as applicants (result 2)
+//   until cancelled. The owner quitting a PG group dissolves it (groupdeleted to the members).
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -563,7 +564,7 @@ namespace ZenmevioServer
                     foreach (PgGroup g in found)
                         b.El(Element.S_PGSearchGroup_GROUP, Attribute.S_PGSearchGroup_URI, g.Uri, Attribute.S_PGSearchGroup_NAME, g.Name, Attribute.S_PGSearchGroup_CATEGORY, g.Category,
                             Attribute.S_PGSearchGroup_INTRODUCE, g.Intro, Attribute.S_PGSearchGroup_CURRENT_MEMBER_COUNT, Members(g).Count, Attribute.S_PGSearchGroup_LIMIT_MEMBER_COUNT, PgGroupLimit,
-                            Attribute.S_PGSearchGroup_VALID_TYPE, "1");
+                            Attribute.S_PGSearchGroup_VALID_TYPE, g.Validate);
                     break;
                 case Event.PGApplyGroup:
                     PgGroup applied = _state.PgGroups.Find(g => g.Uri == V(a, Attribute.S_PGApplyGroup_URI));
@@ -572,13 +573,17 @@ namespace ZenmevioServer
                         status = 404;
                         break;
                     }
+                    bool waits = applied.Validate == "2";
                     if (!Members(applied).Contains(u.Uri))
                     {
-                        applied.Members[u.Uri] = "3";
-                        PgNotice(applied, u, "joingroup", Element.BN_PGGroup_GROUP, Attribute.BN_PGGroup_URI, applied.Uri, Attribute.BN_PGGroup_MEMBER_URI, u.Uri);
-                        after = () => Notify(u, GroupList(u));
+                        applied.Members[u.Uri] = waits ? "4" : "3";
+                        if (!waits)
+                        {
+                            PgNotice(applied, u, "joingroup", Element.BN_PGGroup_GROUP, Attribute.BN_PGGroup_URI, applied.Uri, Attribute.BN_PGGroup_MEMBER_URI, u.Uri);
+                            after = () => Notify(u, GroupList(u));
+                        }
                     }
-                    b.El(Element.S_PGApplyGroup_STATUS_CODE, Attribute.S_PGApplyGroup_VALUE, "3").El(Element.S_PGApplyGroup_GROUP, Attribute.S_PGApplyGroup_URI, applied.Uri);
+                    b.El(Element.S_PGApplyGroup_STATUS_CODE, Attribute.S_PGApplyGroup_VALUE, waits && !Members(applied).Contains(u.Uri) ? "2" : "3").El(Element.S_PGApplyGroup_GROUP, Attribute.S_PGApplyGroup_URI, applied.Uri);
                     break;
                 case Event.PGCancelApplication:
                     PgGroup cancelled = _state.PgGroups.Find(g => g.Uri == V(a, Attribute.S_PGCancelApplication_GROUP_URI));
@@ -598,8 +603,15 @@ namespace ZenmevioServer
                         status = 404;
                         break;
                     }
+                    // The owner leaving dissolves the group.
+                    if (left.Members[u.Uri] == "1")
+                    {
+                        PgNotice(left, u, "groupdeleted", Element.BN_PGGroup_GROUP, Attribute.BN_PGGroup_URI, left.Uri);
+                        _state.PgGroups.Remove(left);
+                    }
+                    else
+                        PgNotice(left, u, "exitgroup", Element.BN_PGGroup_MEMBER, Attribute.BN_PGGroup_GROUP_URI, left.Uri, Attribute.BN_PGGroup_EXIT_MEMBER_URI, u.Uri);
                     left.Members.Remove(u.Uri);
-                    PgNotice(left, u, "exitgroup", Element.BN_PGGroup_MEMBER, Attribute.BN_PGGroup_GROUP_URI, left.Uri, Attribute.BN_PGGroup_EXIT_MEMBER_URI, u.Uri);
                     b.El(Element.S_PGQuitGroup_GROUP, Attribute.S_PGQuitGroup_URI, left.Uri);
                     after = () => Notify(u, GroupList(u));
                     break;
@@ -615,7 +627,8 @@ namespace ZenmevioServer
                         if (g != null)
                             b.El(Element.S_PGGetGroupInfo_GROUP, Attribute.S_PGGetGroupInfo_URI, g.Uri, Attribute.S_PGGetGroupInfo_ATTRIBUTES_VERSION, 1, Attribute.S_PGGetGroupInfo_NAME, g.Name,
                                 Attribute.S_PGGetGroupInfo_CATEGORY, g.Category, Attribute.S_PGGetGroupInfo_INTRODUCE, g.Intro, Attribute.S_PGGetGroupInfo_CURRENT_MEMBER_COUNT, Members(g).Count,
-                                Attribute.S_PGGetGroupInfo_LIMIT_MEMBER_COUNT, PgGroupLimit, Attribute.S_PGGetGroupInfo_JOIN_APPROVED_TYPE, "1", Attribute.S_PGGetGroupInfo_SEARCHABLE, "1");
+                                Attribute.S_PGGetGroupInfo_LIMIT_MEMBER_COUNT, PgGroupLimit, Attribute.S_PGGetGroupInfo_JOIN_APPROVED_TYPE, g.Validate, Attribute.S_PGGetGroupInfo_SEARCHABLE, "1",
+                                Attribute.S_PGGetGroupInfo_PORTRAIT_CRC, g.Portrait == null ? null : (object)BitConverter.ToUInt32(System.Security.Cryptography.MD5.Create().ComputeHash(g.Portrait), 0));
                     }
                     break;
                 default:

@@ -29,6 +29,12 @@ static class TestDriver
                 Print("presence", u.contact._Sid, u.contact._statuType);
         };
         _objClient.GetMessenger().GetMessage += (s, e) => Print("message", e.Status, SipcCodeDefine.getSidFromUri(e.endpoints), e.Message);
+        _objClient.GetPGGroupManager().GroupsChanged += (s, e) =>
+        {
+            if (e.PGGroupArr != null)
+                foreach (PGGroup g in e.PGGroupArr.Values)
+                    Print("pggroup", e.Action, g.Uri, g.MemberUri);
+        };
         _objClient.GetRegistrationManager().Login();
         for (string strLine; (strLine = Console.ReadLine()) != null && strLine != "quit"; )
         {

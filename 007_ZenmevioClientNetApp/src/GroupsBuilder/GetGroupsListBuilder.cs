@@ -314,6 +314,36 @@ public class GetGroupsListBuilder : GroupBuilderBase
 		return tmpDictionaryList;	
 
 	}
+	//解析getGroupInfo响应方法体
+	public static HybridDictionary ParseInfoResponse(McpBody p_objMcpBody)
+	{
+		if(null == p_objMcpBody)
+			return null;
+
+		p_objMcpBody.RefreshReader();
+		HybridDictionary	tmpDictionaryList		= new HybridDictionary();
+		while (p_objMcpBody.Read())
+		{
+			if(p_objMcpBody.CurrentFragment.NodeType == XmlNodeType.Element
+				&& p_objMcpBody.CurrentFragment.Element == Element.S_PGGetGroupInfo_GROUP)
+			{
+				Hashtable attributes = p_objMcpBody.CurrentFragment.Attributes;
+				string uri		= attributes[Attribute.S_PGGetGroupInfo_URI] as string;
+				PGGroup tmpPGGroup = new PGGroup(uri);
+				tmpPGGroup.Update(uri, attributes[Attribute.S_PGGetGroupInfo_NAME] as string, attributes[Attribute.S_PGGetGroupInfo_CATEGORY] as string,
+					attributes[Attribute.S_PGGetGroupInfo_INTRODUCE] as string, attributes[Attribute.S_PGGetGroupInfo_BULLETIN] as string,
+					attributes[Attribute.S_PGGetGroupInfo_ATTRIBUTES_VERSION] as string, attributes[Attribute.S_PGGetGroupInfo_DESTROY_TIME] as string,
+					attributes[Attribute.S_PGGetGroupInfo_SEARCHABLE] as string, attributes[Attribute.S_PGGetGroupInfo_JOIN_APPROVED_TYPE] as string,
+					attributes[Attribute.S_PGGetGroupInfo_CURRENT_MEMBER_COUNT] as string, attributes[Attribute.S_PGGetGroupInfo_LIMIT_MEMBER_COUNT] as string,
+					null, attributes[Attribute.S_PGGetGroupInfo_GET_GROUP_PORTRAIT_HDS] as string);
+				tmpPGGroup.ThumbCRC = attributes[Attribute.S_PGGetGroupInfo_PORTRAIT_CRC] as string;
+				tmpDictionaryList[tmpPGGroup.Uri] = tmpPGGroup;
+			}
+		}
+
+		return tmpDictionaryList;
+	}
+
 	public static HybridDictionary ParseNTFRequest(McpBody p_objMcpBody)
 	{
 		if(null == p_objMcpBody)

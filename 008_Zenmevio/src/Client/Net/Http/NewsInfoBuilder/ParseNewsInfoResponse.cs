@@ -240,7 +240,7 @@ namespace Zenmevio.Client.Net.Http.NewsInfoBuilder
                         {
                             if (objReader.NodeType == XmlNodeType.Text)
                             {
-                                content.sKeyworks = (objReader.Value);
+                                content.sAuthor = (objReader.Value);
                             }
                             else
                             {
