@@ -465,6 +465,9 @@ namespace Zenmevio.Client.IMCore
                                 // Example: a DELETE_BUDDY reply with status 404 gets the tag
                                 // "DELETE_BUDDY404".
                                 cea.tag = ((Event)cea.Event).ToString() + (cea.Status).ToString();
+                                // A refused add of a bulk import ends its entry with that status.
+                                if (e.eventType == Event.ADD_BUDDY)
+                                    CheckImportList(e, null);
                             }
                             //通知事件
                             _contactChanged(null, cea);
@@ -1032,6 +1035,9 @@ namespace Zenmevio.Client.IMCore
 				return 0;
 
 			string[] buddy = buddy_list;
+			// Replies wait in CheckImportList until every request is listed, so none is missed
+			// and the import does not end early.
+			lock(_ImportList.SyncRoot)
 			for(int i=0; i<uri_list.Length; i++)
 			{
 				callid = Common.GetCallID();
@@ -1044,8 +1050,6 @@ namespace Zenmevio.Client.IMCore
 				_ImportResult.UserInfoList.Add(_user.contact._Uri, _user);
 				_app.ServiceSender(Event.ADD_BUDDY, body, callid, "");
 
-				// This entry is added after the send, so a reply handled before this line will not
-				// find its call id.
 				_ImportList.Add(callid.ToString(),uri_list[i]);
 			}
 			return _importListCallid;

@@ -28,6 +28,11 @@ static class TestDriver
             foreach (UserInfo u in e.TargetUserInfoList)
                 Print("presence", u.contact._Sid, u.contact._statuType);
         };
+        _objClient.GetContactManager().ContactNotified += (s, e) =>
+        {
+            foreach (AddBuddyApplicationClass a in e.UserInfos.AddBuddyApplication)
+                Print("apply", a.uri);
+        };
         _objClient.GetMessenger().GetMessage += (s, e) => Print("message", e.Status, SipcCodeDefine.getSidFromUri(e.endpoints), e.Message);
         _objClient.GetRegistrationManager().Login();
         for (string strLine; (strLine = Console.ReadLine()) != null && strLine != "quit"; )
@@ -53,6 +58,13 @@ static class TestDriver
             case "say":
                 UserInfo objBuddy = ContactManager._Contacts.GetUserInfoFromSid(p_strArgs[1]);
                 _objClient.GetMessenger().GetIMManager(objBuddy.contact._Uri).SendMessage(string.Join(" ", p_strArgs, 2, p_strArgs.Length - 2), false, false);
+                break;
+            case "answer":
+                // answer <uri> 1|0: accepts or declines that user's add-buddy request.
+                UserInfo objRequester = new UserInfo();
+                objRequester.contact._Uri = p_strArgs[1];
+                objRequester.contact._relation_status = p_strArgs[2] == "1" ? RelationStatus.WE_AGREED : RelationStatus.WE_REJETCED;
+                _objClient.GetContactManager().HandleContactRequest(objRequester);
                 break;
         }
     }
