@@ -399,7 +399,13 @@ namespace Zenmevio.Client.IMCore
                                             // relation became ACTIVE. Any other outcome returns
                                             // before the event is raised.
                                             if (contactreq.contact._relation_status == RelationStatus.ACTIVE)
+                                            {
+                                                // A requester the list holds as pending takes the accepted state.
+                                                UserInfo pending = _Contacts.GetUserInfo(contactreq.contact._Uri);
+                                                if (pending != null)
+                                                    common.CopyContact(pending.contact, contactreq.contact);
                                                 _Contacts.AddContact(contactreq);
+                                            }
                                             else//订阅没订成功
                                                 return;
                                         }

@@ -448,10 +448,12 @@ namespace ZenmevioServer
                     if (accept == "1")
                     {
                         if ((bd = u.Buddies.Find(x => x.Uri == t.Uri)) == null)
-                            u.Buddies.Add(bd = new Buddy { Uri = t.Uri });
+                            u.Buddies.Add(bd = new Buddy { Uri = t.Uri, Relation = "0" });
                         bd.LocalName = V(a, Attribute.S_HandleContactRequest_LOCAL_NAME) ?? bd.LocalName;
                         bd.GroupIds = V(a, Attribute.S_HandleContactRequest_BUDDY_LISTS) ?? bd.GroupIds ?? "";
-                        Accept(u, t);
+                        // After the reply, which puts the requester in the answering client's list,
+                        // so the requester's presence that follows finds it there.
+                        after = () => Accept(u, t);
                     }
                     else if (accept == "0" && (bd = t.Buddies.Find(x => x.Uri == u.Uri)) != null)
                     {

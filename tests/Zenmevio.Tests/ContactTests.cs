@@ -212,27 +212,29 @@ namespace Zenmevio.Tests
         {
             User dan = _server.State.AddUser("13900000005", "");
             dan.Profile["nickname"] = "Dan";
+            var presence = new List<UserInfo>();
+            _client.GetContactManager().PresenceChanged += (s, e) => { lock (presence) presence.AddRange(e.TargetUserInfoList); };
+            LogIn();
+            ContactManager contacts = _client.GetContactManager();
+            string alice = ToolsUtility._MyUserInfoConfig.userInfo.contact._Uri;
+
+            // Dan is offline: the request waits for him, and his contact list holds it as pending.
+            IMContactEventArgs asked = Contact(contacts.AddContact(dan.Uri, new[] { "1" }, "Dan", "hello", true, false, false));
+            Assert.Equal(200, asked.Status);
+            Assert.Equal(RelationStatus.WaitAccept, ContactManager._Contacts.GetUserInfo(dan.Uri).contact._relation_status);
             using (var other = new UserProcess(_server, "Zenmevio.TestDriver.exe", dan.Number))
             {
-                var presence = new List<UserInfo>();
-                _client.GetContactManager().PresenceChanged += (s, e) => { lock (presence) presence.AddRange(e.TargetUserInfoList); };
-                LogIn();
-                Assert.True(other.WaitFor("stage Running"));
-                ContactManager contacts = _client.GetContactManager();
-                string alice = ToolsUtility._MyUserInfoConfig.userInfo.contact._Uri;
-
-                IMContactEventArgs asked = Contact(contacts.AddContact(dan.Uri, new[] { "1" }, "Dan", "hello", true, false, false));
-                Assert.Equal(200, asked.Status);
-                Assert.Equal(RelationStatus.WaitAccept, ContactManager._Contacts.GetUserInfo(dan.Uri).contact._relation_status);
-                Assert.True(other.WaitFor("apply " + alice));
+                Assert.True(other.WaitFor("contact " + Event.GetContactList + " 200"));
                 other.Send("answer " + alice + " 0");
                 Await(_notices, n => n.UserInfos.ModifiedContact.Any(u => u.contact._Uri == dan.Uri && u.contact._relation_status == RelationStatus.Decline));
                 Assert.Equal(RelationStatus.Decline, ContactManager._Contacts.GetUserInfo(dan.Uri).contact._relation_status);
 
+                // Asked again while Dan is online, he is told at once.
                 Assert.Equal(200, Contact(contacts.AddContact(dan.Uri, new[] { "1" }, "Dan", "again", true, false, false)).Status);
-                Assert.True(TestEnv.Until(() => { lock (_server.State) return dan.Applications.ContainsKey(alice); }));
+                Assert.True(other.WaitFor("apply " + alice));
                 other.Send("answer " + alice + " 1");
                 Assert.True(other.WaitFor("contact " + Event.HandleContactRequest + " 200"));
+                Assert.True(other.WaitFor("presence " + ToolsUtility._MyUserInfoConfig.userInfo.contact._Sid + " " + StatusType.Online));
                 Await(_notices, n => n.UserInfos.ModifiedContact.Any(u => u.contact._Uri == dan.Uri && u.contact._relation_status == RelationStatus.ACTIVE));
                 Assert.True(TestEnv.Until(() => { lock (presence) return presence.Any(u => u.contact._Uri == dan.Uri && u.contact._statuType == StatusType.Online); }));
                 Assert.Equal("Dan", ContactManager._Contacts.GetUserInfo(dan.Uri).contact._nickName);
