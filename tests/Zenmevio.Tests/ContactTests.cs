@@ -105,9 +105,11 @@ namespace Zenmevio.Tests
             IMAccountsEventArgs busy = Account(accounts.SetPresence(StatusType.Busy, ""));
             Assert.Equal(StatusType.Busy, SipcCodeDefine.Get_StatusType(busy.presence.BasicPresence));
             Assert.Equal(StatusType.Busy, ToolsUtility._MyUserInfoConfig.userInfo.contact._statuType);
-            IMAccountsEventArgs sms = Account(accounts.SetSMSPresence(true));
-            Assert.NotNull(sms.presence.ExtendedSMS);
-            Assert.Equal(sms.presence.ExtendedSMS, alice.SmsStatus);
+            // Refusing SMS puts the point from which SMS is accepted 36500 days ahead.
+            IMAccountsEventArgs sms = Account(accounts.SetSMSPresence(false));
+            Assert.Equal("36500.0:0:0", sms.presence.ExtendedSMS);
+            Assert.Equal("36500.0:0:0", alice.SmsStatus);
+            Assert.True(ToolsUtility._MyUserInfoConfig.userInfo.contact.AcceptSMSPoint > DateTime.Now.AddDays(36000));
 
             // The reply, then the service's notice, which turns friend matching on and off.
             Assert.Equal(200, Account(accounts.SubscribeService("1")).status);
