@@ -279,10 +279,10 @@ namespace Zenmevio.Client.IMCore
                                     this._app.SendShareContentOption_OptionNotSupported(keyWord, e.request.CallID, e.request.CSeqNumber);
                                 }
                             }
-                            else
+                            else if ((e.request.McpSupportHeader == null) || (e.request.McpSupportHeader.Value.IndexOf("VoiceClip") < 0))
                             {
-                                // Peers that do not advertise ShareContent get the generic OPTIONS
-                                // response.
+                                // Peers that advertise neither ShareContent nor VoiceClip get the
+                                // generic OPTIONS response; the Messenger answers a VoiceClip one.
                                 this._app.SendOptionResponse(e.request);
                             }
                         }
@@ -1619,7 +1619,7 @@ namespace Zenmevio.Client.IMCore
                                 // on this tag and knows only "request", "accept" and "cancel". Any
                                 // other value, or null, falls through without a reply.
                                 item.tag = p_objMcpBody.CurrentFragment.Attributes[Attribute.STATUS] as string;
-                                string sActionType = p_objMcpBody.CurrentFragment.Attributes[Attribute._role] as string;
+                                string sActionType = p_objMcpBody.CurrentFragment.Attributes[Attribute._role] as string ?? string.Empty;
                                 item.actionType = this.GetActionType(sActionType);
                                 continue;
                             }
@@ -1651,12 +1651,10 @@ namespace Zenmevio.Client.IMCore
         /// <summary>
         /// Only "voice-clip", compared without regard to case, maps to VoiceClip. Every other value
         /// maps to Normal. The input must not be null, because ToLower is called on it before any
-        /// check.
+        /// check; ShareContent passes an empty mark for a body without one (a file offer).
         /// </summary>
         private ActionType GetActionType(string sActionType)
         {
-            // A null additional attribute makes this throw. ShareContent then catches the
-            // exception and returns null for the whole item.
             sActionType = sActionType.ToLower();
             if (sActionType == "voice-clip")
             {

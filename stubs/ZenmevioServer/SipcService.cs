@@ -18,8 +18,9 @@
 //   back to the sender with To = the replier's uri (and a Date, which marks a message as sent).
 // - A MESSAGE to a user who is offline, or with an Event (SMS, WAP push), is kept and delivered
 //   as a plain MESSAGE from the sender once the user is online; the sender gets 200 at once.
-//   INFO and CANCEL get 200 from the server (no client answers them); keep-alive INFOs are
-//   answered and not relayed. An INVITE to an offline user gets 480.
+//   INFO and CANCEL get 200 from the server (a client answers only some INFOs, and those answers
+//   stop here); keep-alive INFOs are answered and not relayed. An INVITE to an offline user gets
+//   480. A voice call starts (SERVICE StartVoiceChat) only with logged-in users, else 480.
 // - Multi-party chats are groups sip:TG<n>@<domain>: the server INVITEs each member (with a
 //   Require header and an SDP body naming a session) and ACKs the 200; MESSAGEs to a group or a
 //   PG group go to the other online members with From = group uri and Source = sender.
@@ -554,6 +555,10 @@ namespace ZenmevioServer
                     InviteInto(joined, t, _lngNextCallId++);
                     break;
                 case Event.StartVoiceChat:
+                    // A call starts with the users named, each of them logged in.
+                    foreach (string sid in Vs(a, Attribute.S_StartVoiceChat_SID))
+                        if (!_online.ContainsKey(sid))
+                            status = 480;
                     break;
                 case Event.PGSearchGroup:
                     string pgId = V(a, Attribute.S_PGSearchGroup_SID), category = V(a, Attribute.S_PGSearchGroup_CATEGORY), keywords = V(a, Attribute.S_PGSearchGroup_KEYWORDS);

@@ -12,6 +12,9 @@ using Zenmevio.Client.Mobile.Utility;
 static class TestDriver
 {
     static NetClient _objClient;
+    /// <summary>The voice-call invitation not yet answered, and the last share-content offer.</summary>
+    static long _lngIvrId;
+    static ShareContentEventArgs _objOffer;
 
     static void Main(string[] args)
     {
@@ -28,7 +31,19 @@ static class TestDriver
             foreach (UserInfo u in e.TargetUserInfoList)
                 Print("presence", u.contact._Sid, u.contact._statuType);
         };
-        _objClient.GetMessenger().GetMessage += (s, e) => Print("message", e.Status, SipcCodeDefine.getSidFromUri(e.endpoints), e.Message);
+        _objClient.GetMessenger().GetMessage += (s, e) =>
+        {
+            if (e.Status == MessengerStatus.GetIVRInvite)
+                _lngIvrId = e.IVRID;
+            Print("message", e.Status, SipcCodeDefine.getSidFromUri(e.endpoints), e.Message);
+        };
+        // share <status> <type> <file name> <the bytes downloaded, in Base64>
+        _objClient.GetMessenger().ShareContentChanged += (s, e) =>
+        {
+            if (e.StatusType == ShareContentEventType.Request)
+                _objOffer = e;
+            Print("share", e.StatusType, e.type, e.filename, e.filestream == null ? "" : Convert.ToBase64String(e.filestream));
+        };
         _objClient.GetRegistrationManager().Login();
         for (string strLine; (strLine = Console.ReadLine()) != null && strLine != "quit"; )
         {
@@ -53,6 +68,28 @@ static class TestDriver
             case "say":
                 UserInfo objBuddy = ContactManager._Contacts.GetUserInfoFromSid(p_strArgs[1]);
                 _objClient.GetMessenger().GetIMManager(objBuddy.contact._Uri).SendMessage(string.Join(" ", p_strArgs, 2, p_strArgs.Length - 2), false, false);
+                break;
+            case "ivr": // ivr accept|decline: answers the next voice-call invitation, waiting for it
+                while (_lngIvrId == 0)
+                    Thread.Sleep(50);
+                IVRManager objIvr = (IVRManager)Messenger.IVRManagerList[_lngIvrId.ToString()];
+                _lngIvrId = 0;
+                if (p_strArgs[1] == "accept")
+                    objIvr.Accept();
+                else
+                    objIvr.Decline();
+                break;
+            case "download": // downloads the last share-content offer, a file or a voice clip
+                if (_objOffer.type == SendItemType.DownLoadVoiceClipFile)
+                    _objClient.GetHttpManager().DownloadVoiceClipFile(_objOffer.ID, _objOffer.filename, _objOffer.url, _objOffer.uri, _objOffer.fileid);
+                else
+                    _objClient.GetHttpManager().DownloadFile(_objOffer.ID, _objOffer.filename, _objOffer.url, _objOffer.uri, _objOffer.fileid);
+                break;
+            case "freeze": // stops this process (SIGSTOP), which answers nothing from then on; says "frozen"
+                System.Diagnostics.Process.Start("sh", "-c \"kill -STOP " + System.Diagnostics.Process.GetCurrentProcess().Id + "; echo frozen\"");
+                break;
+            case "reject": // turns down the last share-content offer
+                _objClient.GetMessenger().GetIMManager(_objOffer.uri).CancelFile(_objOffer.fileid, _objOffer.url);
                 break;
         }
     }

@@ -1,0 +1,310 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Xunit;
+using Zenmevio.Client.IMCore;
+using Zenmevio.Client.Mobile.Utility;
+using Zenmevio.Client.Mobile.Utility.History;
+using ZenmevioServer;
+
+namespace Zenmevio.Tests
+{
+    /// <summary>
+    /// Messenger, IMManager and IVRManager jobs between logged-in users through the stand-in
+    /// server: this process logs in as Alice, Bob (and Carol) run the test driver.
+    /// </summary>
+    public class MessagingTests : IDisposable
+    {
+        private const string Bob = "sip:900002@zenmevio.test;p=1", Carol = "sip:900003@zenmevio.test;p=1";
+        private readonly StandInServer _server = new StandInServer();
+        private readonly NetClient _client = ManagerInstance.IMCoreNetClient;
+        private readonly RegistrationManager _registration;
+        private readonly Messenger _messenger;
+        private readonly List<IMMessengerEventArgs> _messages = new List<IMMessengerEventArgs>();
+        private readonly List<ShareContentEventArgs> _shares = new List<ShareContentEventArgs>();
+
+        public MessagingTests()
+        {
+            _registration = _client.GetRegistrationManager();
+            _messenger = _client.GetMessenger();
+            _messenger.GetMessage += OnMessage;
+            _messenger.ShareContentChanged += OnShare;
+            // The contact list is kept only while someone listens to its changes, as a UI does.
+            _client.GetContactManager().ContactChanged += OnContact;
+            ToolsUtility._AppConfig.MobileNo = "13900000001";
+        }
+
+        public void Dispose()
+        {
+            _registration.Logout();
+            _messenger.GetMessage -= OnMessage;
+            _messenger.ShareContentChanged -= OnShare;
+            _client.GetContactManager().ContactChanged -= OnContact;
+            _server.Dispose();
+        }
+
+        private void OnContact(object sender, IMContactEventArgs e) { }
+
+        private void OnMessage(object sender, IMMessengerEventArgs e)
+        {
+            lock (_messages) _messages.Add(e);
+        }
+
+        private void OnShare(object sender, ShareContentEventArgs e)
+        {
+            lock (_shares) _shares.Add(e);
+        }
+
+        /// <summary>The first message event with the status (and text), waiting for it.</summary>
+        private IMMessengerEventArgs Got(MessengerStatus p_enmStatus, string p_strText = null, int p_intMilliseconds = 20000)
+        {
+            IMMessengerEventArgs found = null;
+            TestEnv.Until(() => { lock (_messages) return (found = _messages.Find(m => m.Status == p_enmStatus && (p_strText == null || m.Message == p_strText))) != null; }, p_intMilliseconds);
+            return found;
+        }
+
+        private ShareContentEventArgs Got(ShareContentEventType p_enmStatus)
+        {
+            ShareContentEventArgs found = null;
+            TestEnv.Until(() => { lock (_shares) return (found = _shares.Find(m => m.StatusType == p_enmStatus)) != null; }, 20000);
+            return found;
+        }
+
+        private UserProcess Driver(string p_strNumber)
+        {
+            var user = new UserProcess(_server, "Zenmevio.TestDriver.exe", p_strNumber);
+            Assert.True(user.WaitFor("stage Running"));
+            return user;
+        }
+
+        /// <summary>
+        /// Logs in and waits for the contact list and the buddies named to be seen online: a
+        /// session to a buddy still seen offline sends by the offline way.
+        /// </summary>
+        private void LogIn(params string[] p_strOnline)
+        {
+            _registration.Login();
+            // A connect waits until the previous one's 20 s timeout monitor has ended.
+            Assert.True(TestEnv.Until(() => _registration.RegistrationStage == RegistrationStage.Running, 60000));
+            Assert.True(TestEnv.Until(() => ContactManager._Contacts != null && ContactManager._Contacts.GetUserInfo(Bob) != null));
+            foreach (string uri in p_strOnline)
+                Assert.True(TestEnv.Until(() => ContactManager._Contacts.GetUserInfo(uri).contact._statuType == StatusType.Online));
+        }
+
+        [Fact]
+        public void Message_ReachesTheOtherUser_SavedAsHistory_KeepAliveKeepsTheSession_ByeClosesIt()
+        {
+            HistoryManager.DeleteHistoryInfo("900002");
+            try
+            {
+                using (UserProcess bob = Driver("13900000002"))
+                {
+                    LogIn(Bob);
+                    IMManager im = _messenger.GetIMManager(Bob);
+                    im.SendMessage("hello bob", true, false);
+                    Assert.True(bob.WaitFor("message GetNewMessage 900001 hello bob"));
+                    bob.Send("say 900001 hello alice");
+                    IMMessengerEventArgs got = Got(MessengerStatus.GetNewMessage);
+                    Assert.Equal("hello alice", got.Message);
+                    Assert.Equal(Bob, got.endpoints);
+                    Assert.Equal(im.ID, got.ID.ToString());
+
+                    // Asked to save the chat, the caller writes what it sent and what it got.
+                    HistoryManager.WriterHistory(new ArrayList
+                    {
+                        new HistoryData { _SentTime = DateTime.Now, _MessageType = HistoryMessageType.Message, FromName = "Alice", ToName = "Bob", Message = "hello bob" },
+                        new HistoryData { _SentTime = DateTime.Now, _MessageType = HistoryMessageType.Message, FromName = "Bob", ToName = "Alice", Message = got.Message },
+                    }, "900002", 0);
+                    ArrayList history = null;
+                    Assert.True(TestEnv.Until(() => (history = HistoryManager.ReadHistoryInfo(0, 10, "900002")) != null && history.Count == 2));
+                    Assert.Equal(new[] { "hello bob", "hello alice" }, history.Cast<HistoryData>().Select(h => h.Message));
+
+                    KeepAliveEventArgs kept = null;
+                    _client.GetHttpManager().KeepAliveRspEvent += (s, e) => kept = (KeepAliveEventArgs)e;
+                    im.SendKeepAliveMessage();
+                    Assert.True(TestEnv.Until(() => kept != null));
+                    Assert.Equal(Bob, kept.m_sToUri);
+                    Assert.Equal(200, kept.m_nStatusCode);
+
+                    im.Bye();
+                    Assert.True(bob.WaitFor("message IMEnd"));
+                    Assert.False(Messenger.MessengerList.ContainsKey(im.ID));
+                }
+            }
+            finally
+            {
+                HistoryManager.DeleteHistoryInfo("900002");
+            }
+        }
+
+        [Fact]
+        public void ToAnOfflineUser_KeptByTheServer_DeliveredAtLogin_AlsoBySms()
+        {
+            LogIn();
+            _messenger.GetIMManager(Bob).SendMessage("while you were out", false, false);
+            _messenger.GetIMManager(Bob).SendMessage("by sms", false, true);
+            User bobUser = _server.State.UserByNumber("13900000002");
+            Assert.True(TestEnv.Until(() => { lock (_server.State) return bobUser.OfflineMessages.Count == 2; }));
+            using (UserProcess bob = Driver("13900000002"))
+            {
+                Assert.True(bob.WaitFor("message GetNewMessage 900001 while you were out"));
+                Assert.True(bob.WaitFor("message GetNewMessage 900001 by sms"));
+            }
+        }
+
+        [Fact]
+        public void MultiParty_MessageReachesEveryParticipant()
+        {
+            using (UserProcess bob = Driver("13900000002"))
+            using (UserProcess carol = Driver("13900000003"))
+            {
+                LogIn(Bob, Carol);
+                IMManager im = _messenger.GetIMManager(new[] { Bob });
+                // The first message invites (InviteIM) into a temporary group and waits for it.
+                im.SendMessage("hello bob", false, false);
+                Assert.True(bob.WaitFor("message GetNewMessage 900001 hello bob"));
+                im.AddParticipant(Carol);
+                Assert.True(TestEnv.Until(() => { lock (_server.State) return _server.State.TempGroups.Single().Members.ContainsKey(Carol); }));
+                im.SendMessage("hello all", false, false);
+                Assert.True(bob.WaitFor("message GetNewMessage 900001 hello all"));
+                Assert.True(carol.WaitFor("message GetNewMessage 900001 hello all"));
+            }
+        }
+
+        [Fact]
+        public void VoiceCall_AcceptedAndStarted_AutoStarted_Declined_Cancelled_TimedOut()
+        {
+            using (UserProcess bob = Driver("13900000002"))
+            {
+                LogIn(Bob);
+                IVRManager started = Call(bob, "accept");
+                Assert.Equal(1, started.Start());
+                Assert.Equal(started._ID, Got(MessengerStatus.IVRStart).IVRID);
+
+                // The sender loop starts a call IVRTIMEOUT (60 s) after it began.
+                IVRManager auto = Call(bob, "accept");
+                auto._StartTime = DateTime.Now.AddSeconds(-60);
+                Assert.True(TestEnv.Until(() => { lock (_messages) return _messages.Exists(m => m.Status == MessengerStatus.IVRStart && m.IVRID == auto._ID); }));
+
+                IVRManager declined = Call(bob, "decline");
+                Assert.Equal(declined._ID, Got(MessengerStatus.IVRCancel).IVRID);
+
+                IVRManager cancelled = _messenger.GetIVRManager(new[] { Bob });
+                cancelled.Invite();
+                cancelled.Cancel();
+                Assert.True(bob.WaitFor("message IVRCancel 900001"));
+                Assert.True(bob.WaitFor("message IVREnd"));
+
+                // Unanswered when its time is up: the waiting leg is cancelled, the call times out.
+                IVRManager unanswered = _messenger.GetIVRManager(new[] { Bob });
+                unanswered.Invite();
+                unanswered._StartTime = DateTime.Now.AddSeconds(-60);
+                IMMessengerEventArgs timeout = Got(MessengerStatus.IVRTimeout);
+                Assert.Equal(unanswered._ID, timeout.IVRID);
+                Assert.Equal(Bob, timeout.endpoints);
+            }
+        }
+
+        /// <summary>A voice call to Bob, who answers it (accept or decline).</summary>
+        private IVRManager Call(UserProcess p_objBob, string p_strAnswer)
+        {
+            IVRManager ivr = _messenger.GetIVRManager(new[] { Bob });
+            ivr.Invite();
+            p_objBob.Send("ivr " + p_strAnswer);
+            if (p_strAnswer == "accept")
+                Assert.True(TestEnv.Until(() => { lock (_messages) return _messages.Exists(m => m.Status == MessengerStatus.IVROK && m.IVRID == ivr._ID && m.endpoints == Bob); }));
+            return ivr;
+        }
+
+        [Fact]
+        public void File_UploadedAndAnnounced_DownloadedAsSent_CancelledOrRejected()
+        {
+            string name = "notes-" + Guid.NewGuid().ToString("N") + ".txt", path = Path.Combine(Path.GetTempPath(), name);
+            byte[] bytes = System.Text.Encoding.UTF8.GetBytes("a shared file\r\n");
+            File.WriteAllBytes(path, bytes);
+            try
+            {
+                using (UserProcess bob = Driver("13900000002"))
+                {
+                    LogIn(Bob);
+                    IMManager im = _messenger.GetIMManager(Bob);
+                    // A cancelled transfer is dropped: no upload event, no offer.
+                    im.SendFile(Bob, "cancelled.txt", path, bytes.Length, 7);
+                    im.CancelFile(7);
+                    im.SendFile(Bob, name, path, bytes.Length, 8);
+                    ShareContentEventArgs uploaded = Got(ShareContentEventType.UploadOK);
+                    Assert.Equal(8, uploaded.fileid);
+                    Assert.True(bob.WaitFor("share Request " + SendItemType.ShareContentFile + " " + name));
+                    bob.Send("download");
+                    Assert.True(bob.WaitFor("share DownloadOK " + SendItemType.ShareContentFile + " " + name + " " + Convert.ToBase64String(bytes)));
+                    Assert.Equal(bytes, File.ReadAllBytes(ToolsUtility.DefaultFolderPath + name));
+                    bob.Send("reject");
+                    ShareContentEventArgs rejected = Got(ShareContentEventType.Cancel);
+                    Assert.Equal(name, rejected.filename);
+                    Assert.Equal(uploaded.url, rejected.url);
+                    lock (_shares)
+                        Assert.DoesNotContain(_shares, e => e.fileid == 7);
+                    Assert.False(bob.WaitFor("share Request " + SendItemType.ShareContentFile + " cancelled.txt", 0));
+                }
+            }
+            finally
+            {
+                File.Delete(path);
+                File.Delete(ToolsUtility.DefaultFolderPath + name);
+            }
+        }
+
+        [Fact]
+        public void VoiceClip_UploadedAndAnnounced_DownloadedAsRecorded()
+        {
+            string name = "clip-" + Guid.NewGuid().ToString("N") + ".wav", path = Path.Combine(Path.GetTempPath(), name);
+            byte[] bytes = { 82, 73, 70, 70, 1, 2, 3, 4 };
+            File.WriteAllBytes(path, bytes);
+            try
+            {
+                using (UserProcess bob = Driver("13900000002"))
+                {
+                    LogIn(Bob);
+                    IMManager im = _messenger.GetIMManager(Bob);
+                    im.SendFile_VoiceClip(Bob, "900002", name, path, bytes.Length, 9);
+                    ShareContentEventArgs uploaded = Got(ShareContentEventType.UploadOK);
+                    Assert.Equal(SendItemType.VoiceClip, uploaded.type);
+                    Assert.Equal(name, uploaded.filename);
+                    Assert.True(bob.WaitFor("share Request " + SendItemType.DownLoadVoiceClipFile + " " + name));
+                    bob.Send("download");
+                    Assert.True(bob.WaitFor("share DownloadOK " + SendItemType.DownLoadVoiceClipFile + " " + name + " " + Convert.ToBase64String(bytes)));
+                }
+            }
+            finally
+            {
+                File.Delete(path);
+                File.Delete(ToolsUtility.DefaultVoiceClipPath + name);
+            }
+        }
+
+        [Fact]
+        public void ToAnUnknownUri_UserNotFound_WithNoAnswerInTime_SendError()
+        {
+            using (UserProcess bob = Driver("13900000002"))
+            {
+                LogIn(Bob);
+                _messenger.GetIMManager("sip:999999@zenmevio.test;p=1").SendMessage("anyone?", false, false);
+                IMManager im = _messenger.GetIMManager(Bob);
+                im.SendMessage("hello bob", false, false);
+                Assert.True(bob.WaitFor("message GetNewMessage 900001 hello bob"));
+                bob.Send("freeze");
+                Assert.True(bob.WaitFor("frozen"));
+                im.SendMessage("are you there", false, false);
+
+                Assert.Equal(4332, Got(MessengerStatus.Error, "anyone?").ErrorCode);
+                // The request times out after 20 s; the message is given up after 30 s.
+                Assert.Equal(4316, Got(MessengerStatus.Error, "are you there", 30000).ErrorCode);
+                IMMessengerEventArgs lost = Got(MessengerStatus.SendError, "are you there", 20000);
+                Assert.Equal(4316, lost.ErrorCode);
+                Assert.Equal(Bob, lost.endpoints);
+            }
+        }
+    }
+}
