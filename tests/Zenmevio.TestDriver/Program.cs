@@ -12,6 +12,9 @@ using Zenmevio.Client.Mobile.Utility;
 static class TestDriver
 {
     static NetClient _objClient;
+    /// <summary>The voice-call invitation not yet answered, and the last share-content offer.</summary>
+    static long _lngIvrId;
+    static ShareContentEventArgs _objOffer;
 
     static void Main(string[] args)
     {
@@ -33,7 +36,19 @@ static class TestDriver
             foreach (AddBuddyApplicationClass a in e.UserInfos.AddBuddyApplication)
                 Print("apply", a.uri);
         };
-        _objClient.GetMessenger().GetMessage += (s, e) => Print("message", e.Status, SipcCodeDefine.getSidFromUri(e.endpoints), e.Message);
+        _objClient.GetMessenger().GetMessage += (s, e) =>
+        {
+            if (e.Status == MessengerStatus.GetIVRInvite)
+                _lngIvrId = e.IVRID;
+            Print("message", e.Status, SipcCodeDefine.getSidFromUri(e.endpoints), e.Message);
+        };
+        // share <status> <type> <file name> <the bytes downloaded, in Base64>
+        _objClient.GetMessenger().ShareContentChanged += (s, e) =>
+        {
+            if (e.StatusType == ShareContentEventType.Request)
+                _objOffer = e;
+            Print("share", e.StatusType, e.type, e.filename, e.filestream == null ? "" : Convert.ToBase64String(e.filestream));
+        };
         _objClient.GetPGGroupManager().GroupsChanged += (s, e) =>
         {
             if (e.PGGroupArr != null)
@@ -71,6 +86,28 @@ static class TestDriver
                 objRequester.contact._Uri = p_strArgs[1];
                 objRequester.contact._relation_status = p_strArgs[2] == "1" ? RelationStatus.WE_AGREED : RelationStatus.WE_REJETCED;
                 _objClient.GetContactManager().HandleContactRequest(objRequester);
+                break;
+            case "ivr": // ivr accept|decline: answers the next voice-call invitation, waiting for it
+                while (_lngIvrId == 0)
+                    Thread.Sleep(50);
+                IVRManager objIvr = (IVRManager)Messenger.IVRManagerList[_lngIvrId.ToString()];
+                _lngIvrId = 0;
+                if (p_strArgs[1] == "accept")
+                    objIvr.Accept();
+                else
+                    objIvr.Decline();
+                break;
+            case "download": // downloads the last share-content offer, a file or a voice clip
+                if (_objOffer.type == SendItemType.DownLoadVoiceClipFile)
+                    _objClient.GetHttpManager().DownloadVoiceClipFile(_objOffer.ID, _objOffer.filename, _objOffer.url, _objOffer.uri, _objOffer.fileid);
+                else
+                    _objClient.GetHttpManager().DownloadFile(_objOffer.ID, _objOffer.filename, _objOffer.url, _objOffer.uri, _objOffer.fileid);
+                break;
+            case "freeze": // stops this process (SIGSTOP), which answers nothing from then on; says "frozen"
+                System.Diagnostics.Process.Start("sh", "-c \"kill -STOP " + System.Diagnostics.Process.GetCurrentProcess().Id + "; echo frozen\"");
+                break;
+            case "reject": // turns down the last share-content offer
+                _objClient.GetMessenger().GetIMManager(_objOffer.uri).CancelFile(_objOffer.fileid, _objOffer.url);
                 break;
         }
     }
