@@ -141,7 +141,10 @@ namespace Zenmevio.Client.IMCore
 							{
 								_MyUserInfoConfig.userInfo.contact._userFace =bm;
 								_MyUserInfoConfig.userInfo.Photo_Path = localUrl;
-								_MyUserInfoConfig.userInfo.PhotoCRC = crc2;
+								// The profile's own CRC stays, so a portrait changed since it was
+								// cached is fetched below and not kept under the cached CRC.
+								if(_MyUserInfoConfig.userInfo.PhotoCRC == null || _MyUserInfoConfig.userInfo.PhotoCRC.Trim().Length < 1)
+									_MyUserInfoConfig.userInfo.PhotoCRC = crc2;
 							}
 							else
 								_MyUserInfoConfig.userInfo.contact._userFace =ToolsUtility.ioManager.LoadDefaultPortrait(_MyUserInfoConfig.userInfo.contact.gender, out _MyUserInfoConfig.userInfo.Photo_Path);
