@@ -239,7 +239,8 @@ namespace Zenmevio.Tests
                     Assert.True(bob.WaitFor("share Request " + SendItemType.ShareContentFile + " " + name));
                     bob.Send("download");
                     Assert.True(bob.WaitFor("share DownloadOK " + SendItemType.ShareContentFile + " " + name + " " + Convert.ToBase64String(bytes)));
-                    Assert.Equal(bytes, File.ReadAllBytes(ToolsUtility.DefaultFolderPath + name));
+                    // The downloader writes the file on the thread pool after it reports the bytes.
+                    Assert.True(TestEnv.Until(() => File.Exists(ToolsUtility.DefaultFolderPath + name) && File.ReadAllBytes(ToolsUtility.DefaultFolderPath + name).SequenceEqual(bytes)));
                     bob.Send("reject");
                     ShareContentEventArgs rejected = Got(ShareContentEventType.Cancel);
                     Assert.Equal(name, rejected.filename);
