@@ -54,25 +54,15 @@ namespace Zenmevio.Tests
         private void OnPermission(object s, IMPermissionEventArgs e) { lock (_permissions) _permissions.Add(e); }
         private void OnPortrait(object s, ShareContentEventArgs e) { lock (_portraits) _portraits.Add(e); }
 
-        /// <summary>Waits for the first event matching the condition that was raised after the given call.</summary>
-        private static T Await<T>(List<T> p_objSeen, Func<T, bool> p_objMatch, int p_intMilliseconds = 10000) where T : class
-        {
-            T found = null;
-            TestEnv.Until(() => { lock (p_objSeen) return (found = p_objSeen.FirstOrDefault(p_objMatch)) != null; }, p_intMilliseconds);
-            Assert.NotNull(found);
-            return found;
-        }
-
-        private IMAccountsEventArgs Account(long p_lngCallId) { return Await(_accounts, e => e.CallID == p_lngCallId); }
-        private IMContactEventArgs Contact(long p_lngCallId) { return Await(_contacts, e => e.CallID == p_lngCallId); }
-        private IMPermissionEventArgs Permission(long p_lngCallId) { return Await(_permissions, e => e.CallID == p_lngCallId); }
+        private IMAccountsEventArgs Account(long p_lngCallId) { return TestEnv.Await(_accounts, e => e.CallID == p_lngCallId); }
+        private IMContactEventArgs Contact(long p_lngCallId) { return TestEnv.Await(_contacts, e => e.CallID == p_lngCallId); }
+        private IMPermissionEventArgs Permission(long p_lngCallId) { return TestEnv.Await(_permissions, e => e.CallID == p_lngCallId); }
 
         private void LogIn()
         {
-            _registration.Login();
-            Assert.True(TestEnv.Until(() => _registration.RegistrationStage == RegistrationStage.Running, 60000));
+            TestEnv.LogIn(_registration);
             // The first fetches of the login have been answered.
-            Await(_contacts, e => e.Event == Event.GetContactList);
+            TestEnv.Await(_contacts, e => e.Event == Event.GetContactList);
         }
 
         [Fact]
@@ -130,14 +120,14 @@ namespace Zenmevio.Tests
             {
                 string me = ToolsUtility._MyUserInfoConfig.userInfo.contact._Uri;
                 _client.GetHttpManager().SetPortrait(file, ImageType.png);
-                ShareContentEventArgs uploaded = Await(_portraits, p => p.type == SendItemType.Portrait);
+                ShareContentEventArgs uploaded = TestEnv.Await(_portraits, p => p.type == SendItemType.Portrait);
                 Assert.Equal(ShareContentEventType.UploadOK, uploaded.StatusType);
                 Assert.Equal(alice.Profile["portrait-crc"], uploaded.photo_crc);
                 Assert.Equal(System.IO.File.ReadAllBytes(file), alice.Portrait);
 
                 // A profile with a new portrait CRC fetches the portrait, which IOManager keeps with its CRC.
                 _client.GetAccountsManager().GetUserInfo("0", "0", "0", "0");
-                ShareContentEventArgs downloaded = Await(_portraits, p => p.type == SendItemType.Photo && p.uri == me);
+                ShareContentEventArgs downloaded = TestEnv.Await(_portraits, p => p.type == SendItemType.Photo && p.uri == me);
                 Assert.Equal(ShareContentEventType.DownloadOK, downloaded.StatusType);
                 Assert.Equal(alice.Portrait, downloaded.filestream);
                 string crc, path;
@@ -228,7 +218,7 @@ namespace Zenmevio.Tests
             {
                 Assert.True(other.WaitFor("contact " + Event.GetContactList + " 200"));
                 other.Send("answer " + alice + " 0");
-                Await(_notices, n => n.UserInfos.ModifiedContact.Any(u => u.contact._Uri == dan.Uri && u.contact._relation_status == RelationStatus.Decline));
+                TestEnv.Await(_notices, n => n.UserInfos.ModifiedContact.Any(u => u.contact._Uri == dan.Uri && u.contact._relation_status == RelationStatus.Decline));
                 Assert.Equal(RelationStatus.Decline, ContactManager._Contacts.GetUserInfo(dan.Uri).contact._relation_status);
 
                 // Asked again while Dan is online, he is told at once.
@@ -237,7 +227,7 @@ namespace Zenmevio.Tests
                 other.Send("answer " + alice + " 1");
                 Assert.True(other.WaitFor("contact " + Event.HandleContactRequest + " 200"));
                 Assert.True(other.WaitFor("presence " + ToolsUtility._MyUserInfoConfig.userInfo.contact._Sid + " " + StatusType.Online));
-                Await(_notices, n => n.UserInfos.ModifiedContact.Any(u => u.contact._Uri == dan.Uri && u.contact._relation_status == RelationStatus.ACTIVE));
+                TestEnv.Await(_notices, n => n.UserInfos.ModifiedContact.Any(u => u.contact._Uri == dan.Uri && u.contact._relation_status == RelationStatus.ACTIVE));
                 Assert.True(TestEnv.Until(() => { lock (presence) return presence.Any(u => u.contact._Uri == dan.Uri && u.contact._statuType == StatusType.Online); }));
                 Assert.Equal("Dan", ContactManager._Contacts.GetUserInfo(dan.Uri).contact._nickName);
 

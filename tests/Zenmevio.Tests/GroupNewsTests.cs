@@ -27,9 +27,7 @@ namespace Zenmevio.Tests
             if (p_objBeforeLogin != null)
                 p_objBeforeLogin(Client);
             ToolsUtility._AppConfig.MobileNo = "13900000001";
-            Client.GetRegistrationManager().Login();
-            // A connect waits until the previous one's 20 s timeout monitor has ended.
-            Assert.True(TestEnv.Until(() => Client.GetRegistrationManager().RegistrationStage == RegistrationStage.Running, 60000));
+            TestEnv.LogIn(Client.GetRegistrationManager());
         }
 
         public void Dispose()

@@ -47,13 +47,6 @@ namespace Zenmevio.Tests
             return TestEnv.Until(() => { lock (_stages) return _stages.Exists(s => s.RegEvent == p_enmEvent); }, p_intMilliseconds);
         }
 
-        private void LogIn()
-        {
-            _registration.Login();
-            // A connect waits until the previous one's 20 s timeout monitor has ended.
-            Assert.True(TestEnv.Until(() => _registration.RegistrationStage == RegistrationStage.Running, 60000));
-        }
-
         [Fact]
         public void KnownUser_LogsIn_WithProfileAndContacts_ThenLogsOut()
         {
@@ -61,7 +54,7 @@ namespace Zenmevio.Tests
             IMContactEventArgs contacts = null;
             _client.GetAccountsManager().AccountsChanged += (s, e) => { if (e.eventType == Event.GetPersonalInfo) profile = e; };
             _client.GetContactManager().ContactChanged += (s, e) => { if (e.Event == Event.GetContactList) contacts = e; };
-            LogIn();
+            TestEnv.LogIn(_registration);
             lock (_stages)
                 Assert.Equal(new[] { RegistrationStage.LoginProcess, RegistrationStage.Running },
                     _stages.Select(s => s.NextStage).Distinct().ToArray());
@@ -109,7 +102,7 @@ namespace Zenmevio.Tests
         [Fact]
         public void SameNumberElsewhere_ForcesThisLoginOut()
         {
-            LogIn();
+            TestEnv.LogIn(_registration);
             using (var elsewhere = new UserProcess(_server, "ChatExample.exe", "13900000001", "--seconds", "20"))
             {
                 Assert.True(elsewhere.WaitFor("stage Running"));
@@ -121,7 +114,7 @@ namespace Zenmevio.Tests
         [Fact]
         public void DroppedConnection_RegistersAgain()
         {
-            LogIn();
+            TestEnv.LogIn(_registration);
             _server.Sipc.Stop();
             Assert.True(Saw(RegistrationManagerEvent.ReConnectStarted));
             Assert.Equal(RegistrationStage.ReConnProcess, _registration.RegistrationStage);
@@ -141,7 +134,7 @@ namespace Zenmevio.Tests
                 // The contact list is kept only while someone listens to its changes, as a UI does.
                 _client.GetContactManager().ContactChanged += (s, e) => { };
                 _client.GetContactManager().PresenceChanged += (s, e) => { lock (seen) seen.AddRange(e.TargetUserInfoList); };
-                LogIn();
+                TestEnv.LogIn(_registration);
                 Assert.True(TestEnv.Until(() => { lock (seen) return seen.Any(u => u.contact._Sid == "900002" && u.contact._statuType == StatusType.Online); }));
                 Assert.True(bob.WaitFor("presence 900001 " + StatusType.Online));
                 _client.GetAccountsManager().SetPresence(StatusType.Busy, "");

@@ -60,16 +60,12 @@ namespace Zenmevio.Tests
         /// <summary>The first message event with the status (and text), waiting for it.</summary>
         private IMMessengerEventArgs Got(MessengerStatus p_enmStatus, string p_strText = null, int p_intMilliseconds = 20000)
         {
-            IMMessengerEventArgs found = null;
-            TestEnv.Until(() => { lock (_messages) return (found = _messages.Find(m => m.Status == p_enmStatus && (p_strText == null || m.Message == p_strText))) != null; }, p_intMilliseconds);
-            return found;
+            return TestEnv.Await(_messages, m => m.Status == p_enmStatus && (p_strText == null || m.Message == p_strText), p_intMilliseconds);
         }
 
         private ShareContentEventArgs Got(ShareContentEventType p_enmStatus)
         {
-            ShareContentEventArgs found = null;
-            TestEnv.Until(() => { lock (_shares) return (found = _shares.Find(m => m.StatusType == p_enmStatus)) != null; }, 20000);
-            return found;
+            return TestEnv.Await(_shares, m => m.StatusType == p_enmStatus, 20000);
         }
 
         private UserProcess Driver(string p_strNumber)
@@ -85,9 +81,7 @@ namespace Zenmevio.Tests
         /// </summary>
         private void LogIn(params string[] p_strOnline)
         {
-            _registration.Login();
-            // A connect waits until the previous one's 20 s timeout monitor has ended.
-            Assert.True(TestEnv.Until(() => _registration.RegistrationStage == RegistrationStage.Running, 60000));
+            TestEnv.LogIn(_registration);
             Assert.True(TestEnv.Until(() => ContactManager._Contacts != null && ContactManager._Contacts.GetUserInfo(Bob) != null));
             foreach (string uri in p_strOnline)
                 Assert.True(TestEnv.Until(() => ContactManager._Contacts.GetUserInfo(uri).contact._statuType == StatusType.Online));

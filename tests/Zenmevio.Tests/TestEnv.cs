@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Linq;
 using System.Threading;
+using Xunit;
 using Zenmevio.Client.IMCore;
 using Zenmevio.Client.Mobile.Utility;
 using ZenmevioServer;
@@ -29,6 +31,23 @@ namespace Zenmevio.Tests
                 Thread.Sleep(20);
             }
             return true;
+        }
+
+        /// <summary>Waits for the first event seen that matches the condition.</summary>
+        public static T Await<T>(List<T> p_objSeen, Func<T, bool> p_objMatch, int p_intMilliseconds = 10000) where T : class
+        {
+            T found = null;
+            Until(() => { lock (p_objSeen) return (found = p_objSeen.FirstOrDefault(p_objMatch)) != null; }, p_intMilliseconds);
+            Assert.NotNull(found);
+            return found;
+        }
+
+        /// <summary>Logs in and waits until the login runs.</summary>
+        public static void LogIn(RegistrationManager p_objRegistration)
+        {
+            p_objRegistration.Login();
+            // A connect waits until the previous one's 20 s timeout monitor has ended.
+            Assert.True(Until(() => p_objRegistration.RegistrationStage == RegistrationStage.Running, 60000));
         }
     }
 
