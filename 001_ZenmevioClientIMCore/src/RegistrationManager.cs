@@ -41,7 +41,11 @@ namespace Zenmevio.Client.IMCore
         private ManualResetEvent _objStopReconnect = new ManualResetEvent(false);
         private bool _blnShutDown = false;
         /// <summary>
-        /// Stops the network after a login elsewhere; a new login waits for it.
+        /// Set once a reconnection has signed in again for a new credential.
+        /// </summary>
+        private bool _blnSignedInAgain = false;
+        /// <summary>
+        /// Stops the network after a login elsewhere or a failure; a new login waits for it.
         /// </summary>
         private Thread _trdStop = null;
 
@@ -181,10 +185,7 @@ namespace Zenmevio.Client.IMCore
                     RegistrationStage enmPrevious = RegistrationStage;
                     _mthSetStage(RegistrationStage.Initialized);
                     _objStopReconnect.Set();
-                    // This runs on the receiving thread, which stopping the network waits for.
-                    _trdStop = new Thread(new ThreadStart(_mthStop));
-                    _trdStop.IsBackground = true;
-                    _trdStop.Start();
+                    _mthStopOnThread();
                     _mthRaise(enmPrevious, RegistrationStage.Initialized, RegistrationManagerEvent.ForceExited, string.Empty);
                 }
                 return;
@@ -201,6 +202,13 @@ namespace Zenmevio.Client.IMCore
                 return;
             if (args.status != 200)
             {
+                // The service may have dropped the credential a reconnection reuses.
+                if (enmStage == RegistrationStage.ReConnProcess && !_blnSignedInAgain)
+                {
+                    _blnSignedInAgain = true;
+                    _mthSignIn();
+                    return;
+                }
                 _mthFail(RegistrationManagerEvent.RegError, args.status.ToString());
                 return;
             }
@@ -219,7 +227,7 @@ namespace Zenmevio.Client.IMCore
 
         private void _httpManager_HttpTransEvent(SendItemClass sendItem, HttpEventArgs e)
         {
-            if (RegistrationStage != RegistrationStage.LoginProcess && RegistrationStage != RegistrationStage.SubscribeProcess)
+            if (RegistrationStage != RegistrationStage.LoginProcess && RegistrationStage != RegistrationStage.SubscribeProcess && RegistrationStage != RegistrationStage.ReConnProcess)
                 return;
             switch (e.Type)
             {
@@ -249,6 +257,12 @@ namespace Zenmevio.Client.IMCore
                     objContact._Uri = e.Uri;
                     objContact._Sid = SipcCodeDefine.getSidFromUri(e.Uri);
                     objContact.MobileNo = e.PhoneNumber;
+                    // A reconnection registers again on the connection that refused the old credential.
+                    if (RegistrationStage == RegistrationStage.ReConnProcess)
+                    {
+                        _app.Send(_mthRegisterRequest(McpRequestBuilder.objRequestBuilder.REG2(_netClient._LoginStatusType, _netClient._LoginExtendType)));
+                        return;
+                    }
                     if (_objNewUserInfo == null)
                     {
                         _mthConnect();
@@ -331,6 +345,7 @@ namespace Zenmevio.Client.IMCore
             else if (RegistrationStage == RegistrationStage.Running && (e.SocketStage == SocketStage.Error || e.SocketStage == SocketStage.Ready))
             {
                 _mthSetStage(RegistrationStage.ReConnProcess);
+                _blnSignedInAgain = false;
                 _mthRaise(RegistrationStage.Running, RegistrationStage.ReConnProcess, RegistrationManagerEvent.ReConnectStarted, e.Message);
                 ThreadPool.QueueUserWorkItem(new WaitCallback(_mthReconnect));
             }
@@ -389,8 +404,19 @@ namespace Zenmevio.Client.IMCore
         {
             RegistrationStage enmPrevious = RegistrationStage;
             _mthSetStage(RegistrationStage.Error);
-            _mthStop();
+            _mthStopOnThread();
             _mthRaise(enmPrevious, RegistrationStage.Error, p_enmEvent, p_strCode);
+        }
+
+        /// <summary>
+        /// Stops the network on a thread of its own: the callers may run on the receiving thread,
+        /// which stopping the network waits for.
+        /// </summary>
+        private void _mthStopOnThread()
+        {
+            _trdStop = new Thread(new ThreadStart(_mthStop));
+            _trdStop.IsBackground = true;
+            _trdStop.Start();
         }
 
         /// <summary>

@@ -112,16 +112,32 @@ namespace Zenmevio.Tests
         }
 
         [Fact]
-        public void DroppedConnection_RegistersAgain()
+        public void DroppedConnection_RegistersAgain_AlsoAfterTheServerRestarts()
         {
             TestEnv.LogIn(_registration);
             _server.Sipc.Stop();
             Assert.True(Saw(RegistrationManagerEvent.ReConnectStarted));
             Assert.Equal(RegistrationStage.ReConnProcess, _registration.RegistrationStage);
-            _server.Sipc = new SipcService(_server.State);
-            _server.Sipc.Start();
+            _server.RestartSipc();
             Assert.True(TestEnv.Until(() => _registration.RegistrationStage == RegistrationStage.Running, (ApplicationConst.RECONNECT_TIMEOUT + 10) * 1000));
             Assert.Equal("400", _server.State.UserByNumber("13900000001").Presence);
+
+            // A restarted server has forgotten the credential: the client signs in again.
+            _server.Restart();
+            Assert.True(TestEnv.Until(() => _registration.RegistrationStage == RegistrationStage.ReConnProcess));
+            Assert.True(TestEnv.Until(() => _registration.RegistrationStage == RegistrationStage.Running, (ApplicationConst.RECONNECT_TIMEOUT + 20) * 1000));
+            Assert.Equal("400", _server.State.UserByNumber("13900000001").Presence);
+        }
+
+        [Fact]
+        public void RefusedRegister_GivesRegError_ThenLogsInAgain()
+        {
+            _server.RestartSipc(StandInServer.LoadState(_server.State.HttpEndPoint, _server.State.SipcEndPoint));
+            _registration.Login();
+            Assert.True(Saw(RegistrationManagerEvent.RegError));
+            Assert.Equal(RegistrationStage.Error, _registration.RegistrationStage);
+            _server.RestartSipc();
+            TestEnv.LogIn(_registration);
         }
 
         [Fact]

@@ -57,8 +57,8 @@ namespace Zenmevio.Tests
     /// </summary>
     sealed class StandInServer : IDisposable
     {
-        public readonly ServerState State;
-        public readonly HttpService Http;
+        public ServerState State;
+        public HttpService Http;
         public SipcService Sipc;
         private readonly IWebProxy _proxy = WebRequest.DefaultWebProxy;
 
@@ -81,12 +81,38 @@ namespace Zenmevio.Tests
             ToolsUtility._AppConfig.NET = false;
             // The client keeps its send, receive, pulse and connect-timeout loops on pool threads.
             ThreadPool.SetMinThreads(32, 32);
-            State = ServerState.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "users.xml"), new IPEndPoint(IPAddress.Loopback, 0), new IPEndPoint(IPAddress.Loopback, 0));
+            State = LoadState(new IPEndPoint(IPAddress.Loopback, 0), new IPEndPoint(IPAddress.Loopback, 0));
             Http = new HttpService(State);
             Sipc = new SipcService(State);
             Http.Start();
             Sipc.Start();
             WebRequest.DefaultWebProxy = new WebProxy("http://" + State.HttpEndPoint);
+        }
+
+        /// <summary>
+        /// Starts the SIPC side again on its port, over the given state (a new one knows no
+        /// credential the HTTP side issued) or over the state it had.
+        /// </summary>
+        public void RestartSipc(ServerState p_objState = null)
+        {
+            Sipc.Stop();
+            Sipc = new SipcService(p_objState ?? State);
+            Sipc.Start();
+        }
+
+        /// <summary>Stops the whole server and starts it on the same ports with the users file's state.</summary>
+        public void Restart()
+        {
+            Http.Stop();
+            State = LoadState(State.HttpEndPoint, State.SipcEndPoint);
+            Http = new HttpService(State);
+            Http.Start();
+            RestartSipc();
+        }
+
+        public static ServerState LoadState(IPEndPoint p_objHttp, IPEndPoint p_objSipc)
+        {
+            return ServerState.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "users.xml"), p_objHttp, p_objSipc);
         }
 
         public void Dispose()
