@@ -475,14 +475,14 @@ namespace Zenmevio.Client.IMCore
             args.uri = senditem.uri;
             args.fileid = senditem.fileid;
             args.ID = senditem.ID;
-            // The file bytes are passed to the listener in memory, with the default folder as url.
-            // Saving to disk is left to the listener.
+            // The file bytes are passed to the listener in memory, with the voice-clip folder the
+            // downloader writes the clip to as url.
             if ((objResult != null) && (objResult.StatusCode == HttpStatusCode.OK))
             {
                 args.StatusType = ShareContentEventType.DownloadOK;
                 args.filename = senditem.FileName;
                 args.filestream = objResult.buffer;
-                args.url = ToolsUtility.DefaultFolderPath;
+                args.url = ToolsUtility.DefaultVoiceClipPath;
             }
             else
             {
@@ -1122,14 +1122,14 @@ namespace Zenmevio.Client.IMCore
         {
             if (((images != null) && (images != "")) && File.Exists(images))
             {
-                FileInfo info = new FileInfo(images);
-                // The length is cast to int, so the method assumes files smaller than 2 GB.
-                int length = (int) info.Length;
                 FileStream stream = null;
                 BinaryReader reader = null;
                 string errorMessage = null;
                 try
                 {
+                    FileInfo info = new FileInfo(images);
+                    // The length is cast to int, so the method assumes files smaller than 2 GB.
+                    int length = (int) info.Length;
                     byte[] buffer;
                     stream = new FileStream(images, FileMode.Open, FileAccess.Read, FileShare.Read, 0x1000, true);
                     reader = new BinaryReader(stream);
@@ -1273,12 +1273,12 @@ namespace Zenmevio.Client.IMCore
         public void SetVoiceClipRequest(string uri, string sid, string filename, string filestream, long size, string ID, long callid, int cseq, int fileid, bool checkOption, ExBool NotifyOption)
         {
             string errorMessage = null;
-            FileInfo info = new FileInfo(filestream);
-            int length = (int) info.Length;
             FileStream stream = null;
             BinaryReader reader = null;
             try
             {
+                FileInfo info = new FileInfo(filestream);
+                int length = (int) info.Length;
                 byte[] buffer;
                 Encoding utf = Encoding.UTF8;
                 stream = new FileStream(filestream, FileMode.Open, FileAccess.Read, FileShare.Read);
@@ -1432,13 +1432,13 @@ namespace Zenmevio.Client.IMCore
         internal void SendFile(string uri, string filename, string filestream, long size, string ID, long callid, int cseq, int fileid, bool checkOption, ExBool NotifyOption)
         {
             string errorMessage = null;
-            FileInfo info = new FileInfo(filestream);
-            int length = (int) info.Length;
             FileStream stream = null;
             BinaryReader reader = null;
             int lastError = 0;
             try
             {
+                FileInfo info = new FileInfo(filestream);
+                int length = (int) info.Length;
                 byte[] buffer;
                 Encoding utf = Encoding.UTF8;
                 // The 0x800 buffer and asynchronous open differ from SetVoiceClipRequest; the same

@@ -714,7 +714,7 @@ namespace Zenmevio.Client.IMCore
                 _app.INVITE_RSP(100,((McpMessage)args.request).FromUri,((McpMessage)args.request).CallID
                     ,((McpMessage)args.request).CSeqNumber,SipcApp.SessionType.IVR);
 
-                UserInfo user_info = ContactManager._Contacts.GetUserInfo(((McpMessage)args.request).FromUri);
+                UserInfo user_info = ContactManager._Contacts == null ? null : ContactManager._Contacts.GetUserInfo(((McpMessage)args.request).FromUri);
                 FriendsType friends_type = FriendsType.Normal;
                 if(user_info != null)
                     friends_type = user_info.contact._friendsType;
@@ -847,7 +847,7 @@ namespace Zenmevio.Client.IMCore
                     }
                     // The capability is stored from this INVITE before the 200 is sent, so the 200
                     // can echo voice-clip support.
-                    UserInfo user_info = ContactManager._Contacts.GetUserInfo(((McpMessage)args.request).FromUri);
+                    UserInfo user_info = ContactManager._Contacts == null ? null : ContactManager._Contacts.GetUserInfo(((McpMessage)args.request).FromUri);
 
                     if (user_info != null && user_info.contact != null)
                     {
@@ -1197,7 +1197,7 @@ namespace Zenmevio.Client.IMCore
             }
             im.toUri = ((McpMessage)args.request).FromUri;
 
-            UserInfo user_info = ContactManager._Contacts.GetUserInfo(((McpMessage)args.request).FromUri);
+            UserInfo user_info = ContactManager._Contacts == null ? null : ContactManager._Contacts.GetUserInfo(((McpMessage)args.request).FromUri);
             // This assumes a Support header is always present. Without one, the Value access
             // throws.
             if(((McpHeader)((McpMessage)args.request).McpSupportHeader).Value.IndexOf("VoiceClip") > -1)

@@ -1227,8 +1227,7 @@ namespace Zenmevio.Client.Net.App
 
 		#region SetContactPermission
 		/// <summary>
-		/// For each Authorization, a USER_URI and VALUE pair is added while the single USER element
-		/// is open. A null or empty array still sends an empty USER element.
+		/// For each Authorization, a USER element with its USER_URI and VALUE pair is added.
 		/// </summary>
 		public McpBody SetContactPermission(Authorization[] auths)
 		{
@@ -1237,9 +1236,9 @@ namespace Zenmevio.Client.Net.App
 			string value=null;
 			objMcpBody.AddElement(Element.S_SetContactPermission_ARGS);
 			objMcpBody.AddElement(Element.S_SetContactPermission_PERMISSIONS);
-			objMcpBody.AddElement(Element.S_SetContactPermission_PERMISSION);
 			for(int i=0;auths!=null && i<auths.Length;i++)
 			{
+				objMcpBody.AddElement(Element.S_SetContactPermission_PERMISSION);
 				sb=new StringBuilder();
 				value=string.Empty;
 
@@ -1292,8 +1291,8 @@ namespace Zenmevio.Client.Net.App
 					value=value.Remove(value.Length-1,1);
 				objMcpBody.AddAttribute(Attribute.S_SetContactPermission_URI,auths[i].uri);
 				objMcpBody.AddAttribute(Attribute.S_SetContactPermission_VALUES,value);
+				objMcpBody.AddElementEnd(Element.S_SetContactPermission_PERMISSION);
 			}
-			objMcpBody.AddElementEnd(Element.S_SetContactPermission_PERMISSION);
 			objMcpBody.AddElementEnd(Element.S_SetContactPermission_PERMISSIONS);
 			objMcpBody.AddElementEnd(Element.S_SetContactPermission_ARGS);
 			objMcpBody.Flush();

@@ -191,7 +191,7 @@ namespace ZenmevioServer
                 if (name.StartsWith("news/"))
                     return News(name.Substring(5));
                 if (name.StartsWith("files/"))
-                    return Download(name.Substring(6));
+                    return Download(r, name.Substring(6));
                 if (name.StartsWith("update/"))
                     return Update(name.Substring(7));
                 switch (name)
@@ -230,6 +230,8 @@ namespace ZenmevioServer
                         r.User.Portrait = r.Body;
                         r.User.PortraitType = Header(r, "Content-Type");
                         r.User.Profile["portrait-crc"] = crc.ToString();
+                        if (_state.Sipc != null)
+                            _state.Sipc.PushPresence(r.User);
                         return new Reply { Status = 200, ContentType = "text/plain; charset=utf-8", Body = Encoding.UTF8.GetBytes(crc.ToString()) };
                     case "del-portrait":
                         r.User.Portrait = null;
@@ -345,12 +347,17 @@ namespace ZenmevioServer
             return Xml(200, "<results><uri download=\"http://" + _state.HttpEndPoint + "/files/" + id + "\"/></results>");
         }
 
-        private Reply Download(string p_strId)
+        /// <summary>
+        /// A stored file; its owner is told that the signed-in user who downloads it accepted it.
+        /// </summary>
+        private Reply Download(Request r, string p_strId)
         {
             StoredFile file;
             int id;
             if (!int.TryParse(p_strId, out id) || !_state.Files.TryGetValue(id, out file))
                 return NotFound();
+            if (r.User != null && r.User.Uri != file.OwnerUri && _state.Sipc != null)
+                _state.Sipc.ShareAccepted(file.OwnerUri, r.User.Uri, "http://" + _state.HttpEndPoint + "/files/" + id);
             return new Reply { Status = 200, ContentType = file.ContentType, Body = file.Data };
         }
 

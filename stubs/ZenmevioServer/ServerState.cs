@@ -82,6 +82,8 @@ namespace ZenmevioServer
     {
         public string Domain;
         public IPEndPoint HttpEndPoint, SipcEndPoint;
+        /// <summary>The SIPC side serving this state, which tells users of what the HTTP side changes.</summary>
+        public SipcService Sipc;
         public readonly List<User> Users = new List<User>();
         public readonly List<PgGroup> PgGroups = new List<PgGroup>();
         /// <summary>Multi-party chats (sip:TG&lt;n&gt;@domain), while they have members.</summary>

@@ -102,6 +102,7 @@ namespace ZenmevioServer
             _listener = new TcpListener(_state.SipcEndPoint);
             _listener.Start();
             _state.SipcEndPoint = (IPEndPoint)_listener.LocalEndpoint;
+            _state.Sipc = this;
             new Thread(Accept) { IsBackground = true }.Start();
         }
 
@@ -507,12 +508,11 @@ namespace ZenmevioServer
                     }
                     break;
                 case Event.SetContactPermission:
-                    // The builder writes every uri and value on one element: the last pair stands.
-                    string contact = V(a, Attribute.S_SetContactPermission_URI);
-                    if (contact != null && V(a, Attribute.S_SetContactPermission_VALUES) != null)
+                    List<string> contacts = Vs(a, Attribute.S_SetContactPermission_URI), values = Vs(a, Attribute.S_SetContactPermission_VALUES);
+                    for (int i = 0; i < Math.Min(contacts.Count, values.Count); i++)
                     {
-                        u.ContactPermissions[contact] = V(a, Attribute.S_SetContactPermission_VALUES).TrimEnd(';') + ";";
-                        b.El(Element.SetBuddy, Attribute.SetBuddy_type, u.ContactPermissions[contact], Attribute.S_SetContactPermission_URI, contact);
+                        u.ContactPermissions[contacts[i]] = values[i].TrimEnd(';') + ";";
+                        b.El(Element.SetBuddy, Attribute.SetBuddy_type, u.ContactPermissions[contacts[i]], Attribute.S_SetContactPermission_URI, contacts[i]);
                     }
                     u.PermissionVersion++;
                     break;
@@ -701,9 +701,10 @@ namespace ZenmevioServer
         }
 
         /// <summary>
-        /// Sends t's presence to every logged-in user subscribed to presence who sees t.
+        /// Sends t's presence to every logged-in user subscribed to presence who sees t; the HTTP
+        /// side calls it when t's portrait changes, as the notice carries its CRC.
         /// </summary>
-        private void PushPresence(User t)
+        public void PushPresence(User t)
         {
             foreach (Conn w in new List<Conn>(_online.Values))
                 if (w.Subscribed && w.User != t && Sees(w.User, t))
@@ -819,6 +820,12 @@ namespace ZenmevioServer
             }
             Conn target = t == null || !_online.ContainsKey(t.Sid) ? null : _online[t.Sid];
             string to = t == null ? r.ToUri : t.Uri;
+            // Someone who has blacklisted the sender gets no message or invitation from it.
+            if (t != null && t.Blacklist.Contains(u.Uri) && (r.Method == Method.MESSAGE || r.Method == Method.INVITE))
+            {
+                Reply(c, r, 486, null, new McpToHeader(to));
+                return;
+            }
             if (t != null && r.Method == Method.MESSAGE && (target == null || r.McpEventHeader != null))
             {
                 var m = new OfflineMessage { FromUri = u.Uri, ToUri = t.Uri, ContentType = "text/plain", Text = r.Body.ToText(), Date = DateTime.UtcNow };
@@ -876,6 +883,24 @@ namespace ZenmevioServer
                 Leave(g, c.User);
             if (r.Method != Method.ACK)
                 Reply(c, r, 200, null, new McpToHeader(g.Uri), new McpDateHeader(DateTime.UtcNow.ToString("R")));
+        }
+
+        /// <summary>
+        /// Tells the owner of a shared file that a user took it: an INFO whose share content
+        /// (named by its download url) is accepted.
+        /// </summary>
+        public void ShareAccepted(string p_strOwnerUri, string p_strFromUri, string p_strUrl)
+        {
+            var info = new McpRequest(Method.INFO, _state.Domain);
+            info.Headers.Add(new McpFromHeader(p_strFromUri));
+            info.Headers.Add(new McpToHeader(p_strOwnerUri));
+            info.Headers.Add(new McpCallIdHeader(_lngNextCallId++));
+            info.Headers.Add(new McpCSeqHeader(1, Method.INFO));
+            info.Body = new McpBody(info).Open(Element.IN_ARGS, Attribute.IN_ACTION, "share-content", Attribute.STATUS, "accept")
+                .El(Element.IN_SHARE_CONTENT, Attribute.IN_URL, p_strUrl);
+            info.Body.AddElementEnd(Element.IN_ARGS);
+            info.Body.Flush();
+            Send(_state.UserByUri(p_strOwnerUri), info);
         }
 
         /// <summary>

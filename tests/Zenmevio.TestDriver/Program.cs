@@ -42,13 +42,14 @@ static class TestDriver
                 _lngIvrId = e.IVRID;
             Print("message", e.Status, SipcCodeDefine.getSidFromUri(e.endpoints), e.Message);
         };
-        // share <status> <type> <file name> <the bytes downloaded, in Base64>
+        // share <status> <type> <file name> <the bytes downloaded, in Base64> <url>
         _objClient.GetMessenger().ShareContentChanged += (s, e) =>
         {
             if (e.StatusType == ShareContentEventType.Request)
                 _objOffer = e;
-            Print("share", e.StatusType, e.type, e.filename, e.filestream == null ? "" : Convert.ToBase64String(e.filestream));
+            Print("share", e.StatusType, e.type, e.filename, e.filestream == null ? "" : Convert.ToBase64String(e.filestream), e.url);
         };
+        _objClient.GetHttpManager().PortraitChanged += (s, e) => Print("portrait", e.StatusType, e.type, SipcCodeDefine.getSidFromUri(e.uri));
         _objClient.GetPGGroupManager().GroupsChanged += (s, e) =>
         {
             if (e.PGGroupArr != null)

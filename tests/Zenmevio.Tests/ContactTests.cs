@@ -200,6 +200,42 @@ namespace Zenmevio.Tests
         }
 
         [Fact]
+        public void ABuddyFetchesANewPortrait_ABlacklistedBuddysMessageIsRefused()
+        {
+            var messages = new List<IMMessengerEventArgs>();
+            _client.GetMessenger().GetMessage += (s, e) => { lock (messages) messages.Add(e); };
+            LogIn();
+            string bob = _server.State.UserByNumber("13900000002").Uri;
+            string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "portrait-" + Guid.NewGuid() + ".png");
+            using (var image = new System.Drawing.Bitmap(8, 8))
+                image.Save(file, System.Drawing.Imaging.ImageFormat.Png);
+            try
+            {
+                using (var other = new UserProcess(_server, "Zenmevio.TestDriver.exe", "13900000002"))
+                {
+                    Assert.True(other.WaitFor("presence 900001 " + StatusType.Online));
+                    _client.GetHttpManager().SetPortrait(file, ImageType.png);
+                    Assert.True(other.WaitFor("portrait " + ShareContentEventType.DownloadOK + " " + SendItemType.Photo + " 900001"));
+                }
+            }
+            finally
+            {
+                System.IO.File.Delete(file);
+            }
+
+            // Blocked before he logs in, Bob sees Alice offline and his message is refused.
+            Assert.Equal(200, Contact(_client.GetContactManager().AddToBlackList(new[] { ContactManager._Contacts.GetUserInfo(bob) })).Status);
+            using (var other = new UserProcess(_server, "Zenmevio.TestDriver.exe", "13900000002"))
+            {
+                Assert.True(other.WaitFor("contact " + Event.GetContactList + " 200"));
+                other.Send("say 900001 let me in");
+                Assert.True(other.WaitFor("message " + MessengerStatus.Error));
+                lock (messages)
+                    Assert.DoesNotContain(messages, m => m.Status == MessengerStatus.GetNewMessage);
+            }
+        }
+
+        [Fact]
         public void AddBuddy_Declined_ThenAccepted_ThenDeleted()
         {
             User dan = _server.State.AddUser("13900000005", "");
@@ -259,19 +295,24 @@ namespace Zenmevio.Tests
             Assert.Equal(BuddyRelationStatus.E_PERMISSION_ASK, permissions.checkBuddy());
             Assert.False(permissions.checkContact(carol, FriendsType.MutiFriend));
 
-            Authorization forBob = new Authorization();
+            // Bob's and Carol's own settings in one call: each stands for its contact.
+            Authorization forBob = new Authorization(), forCarol = new Authorization();
             forBob.uri = bob;
             forBob.Contact = BuddyRelationStatus.E_PERMISSION_ALLOW;
             forBob.BuddyMobileChat = IvrRelationStatus.IVR_RELATION_ALLOW;
-            Assert.Equal(BuddyRelationStatus.E_PERMISSION_ALLOW, Permission(permissions.SetContactPermission(new[] { forBob })).authInfo.Single(a => a.uri == bob).Contact);
+            forCarol.uri = carol;
+            forCarol.Contact = BuddyRelationStatus.E_PERMISSION_DENY;
+            forCarol.BuddyMobileChat = IvrRelationStatus.DenyAll;
+            IMPermissionEventArgs both = Permission(permissions.SetContactPermission(new[] { forBob, forCarol }));
+            Assert.Equal(BuddyRelationStatus.E_PERMISSION_ALLOW, both.authInfo.Single(a => a.uri == bob).Contact);
+            Assert.Equal(BuddyRelationStatus.E_PERMISSION_DENY, both.authInfo.Single(a => a.uri == carol).Contact);
             Assert.Equal(IvrRelationStatus.IVR_RELATION_ALLOW, Permission(permissions.GetContactPermission(new[] { bob })).authInfo.Single().BuddyMobileChat);
             IMPermissionEventArgs all = Permission(permissions.GetAllContactPermission());
             Assert.Equal(new[] { bob, carol }, all.authInfo.Select(a => a.uri).OrderBy(u => u));
-            // Bob's own setting stands; Carol has none and takes the global one.
             Assert.True(permissions.checkContact(bob, FriendsType.One));
             Assert.False(permissions.checkContact(carol, FriendsType.One));
             Assert.Equal(BuddyRelationStatus.E_PERMISSION_ALLOW, permissions.CheckIVR(bob, FriendsType.cocall));
-            Assert.Equal(BuddyRelationStatus.E_PERMISSION_ASK, permissions.CheckIVR(carol, FriendsType.cocall));
+            Assert.Equal(BuddyRelationStatus.E_PERMISSION_DENY, permissions.CheckIVR(carol, FriendsType.cocall));
         }
     }
 }

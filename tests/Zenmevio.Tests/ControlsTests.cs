@@ -249,7 +249,7 @@ namespace Zenmevio.Tests
         }
 
         [Fact]
-        public void FolderBrowser_ListsSubfoldersAndOpensThemFromTheRoot()
+        public void FolderBrowser_ListsSubfoldersAndOpensThemFromTheRoot_PreviewsAnImage()
         {
             if (ToolsUtility._systemConfig == null)
                 ToolsUtility._systemConfig = new SystemConfig { Parameters = new parameters { forbidden_share_content_type = "exe" } };
@@ -274,6 +274,7 @@ namespace Zenmevio.Tests
                     foreach (string name in Path.Combine(dir, "a").Split('/').Where(n => n != ""))
                         tree.SelectedNode = node = node.Nodes.Cast<TreeNode>().Single(n => n.Text == name);
                     tree.SelectedNode = Assert.Single(node.Nodes.Cast<TreeNode>(), n => n.Text == "p.png");
+                    Assert.Equal(new Size(4, 4), browser.Controls.OfType<PictureBox>().Single().Image.Size);
                     browser.Menu.MenuItems[0].PerformClick();
                     Assert.Equal(DialogResult.OK, browser.DialogResult);
                 }

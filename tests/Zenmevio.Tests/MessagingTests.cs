@@ -134,6 +134,19 @@ namespace Zenmevio.Tests
         }
 
         [Fact]
+        public void InviteBeforeTheContactList_TheMessageArrives()
+        {
+            using (UserProcess bob = Driver("13900000002"))
+            {
+                LogIn(Bob);
+                // As before the contact list reply has come.
+                ContactManager._Contacts = null;
+                bob.Send("say 900001 hello early");
+                Assert.Equal(Bob, Got(MessengerStatus.GetNewMessage, "hello early").endpoints);
+            }
+        }
+
+        [Fact]
         public void ToAnOfflineUser_KeptByTheServer_DeliveredAtLogin_AlsoBySms()
         {
             LogIn();
@@ -213,7 +226,7 @@ namespace Zenmevio.Tests
         }
 
         [Fact]
-        public void File_UploadedAndAnnounced_DownloadedAsSent_CancelledOrRejected()
+        public void File_UploadedAndAnnounced_DownloadedAsSentAndAccepted_CancelledOrRejected_MissingFails()
         {
             string name = "notes-" + Guid.NewGuid().ToString("N") + ".txt", path = Path.Combine(Path.GetTempPath(), name);
             byte[] bytes = System.Text.Encoding.UTF8.GetBytes("a shared file\r\n");
@@ -235,13 +248,21 @@ namespace Zenmevio.Tests
                     Assert.True(bob.WaitFor("share DownloadOK " + SendItemType.ShareContentFile + " " + name + " " + Convert.ToBase64String(bytes)));
                     // The downloader writes the file on the thread pool after it reports the bytes.
                     Assert.True(TestEnv.Until(() => File.Exists(ToolsUtility.DefaultFolderPath + name) && File.ReadAllBytes(ToolsUtility.DefaultFolderPath + name).SequenceEqual(bytes)));
+                    ShareContentEventArgs accepted = Got(ShareContentEventType.Accept);
+                    Assert.Equal(name, accepted.filename);
+                    Assert.Equal(Bob, accepted.uri);
+                    im.SendFile(Bob, "turned-down.txt", path, bytes.Length, 10);
+                    Assert.True(bob.WaitFor("share Request " + SendItemType.ShareContentFile + " turned-down.txt"));
                     bob.Send("reject");
                     ShareContentEventArgs rejected = Got(ShareContentEventType.Cancel);
-                    Assert.Equal(name, rejected.filename);
-                    Assert.Equal(uploaded.url, rejected.url);
+                    Assert.Equal("turned-down.txt", rejected.filename);
+                    Assert.Equal(TestEnv.Await(_shares, e => e.StatusType == ShareContentEventType.UploadOK && e.fileid == 10).url, rejected.url);
                     lock (_shares)
                         Assert.DoesNotContain(_shares, e => e.fileid == 7);
                     Assert.False(bob.WaitFor("share Request " + SendItemType.ShareContentFile + " cancelled.txt", 0));
+
+                    im.SendFile(Bob, "missing.txt", path + ".missing", 1, 9);
+                    Assert.Equal(4108, TestEnv.Await(_shares, e => e.StatusType == ShareContentEventType.UploadFailed && e.fileid == 9).ErrorCode);
                 }
             }
             finally
@@ -269,7 +290,9 @@ namespace Zenmevio.Tests
                     Assert.Equal(name, uploaded.filename);
                     Assert.True(bob.WaitFor("share Request " + SendItemType.DownLoadVoiceClipFile + " " + name));
                     bob.Send("download");
-                    Assert.True(bob.WaitFor("share DownloadOK " + SendItemType.DownLoadVoiceClipFile + " " + name + " " + Convert.ToBase64String(bytes)));
+                    // The event names the folder the clip is written to.
+                    Assert.True(bob.WaitFor("share DownloadOK " + SendItemType.DownLoadVoiceClipFile + " " + name + " " + Convert.ToBase64String(bytes) + " " + ToolsUtility.DefaultVoiceClipPath));
+                    Assert.True(TestEnv.Until(() => File.Exists(ToolsUtility.DefaultVoiceClipPath + name)));
                 }
             }
             finally

@@ -293,7 +293,7 @@ namespace Zenmevio.Client.Mobile.Utility.FolderBrowser
 						// tree the full form.
 						try
 						{
-							this.preview.Image = new Bitmap(this._selectPath);
+							this.preview.Image = new Bitmap(new MemoryStream(File.ReadAllBytes(this._selectPath)));
 							this.preview.Invalidate();
 						}
 						catch(System.ArgumentException ex)
