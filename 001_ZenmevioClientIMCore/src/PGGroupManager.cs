@@ -292,6 +292,7 @@ namespace Zenmevio.Client.IMCore
 			long  callId =Common.GetCallID();
 			GroupBuilderBase gb = new ApplyGroupBuilder(p_strUri,p_strNickName,p_strDescription);
 			McpBody body = gb.ToGetRequestMcpBody();
+			_app.ServiceSender(Event.PG_CREATE, body, callId, "");
 			return callId;
 		}
 
@@ -338,6 +339,7 @@ namespace Zenmevio.Client.IMCore
 			// This local shadows the field, so a quit response leaves m_PGGroupColl unchanged.
 			HybridDictionary m_PGGroupColl = QuitGroupBuilder.ParseResponse(args.response.Body);
 			arg.PGGroupArr = m_PGGroupColl;
+			_mthRemoveGroups(m_PGGroupColl);
 			return arg;
 		}
 
@@ -352,9 +354,21 @@ namespace Zenmevio.Client.IMCore
 			if(args.response.StatusCode!=200)
 				return arg;
 			if(p_enmAction==PGGroupAction.GetGrpList)
+			{
 				arg.PGGroupArr = GetGroupsListBuilder.ParseResponse(args.response.Body);
+				_mthUpdateList(arg.PGGroupArr);
+			}
 			else
+			{
 				arg.PGGroupArr = GetGroupsListBuilder.ParseInfoResponse(args.response.Body);
+				// The details replace the groups kept under their uris.
+				foreach (PGGroup objPGGroup in arg.PGGroupArr.Values)
+				{
+					if (this[objPGGroup.Uri] != null)
+						this[objPGGroup.Uri] = objPGGroup;
+					_PGGroup.UpdatePGGroup(objPGGroup);
+				}
+			}
 			return arg;
 		}
 
@@ -374,7 +388,7 @@ namespace Zenmevio.Client.IMCore
 		{
 			PGGroupEventArgs arg = new PGGroupEventArgs();
 			arg.Action=PGGroupAction.AppResult;
-			HybridDictionary m_PGGroupColl = ApplyGroupBuilder.ParseResponse(args.request.Body);
+			HybridDictionary m_PGGroupColl = ApplyGroupBuilder.ParseNTFRequest(args.request.Body);
 			arg.PGGroupArr = m_PGGroupColl;
 			return arg;
 		}
@@ -406,6 +420,7 @@ namespace Zenmevio.Client.IMCore
 
 			m_PGGroupColl = GetGroupsListBuilder.ParseNTFRequest(args.request.Body);			
 			arg.PGGroupArr = m_PGGroupColl;
+			_mthUpdateList(m_PGGroupColl);
 			return arg;
 		}
 
@@ -426,6 +441,7 @@ namespace Zenmevio.Client.IMCore
 					break;
 				case PGGroupAction.GrpDeleted://群被删除
 					m_PGGroupColl = PGGroupDelete.ParseNTFRequest(args.request.Body);
+					_mthRemoveGroups(m_PGGroupColl);
 					break;
 				case PGGroupAction.MemberQuit://群成员退群
 					m_PGGroupColl = QuitGroupBuilder.ParseNTFRequest(args.request.Body);
@@ -484,16 +500,37 @@ namespace Zenmevio.Client.IMCore
 		private void _mthConstructPGGroupList()
 		{
 		}
-		private void _mthUpdateList(PGGroup[] p_objPGGroupArr)
+		private void _mthUpdateList(HybridDictionary p_objPGGroupArr)
 		{
 			if (null == p_objPGGroupArr)
 				return;
 			// The whole list is replaced, not merged. A null array keeps the old list, and groups
-			// whose Uri is null or blank are dropped by the indexer.
+			// whose Uri is null or blank are dropped by the indexer. A group kept already keeps
+			// its details; groups that left the list leave _PGGroup too.
 			_hstPGGroupCollection.Clear();
 			// 更新成员
-			foreach (PGGroup PGGroup in p_objPGGroupArr)
-				this[PGGroup.Uri] = PGGroup;
+			foreach (PGGroup PGGroup in p_objPGGroupArr.Values)
+			{
+				_PGGroup.AddPGGroup(PGGroup);
+				this[PGGroup.Uri] = _PGGroup.GetPGGroup(PGGroup.Uri);
+			}
+			foreach (PGGroup objPGGroup in _PGGroup.GetPGGroupArray())
+				if (this[objPGGroup.Uri] == null)
+					_PGGroup.DelePGGroup(objPGGroup.Uri);
+		}
+
+		/// <summary>
+		/// Drops the groups the user quit or that were dissolved from the list and _PGGroup.
+		/// </summary>
+		private void _mthRemoveGroups(HybridDictionary p_objPGGroupArr)
+		{
+			if (null == p_objPGGroupArr)
+				return;
+			foreach (string strUri in p_objPGGroupArr.Keys)
+			{
+				Remove(strUri);
+				_PGGroup.DelePGGroup(strUri);
+			}
 		}
 
 		#endregion

@@ -29,6 +29,7 @@
 //   until cancelled. The owner quitting a PG group dissolves it (groupdeleted to the members).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -589,6 +590,8 @@ namespace ZenmevioServer
                             PgNotice(applied, u, "joingroup", Element.BN_PGGroup_GROUP, Attribute.BN_PGGroup_URI, applied.Uri, Attribute.BN_PGGroup_MEMBER_URI, u.Uri);
                             after = () => Notify(u, GroupList(u));
                         }
+                        else // the owner is asked
+                            Notify(_state.UserByUri(applied.Members.First(m => m.Value == "1").Key), PgEvent("joingroup", Element.BN_PGGroup_GROUP, Attribute.BN_PGGroup_URI, applied.Uri, Attribute.BN_PGGroup_MEMBER_URI, u.Uri));
                     }
                     b.El(Element.S_PGApplyGroup_STATUS_CODE, Attribute.S_PGApplyGroup_VALUE, waits && !Members(applied).Contains(u.Uri) ? "2" : "3").El(Element.S_PGApplyGroup_GROUP, Attribute.S_PGApplyGroup_URI, applied.Uri);
                     break;
@@ -732,7 +735,56 @@ namespace ZenmevioServer
         {
             foreach (string m in Members(g))
                 if (m != p_objWho.Uri)
-                    Notify(_state.UserByUri(m), Notice(Event.PGGroup).El(Element.BN_PGGroup_EVENT, Attribute.BN_PGGroup_TYPE, p_strType).El(p_enmDetail, p_objAttributes));
+                    Notify(_state.UserByUri(m), PgEvent(p_strType, p_enmDetail, p_objAttributes));
+        }
+
+        /// <summary>
+        /// A PG group event notice: its type, then one element with its attributes.
+        /// </summary>
+        private static McpBody PgEvent(string p_strType, Element p_enmDetail, params object[] p_objAttributes)
+        {
+            return Notice(Event.PGGroup).El(Element.BN_PGGroup_EVENT, Attribute.BN_PGGroup_TYPE, p_strType).El(p_enmDetail, p_objAttributes);
+        }
+
+        /// <summary>
+        /// The owner approves the waiting application of the user with the sid to the PG group with
+        /// the id: the applicant is told (approveresult) and gets the new group list. False when no
+        /// such application waits.
+        /// </summary>
+        public bool Approve(string p_strGroupId, string p_strSid)
+        {
+            lock (_state)
+            {
+                PgGroup g = _state.PgGroups.Find(x => x.Uri == "sip:PG" + p_strGroupId + "@" + _state.Domain);
+                User u = _state.UserByUri(_state.UriOf(p_strSid));
+                string role;
+                if (g == null || u == null || !g.Members.TryGetValue(u.Uri, out role) || role != "4")
+                    return false;
+                g.Members[u.Uri] = "3";
+                Notify(u, PgEvent("approveresult", Element.BN_PGGroup_AUTHORIZE, Attribute.BN_PGGroup_GROUP_URI, g.Uri, Attribute.BN_PGGroup_NAME, g.Name,
+                    Attribute.BN_PGGroup_APPROVE_RESULT, "1", Attribute.BN_PGGroup_MEMBER_URI, u.Uri));
+                Notify(u, GroupList(u));
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// The owner removes a member (not the owner) from the PG group with the id: the member is
+        /// told (deletemember) and gets the new group list. False when there is no such member.
+        /// </summary>
+        public bool RemoveMember(string p_strGroupId, string p_strSid)
+        {
+            lock (_state)
+            {
+                PgGroup g = _state.PgGroups.Find(x => x.Uri == "sip:PG" + p_strGroupId + "@" + _state.Domain);
+                User u = _state.UserByUri(_state.UriOf(p_strSid));
+                if (g == null || u == null || !Members(g).Contains(u.Uri) || g.Members[u.Uri] == "1")
+                    return false;
+                g.Members.Remove(u.Uri);
+                Notify(u, PgEvent("deletemember", Element.BN_PGGroup_MEMBER, Attribute.BN_PGGroup_GROUP_URI, g.Uri, Attribute.BN_PGGroup_URI, u.Uri));
+                Notify(u, GroupList(u));
+                return true;
+            }
         }
 
         /// <summary>

@@ -65,7 +65,7 @@ namespace Zenmevio.Tests
         }
 
         [Fact]
-        public void ListInfoPortraitChat_SearchApplyCancelQuit_AndTheMembersNotices()
+        public void ListInfoPortraitChat_SearchApplyCancelReapplyApprovedRemovedQuit_AndTheMembersNotices()
         {
             PGGroupManager groups = null;
             using (var alice = new LoggedIn(c =>
@@ -76,16 +76,18 @@ namespace Zenmevio.Tests
                 c.GetContactManager().ContactChanged += (s, e) => { };
             }))
             using (var bob = new UserProcess(alice.Server, "Zenmevio.TestDriver.exe", "13900000002"))
+            using (var carol = new UserProcess(alice.Server, "Zenmevio.TestDriver.exe", "13900000003"))
             {
                 string aliceUri = alice.Server.State.UserByNumber("13900000001").Uri;
 
-                // The list the login fetched, info of a listed group, its portrait (of a group the
-                // UI keeps), a message to it.
+                // The list the login fetched, kept by the manager; info of a listed group, its
+                // portrait, a message to it.
                 Assert.Equal(new[] { Hiking }, Uris(Next(PGGroupAction.GetGrpList)));
+                Assert.NotNull(groups[Hiking]);
+                Assert.Equal(new[] { Hiking }, PGGroupManager._PGGroup.GetPGGroupArray().Select(g => g.Uri));
                 groups.SVC_PGGetGroupInfo(new PGGroup(Hiking));
                 PGGroup info = Group(Next(PGGroupAction.PGGetGroupInfo), Hiking);
                 Assert.Equal(new object[] { "Hiking club", "11", "Weekend walks", 2 }, new object[] { info.Name, info.Category, info.Introduction, info.CurrentMemberCount });
-                PGGroupManager._PGGroup.AddPGGroup(info);
                 ShareContentEventArgs portrait = null;
                 alice.Client.GetHttpManager().PGGroupPortraitChanged += (s, e) => portrait = e;
                 alice.Client.GetHttpManager().GetGroupPortrait(Hiking, PortraitSize.SMALL);
@@ -104,15 +106,32 @@ namespace Zenmevio.Tests
                 Assert.True(bob.WaitFor("pggroup " + PGGroupAction.JoinGroup + " " + Chess + " " + aliceUri));
                 Assert.Equal(new[] { Hiking, Chess }, Uris(Next(PGGroupAction.GetGrpList)));
 
-                // An application waiting for approval, cancelled.
+                // An application waiting for approval, of which Carol, the owner, is told; cancelled,
+                // then made again.
+                Assert.True(carol.WaitFor("stage Running"));
                 groups.SVC_PGApplyGroup(Books, "Alice", "Hello");
                 Assert.Equal(PGGroupValidateType.OwnerMemberValidate, Group(Next(PGGroupAction.Subscribe), Books).ValidateType);
+                Assert.True(carol.WaitFor("pggroup " + PGGroupAction.JoinGroup + " " + Books + " " + aliceUri));
                 groups.SVC_PGCancelApplication(Books);
                 Assert.Equal(new[] { Books }, Uris(Next(PGGroupAction.CancelApp)));
+                groups.SVC_PGReApplyGroup(Books, "Alice", "Hello again");
+                Assert.Equal(PGGroupValidateType.OwnerMemberValidate, Group(Next(PGGroupAction.Subscribe), Books).ValidateType);
 
-                // Alice quits the group she owns: Bob is told it is deleted.
+                // The server approves (as the owner would): Alice is told and holds the group; then
+                // it removes her, and she is told.
+                Assert.True(alice.Server.Sipc.Approve("1002", "900001"));
+                PGGroupEventArgs approved = Next(PGGroupAction.AppResult);
+                Assert.Equal(new[] { Books }, Uris(approved));
+                Assert.Equal(PGGroupSubscriptionStatus.JoinGroupAgree, Group(approved, Books).SubscriptionStatus);
+                Assert.True(TestEnv.Until(() => groups[Books] != null && PGGroupManager._PGGroup.GetPGGroup(Books) != null));
+                Assert.True(alice.Server.Sipc.RemoveMember("1002", "900001"));
+                Assert.Equal(aliceUri, Group(Next(PGGroupAction.DeleteMember), Books).MemberUri);
+
+                // Alice quits the group she owns: Bob is told it is deleted, and she keeps it no more.
                 groups.SVC_PGQuitGroup(Hiking);
                 Assert.Equal(new[] { Hiking }, Uris(Next(PGGroupAction.QuitGroup)));
+                Assert.Null(groups[Hiking]);
+                Assert.Null(PGGroupManager._PGGroup.GetPGGroup(Hiking));
                 Assert.True(bob.WaitFor("pggroup " + PGGroupAction.GrpDeleted + " " + Hiking));
             }
         }

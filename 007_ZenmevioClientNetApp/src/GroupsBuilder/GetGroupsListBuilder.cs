@@ -61,9 +61,9 @@ namespace Zenmevio.Client.Net.App.GroupsBuilder
 		}
 		
 		/// <summary>
-		/// Only the last matching element's name, result and memberUri survive the loop. One group
-		/// is always returned, keyed by its Uri, even when no element matched and the strings stay
-		/// empty.
+		/// Only the last matching element's group uri, name, result and memberUri survive the loop.
+		/// One group is always returned, keyed by its Uri, even when no element matched and the
+		/// strings stay empty.
 		/// </summary>
 		public static HybridDictionary ParseNTFRequest(McpBody p_objMcpBody)
 		{
@@ -73,6 +73,7 @@ namespace Zenmevio.Client.Net.App.GroupsBuilder
 			HybridDictionary	tmpDictionaryList		= new HybridDictionary();
 			string				tmpSubscriptionStatus	= string.Empty;
 			string				tmpGroupName			= string.Empty;
+			string				tmpGroupUri				= string.Empty;
 			string				tmpMemberUri			= string.Empty;
 			
 			while(p_objMcpBody.Read())
@@ -81,12 +82,14 @@ namespace Zenmevio.Client.Net.App.GroupsBuilder
 					&& ((int)p_objMcpBody.CurrentFragment.Element == 225733))
 				{
 					tmpGroupName = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PGGroup_NAME] as string;
+					tmpGroupUri = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PGGroup_GROUP_URI] as string;
 					tmpSubscriptionStatus = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PGGroup_APPROVE_RESULT] as string;
 					tmpMemberUri = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PGGroup_MEMBER_URI] as string;
 				}
 			}
 			
-			PGGroup tmpPGGroup = new PGGroup(tmpGroupName);
+			PGGroup tmpPGGroup = new PGGroup(tmpGroupUri);
+			tmpPGGroup.Name = tmpGroupName;
 			// Only "1" counts as agreement. Any other value, including a missing one, is treated
 			// as a rejection.
 			if(tmpSubscriptionStatus == "1")

@@ -21,7 +21,7 @@ namespace Zenmevio.Client.Net.App.GroupsBuilder
 		
 		/// <summary>
 		/// Stops at the first matching element, so the result holds at most one group. It is keyed
-		/// by the name attribute's value and carries the removed member's uri.
+		/// by the group's uri and carries the removed member's uri.
 		/// </summary>
 		public static HybridDictionary ParseNTFRequest(McpBody p_objMcpBody)
 		{
@@ -36,7 +36,7 @@ namespace Zenmevio.Client.Net.App.GroupsBuilder
 				if(p_objMcpBody.CurrentFragment.NodeType == XmlNodeType.Element
 					&& (int)p_objMcpBody.CurrentFragment.Element == 225734)
 				{
-					PGGroup tmpPGGroup = new PGGroup(p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PGGroup_NAME] as string);
+					PGGroup tmpPGGroup = new PGGroup(p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PGGroup_GROUP_URI] as string);
 					tmpPGGroup.MemberUri = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PGGroup_URI] as string;
 					tmpDictionaryList.Add(tmpPGGroup.Uri, tmpPGGroup);
 					break;
