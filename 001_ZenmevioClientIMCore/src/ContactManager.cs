@@ -1044,19 +1044,21 @@ namespace Zenmevio.Client.IMCore
 			// Replies wait in CheckImportList until every request is listed, so none is missed
 			// and the import does not end early.
 			lock(_ImportList.SyncRoot)
-			for(int i=0; i<uri_list.Length; i++)
 			{
-				callid = Common.GetCallID();
-				McpBody body = McpRequestBuilder.objRequestBuilder.AddBuddy(uri_list[i], buddy, local_name[i], desc, online_notify, expose_mobile_no, expose_name);
-				UserInfo _user = new UserInfo();
-				_user.contact.MobileNo = uri_list[i].Replace("tel:","");
-				// Until the reply comes back, the result entry is keyed by the request's call id
-				// held in _Uri. CheckImportList swaps that for the real uri.
-				_user.contact._Uri = callid.ToString();
-				_ImportResult.UserInfoList.Add(_user.contact._Uri, _user);
-				_app.ServiceSender(Event.ADD_BUDDY, body, callid, "");
+				for(int i=0; i<uri_list.Length; i++)
+				{
+					callid = Common.GetCallID();
+					McpBody body = McpRequestBuilder.objRequestBuilder.AddBuddy(uri_list[i], buddy, local_name[i], desc, online_notify, expose_mobile_no, expose_name);
+					UserInfo _user = new UserInfo();
+					_user.contact.MobileNo = uri_list[i].Replace("tel:","");
+					// Until the reply comes back, the result entry is keyed by the request's call id
+					// held in _Uri. CheckImportList swaps that for the real uri.
+					_user.contact._Uri = callid.ToString();
+					_ImportResult.UserInfoList.Add(_user.contact._Uri, _user);
+					_app.ServiceSender(Event.ADD_BUDDY, body, callid, "");
 
-				_ImportList.Add(callid.ToString(),uri_list[i]);
+					_ImportList.Add(callid.ToString(),uri_list[i]);
+				}
 			}
 			return _importListCallid;
 		}

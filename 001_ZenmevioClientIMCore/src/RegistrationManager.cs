@@ -82,11 +82,6 @@ namespace Zenmevio.Client.IMCore
             NetworkMonitor.OnConnStatusChange += new NetowkMonitorEventHandler(NetworkMonitor_OnConnStatusChange);
         }
 
-        ~RegistrationManager()
-        {
-            ShutDown();
-        }
-
         public RegistrationStage RegistrationStage
         {
             get

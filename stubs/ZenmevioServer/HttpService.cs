@@ -1,24 +1,6 @@
-// Stand-in for the IM service the client talks to: its HTTP side (navigation config, sign-in,
-// subscribe, personal info, portraits, share content and voice clips, group category, news,
-// address book, general info, app update), answering what 001 HttpManager and 008 HttpApp send,
-// every reply computed from ServerState.
-//
-// Choices the client's code leaves open:
-// - Requests come as proxy requests (absolute URL in the request line: the client runs with
-//   http_proxy pointing here) or in origin form; routing looks at the path only, never the host.
-//   Mono's HttpListener takes other hosts only under a wildcard prefix, which listens on every
-//   interface; hence this small TcpListener server, one request per connection.
-// - Sign-in for a number the server does not know answers 200 with <results status-code="404"/>:
-//   404 is one of the statuses HttpManager.OnGetSsis hands on at once as final (98-101, 404), so
-//   the login subscribes and signs in again.
-// - The credential is 008's CredentialStruct { Flag 1, ExpireTime = expiry in Unix seconds (UTC),
-//   EncryptedData = the SignInInfo block, unencrypted }, written by BinarySerializer, in Base64.
-//   A request carrying c= must carry an unexpired credential the server issued, else 401.
-// - Subscribe answers is-fresh-user="0" (which the client reads as fresh) for a user it has just
-//   created, "1" for a number it already knows.
-// - Paths: /nav/getsystemconfig.aspx; each config entry is served at /<its element name>; news
-//   at /news/<id> (ids from data.xml), uploaded files at /files/<n>, the update at /update/<file>
-//   (announced with the app-update's size attribute as its length where data.xml gives one).
+// Stand-in for the IM service the client talks to: its HTTP side, a TcpListener server reached as
+// the client's HTTP proxy, answering what 001 HttpManager and 008 HttpApp send from ServerState
+// (the README lists its jobs).
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -330,7 +312,7 @@ namespace ZenmevioServer
         /// </summary>
         private Reply Upload(Request r)
         {
-            string contentType = Header(r, "Content-Type"), fileName = "";
+            string contentType = Header(r, "Content-Type");
             byte[] data = r.Body;
             int boundary = contentType.IndexOf("boundary=");
             if (boundary >= 0)
@@ -338,12 +320,11 @@ namespace ZenmevioServer
                 string body = Latin1.GetString(r.Body), end = "\r\n--" + contentType.Substring(boundary + 9).Trim('"');
                 int start = body.IndexOf("\r\n\r\n") + 4;
                 string head = body.Substring(0, start);
-                fileName = Encoding.UTF8.GetString(Latin1.GetBytes(Between(head, "filename=\"", "\"")));
                 contentType = Between(head, "Content-Type: ", "\r\n");
                 data = Latin1.GetBytes(body.Substring(start, body.IndexOf(end, start) - start));
             }
             int id = _state.Files.Count + 1;
-            _state.Files[id] = new StoredFile { Name = fileName, ContentType = contentType, Data = data, OwnerUri = r.User.Uri, ToSid = Arg(r, "To") };
+            _state.Files[id] = new StoredFile { ContentType = contentType, Data = data, OwnerUri = r.User.Uri };
             return Xml(200, "<results><uri download=\"http://" + _state.HttpEndPoint + "/files/" + id + "\"/></results>");
         }
 

@@ -44,7 +44,7 @@ namespace ZenmevioServer
 
     public class StoredFile
     {
-        public string Name, ContentType, OwnerUri, ToSid;
+        public string ContentType, OwnerUri;
         public byte[] Data;
     }
 

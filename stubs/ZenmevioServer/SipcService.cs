@@ -1,32 +1,6 @@
-// Stand-in for the IM service the client talks to: its SIPC side, a TCP server on --sipc framing
-// with 009's McpParser/McpRequest/McpResponse and 006's enums as the client does. It answers
-// REGISTER, SUBSCRIBE (presence) and SERVICE requests by event from ServerState, relays INVITE/
-// ACK/MESSAGE/BYE/CANCEL/INFO/OPTIONS between logged-in users, and pushes notifications for
-// presence, contact changes, add-buddy requests and group notices.
-//
-// Choices the client's code leaves open:
-// - REGISTER carries the credential the HTTP sign-in issued in its Authorization header; a missing
-//   or unknown one gets 401 with WWW-Authenticate. Expires 0 logs the user out; one without presence
-//   on a login refreshes it. One login per user: a new one sends the old connection a registration
-//   notice (BN, type deregistered) and closes it.
-// - The client rebuilds body ids from a reply's CSeq method and Event and the wire carries only
-//   their low byte, so replies echo CallID, CSeq and Event. Bodies are read and written through
-//   McpBody with the Element/Attribute members of their own message's (method, event): a request
-//   body decodes with the request's method and Event, and writing a member of another pair throws.
-// - Notifications are requests of method BN, the method of the BN_* tags the parsers compare.
-// - Relayed requests keep method, headers and body; From becomes the sender's uri. Replies go
-//   back to the sender with To = the replier's uri (and a Date, which marks a message as sent).
-// - A MESSAGE to a user who is offline, or with an Event (SMS, WAP push), is kept and delivered
-//   as a plain MESSAGE from the sender once the user is online; the sender gets 200 at once.
-//   INFO and CANCEL get 200 from the server (a client answers only some INFOs, and those answers
-//   stop here); keep-alive INFOs are answered and not relayed. An INVITE to an offline user gets
-//   480. A voice call starts (SERVICE StartVoiceChat) only with logged-in users, else 480.
-// - Multi-party chats are groups sip:TG<n>@<domain>: the server INVITEs each member (with a
-//   Require header and an SDP body naming a session) and ACKs the 200; MESSAGEs to a group or a
-//   PG group go to the other online members with From = group uri and Source = sender.
-// - Add-buddy requests wait in the target's Applications until answered. PG applications are
-//   accepted at once (result 3), or, to a group with validate 2, wait as applicants (result 2)
-//   until cancelled. The owner quitting a PG group dissolves it (groupdeleted to the members).
+// Stand-in for the IM service the client talks to: its SIPC side, a TCP server framed with 009's
+// McpParser/McpRequest/McpResponse that answers, relays and notifies from ServerState, reading and
+// writing each body with its own message's Element/Attribute members (the README lists its jobs).
 using System;
 using System.Collections.Generic;
 using System.Linq;

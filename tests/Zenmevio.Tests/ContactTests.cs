@@ -142,11 +142,14 @@ namespace Zenmevio.Tests
         }
 
         [Fact]
-        public void ContactList_Groups_BuddyInfo_Blacklist_MatchAndInvite()
+        public void ContactList_Groups_BuddyInfo_Blacklist_MatchAndInvite_MobileAndChatBuddies()
         {
+            User alice = _server.State.UserByNumber("13900000001");
+            const string phone = "tel:13800000009", chat = "sip:chat@zenmevio.test";
+            alice.Buddies.Add(new Buddy { Uri = phone, LocalName = "Phone", GroupIds = "" });
+            alice.Buddies.Add(new Buddy { Uri = chat, LocalName = "Chat", GroupIds = "" });
             LogIn();
             ContactManager contacts = _client.GetContactManager();
-            User alice = _server.State.UserByNumber("13900000001");
             string bob = _server.State.UserByNumber("13900000002").Uri, carol = _server.State.UserByNumber("13900000003").Uri;
 
             IMContactEventArgs info = Contact(contacts.GetContactsInfo(ContactManager._Contacts.GetUserInfo(bob)));
@@ -197,6 +200,23 @@ namespace Zenmevio.Tests
             Assert.Equal(Event.SET_MAGIC_LABEL, bulk.Event);
             Assert.Equal(200, bulk.Status);
             Assert.Equal(new[] { "13900000002:OK", "13911111111:NoExist" }, bulk.Data.UserInfoList.Values.Cast<UserInfo>().Select(u => u.contact.MobileNo + ":" + u.status).OrderBy(x => x));
+
+            // A mobile buddy (as a contact notice marks one) and a chat friend: edited and deleted
+            // by their own requests.
+            ContactManager._Contacts.GetUserInfo(phone).contact._friendsType = FriendsType.BIM;
+            ContactManager._Contacts.GetUserInfo(chat).contact._friendsType = FriendsType.Chatfriend;
+            UserInfo mobile = new UserInfo();
+            mobile.contact._Uri = phone;
+            mobile.contact._locationName = "Phone 2";
+            mobile.contact._friendsType = FriendsType.BIM;
+            IMContactEventArgs renamed = Contact(contacts.SetBuddyInfo(mobile));
+            Assert.Equal(Event.SET_MOBILE_BUDDY_INFO, renamed.Event);
+            Assert.Equal("Phone 2", ((UserInfo)renamed.Data.UserInfoList[phone]).contact._locationName);
+            Assert.Equal(Event.DELETE_MOBILE_BUDDY, Contact(contacts.DeleteContact(phone)).Event);
+            Assert.Equal(Event.DELETE_CHAT_FRIEND, Contact(contacts.DeleteContact(chat)).Event);
+            Assert.Null(ContactManager._Contacts.GetUserInfo(phone));
+            Assert.Null(ContactManager._Contacts.GetUserInfo(chat));
+            Assert.Equal(new[] { bob, carol }, alice.Buddies.Select(b => b.Uri).OrderBy(u => u));
         }
 
         [Fact]

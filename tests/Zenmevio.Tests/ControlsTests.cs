@@ -149,8 +149,6 @@ namespace Zenmevio.Tests
                     }
                 }
 
-                // A file message selected and a second tip within the first one's time: each paint
-                // used to show and hide the bar, which repaints the panel at once, without end.
                 output.TransferFiles("Me", "/tmp/a.txt", 7, TransmissionStatus.Pending, false, "10:31");
                 output.ShowStatusText("Li is typing...");
                 output.ShowStatusText("Li is typing...");

@@ -133,6 +133,10 @@ namespace Zenmevio.Tests
                 Assert.Null(groups[Hiking]);
                 Assert.Null(PGGroupManager._PGGroup.GetPGGroup(Hiking));
                 Assert.True(bob.WaitFor("pggroup " + PGGroupAction.GrpDeleted + " " + Hiking));
+                // A member quits: the owner is told.
+                groups.SVC_PGQuitGroup(Chess);
+                Assert.Equal(new[] { Chess }, Uris(Next(PGGroupAction.QuitGroup)));
+                Assert.True(bob.WaitFor("pggroup " + PGGroupAction.MemberQuit + " " + Chess + " " + aliceUri));
             }
         }
     }

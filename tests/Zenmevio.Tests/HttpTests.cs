@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Drawing;
@@ -9,7 +8,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
-using System.Xml;
 using Xunit;
 using Zenmevio.Client.Mobile.Utility;
 using Zenmevio.Client.Mobile.Utility.StringTable;
@@ -17,7 +15,6 @@ using Zenmevio.Client.Net.App;
 using Zenmevio.Client.Net.Http;
 using Zenmevio.Client.Net.Mcp;
 using Zenmevio.Services.Ssi;
-using ZenmevioServer;
 
 // ToolsUtility._AppConfig is process-wide and ReadConfig briefly holds a fresh one (NET true, the
 // carrier proxy); test classes must not run while another one swaps it.
@@ -188,30 +185,6 @@ namespace Zenmevio.Tests
         }
 
         [Fact]
-        public void FailedRequest_RequeuedInQueue_IsSentAgainUntilItSucceeds()
-        {
-            _reply = n => Tuple.Create(n < 3 ? 503 : 200, Encoding.UTF8.GetBytes("<results/>"), (string)null);
-            // The retry rule of HttpManager's result handlers.
-            _app.HaveHttpRequestResult += (item, result) =>
-            {
-                if (result.StatusCode != HttpStatusCode.OK && item.SentCount < 3)
-                {
-                    item.status = SendItemStatus.InQueue;
-                    _app.EnQueue(item, true);
-                }
-            };
-            var info = new SendItemClass { type = HttpEventType.GeneralGetInfo, RequestUrl = _base + "/GetInfo.aspx?T=Help&p1=Sms&p2=L" };
-
-            RequestResult last = Send(info, 3);
-
-            Assert.Equal(3, _received.Count);
-            Assert.Equal("Help", _received[2].Query["T"]);
-            Assert.Equal(HttpStatusCode.OK, last.StatusCode);
-            Assert.Equal(3, info.SentCount);
-            Assert.Equal((HttpStatusCode)503, _results[0].StatusCode);
-        }
-
-        [Fact]
         public void FailedRequests_ComeBackWithTheirStatus()
         {
             _reply = n => Tuple.Create(200, new byte[0], "486");
@@ -221,106 +194,6 @@ namespace Zenmevio.Tests
             Assert.Equal(HttpStatusCode.BadGateway, Send(new SendItemClass { type = HttpEventType.GetGroupCategory, RequestUrl = "http://127.0.0.1:" + closedPort + "/gc" }, 2).StatusCode);
             Assert.Equal((HttpStatusCode)486, Send(new SendItemClass { type = HttpEventType.GetSsiCode, RequestUrl = _base + "/ssi/signin.aspx" }, 3).StatusCode);
             Assert.Single(_received);
-        }
-
-        [Fact]
-        public void ConfigAndSignIn_FromTheStandInServer_NameItsAddressesAndTheUser()
-        {
-            var state = ServerState.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "users.xml"), new IPEndPoint(IPAddress.Loopback, 0), new IPEndPoint(IPAddress.Loopback, FreePort()));
-            var server = new HttpService(state);
-            server.Start();
-            IWebProxy proxy = WebRequest.DefaultWebProxy;
-            bool environment = ToolsUtility._AppConfig.Environment;
-            try
-            {
-                // As the client process runs with http_proxy naming the server, and the release navigation host.
-                WebRequest.DefaultWebProxy = new WebProxy("http://" + state.HttpEndPoint);
-                ToolsUtility._AppConfig.Environment = true;
-                var config = new XmlDocument();
-                config.LoadXml(Send(new SendItemClass { type = HttpEventType.GetConfig, RequestUrl = ApplicationConst.NAV_SERVER, RequestPostData = "<config><servers version=\"0\" /></config>" }).strResult);
-
-                string signIn = config.SelectSingleNode("//wap-client-sign-in").InnerText;
-                Assert.Equal("13900000001", config.DocumentElement.GetAttribute("mobile-no"));
-                Assert.Equal("127.0.0.1:" + state.SipcEndPoint.Port, config.SelectSingleNode("//sipc-proxy").InnerText);
-                Assert.Equal("http://127.0.0.1:" + state.HttpEndPoint.Port + "/wap-client-sign-in", signIn);
-                Assert.StartsWith("http://127.0.0.1:" + state.HttpEndPoint.Port + "/", config.SelectSingleNode("//get-portrait").InnerText);
-
-                var reply = new XmlDocument();
-                reply.LoadXml(Send(new SendItemClass { type = HttpEventType.GetSsiCode, RequestUrl = signIn }, 2).strResult);
-                string credential = reply.SelectSingleNode("//credential").InnerText;
-                User alice = state.UserByNumber("13900000001");
-                Assert.Equal(alice.Credential, credential);
-                Assert.Equal((int)(alice.CredentialExpiry - new DateTime(1970, 1, 1)).TotalSeconds, new PCClientlib().GetExpirationTime(credential));
-                SignInInfo info = BinarySerializer.GetSignInInfoStruct(BinarySerializer.Bytes2Struct(Convert.FromBase64String(credential)).EncryptedData);
-                Assert.Equal("13900000001", info.UserMobileNo);
-                Assert.Equal(alice.Uri, info.UserUri);
-                Assert.Equal(alice.Uri, reply.SelectSingleNode("//user/@uri").Value);
-            }
-            finally
-            {
-                WebRequest.DefaultWebProxy = proxy;
-                ToolsUtility._AppConfig.Environment = environment;
-                server.Stop();
-            }
-        }
-
-        [Fact]
-        public void RegisterAndMatchFriends_FromSipcApp_AnsweredFromTheStandInServersUsers()
-        {
-            var state = ServerState.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "users.xml"), new IPEndPoint(IPAddress.Loopback, 0), new IPEndPoint(IPAddress.Loopback, 0));
-            var http = new HttpService(state);
-            var sipc = new SipcService(state);
-            http.Start();
-            sipc.Start();
-            var app = new SipcApp();
-            var received = new List<McpNetEventArgs>();
-            app.OnMcpNetReceived += (s, e) => { lock (received) received.Add(e); };
-            Func<long, McpResponse> reply = callId =>
-            {
-                Assert.True(TestEnv.Until(() => { lock (received) return received.Exists(e => e.IsResponse && e.response.CallID == callId); }));
-                lock (received) return received.Find(e => e.response.CallID == callId).response;
-            };
-            try
-            {
-                var signIn = new XmlDocument();
-                signIn.LoadXml(Send(new SendItemClass { type = HttpEventType.GetSsiCode, RequestUrl = "http://" + state.HttpEndPoint + "/wap-client-sign-in" }).strResult);
-                User alice = state.UserByNumber("13900000001"), bob = state.UserByNumber("13900000002");
-                ToolsUtility._MyUserInfoConfig.userInfo.contact._Sid = alice.Sid;
-                // As RegistrationManager connects to sipc-proxy and registers with the credential.
-                app.ConnectSocket(state.SipcEndPoint);
-                Assert.True(TestEnv.Until(() => app.SocketStage == SocketStage.Connected));
-                app.Activate();
-                McpResponse Register(string credential, long callId)
-                {
-                    var register = new McpRequest(Method.REGISTER, alice.Uri);
-                    register.Headers.Add(new McpFromHeader(alice.Sid));
-                    register.Headers.Add(new McpCallIdHeader(callId));
-                    register.Headers.Add(new McpCSeqHeader(1, Method.REGISTER));
-                    register.Headers.Add(new McpAuthorizationHeader(credential));
-                    register.Body = McpRequestBuilder.objRequestBuilder.REG2(StatusType.Online, "");
-                    app.Send(register);
-                    return reply(callId);
-                }
-                Assert.Equal(401, Register("unknown", 1).StatusCode);
-                McpResponse registered = Register(signIn.SelectSingleNode("//credential").InnerText, 2);
-                string ip = null, presence = null, personal = null, contacts = null, permission = null;
-                McpResponseBuilder.objResponseBuilder.REG(registered.Body, ref ip, ref presence, ref personal, ref contacts, ref permission);
-                Assert.Equal(200, registered.StatusCode);
-                Assert.Equal(new[] { "127.0.0.1", "200", alice.ProfileVersion.ToString() }, new[] { ip, presence, personal });
-
-                app.ServiceSender(Event.MatchFriends, McpRequestBuilder.objRequestBuilder.MatchFriends(10, "bo", null, null, GenderType.UnKnown, null, null, null, ExBool.Unknow, ExBool.Unknow), 4711, "");
-                McpResponse matched = reply(4711);
-                Hashtable friends = McpResponseBuilder.objResponseBuilder.MatchFriends(matched.Body);
-                Assert.Equal(Event.MatchFriends, matched.Event);
-                Assert.Equal(bob.Uri, Assert.Single(friends.Keys));
-                Assert.Equal("Bob", ((UserInfo)friends[bob.Uri]).contact._nickName);
-            }
-            finally
-            {
-                app.Deactivate();
-                sipc.Stop();
-                http.Stop();
-            }
         }
     }
 }

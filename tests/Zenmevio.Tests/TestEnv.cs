@@ -71,7 +71,6 @@ namespace Zenmevio.Tests
                 NetClient client = ManagerInstance.IMCoreNetClient;
                 client.GetRegistrationManager().ShutDown();
                 GC.SuppressFinalize(client);
-                GC.SuppressFinalize(client.GetRegistrationManager());
             };
         }
 

@@ -756,7 +756,6 @@ namespace Zenmevio.Client.Net.Mcp
         STATUS = 0x000E0088,
         _desc = 0x000E008A,
         _role = 0x000E008B,
-        IN_ADDITIONAL = 0x000E008C,
         IN_CODE = 0x000E008D,
     }
 }
