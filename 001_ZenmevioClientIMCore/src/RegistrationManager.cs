@@ -222,7 +222,9 @@ namespace Zenmevio.Client.IMCore
 
         private void _httpManager_HttpTransEvent(SendItemClass sendItem, HttpEventArgs e)
         {
-            if (RegistrationStage != RegistrationStage.LoginProcess && RegistrationStage != RegistrationStage.SubscribeProcess && RegistrationStage != RegistrationStage.ReConnProcess)
+            // A reconnection only signs in again.
+            if (RegistrationStage != RegistrationStage.LoginProcess && RegistrationStage != RegistrationStage.SubscribeProcess
+                && !(RegistrationStage == RegistrationStage.ReConnProcess && e.Type == HttpEventType.GetSsiCode))
                 return;
             switch (e.Type)
             {
