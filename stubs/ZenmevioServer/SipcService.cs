@@ -766,11 +766,7 @@ namespace ZenmevioServer
         /// </summary>
         private void InviteInto(PgGroup g, User p_objMember, long p_lngCallId)
         {
-            var invite = new McpRequest(Method.INVITE, _state.Domain);
-            invite.Headers.Add(new McpFromHeader(g.Uri));
-            invite.Headers.Add(new McpToHeader(p_objMember.Uri));
-            invite.Headers.Add(new McpCallIdHeader(p_lngCallId));
-            invite.Headers.Add(new McpCSeqHeader(1, Method.INVITE));
+            McpRequest invite = ServerRequest(Method.INVITE, g.Uri, p_objMember.Uri, p_lngCallId);
             invite.Headers.Add(new McpRequireHeader("temp-group"));
             invite.Headers.Add(new McpContentTypeHeader("application/sdp"));
             invite.Body.Assign("v=0\r\ns=session\r\nm=message 0 sip " + g.Uri);
@@ -895,12 +891,8 @@ namespace ZenmevioServer
                     User member = _state.UserByUri(m);
                     if (member == c.User || !_online.ContainsKey(member.Sid))
                         continue;
-                    var message = new McpRequest(Method.MESSAGE, _state.Domain);
-                    message.Headers.Add(new McpFromHeader(g.Uri));
-                    message.Headers.Add(new McpToHeader(member.Uri));
+                    McpRequest message = ServerRequest(Method.MESSAGE, g.Uri, member.Uri, _lngNextCallId++);
                     message.Headers.Add(new McpSourceHeader(c.User.Uri));
-                    message.Headers.Add(new McpCallIdHeader(_lngNextCallId++));
-                    message.Headers.Add(new McpCSeqHeader(1, Method.MESSAGE));
                     message.Headers.Add(new McpContentTypeHeader("text/plain"));
                     message.Body.Assign(r.Body.ToMcp());
                     Send(member, message);
@@ -917,11 +909,7 @@ namespace ZenmevioServer
         /// </summary>
         public void ShareAccepted(string p_strOwnerUri, string p_strFromUri, string p_strUrl)
         {
-            var info = new McpRequest(Method.INFO, _state.Domain);
-            info.Headers.Add(new McpFromHeader(p_strFromUri));
-            info.Headers.Add(new McpToHeader(p_strOwnerUri));
-            info.Headers.Add(new McpCallIdHeader(_lngNextCallId++));
-            info.Headers.Add(new McpCSeqHeader(1, Method.INFO));
+            McpRequest info = ServerRequest(Method.INFO, p_strFromUri, p_strOwnerUri, _lngNextCallId++);
             info.Body = new McpBody(info).Open(Element.IN_ARGS, Attribute.IN_ACTION, "share-content", Attribute.STATUS, "accept")
                 .El(Element.IN_SHARE_CONTENT, Attribute.IN_URL, p_strUrl);
             info.Body.AddElementEnd(Element.IN_ARGS);
@@ -934,15 +922,24 @@ namespace ZenmevioServer
         /// </summary>
         private void Deliver(User p_objTo, OfflineMessage m)
         {
-            var message = new McpRequest(Method.MESSAGE, _state.Domain);
-            message.Headers.Add(new McpFromHeader(m.FromUri));
-            message.Headers.Add(new McpToHeader(p_objTo.Uri));
-            message.Headers.Add(new McpCallIdHeader(_lngNextCallId++));
-            message.Headers.Add(new McpCSeqHeader(1, Method.MESSAGE));
+            McpRequest message = ServerRequest(Method.MESSAGE, m.FromUri, p_objTo.Uri, _lngNextCallId++);
             message.Headers.Add(new McpContentTypeHeader(m.ContentType));
             message.Headers.Add(new McpDateHeader(m.Date.ToString("R")));
             message.Body.Assign(m.Text);
             Send(p_objTo, message);
+        }
+
+        /// <summary>
+        /// A request the server sends a user: From, To, the CallID and CSeq 1 of its method.
+        /// </summary>
+        private McpRequest ServerRequest(Method p_enmMethod, string p_strFrom, string p_strTo, long p_lngCallId)
+        {
+            var r = new McpRequest(p_enmMethod, _state.Domain);
+            r.Headers.Add(new McpFromHeader(p_strFrom));
+            r.Headers.Add(new McpToHeader(p_strTo));
+            r.Headers.Add(new McpCallIdHeader(p_lngCallId));
+            r.Headers.Add(new McpCSeqHeader(1, p_enmMethod));
+            return r;
         }
 
         /// <summary>
