@@ -204,6 +204,35 @@ namespace Zenmevio.Client.IMCore
 			}
 			catch
 			{
+				HttpEventType failedType = senditem.type == HttpEventType.GetAddressBookConfig ? _OnceEventType : senditem.type;
+				AddressBookArgs errArgs = new AddressBookArgs(AddressBookStatus.Error, "操作失败");
+				try
+				{
+					if(failedType == HttpEventType.GetAddressBookInfo)
+					{
+						try
+						{
+							_restore.EndRestore(false);
+						}
+						catch
+						{
+						}
+						if(h != null)
+						{
+							h(null, errArgs);
+						}
+					}
+					else if(failedType == HttpEventType.SetAddressBookInfo)
+					{
+						if(f != null)
+						{
+							f(null, errArgs);
+						}
+					}
+				}
+				catch
+				{
+				}
 			}
 
 		}
