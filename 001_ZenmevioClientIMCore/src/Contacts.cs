@@ -393,6 +393,13 @@ namespace Zenmevio.Client.IMCore
         {
             contacts = icc;
             syncRoot = icc.SyncRoot;
+            Contacts c = icc as Contacts;
+            if (c != null)
+            {
+                buddyList = c.buddyList;
+                groupList = c.groupList;
+                blockList = c.blockList;
+            }
         }
 
         public override void Clear()
