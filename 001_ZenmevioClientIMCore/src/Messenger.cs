@@ -338,11 +338,12 @@ namespace Zenmevio.Client.IMCore
                         {
                             ivr_eventargs = CheckIVRUser(args, manager);
 
-                            if (ivr_eventargs != null && manager.uri_list.Count == 1)
+                            if (ivr_eventargs != null)
                             {
                                 // Removing during foreach would break enumeration. The break that
                                 // follows is what keeps this safe.
-                                IVRManagerList.Remove(manager._ID.ToString());
+                                if (manager.uri_list.Count == 1)
+                                    IVRManagerList.Remove(manager._ID.ToString());
                                 break;
                             }
                         }
@@ -1198,9 +1199,8 @@ namespace Zenmevio.Client.IMCore
             im.toUri = ((McpMessage)args.request).FromUri;
 
             UserInfo user_info = ContactManager._Contacts == null ? null : ContactManager._Contacts.GetUserInfo(((McpMessage)args.request).FromUri);
-            // This assumes a Support header is always present. Without one, the Value access
-            // throws.
-            if(((McpHeader)((McpMessage)args.request).McpSupportHeader).Value.IndexOf("VoiceClip") > -1)
+            // Without a Support header, neither capability branch runs.
+            if(((McpMessage)args.request).McpSupportHeader != null && ((McpHeader)((McpMessage)args.request).McpSupportHeader).Value.IndexOf("VoiceClip") > -1)
             {
                 VoiceClipOption vco = VoiceClipBuilder.OptionsVoiceClipBuilder.ParseResponse(((McpMessage)args.request).Body);
 
@@ -1214,7 +1214,7 @@ namespace Zenmevio.Client.IMCore
                 }
                 _app.SendOption_VoiceClip_Resp_UAS(((McpMessage)args.request).FromUri,((McpMessage)args.request).CallID,((McpMessage)args.request).CSeqNumber);
             }
-            else if(((McpHeader)((McpMessage)args.request).McpSupportHeader).Value.IndexOf("ShareContent") > -1)
+            else if(((McpMessage)args.request).McpSupportHeader != null && ((McpHeader)((McpMessage)args.request).McpSupportHeader).Value.IndexOf("ShareContent") > -1)
             {
                 eventArgs.Status = MessengerStatus.SharedContentOption;
                 if(user_info != null && user_info.contact != null)
@@ -1817,12 +1817,13 @@ namespace Zenmevio.Client.IMCore
                                 // ==== unknown - 可能不在线的状态 ====
                                 case IMManagerStatus.Offline:
                                     _app.MSG_SendOfflineMessage(args.uri, Common.GetCallID(), StringTable.StringTable.FileShare.FileSMSText + args.url);
-                                    // Offline and SMS entries are not removed here, so a link is
-                                    // re-sent every second until the 30 s expiry.
+                                    // Offline and SMS entries are removed once the link is sent.
+                                    tmpDelAr.Add(evtkey);
                                     break;
 
                                 case IMManagerStatus.SMS:
                                     _app.SendSMS(Common.GetCallID(), args.uri, StringTable.StringTable.FileShare.FileSMSText + args.url);
+                                    tmpDelAr.Add(evtkey);
                                     break;
                                 // ==== modified - 需要到达好状态的状态 ====	
                                 case IMManagerStatus.NO:
