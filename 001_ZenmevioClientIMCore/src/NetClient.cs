@@ -106,6 +106,7 @@ namespace Zenmevio.Client.IMCore {
       }
       lock (_objPulseLocker) {
         _blnPulseActive = false;
+        Monitor.PulseAll(_objPulseLocker);
       }
       // Blocks until the pulse loop leaves and sets the event. If the loop has not yet run Reset,
       // this wait can return at once while the loop keeps going.
@@ -126,9 +127,12 @@ namespace Zenmevio.Client.IMCore {
             ThreadPool.QueueUserWorkItem(new WaitCallback(_mthPulseActionThreadProc), mulDelegates[intIndex]);
           }
         }
-        // The loop checks PulseActive only after each 60000 ms sleep, so a stop can block its
-        // caller for up to a minute.
-        Thread.Sleep(_intPulsePace);
+        // The loop waits up to 60000 ms between pulses, but a stop wakes it at once.
+        lock (_objPulseLocker) {
+          if (_blnPulseActive) {
+            Monitor.Wait(_objPulseLocker, _intPulsePace);
+          }
+        }
       }
       _objManualResetEvent.Set();
     }
