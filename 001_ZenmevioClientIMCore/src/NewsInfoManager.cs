@@ -136,6 +136,8 @@ namespace Zenmevio.Client.IMCore
             }
             catch
             {
+                if (senditem.type != HttpEventType.GetInfoImageList)
+                    _bIsRun = false;
             }
         }
 
