@@ -280,9 +280,9 @@ namespace Zenmevio.Client.Mobile.AutoUpdater.Common
 				}
 				while(objReader.Read());
 			}
-			catch(Exception ex)
+			catch(Exception)
 			{
-				ex = null;
+				throw;
 			}
 			finally
 			{

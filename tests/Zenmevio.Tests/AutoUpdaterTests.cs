@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using Xunit;
@@ -97,14 +98,22 @@ namespace Zenmevio.Tests
         }
 
         [Fact]
-        public void Compare_LocalDescriptionThatDoesNotParse_ForcesAFullUpdate()
+        public void Compare_LocalDescriptionThatDoesNotParse_ForcesAFullUpdate_NewOneStartsNone()
         {
-            DescriptionHandler.blnSaveAsLocalVersionDescription(new VersionDescription(new MemoryStream(Encoding.UTF8.GetBytes("<SP S_I="))));
+            // The handler reads a description file at its first use.
+            void Forget(string p_strField) => typeof(DescriptionHandler).GetField(p_strField, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            File.WriteAllText(CommonTools.strLocalVersionDescriptionFilePath, "<SP S_I=");
+            Forget("_objLocalVersionDescription");
             DescriptionHandler.blnSaveAsNewVersionDescription(Describe("2.5", "2.1", "0", Part("core.dll", "2.5", 3, "0"), Part("ui.dll", "2.4", 1, "0")));
 
             Assert.True(DescriptionHandler.blnCompareVersionDescription(out CompareResult result));
             Assert.Equal(CompareResult.ForeceUpdate, result);
             Assert.Equal(2, DescriptionHandler.objNewVersionDescription.objGetComponentDownlaodList().Length);
+
+            // A new description with a component's size left out is not half read.
+            File.WriteAllText(CommonTools.strNewVersionDescriptionFilePath, Description.Replace(" C_S=\"200\"", ""));
+            Forget("_objNewVersionDescription");
+            Assert.False(DescriptionHandler.blnCompareVersionDescription(out result));
         }
 
         [Fact]
