@@ -21,7 +21,7 @@ namespace Zenmevio.Client.Mobile.Controls.ListBoxEx
         /// Down moves within a row's options while SelectedOptionIndex is below this value, then
         /// moves to the next row.
         /// </summary>
-        private int iOptionCount = ToolsUtility.IsVGAScale(2);
+        private int iOptionCount = 2;
 
         private bool bSize = true;
         private bool bSleep = true;
