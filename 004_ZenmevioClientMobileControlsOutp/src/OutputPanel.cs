@@ -1555,7 +1555,7 @@ namespace Zenmevio.Client.Mobile.Controls.OutputPanel
 								iOutputPanelStartY -= iItemHeight;
 						DrawLayOut();
 						if (mis.Bounds.Y + mis.Height > innererRect.Y + innererRect.Height)
-							iOutputPanelStartY -= mis.Bounds.Y + mis.Height + iItemHeight*2;
+							iOutputPanelStartY -= mis.Bounds.Y + mis.Height - (innererRect.Y + innererRect.Height);
 						if (mis.Bounds.Y < 0)
 							iOutputPanelStartY -= mis.Bounds.Y;
 						//新增油漆
@@ -1781,6 +1781,16 @@ namespace Zenmevio.Client.Mobile.Controls.OutputPanel
 		private void innerShowStatusTip()
 		{
 			Thread.Sleep(5000);
+			// A panel closed in the meantime has no handle to invoke on.
+			if (IsHandleCreated)
+				this.Invoke(new EventHandler(hideStatusTip));
+
+			// Clearing the field lets the next ShowStatusText start a fresh timer thread.
+			statustipthread = null;
+		}
+
+		private void hideStatusTip(object sender, EventArgs e)
+		{
 			ShowStatus = false;
 			
 			// If the progress bar was hidden to make room for the tip, it is shown again once the
@@ -1792,9 +1802,6 @@ namespace Zenmevio.Client.Mobile.Controls.OutputPanel
 			}
 
 			this.Refresh();
-
-			// Clearing the field lets the next ShowStatusText start a fresh timer thread.
-			statustipthread = null;
 		}
 
 		/// <summary>
