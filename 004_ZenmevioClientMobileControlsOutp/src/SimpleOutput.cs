@@ -61,8 +61,8 @@ namespace Zenmevio.Client.Mobile.Controls.OutputPanel
 		/// <summary>
 		/// Builds msgitems as an ordered run of pieces covering sText: phones, mails, links and
 		/// emoticons found by pattern, with Normal pieces for the gaps between them. Matches from
-		/// different patterns are not checked for overlap, so a number inside a link or mail
-		/// address is added as well and the pieces can overlap.
+		/// different patterns are not checked for overlap when found, so a number inside a link or
+		/// mail address is found as well; a match overlapping an earlier piece is left out of msgitems.
 		/// </summary>
 		private void getOutputCollection(string sText)
 		{
@@ -140,8 +140,9 @@ namespace Zenmevio.Client.Mobile.Controls.OutputPanel
 			for(int i= 0 ; i< alTmp.Count ; i++)
 			{
 				// A gap exists only when the next match starts after the end of the previous one.
-				// If matches overlap, no Normal piece is made and iStart jumps to the end of the
-				// later match.
+				// A match that starts inside an earlier piece is skipped, so no text is output twice.
+				if(((MessageItem)alTmp[i]).StartPosition < iStart)
+					continue;
 				if(iStart < ((MessageItem)alTmp[i]).StartPosition)
 				{
 					MessageItem miTmp = new MessageItem();

@@ -119,6 +119,10 @@ namespace Zenmevio.Tests
                 output.ItemClick += (s, e) => clicked = s;
                 output.tbInput_KeyDown(null, new KeyEventArgs(Keys.Enter));
                 Assert.Same(message, clicked);
+
+                // A number inside a link is shown once, as part of the link.
+                output.AddMessage("Li", "see http://www.example.com/13812345678", "10:31", MessageType.User);
+                Assert.Equal(new[] { "see ", "http://www.example.com/13812345678" }, output.SelectItems.msgitems.Cast<MessageItem>().Select(p => p.Text).ToArray());
             }
         }
 
