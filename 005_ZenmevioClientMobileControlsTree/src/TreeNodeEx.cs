@@ -94,8 +94,10 @@ namespace Zenmevio.Client.Mobile.Controls.TreeViewEx
                 // list; the selection index only moves back when it was in the visible list.
                 if (Owner != null && Owner.FullVisibleTreeNodes.Contains(this))
                 {
+                    int removedIndex = Owner.FullVisibleTreeNodes.IndexOf(this);
                     Owner.FullVisibleTreeNodes.Remove(this);
-                    Owner.SelectedIndex--;
+                    if (removedIndex <= Owner.SelectedIndex && Owner.SelectedIndex > 0)
+                        Owner.SelectedIndex--;
                 }
             }
         }

@@ -58,7 +58,7 @@ namespace Zenmevio.Tests
         {
             var tree = new TreeViewEx();
             TreeNodeEx friends = Group(tree, "Friends", "Li Lei", "Han Meimei");
-            Group(tree, "Family", "Mum");
+            TreeNodeEx family = Group(tree, "Family", "Mum");
             using (Show(tree, 200, 300))
             {
                 Assert.Equal(5, tree.FullVisibleTreeNodes.Count);
@@ -77,6 +77,11 @@ namespace Zenmevio.Tests
                 tree.TreeViewKeyDown(new KeyEventArgs(Keys.Enter));
                 Assert.Same(mum, selected);
                 Assert.Equal(1, mum.TreeLevel);
+
+                // Removing a node below the selected one keeps the selection on its node.
+                tree.SelectedIndex = tree.FullVisibleTreeNodes.IndexOf(family);
+                mum.Remove();
+                Assert.Same(family, tree.FullVisibleTreeNodes[tree.SelectedIndex]);
             }
         }
 
