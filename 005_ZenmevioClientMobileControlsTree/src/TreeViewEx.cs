@@ -1087,7 +1087,7 @@ namespace Zenmevio.Client.Mobile.Controls.TreeViewEx
                             }
 
                             // AfterSelect is raised for child nodes and group-type contacts.
-                            if (eAfterSelect != null && (tempNode3.Contact._friendsType == FriendsType.group || tempNode3.TreeLevel > 0))
+                            if (eAfterSelect != null && (tempNode3.Contact != null && tempNode3.Contact._friendsType == FriendsType.group || tempNode3.TreeLevel > 0))
                                 eAfterSelect(tempNode3, null);
                         }
                         break;
