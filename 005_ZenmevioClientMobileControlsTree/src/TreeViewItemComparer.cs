@@ -30,11 +30,11 @@ namespace Zenmevio.Client.Mobile.Controls.TreeViewEx
 
             int result = -1;
 
-            // A null Contact makes getDisplay receive null; a null presence counts as empty.
+            // A null Contact sorts as an empty text; a null presence counts as empty.
             Contact ci = ((TreeNodeEx)x).Contact;
             Contact cj = ((TreeNodeEx)y).Contact;
-            string ci1 = ToolsUtility.getDisplay(ci) + (ci._presence == null ? "" : ci._presence);
-            string ci2 = ToolsUtility.getDisplay(cj) + (cj._presence == null ? "" : cj._presence);
+            string ci1 = ci == null ? "" : ToolsUtility.getDisplay(ci) + (ci._presence == null ? "" : ci._presence);
+            string ci2 = cj == null ? "" : ToolsUtility.getDisplay(cj) + (cj._presence == null ? "" : cj._presence);
             // Culture-sensitive comparison. For example, "Amy" + "1" sorts before "Amy" + "2", so
             // equal names are ordered by presence text.
             result = string.Compare(ci1, ci2);
