@@ -30,9 +30,9 @@ namespace Zenmevio.Client.Mobile.Utility
 
 				// Compute size of image data
 				uint nBytesPerPixel = (uint)(infoHdr.biBitCount >> 3);
-				uint nPaddedBytesPerRow = (uint)infoHdr.biWidth * nBytesPerPixel % 4; // valid when bitmap is 24 bit depth, 
+				uint nPaddedBytesPerRow = (4 - (uint)infoHdr.biWidth * nBytesPerPixel % 4) % 4; // valid when bitmap is 24 bit depth, 
 
-				uint nPaddedBytesPerImage = nBytesPerPixel * ((uint)infoHdr.biWidth + nPaddedBytesPerRow);
+				uint nPaddedBytesPerImage = nBytesPerPixel * (uint)infoHdr.biWidth + nPaddedBytesPerRow;
 				sizeOfImageData = (uint)infoHdr.biHeight * nPaddedBytesPerImage;
 
 				// Compute file Size
@@ -184,6 +184,8 @@ namespace Zenmevio.Client.Mobile.Utility
 							bw.Write((byte) red);
 						}
 					}
+					for (int p = (4 - image.Width * (bpp >> 3) % 4) % 4; p > 0; --p)
+						bw.Write((byte)0);
 				}
 
 				// The old file is deleted only after every pixel has been encoded, so a failure
@@ -197,9 +199,11 @@ namespace Zenmevio.Client.Mobile.Utility
 			catch (IOException e)
 			{
 				string str = e.Message;
+				return false;
 			}
 			catch
 			{
+				return false;
 			}
 			finally
 			{
