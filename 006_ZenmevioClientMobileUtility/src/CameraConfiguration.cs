@@ -89,7 +89,7 @@ namespace Zenmevio.Client.Mobile.Utility
 			get
 			{
 				// Reads the whole 520-byte slot and strips the null padding.
-				byte[] buf = PInvokeLib.ReadByteArray(_ptr, 28, 260 * Marshal.SystemDefaultCharSize);
+				byte[] buf = PInvokeLib.ReadByteArray(_ptr, 28, 260 * UnicodeEncoding.CharSize);
 				string path = Encoding.Unicode.GetString(buf, 0, buf.Length);
 				return path.Trim(new char[] { '\0' });
 			}
@@ -97,7 +97,8 @@ namespace Zenmevio.Client.Mobile.Utility
 			{
 				// Camera.Capture rejects folders longer than 260 characters, which keeps this
 				// write inside the slot.
-				byte[] buf = Encoding.Unicode.GetBytes(value);
+				byte[] buf = new byte[260 * UnicodeEncoding.CharSize];
+				Encoding.Unicode.GetBytes(value, 0, value.Length, buf, 0);
 				PInvokeLib.WriteByteArray(_ptr, 28, buf);
 			}
 		}

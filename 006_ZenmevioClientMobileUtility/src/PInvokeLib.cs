@@ -148,13 +148,13 @@ namespace Zenmevio.Client.Mobile.Utility
 		public static byte[] ReadByteArray(IntPtr ptr, int ofs, int len)
 		{
 			byte[] buf = new byte[len];
-			Marshal.Copy(new IntPtr(ptr.ToInt32() + ofs), buf, 0, len);
+			Marshal.Copy(new IntPtr(ptr.ToInt64() + ofs), buf, 0, len);
 			return buf;
 		}
 
 		public static void WriteByteArray(IntPtr ptr, int ofs, byte[] val)
 		{
-			Marshal.Copy(val, 0, new IntPtr(ptr.ToInt32() + ofs), val.Length);
+			Marshal.Copy(val, 0, new IntPtr(ptr.ToInt64() + ofs), val.Length);
 		}
 
 		public static string GetFolderPath(int folder)
