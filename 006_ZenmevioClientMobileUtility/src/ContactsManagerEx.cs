@@ -47,7 +47,7 @@ namespace Zenmevio.Client.Mobile.Utility
             if (c._Sid != null && c._Sid != "")
                 return c._Sid;
 
-            return GetFemooNumber(c._Uri);
+            return c._Uri == null ? string.Empty : GetFemooNumber(c._Uri);
         }
 
         /// <summary>
