@@ -6,6 +6,7 @@ namespace Zenmevio.Client.Mobile.Utility
 	/// <summary>
 	/// Fields follow COPYDATASTRUCT order: dwData, cbData, lpData.
 	/// </summary>
+	[StructLayout(LayoutKind.Sequential)]
 	internal class CopyData : IDisposable
 	{
 		public int dwData;
