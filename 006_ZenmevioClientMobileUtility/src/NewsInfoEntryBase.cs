@@ -92,8 +92,8 @@ namespace Zenmevio.Client.Mobile.Utility
 		public int m_nStartY
 		{
 			get{return _nStartY;}
-			// The setter ignores the value and always stores 0, so this property always reads 0.
-			set{_nStartY=0;}
+			// The setter stores the given scroll offset.
+			set{_nStartY=value;}
 		}
 	}
 }
