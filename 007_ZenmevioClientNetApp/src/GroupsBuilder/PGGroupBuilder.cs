@@ -42,7 +42,7 @@ namespace Zenmevio.Client.Net.App.GroupsBuilder
 				}
 			}
 
-			if(tmpRequestType != string.Empty)
+			if(!string.IsNullOrEmpty(tmpRequestType))
 				return ChangeStringToGroupAction(tmpRequestType);
 			else
 				return PGGroupAction.Failed;
