@@ -472,8 +472,9 @@ namespace Zenmevio.Client.Net.App
         private void _mthSocketStageChangedThreadProc(object state)
         {
             AppStageArgs l_objArgs = state as AppStageArgs;
-            if (l_objArgs != null)
-                OnSocketStageChanged(this, l_objArgs);
+            AppStageHandler l_objHandler = OnSocketStageChanged;
+            if (l_objArgs != null && l_objHandler != null)
+                l_objHandler(this, l_objArgs);
         }
         /// <summary>
         /// 连接超时处理过程线程
