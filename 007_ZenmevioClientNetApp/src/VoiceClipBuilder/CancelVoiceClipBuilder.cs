@@ -29,8 +29,7 @@ namespace Zenmevio.Client.Net.App.VoiceClipBuilder
         /// <returns>MCP BODY</returns> 
         public McpBody ToGetRequestMcpBody()
         {
-            // Writes into the shared static body from the base constructor; building with another
-            // builder in between changes what this returns.
+            // Writes into the body from the base constructor.
             objReturnValue.AddElement(Element._voiceclip);
             objReturnValue.AddElement(Element._voiceclipcancle);
             // The url attribute is attached to the voiceclipcancle element opened just above.

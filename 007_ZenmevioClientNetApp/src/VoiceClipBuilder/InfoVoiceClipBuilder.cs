@@ -27,8 +27,8 @@ namespace Zenmevio.Client.Net.App.VoiceClipBuilder
         public static McpBody ToGetRequestMcpBody(TransmitType type,String fileName,String size,String url)
         {
             // This static method makes its own fresh body, so it does not depend on a builder
-            // having been constructed, but it does replace the shared body used by other builders.
-            objReturnValue = new McpBody ();
+            // having been constructed.
+            McpBody objReturnValue = new McpBody ();
             objReturnValue.AddElement(Element._voiceclip);
             // The role value on the root element marks the body as a voice-clip request; head
             // carries role block.

@@ -12,15 +12,14 @@ namespace Zenmevio.Client.Net.App.VoiceClipBuilder
         /// 保存语音XML的 BODY
         /// MCP BODY for Voice
         /// </summary>
-        protected static McpBody objReturnValue;
+        protected McpBody objReturnValue;
 
         /// <summary>
         /// 构造器
         /// </summary>
         public VoiceClipBuilderBase()
         {            
-            // objReturnValue is static, so each new builder of any derived type replaces the body
-            // shared by all builders.
+            // Each builder owns its own body.
             objReturnValue = new McpBody();
         }                
     }
