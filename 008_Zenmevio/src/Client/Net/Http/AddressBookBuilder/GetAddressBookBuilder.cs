@@ -56,19 +56,19 @@ namespace Zenmevio.Client.Net.Http.AddressBookBuilder
                         //解析到结果字段,取出其值
 
                         //<results status-code="200"></results>
-                        string strStatusCode = xmltxt.GetAttribute("status-code").Trim();
-                        // GetAttribute returns null when the attribute is absent, and Trim on that
-                        // throws before this check runs, so the check never sees null.
+                        string strStatusCode = xmltxt.GetAttribute("status-code");
+                        // GetAttribute returns null when the attribute is absent, so the value is
+                        // trimmed only after this check.
                         if (strStatusCode != null)
                         {
-                            objAddressBookResult.m_nStatusCode = int.Parse(strStatusCode);
+                            objAddressBookResult.m_nStatusCode = int.Parse(strStatusCode.Trim());
                         }
                     }
                     else if (xmltxt.Name.ToLower() == "contacts")
                     {
                         //解析到结果字段,取出其值
                         //<contacts page-count="2" current-page="1" contacts-count="76">
-                        string szPageCount = xmltxt.GetAttribute("page-count").Trim();
+                        string szPageCount = (xmltxt.GetAttribute("page-count") ?? "").Trim();
                         // An empty attribute leaves the count at its default; a non-numeric one
                         // makes int.Parse throw out of this method.
                         if (szPageCount != "")
@@ -76,13 +76,13 @@ namespace Zenmevio.Client.Net.Http.AddressBookBuilder
                             objAddressBookResult.m_nPageCount = int.Parse(szPageCount);
                         }
 
-                        string szCurrentPage = xmltxt.GetAttribute("current-page").Trim();
+                        string szCurrentPage = (xmltxt.GetAttribute("current-page") ?? "").Trim();
                         if (szCurrentPage != "")
                         {
                             objAddressBookResult.m_nCurrentPage = int.Parse(szCurrentPage);
                         }
 
-                        string szContactsCount = xmltxt.GetAttribute("contacts-count").Trim();
+                        string szContactsCount = (xmltxt.GetAttribute("contacts-count") ?? "").Trim();
                         if (szContactsCount != "")
                         {
                             objAddressBookResult.m_nContactsCount = int.Parse(szContactsCount);
