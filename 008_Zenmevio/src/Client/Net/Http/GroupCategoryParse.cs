@@ -42,6 +42,7 @@ namespace Zenmevio.Client.Net.Http
                 // bFlag is true while waiting for the next top-level category; the first category
                 // element after that becomes the parent and later ones its children.
                 var bFlag = true;
+                var iParentDepth = 0;
                 GroupCategory.Category objCategory = null;
                 ArrayList arrChildernCategory = null;
                 while (XmlR.Read())
@@ -66,6 +67,7 @@ namespace Zenmevio.Client.Net.Http
                                 {
                                     objCategory.Id = XmlR.GetAttribute("id");
                                     objCategory.Name = XmlR.GetAttribute("value");
+                                    iParentDepth = XmlR.Depth;
                                     bFlag = false;
                                 }
                                 else
@@ -79,11 +81,10 @@ namespace Zenmevio.Client.Net.Http
                                 break;
                         }
                     }
-                    else if (XmlR.NodeType == XmlNodeType.EndElement)
+                    else if (XmlR.NodeType == XmlNodeType.EndElement && !bFlag && XmlR.Depth == iParentDepth)
                     {
-                        // Every end tag stores the current parent with its children and starts a
-                        // new group; a child's end tag therefore also closes the group, and a
-                        // repeated parent key makes Add throw into the catch.
+                        // The parent's own end tag stores the current parent with its children and
+                        // starts a new group.
                         groupCategoryInfo.Categorys.Add(objCategory, arrChildernCategory);
                         bFlag = true;
                     }
