@@ -169,8 +169,9 @@ namespace Zenmevio.Services.Ssi
             long _signInTime = 0;
             long _signInTimeOut = 0;
             string _userSid = string.Empty;
-            // Read to advance startPos; the value is not stored, so UserType keeps its default.
+            // The user type is written by its enum name.
             _userType = GetStrItems(buf, _length[i++], ref startPos);//1
+            _temp.UserType = (SSIUserType)Enum.Parse(typeof(SSIUserType), _userType);
             _userUri = GetStrItems(buf, _length[i++], ref startPos);//2
             _temp.UserUri = _userUri;
             _domain = GetStrItems(buf, _length[i++], ref startPos);//3
