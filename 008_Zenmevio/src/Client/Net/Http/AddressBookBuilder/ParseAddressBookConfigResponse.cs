@@ -39,9 +39,8 @@ namespace Zenmevio.Client.Net.Http.AddressBookBuilder
                     if (xmltxt.Name.ToLower() == "results")
                     {
                         //解析到结果字段,取出其值
-                        string strStatusCode = xmltxt.GetAttribute("status-code").Trim();
-                        // Empty status leaves nStateCode at its default; a missing attribute
-                        // throws at Trim instead.
+                        string strStatusCode = (xmltxt.GetAttribute("status-code") ?? "").Trim();
+                        // An empty or missing status leaves nStateCode at its default.
                         if (strStatusCode != null && strStatusCode != "")
                         {
                             objAddressBookConfig.nStateCode = int.Parse(strStatusCode);
