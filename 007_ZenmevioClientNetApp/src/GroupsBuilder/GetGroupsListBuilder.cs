@@ -79,7 +79,7 @@ namespace Zenmevio.Client.Net.App.GroupsBuilder
 			while(p_objMcpBody.Read())
 			{
 				if((p_objMcpBody.CurrentFragment.NodeType == XmlNodeType.Element)
-					&& ((int)p_objMcpBody.CurrentFragment.Element == 225733))
+					&& (p_objMcpBody.CurrentFragment.Element == Element.BN_PGGroup_AUTHORIZE))
 				{
 					tmpGroupName = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PGGroup_NAME] as string;
 					tmpGroupUri = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PGGroup_GROUP_URI] as string;
@@ -118,9 +118,9 @@ namespace Zenmevio.Client.Net.App.GroupsBuilder
 			{
 				if(p_objMcpBody.CurrentFragment.NodeType == XmlNodeType.Element)
 				{
-					if((int)p_objMcpBody.CurrentFragment.Element == 746436)
+					if(p_objMcpBody.CurrentFragment.Element == Element.S_PGApplyGroup_STATUS_CODE)
 						tmpResult = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_PGApplyGroup_VALUE] as string;
-					if((int)p_objMcpBody.CurrentFragment.Element == 746434)
+					if(p_objMcpBody.CurrentFragment.Element == Element.S_PGApplyGroup_GROUP)
 						tmpUri = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_PGApplyGroup_URI] as string;
 				}
 			}
@@ -197,7 +197,7 @@ namespace Zenmevio.Client.Net.App.GroupsBuilder
 			{
 				if(p_objMcpBody.CurrentFragment.NodeType == XmlNodeType.Element)
 				{
-					if((int)p_objMcpBody.CurrentFragment.Element == 746690)
+					if(p_objMcpBody.CurrentFragment.Element == Element.S_PGCancelApplication_APPLICATIONS)
 					{
 						string uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.S_PGCancelApplication_GROUP_URI] as string;
 						PGGroup group = new PGGroup(uri);
@@ -301,7 +301,7 @@ public class GetGroupsListBuilder : GroupBuilderBase
 		{
 			if(p_objMcpBody.CurrentFragment.NodeType == XmlNodeType.Element)
 			{
-				if((int)p_objMcpBody.CurrentFragment.Element == 746179)
+				if(p_objMcpBody.CurrentFragment.Element == Element.S_PGGetGroupList_GROUP)
 				{
 					string uri		= p_objMcpBody.CurrentFragment.Attributes[Attribute.S_PGGetGroupList_URI] as string;
 					PGGroup tmpPGGroup = new PGGroup(uri);
@@ -359,7 +359,7 @@ public class GetGroupsListBuilder : GroupBuilderBase
 		{
 			if(p_objMcpBody.CurrentFragment.NodeType == XmlNodeType.Element)
 			{
-				if((int)p_objMcpBody.CurrentFragment.Element == 225989)
+				if(p_objMcpBody.CurrentFragment.Element == Element.BN_PGGroupList_GROUP)
 				{
 					string uri		= p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PGGroupList_URI] as string;
 					PGGroup tmpPGGroup = new PGGroup(uri);

@@ -34,7 +34,7 @@ namespace Zenmevio.Client.Net.App.GroupsBuilder
 			while (p_objMcpBody.Read())
 			{
 				if(p_objMcpBody.CurrentFragment.NodeType == XmlNodeType.Element
-					&& (int)p_objMcpBody.CurrentFragment.Element == 225734)
+					&& p_objMcpBody.CurrentFragment.Element == Element.BN_PGGroup_MEMBER)
 				{
 					PGGroup tmpPGGroup = new PGGroup(p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PGGroup_GROUP_URI] as string);
 					tmpPGGroup.MemberUri = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PGGroup_URI] as string;

@@ -64,13 +64,13 @@ namespace Zenmevio.Client.Net.App.GroupsBuilder
 			{
 				if(p_objMcpBody.CurrentFragment.NodeType == XmlNodeType.Element)
 				{
-					if((int)p_objMcpBody.CurrentFragment.Element == 812483)
+					if(p_objMcpBody.CurrentFragment.Element == Element.SUB_PGPresence_GROUPS)
 					{
 						// The container element is skipped; only its child elements produce
 						// groups.
 						continue;
 					}
-					if((int)p_objMcpBody.CurrentFragment.Element == 812484)
+					if(p_objMcpBody.CurrentFragment.Element == Element.SUB_PGPresence_GROUP)
 					{
 						string uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.SUB_PGPresence_URI] as string;
 						PGGroup tmpPGGroup = new PGGroup(uri);
@@ -116,7 +116,7 @@ namespace Zenmevio.Client.Net.App.GroupsBuilder
 				while (p_objMcpBody.Read())
 				{
 					if(p_objMcpBody.CurrentFragment.NodeType == XmlNodeType.Element
-						&& (int)p_objMcpBody.CurrentFragment.Element == 225732)
+						&& p_objMcpBody.CurrentFragment.Element == Element.BN_PGGroup_GROUP)
 					{
 						string uri		= p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PGGroup_URI] as string;
 						tmpPGGroup		= new PGGroup(uri);

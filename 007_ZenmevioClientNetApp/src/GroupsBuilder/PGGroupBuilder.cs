@@ -34,7 +34,7 @@ namespace Zenmevio.Client.Net.App.GroupsBuilder
 			while (p_objMcpBody.Read())
 			{
 				if(p_objMcpBody.CurrentFragment.NodeType == XmlNodeType.Element
-					&& (int)p_objMcpBody.CurrentFragment.Element == 225731)
+					&& p_objMcpBody.CurrentFragment.Element == Element.BN_PGGroup_EVENT)
 				{
 					// Only the first matching element's type is used.
 					tmpRequestType = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PGGroup_TYPE] as string;

@@ -32,7 +32,7 @@ namespace Zenmevio.Client.Net.App.GroupsBuilder
 			while (p_objMcpBody.Read())
 			{
 				if(p_objMcpBody.CurrentFragment.NodeType == XmlNodeType.Element
-					&& (int)p_objMcpBody.CurrentFragment.Element == 225732)
+					&& p_objMcpBody.CurrentFragment.Element == Element.BN_PGGroup_GROUP)
 				{
 					// Takes only the first group element. The result is keyed by its uri, or an
 					// empty dictionary is returned when no group element is present.

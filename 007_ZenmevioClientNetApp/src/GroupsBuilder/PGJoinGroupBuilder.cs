@@ -32,7 +32,7 @@ namespace Zenmevio.Client.Net.App.GroupsBuilder
 			while (p_objMcpBody.Read())
 			{
 				if(p_objMcpBody.CurrentFragment.NodeType == XmlNodeType.Element
-					&& (int)p_objMcpBody.CurrentFragment.Element == 225732)
+					&& p_objMcpBody.CurrentFragment.Element == Element.BN_PGGroup_GROUP)
 				{
 					string groupUri		= p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PGGroup_URI] as string;
 					string memberUri	= p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_PGGroup_MEMBER_URI] as string;
