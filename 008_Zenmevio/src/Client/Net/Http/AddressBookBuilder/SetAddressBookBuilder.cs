@@ -39,9 +39,7 @@ namespace Zenmevio.Client.Net.Http.AddressBookBuilder
                         //解析到结果字段,取出其值
 
                         //<results status-code="400" />
-                        string strStatusCode = xmltxt.GetAttribute("status-code");
-                        if (strStatusCode != null)
-                            strStatusCode = strStatusCode.Trim();
+                        string strStatusCode = (xmltxt.GetAttribute("status-code") ?? "").Trim();
                         if (strStatusCode != null && strStatusCode != "")
                         {
                             // If several results elements appear, the last one wins.
