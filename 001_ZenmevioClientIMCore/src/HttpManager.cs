@@ -930,8 +930,8 @@ namespace Zenmevio.Client.IMCore
                     args.status = HttpStatusCode.BadGateway;
                 }
             }
-            // Statuses 98, 99, 100, 101 and 404 are final and reach the listener at once. Every
-            // other status, including 200, is resent while SentCount is below 3, and only the last
+            // Success and statuses 98, 99, 100, 101 and 404 are final and reach the listener at
+            // once. Every other status is resent while SentCount is below 3, and only the last
             // attempt is reported.
             switch ((int) args.status)
             {
@@ -939,6 +939,7 @@ namespace Zenmevio.Client.IMCore
                 case 99:
                 case 100:
                 case 101:
+                case 200:
                 case 404:
                     break;
 
@@ -954,8 +955,8 @@ namespace Zenmevio.Client.IMCore
                     }
                     return;
             }
-            // Reached only for the five final statuses listed above. The default branch has
-            // already returned.
+            // Reached only for the final statuses listed above. The default branch has already
+            // returned.
             this._httpTransEvent(senditem, args);
         }
 

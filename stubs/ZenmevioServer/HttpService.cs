@@ -269,7 +269,8 @@ namespace ZenmevioServer
             User user = _state.UserByNumber(r.Number);
             if (user == null)
                 return Xml(200, "<results status-code=\"404\"/>");
-            // The sign-in is sent up to three times per login; each gets the same valid credential.
+            // A credential still valid is handed out again.
+            user.SignIns++;
             if (_state.UserByCredential(user.Credential) != user)
             {
                 DateTime now = DateTime.UtcNow;

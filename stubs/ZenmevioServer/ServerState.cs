@@ -76,6 +76,8 @@ namespace ZenmevioServer
         /// <summary>The credential last issued at sign-in (Base64) and when it expires.</summary>
         public string Credential;
         public DateTime CredentialExpiry;
+        /// <summary>Sign-ins answered for this user.</summary>
+        public int SignIns;
     }
 
     public class ServerState

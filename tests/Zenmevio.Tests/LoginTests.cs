@@ -61,6 +61,7 @@ namespace Zenmevio.Tests
             Assert.Equal(RegistrationStage.Initialized, _stages[0].PreviousStage);
             User alice = _server.State.UserByNumber("13900000001");
             Assert.Equal(alice.Uri, ToolsUtility._MyUserInfoConfig.userInfo.contact._Uri);
+            Assert.Equal(1, alice.SignIns); // a successful sign-in is reported, not sent again
 
             Assert.True(TestEnv.Until(() => profile != null && contacts != null));
             Assert.Equal("Alice", ToolsUtility._MyUserInfoConfig.userInfo.contact._nickName);
