@@ -23,16 +23,26 @@ namespace Zenmevio.Client.Mobile.Api.Poom
 
         private static readonly object Sync = new object();
         private static readonly Dictionary<uint, Entry> Phonebook = new Dictionary<uint, Entry>();
+        /// <summary>Handles open now; a handle is good until it is deinitialized.</summary>
+        private static readonly HashSet<IntPtr> Open = new HashSet<IntPtr>();
+        private static int LastHandle;
 
         public static IntPtr SimInitialize(int dwFlags, int lpfnCallBack, int dwParam, ref IntPtr lphSim)
         {
-            lphSim = new IntPtr(1);
+            lock (Sync)
+            {
+                lphSim = new IntPtr(++LastHandle);
+                Open.Add(lphSim);
+            }
             return S_OK;
         }
 
         public static IntPtr SimDeinitialize(IntPtr hSim)
         {
-            return hSim == IntPtr.Zero ? E_FAIL : S_OK;
+            lock (Sync)
+            {
+                return Open.Remove(hSim) ? S_OK : E_FAIL;
+            }
         }
 
         public static IntPtr SimGetPhonebookStatus(IntPtr hSim, uint dwLocation, ref int lpdwUsed, ref int lpdwTotal)
@@ -109,7 +119,10 @@ namespace Zenmevio.Client.Mobile.Api.Poom
 
         private static bool Valid(IntPtr hSim, uint dwLocation)
         {
-            return hSim != IntPtr.Zero && dwLocation == SIM_PBSTORAGE_SIM;
+            lock (Sync)
+            {
+                return Open.Contains(hSim) && dwLocation == SIM_PBSTORAGE_SIM;
+            }
         }
     }
 }

@@ -181,6 +181,10 @@ namespace Zenmevio.Tests
             AddressListContactBase simContact = sim.GetSimContactByIndex(7);
             Assert.Equal("+8613900000002", simContact.phoneNumber);
             Assert.Equal("Qian", simContact.name);
+            // Closed twice, then read again: the next read opens a new handle.
+            Assert.True(sim.DisposeSimHandler());
+            Assert.True(sim.DisposeSimHandler());
+            Assert.Equal("Qian", sim.GetSimContactByIndex(7).name);
             Assert.True(sim.DeleteSimContact(7));
         }
     }

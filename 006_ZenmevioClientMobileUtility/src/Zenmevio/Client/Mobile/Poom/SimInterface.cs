@@ -41,13 +41,13 @@ namespace Zenmevio.Client.Mobile.Poom
 
         public bool DisposeSimHandler()
         {
-            // _hSim is not cleared after deinitializing, so a second call deinitializes the same
-            // handle again.
+            // _hSim is cleared after deinitializing, so the next SIM call opens a new handle.
             if (_hSim == IntPtr.Zero)
                 return true;
             IntPtr result = SimApi.SimDeinitialize(_hSim);
             if (result != IntPtr.Zero)
                 return false;
+            _hSim = IntPtr.Zero;
             return true;
 
         }
@@ -123,6 +123,11 @@ namespace Zenmevio.Client.Mobile.Poom
             int phoneNumberWithPlus = 0;
             int tagCount = 1;
             StringBuilder name = new StringBuilder(256);
+            if (_hSim == IntPtr.Zero)
+            {
+                if (InitSimHandler() == false)
+                    return null;
+            }
 
             IntPtr result = SimApi.SimReadPhonebookEntry(_hSim,
                 (uint)SIM_PBSTORAGE_SIM,
