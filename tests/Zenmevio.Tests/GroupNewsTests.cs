@@ -101,6 +101,7 @@ namespace Zenmevio.Tests
                 // Alice's list grows.
                 groups.SVC_PGSearchGroup("1003");
                 Assert.Equal(Chess, ((PGGroup)Assert.Single(Next(PGGroupAction.SearchGroup).PGGroupArrList)).Uri);
+                Assert.Equal(new[] { 1, 1 }, new[] { Zenmevio.Client.Net.App.GroupsBuilder.SearchGroupBuilder.GetGroupCount, Zenmevio.Client.Net.App.GroupsBuilder.SearchGroupBuilder.GetPageSize });
                 groups.SVC_PGApplyGroup(Chess, "Alice", "Check");
                 Assert.Equal(PGGroupValidateType.AutoValidate, Group(Next(PGGroupAction.Subscribe), Chess).ValidateType);
                 Assert.True(bob.WaitFor("pggroup " + PGGroupAction.JoinGroup + " " + Chess + " " + aliceUri));

@@ -20,8 +20,7 @@ namespace Zenmevio.Client.Net.App.GroupsBuilder
         private string _strKeyWords = null;
 
         /// <summary>
-        /// These static counts are never assigned in this class, so GetGroupCount and GetPageSize
-        /// always return 0.
+        /// Total and page size of the last search reply; 0 where the reply left one out.
         /// </summary>
         private static int _nGroupCount = 0;
         private static int _nPageSize = 0;
@@ -118,12 +117,13 @@ namespace Zenmevio.Client.Net.App.GroupsBuilder
             {
                 if (p_objMcpBody.CurrentFragment.NodeType == System.Xml.XmlNodeType.Element)
                 {
-                    // The total and page size are read into locals only and are not kept anywhere.
                     if (p_objMcpBody.CurrentFragment.Element == el.S_PGSearchGroup_GROUPS)
                     {
                         //You can get the result count;
                         string strTotalNumber = p_objMcpBody.CurrentFragment.Attributes[am.S_PGSearchGroup_GROUP_COUNT] as string;
                         string strPageSize = p_objMcpBody.CurrentFragment.Attributes[am.S_PGSearchGroup_PAGE_SIZE] as string;
+                        int.TryParse(strTotalNumber, out _nGroupCount);
+                        int.TryParse(strPageSize, out _nPageSize);
                     }
                     else if (p_objMcpBody.CurrentFragment.Element == el.S_PGSearchGroup_GROUP)
                     {
