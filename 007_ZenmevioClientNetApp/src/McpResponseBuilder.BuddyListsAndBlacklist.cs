@@ -296,19 +296,17 @@ namespace Zenmevio.Client.Net.App
                             Operation = p_objMcpBody.CurrentFragment.Attributes[Attribute.Mop] as string;
                             break;
                         // A NotifyData element starts a new UserInfo and carries the version. The
-                        // contact cases below write into tempInfo, so NotifyData has to come
-                        // before them in the body. A contact element that arrives with no
-                        // NotifyData before it throws, the catch swallows it, and parsing stops
-                        // there. The lists collected up to that point are still returned.
+                        // contact cases below each start their own UserInfo with that version, so
+                        // NotifyData has to come before them in the body. A contact element that
+                        // arrives with no NotifyData before it throws, the catch swallows it, and
+                        // parsing stops there. The lists collected up to that point are still returned.
                         case Element.NotifyData:
                             tempInfo = new UserInfo();
                             tempInfo.version = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_contact_VERSION] as string;
                             break;
-                        // The same tempInfo is added to a list and then reused by later contact
-                        // elements under the same NotifyData. If several contacts follow one
-                        // NotifyData, they share a single UserInfo, and the last one written wins
-                        // in every list that holds it.
+                        // Several contacts under one NotifyData each get their own UserInfo.
                         case Element.BN_contact_CONTACT:
+                            tempInfo = new UserInfo { version = tempInfo.version };
                             tempInfo.contact._friendsType = FriendsType.Contacts;
                             switch (Operation)
                             {
@@ -363,6 +361,7 @@ namespace Zenmevio.Client.Net.App
                             }
                             break;
                         case Element.BN_contact_MOBILE_BUDDY:
+                            tempInfo = new UserInfo { version = tempInfo.version };
                             tempInfo.contact._friendsType = FriendsType.MobileContacts;
                             tempInfo.contact._deviceType = DeviceType.Mobile;
                             switch (Operation)
@@ -402,6 +401,7 @@ namespace Zenmevio.Client.Net.App
                             }
                             break;
                         case Element.BN_contact_CHAT_FRIEND:
+                            tempInfo = new UserInfo { version = tempInfo.version };
                             tempInfo.contact._friendsType = FriendsType.ChatFriend;
                             switch (Operation)
                             {
@@ -421,6 +421,7 @@ namespace Zenmevio.Client.Net.App
                             }
                             break;
                         case Element.BN_contact_BLOCKED:
+                            tempInfo = new UserInfo { version = tempInfo.version };
                             switch (Operation)
                             {
                                 case "AddToBlacklist":

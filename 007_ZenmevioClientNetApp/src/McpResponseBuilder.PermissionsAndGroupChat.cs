@@ -729,11 +729,11 @@ namespace Zenmevio.Client.Net.App
                                 key.InOrOut = false;
                         }
                         // The SendTempgP element completes the event begun by the last NTM_TempgP.
-                        // Each SendTempgP adds the same key object again, so several of them under
-                        // one NTM_TempgP all yield the same entry, and it carries the last uri
-                        // read.
+                        // Each SendTempgP adds an entry of its own with that event's group and
+                        // type.
                         if (p_objMcpBody.CurrentFragment.Element == Element.SendTempgP)
                         {
+                            key = new NTFGroupChat { group = key.group, InOrOut = key.InOrOut };
                             key.uri = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_Group_URI] as string;
                             temp.Add(key);
                         }

@@ -124,23 +124,70 @@ namespace Zenmevio.Tests
             Assert.Equal(6, Assert.Single(Parse(frame, 1, frame.Length - 1)).CallID);
         }
 
+        /// <summary>An empty notice of the event, as the server sends one.</summary>
+        static McpRequest Notice(Event p_enmEvent, int p_intCallId)
+        {
+            var notice = new McpRequest(Method.BN);
+            notice.Headers.Add(new McpEventHeader(p_enmEvent));
+            notice.Headers.Add(new McpCallIdHeader(p_intCallId));
+            notice.Headers.Add(new McpCSeqHeader(1, Method.BN));
+            return notice;
+        }
+
+        /// <summary>The body of the notice as the receiving side parses it off the wire.</summary>
+        static McpBody Received(McpRequest p_objNotice)
+        {
+            p_objNotice.Body.Flush();
+            byte[] frame = p_objNotice.ToMcp();
+            return Assert.Single(Parse(frame, frame.Length)).Body;
+        }
+
         [Fact]
         public void Notification_DecodesBodyWithItsOwnMethodAndEvent()
         {
-            var notify = new McpRequest(Method.BN);
-            notify.Headers.Add(new McpEventHeader(Event.PersonalScore));
-            notify.Headers.Add(new McpCallIdHeader(8));
-            notify.Headers.Add(new McpCSeqHeader(1, Method.BN));
+            McpRequest notify = Notice(Event.PersonalScore, 8);
             notify.Body.AddElement(Element.BN_PersonalScore_SCORE);
             notify.Body.AddAttribute(Attribute.BN_PersonalScore_VALUE, "120");
             notify.Body.AddAttribute(Attribute.BN_PersonalScore_LEVEL, "4");
             notify.Body.AddAttribute(Attribute.BN_PersonalScore_LEVEL_SCORE, "10");
             notify.Body.AddElementEnd(Element.BN_PersonalScore_SCORE);
-            notify.Body.Flush();
-            byte[] frame = notify.ToMcp();
 
-            Score score = McpResponseBuilder.objResponseBuilder.OnNTF_PresenceScore(Assert.Single(Parse(frame, frame.Length)).Body);
+            Score score = McpResponseBuilder.objResponseBuilder.OnNTF_PresenceScore(Received(notify));
             Assert.Equal(new[] { 120, 4, 10 }, new[] { score.score_value, score.score_level, score.level_score });
+        }
+
+        [Fact]
+        public void Notices_ListingSeveralContactsOrMembers_GiveEachItsOwnEntry()
+        {
+            string[] uris = { "sip:900002@zenmevio.test", "sip:900003@zenmevio.test" };
+            void OnePerUri(McpBody p_objBody, Element p_enmElement, Attribute p_enmUri)
+            {
+                foreach (string uri in uris)
+                {
+                    p_objBody.AddElement(p_enmElement);
+                    p_objBody.AddAttribute(p_enmUri, uri);
+                    p_objBody.AddElementEnd(p_enmElement);
+                }
+            }
+            McpRequest contacts = Notice(Event.contact, 9);
+            contacts.Body.AddElement(Element.contactAckData);
+            contacts.Body.AddAttribute(Attribute.Mop, "AddBuddy");
+            contacts.Body.AddElementEnd(Element.contactAckData);
+            contacts.Body.AddElement(Element.NotifyData);
+            contacts.Body.AddAttribute(Attribute.BN_contact_VERSION, "7");
+            OnePerUri(contacts.Body, Element.BN_contact_CONTACT, Attribute.BN_contact_URI);
+            contacts.Body.AddElementEnd(Element.NotifyData);
+            NTFContacts added = McpResponseBuilder.objResponseBuilder.NTF_Contact(Received(contacts));
+            Assert.Equal(new[] { uris[0] + ":7", uris[1] + ":7" }, Array.ConvertAll(added.AddedContact, u => u.contact._Uri + ":" + u.version));
+
+            McpRequest group = Notice(Event.Group, 10);
+            group.Body.AddElement(Element.NTM_TempgP);
+            group.Body.AddAttribute(Attribute.BN_Group_GROUP, "sip:TG1@zenmevio.test");
+            group.Body.AddAttribute(Attribute.BN_Group_TYPE, "UserEntered");
+            OnePerUri(group.Body, Element.SendTempgP, Attribute.BN_Group_URI);
+            group.Body.AddElementEnd(Element.NTM_TempgP);
+            NTFGroupChat[] entered = McpResponseBuilder.objResponseBuilder.NTF_Group(Received(group));
+            Assert.Equal(uris, Array.ConvertAll(entered, e => e.InOrOut && e.group == "sip:TG1@zenmevio.test" ? e.uri : null));
         }
     }
 }
