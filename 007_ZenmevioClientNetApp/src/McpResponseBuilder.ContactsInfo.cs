@@ -470,9 +470,9 @@ namespace Zenmevio.Client.Net.App
                         returnUserInfo.contact._locationName = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetBuddyInfo_LOCAL_NAME] as string;
                         returnUserInfo.contact._IsLocalName = true;
                         returnUserInfo.BirthDate = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetBuddyInfo_BIRTH_DATE] as string;
-                        // Any value other than "0" counts as a real birthday, and age is computed
-                        // without checking that the text is a date.
-                        if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetBuddyInfo_BIRTHDAY_VALID].ToString() != "0")
+                        // Any value other than "0", or none, counts as a real birthday, and age is
+                        // computed without checking that the text is a date.
+                        if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetBuddyInfo_BIRTHDAY_VALID] as string != "0")
                         {
                             returnUserInfo.birthday_valid = true;
                             returnUserInfo.age = SipcCodeDefine.getAgeFromBirthday(returnUserInfo.BirthDate);
@@ -491,9 +491,9 @@ namespace Zenmevio.Client.Net.App
                         returnUserInfo.other_email = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetBuddyInfo_OTHER_EMAIL] as string;
                         // Same code mapping as the full profile: "1" means personal, "2" means
                         // work, anything else means other.
-                        if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetBuddyInfo_PRIMARY_EMAIL].ToString() == "1")
+                        if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetBuddyInfo_PRIMARY_EMAIL] as string == "1")
                             returnUserInfo.primary_email = returnUserInfo.personal_email;
-                        else if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetBuddyInfo_PRIMARY_EMAIL].ToString() == "2")
+                        else if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetBuddyInfo_PRIMARY_EMAIL] as string == "2")
                             returnUserInfo.primary_email = returnUserInfo.work_email;
                         else
                             returnUserInfo.primary_email = returnUserInfo.other_email;
@@ -534,7 +534,7 @@ namespace Zenmevio.Client.Net.App
                         returnUserInfo.contact._IsLocalName = true;
                         returnUserInfo.BirthDate = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetMobileBuddyInfo_BIRTH_DATE] as string;
                         // "0" marks the birthday invalid but still keeps the text in BirthDate.
-                        if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetMobileBuddyInfo_BIRTHDAY_VALID].ToString() != "0")
+                        if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetMobileBuddyInfo_BIRTHDAY_VALID] as string != "0")
                         {
                             returnUserInfo.birthday_valid = true;
                             returnUserInfo.age = SipcCodeDefine.getAgeFromBirthday(returnUserInfo.BirthDate);
@@ -552,9 +552,9 @@ namespace Zenmevio.Client.Net.App
                         returnUserInfo.work_email = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetMobileBuddyInfo_WORK_EMAIL] as string;
                         returnUserInfo.other_email = p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetMobileBuddyInfo_OTHER_EMAIL] as string;
                         // "1" means personal, "2" means work, and any other value means other.
-                        if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetMobileBuddyInfo_PRIMARY_EMAIL].ToString() == "1")
+                        if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetMobileBuddyInfo_PRIMARY_EMAIL] as string == "1")
                             returnUserInfo.primary_email = returnUserInfo.personal_email;
-                        else if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetMobileBuddyInfo_PRIMARY_EMAIL].ToString() == "2")
+                        else if (p_objMcpBody.CurrentFragment.Attributes[McpAttribute.S_SetMobileBuddyInfo_PRIMARY_EMAIL] as string == "2")
                             returnUserInfo.primary_email = returnUserInfo.work_email;
                         else
                             returnUserInfo.primary_email = returnUserInfo.other_email;

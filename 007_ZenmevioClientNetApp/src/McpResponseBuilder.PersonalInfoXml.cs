@@ -196,10 +196,8 @@ namespace Zenmevio.Client.Net.App
                             else
                             {
                                 UserInfoConfigobj.userInfo.ivr_enabled = RelationStatus.ENABLED;
-                                // This mapping is the reverse of SetPersonalInfo. Here "1" gives
-                                // DISABLED and "0" gives ENABLED. Keep both in mind before
-                                // unifying them.
-                                if (tempStr == "1") UserInfoConfigobj.userInfo.ivr_enabled = RelationStatus.DISABLED;
+                                // "0" gives DISABLED, as in SetPersonalInfo.
+                                if (tempStr == "0") UserInfoConfigobj.userInfo.ivr_enabled = RelationStatus.DISABLED;
                             }
                             UserInfoConfigobj.userInfo.home_phone = reader.GetAttribute("home-phone");
                             UserInfoConfigobj.userInfo.other_phone = reader.GetAttribute("other-phone");

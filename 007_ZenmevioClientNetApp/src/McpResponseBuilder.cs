@@ -247,7 +247,7 @@ namespace Zenmevio.Client.Net.App
                             else
                             {
                                 retInfo.userInfo.ivr_enabled = RelationStatus.True;
-                                if (ivrStatus == "1")
+                                if (ivrStatus == "0")
                                     retInfo.userInfo.ivr_enabled = RelationStatus.False;
                             }
 
@@ -454,7 +454,7 @@ namespace Zenmevio.Client.Net.App
                             else
                             {
                                 retInfo.userInfo.ivr_enabled = RelationStatus.True;
-                                if (ivrStatus == "1")
+                                if (ivrStatus == "0")
                                     retInfo.userInfo.ivr_enabled = RelationStatus.False;
                             }
 

@@ -49,6 +49,7 @@ namespace ZenmevioServer
             new[] { "gender", "GENDER" }, new[] { "impresa", "IMPRESA" }, new[] { "province", "PROVINCE" }, new[] { "city", "CITY" },
             new[] { "profile", "PROFILE" }, new[] { "lunar-animal", "LUNAR_ANIMAL" }, new[] { "horoscope", "HOROSCOPE" },
             new[] { "occupation", "OCCUPATION" }, new[] { "hobby", "HOBBY" }, new[] { "portrait-crc", "PORTRAIT_CRC" },
+            new[] { "ivr-enabled", "IVR_ENABLED" },
         };
         private const int BuddyFields = 13;
         private const int PgGroupLimit = 100;
@@ -369,8 +370,7 @@ namespace ZenmevioServer
                     if (r.Event == Event.SetMobileBuddyInfo)
                         b.El(Element.S_SetMobileBuddyInfo_RESULTS, Attribute.S_SetMobileBuddyInfo_VERSION, u.ContactVersion);
                     b.El(r.Event == Event.SetBuddyInfo ? Element.S_SetBuddyInfo_BUDDY : Element.S_SetMobileBuddyInfo_MOBILE_BUDDY, Fields(bd.Info, prefix, Field(prefix, "VERSION"), u.ContactVersion,
-                        Field(prefix, "URI"), bd.Uri, Field(prefix, "LOCAL_NAME"), bd.LocalName, Field(prefix, "BIRTHDAY_VALID"), bd.Info.ContainsKey("birth-date") ? "1" : "0",
-                        Field(prefix, "PRIMARY_EMAIL"), bd.Info.ContainsKey("primary-email") ? null : "0"));
+                        Field(prefix, "URI"), bd.Uri, Field(prefix, "LOCAL_NAME"), bd.LocalName, Field(prefix, "BIRTHDAY_VALID"), bd.Info.ContainsKey("birth-date") ? "1" : null));
                     break;
                 case Event.SetBuddyLists:
                     if ((bd = BuddyOf(u, V(a, Attribute.S_SetBuddyLists_URI))) == null)

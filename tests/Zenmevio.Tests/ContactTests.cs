@@ -79,8 +79,10 @@ namespace Zenmevio.Tests
             Assert.Equal(200, set.status);
             Assert.Equal("Alicia", set.userConfig.userInfo.contact._nickName);
             Assert.Equal("Out hiking", alice.Profile["impresa"]);
+            alice.Profile["ivr-enabled"] = "1";
             IMAccountsEventArgs got = Account(accounts.GetUserInfo("0", "0", "0", "0"));
             Assert.Equal("Alicia", got.userConfig.userInfo.contact._nickName);
+            Assert.Equal(RelationStatus.ENABLED, got.userConfig.userInfo.ivr_enabled);
             Assert.Equal("Out hiking", got.userConfig.userInfo.contact._presence);
             Assert.Equal("Alicia", ToolsUtility._MyUserInfoConfig.userInfo.contact._nickName);
 
@@ -177,6 +179,8 @@ namespace Zenmevio.Tests
             edit.Memo = "met at work";
             IMContactEventArgs buddy = Contact(contacts.SetBuddyInfo(edit));
             Assert.Equal("Bobby", ((UserInfo)buddy.Data.UserInfoList[bob]).contact._locationName);
+            // The reply names no birthday flag and no primary email for a buddy who has neither.
+            Assert.Equal("met at work", ((UserInfo)buddy.Data.UserInfoList[bob]).Memo);
             Assert.Equal("Bobby", ContactManager._Contacts.GetUserInfo(bob).contact._locationName);
             Assert.Equal("met at work", alice.Buddies.Find(b => b.Uri == bob).Info["profile"]);
 
@@ -208,10 +212,12 @@ namespace Zenmevio.Tests
             UserInfo mobile = new UserInfo();
             mobile.contact._Uri = phone;
             mobile.contact._locationName = "Phone 2";
+            mobile.Memo = "old phone";
             mobile.contact._friendsType = FriendsType.BIM;
             IMContactEventArgs renamed = Contact(contacts.SetBuddyInfo(mobile));
             Assert.Equal(Event.SET_MOBILE_BUDDY_INFO, renamed.Event);
             Assert.Equal("Phone 2", ((UserInfo)renamed.Data.UserInfoList[phone]).contact._locationName);
+            Assert.Equal("old phone", ((UserInfo)renamed.Data.UserInfoList[phone]).Memo);
             Assert.Equal(Event.DELETE_MOBILE_BUDDY, Contact(contacts.DeleteContact(phone)).Event);
             Assert.Equal(Event.DELETE_CHAT_FRIEND, Contact(contacts.DeleteContact(chat)).Event);
             Assert.Null(ContactManager._Contacts.GetUserInfo(phone));
