@@ -182,6 +182,9 @@ namespace Zenmevio.Tests
 
             Assert.Equal(1893456000, new PCClientlib().GetExpirationTime(credential));
             Assert.Equal("0123456789abcdef", Encoding.ASCII.GetString(BinarySerializer.Bytes2Struct(Convert.FromBase64String(credential)).EncryptedData));
+            // The sign-in a credential carries after its header, as the stand-in issues it.
+            cs.EncryptedData = BinarySerializer.GetSignInInfoString(new SignInInfo { UserType = SSIUserType.WapUser, UserUri = "sip:900001@zenmevio.test", Domain = "zenmevio.test", UserIp = "127.0.0.1", UserMobileNo = "13900000001", SignInTime = DateTime.UtcNow, SignInTimeOut = DateTime.UtcNow.AddDays(1), UserSid = "900001" });
+            Assert.Equal("sip:900001@zenmevio.test", new Credential().GetSignInInfoFromCredential(BinarySerializer.Struct2Bytes(cs)).UserUri);
         }
 
         [Fact]

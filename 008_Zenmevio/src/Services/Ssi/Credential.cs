@@ -56,9 +56,9 @@ namespace Zenmevio.Services.Ssi
         /// <returns></returns>
         public ISignInInfo GetSignInInfoFromCredential(byte[] credential)
         {
-            // The whole credential bytes are read as a sign-in layout with its 18-byte header from
-            // offset 0.
-            byte[] _temp = credential;
+            // The sign-in layout, with its 18-byte header, is the data after the credential's
+            // 5-byte flag and expiry header.
+            byte[] _temp = BinarySerializer.Bytes2Struct(credential).EncryptedData;
             _signInInfo = BinarySerializer.GetSignInInfoStruct(_temp);
             return this.SignInInfo;
         }
