@@ -191,13 +191,14 @@ namespace Zenmevio.Client.Mobile.Utility
                         }
                         vscroll.Value = vscroll.Maximum;
                     }
-                    else
+                    else if (SelectXY.Y == 0)
                         vscroll.Value = vscroll.Minimum;
                     // Content shorter than the view must not scroll down past the top.
                     if (iStartY > 0)
                         iStartY = 0;
-                    if (iCurrentY < 0)
-                        iStartY = 0;
+                    // A row above the view scrolls it back so that the row sits at the top.
+                    if (iStartY + SelectXY.Y * iRectWidth < 0)
+                        iStartY = -SelectXY.Y * iRectWidth;
                     break;
                 case Keys.Down://向下键
                     SelectXY.Y += 1;

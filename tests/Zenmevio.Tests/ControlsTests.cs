@@ -252,6 +252,11 @@ namespace Zenmevio.Tests
                     .Invoke(grid, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 2, 2, 0) });
                 Assert.NotEqual(":)", top);
                 Assert.Equal(top, frm.SelectedEmotion);
+                // Up once more scrolls the first row back into view, where a tap finds it.
+                onKeyDown.Invoke(grid, new object[] { new KeyEventArgs(Keys.Up) });
+                typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(grid, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 2, 2, 0) });
+                Assert.Equal(":)", frm.SelectedEmotion);
             }
         }
 
