@@ -110,7 +110,7 @@ namespace Zenmevio.Client.Mobile.AutoUpdater.Common
                    IntPtr lpProcessAttributes, IntPtr lpThreadAttributes,
                    int boolInheritHandles, int dwCreationFlags,
                    IntPtr lpEnvironment, IntPtr lpszCurrentDir,
-                   STARTUPINFO si, PROCESS_INFORMATION pi);
+                   ref STARTUPINFO si, out PROCESS_INFORMATION pi);
 
 
 
@@ -686,7 +686,7 @@ namespace Zenmevio.Client.Mobile.AutoUpdater.Common
             {
                 result = CreateProcess(ExecutePath, ExecutePath, IntPtr.Zero,
                                IntPtr.Zero, 0, 0, IntPtr.Zero, IntPtr.Zero,
-                               si, pi);
+                               ref si, out pi);
                 if (result != 0)
                 {
                     CloseHandle(pi.hThread);
@@ -715,7 +715,7 @@ namespace Zenmevio.Client.Mobile.AutoUpdater.Common
             {
                 result = CreateProcess(ExecutePath, ExecutePath, IntPtr.Zero,
                                IntPtr.Zero, 0, 0, IntPtr.Zero, IntPtr.Zero,
-                               si, pi);
+                               ref si, out pi);
                 if (result != 0)
                 {
                     CloseHandle(pi.hThread);

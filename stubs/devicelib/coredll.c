@@ -187,9 +187,13 @@ int GetFileAttributesEx(const char *path, int level, WIN32_FILE_ATTRIBUTE_DATA *
 /* As on the device, the command line holds the arguments only. */
 int CreateProcess(const char *imageName, const char *cmdLine, void *lpProcessAttributes, void *lpThreadAttributes,
 	int boolInheritHandles, int dwCreationFlags, void *lpEnvironment, void *lpszCurrentDir,
-	STARTUPINFO si, PROCESS_INFORMATION pi)
+	STARTUPINFO *si, PROCESS_INFORMATION *pi)
 {
-	return spawn(imageName, cmdLine, NULL) != 0;
+	pid_t pid = spawn(imageName, cmdLine, NULL);
+	memset(pi, 0, sizeof *pi);
+	pi->hProcess = (void *)(intptr_t)pid;
+	pi->dwProcessId = pid;
+	return pid != 0;
 }
 
 int ShellExecuteEx(SHELLEXECUTEINFO *lpExecInfo)
