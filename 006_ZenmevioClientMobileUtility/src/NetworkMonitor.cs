@@ -181,10 +181,14 @@ namespace Zenmevio.Client.Mobile.Utility
 
                         case ConnectionStatus.NoPathToDestination:
                             {
-
+                                // No path is reported as Waiting, timed like the other waits, so
+                                // a path that never comes ends in Error.
+                                p_enmConnStatus = ConnStatus.Waiting;
+                                if (ConnStatus != ConnStatus.Waiting)
+                                {
+                                    _dtmWaitingStartTime = System.DateTime.Now;
+                                }
                                 // Only Pocket PC writes the access point and proxy settings here.
-                                // On other platforms this case does nothing, and the pass reports
-                                // Connected from its starting value.
                                 if (ToolsUtility._IsPocketPCVersion) //目前只有PDA需要建立CMWAP连接，S60只需激活一个GPRS连接即可
                                 {
                                     _mthCreatGPRSConn();//先建立GPRS连接并设置

@@ -219,10 +219,10 @@ namespace Zenmevio.Client.Mobile.Utility
 			IntPtr handle = Win32Api.OpenProcess(PROCESS_TERMINATE, 0, hProc.ToInt32());
 			if (handle != (IntPtr)INVALID_HANDLE_VALUE)
 			{
-				Win32Api.CloseHandle(handle);
 				// Released before TerminateProcess because no code runs after that call succeeds.
 				Win32Api.ReleaseMutex(ToolsUtility.hMutex); 
 				bool bResult = Win32Api.TerminateProcess(handle, 0) != 0 ? true : false;
+				Win32Api.CloseHandle(handle);
 			}
 		}
 
