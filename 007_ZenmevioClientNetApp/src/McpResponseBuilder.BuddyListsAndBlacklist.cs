@@ -299,7 +299,8 @@ namespace Zenmevio.Client.Net.App
                         // contact cases below each start their own UserInfo with that version, so
                         // NotifyData has to come before them in the body. A contact element that
                         // arrives with no NotifyData before it throws, the catch swallows it, and
-                        // parsing stops there. The lists collected up to that point are still returned.
+                        // parsing stops there. The lists collected up to that point are still
+                        // returned.
                         case Element.NotifyData:
                             tempInfo = new UserInfo();
                             tempInfo.version = p_objMcpBody.CurrentFragment.Attributes[Attribute.BN_contact_VERSION] as string;

@@ -233,6 +233,7 @@ namespace Zenmevio.Tests
                 frm.Show();
                 EmotionContainer grid = frm.Controls.OfType<EmotionContainer>().Single();
                 MethodInfo onKeyDown = typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance);
+                MethodInfo onMouseDown = typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance);
                 foreach (Keys key in new[] { Keys.Right, Keys.Right, Keys.Enter })
                     onKeyDown.Invoke(grid, new object[] { new KeyEventArgs(key) });
                 grid.Refresh();
@@ -248,14 +249,12 @@ namespace Zenmevio.Tests
                 string top = frm.SelectedEmotion;
                 onKeyDown.Invoke(grid, new object[] { new KeyEventArgs(Keys.Right) });
                 grid.Refresh();
-                typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance)
-                    .Invoke(grid, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 2, 2, 0) });
+                onMouseDown.Invoke(grid, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 2, 2, 0) });
                 Assert.NotEqual(":)", top);
                 Assert.Equal(top, frm.SelectedEmotion);
                 // Up once more scrolls the first row back into view, where a tap finds it.
                 onKeyDown.Invoke(grid, new object[] { new KeyEventArgs(Keys.Up) });
-                typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance)
-                    .Invoke(grid, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 2, 2, 0) });
+                onMouseDown.Invoke(grid, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 2, 2, 0) });
                 Assert.Equal(":)", frm.SelectedEmotion);
             }
         }
